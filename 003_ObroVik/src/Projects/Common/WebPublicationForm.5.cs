@@ -1,0 +1,865 @@
+#region Using directives
+
+using System;
+using System.Xml;
+using System.Text;
+using System.IO;
+using System.Windows.Forms;
+using System.Resources;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Permissions;
+using System.Security.AccessControl;
+using System.Globalization;
+using EnvDTE;
+using System.Runtime.Versioning;
+
+#endregion
+
+namespace ObroVik.Projects.Common
+{
+	#region WebPublicationForm : Form, IApplicationContext
+
+	/// <summary>
+	///  
+	///   A Web publication form.
+	/// </summary>
+	/// 
+	public partial class WebPublicationForm : System.Windows.Forms.Form, IWin32Window, IApplicationContext
+	{
+		// Creates an X.509 certificate.
+		private unsafe byte[] CreateCertificate(CspParameters parameters)
+		{
+			// All handles and pointers start out empty so that each one holds a value only once
+			// the step that fills it has run.
+			SafeCertContextHandle safeCertContextHandle = SafeCertContextHandle.InvalidHandle;
+			SafeCryptProvHandle safeCryptProvHandle = SafeCryptProvHandle.InvalidHandle;
+			SafeLocalAllocHandle safeLocalAllocHandle = SafeLocalAllocHandle.InvalidHandle;
+			SafeLocalAllocHandle safeLocalAllocHandle2 = SafeLocalAllocHandle.InvalidHandle;
+			IntPtr ptr = IntPtr.Zero;
+			IntPtr ptr2 = IntPtr.Zero;
+			IntPtr ptr3 = IntPtr.Zero;
+			uint num = 0;
+
+			// 32 is CRYPT_MACHINE_KEYSET. It is carried in num so that every later
+			// CryptAcquireContext call, including the final delete, opens the same machine or user
+			// key store.
+			if ((parameters.Flags & CspProviderFlags.UseMachineKeyStore) != CspProviderFlags.NoFlags)
+			{
+				num |= 32;
+			}
+
+			uint num2 = 0;
+			// First call with a null buffer only asks for the length of the default PROV_RSA_FULL
+			// provider name. The second call fills a buffer sized from that length plus one for
+			// the terminator.
+			bool flag = CAPISafe.CryptGetDefaultProvider(1, IntPtr.Zero, 1, null, ref num2);
+			if (flag)
+			{
+				StringBuilder builder2 = new StringBuilder();
+				builder2.Capacity = (int)(num2 + 1);
+				flag = CAPISafe.CryptGetDefaultProvider(1, IntPtr.Zero, 1, builder2, ref num2);
+				// The provider name is written back into parameters so that the key-provider info
+				// and the final delete call name the same provider.
+				parameters.ProviderName = builder2.ToString();
+			}
+			if (flag)
+			{
+				flag = CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, num);
+			}
+			// If the container could not be opened, it is created with CRYPT_NEWKEYSET (8).
+			// Opening first lets an existing container be reused.
+			if (!flag)
+			{
+				flag = CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, num | 8);
+			}
+			if (!flag)
+			{
+				throw new CryptographicException(Marshal.GetLastWin32Error());
+			}
+			SafeCryptProvHandle hProv = SafeCryptProvHandle.InvalidHandle;
+			// Flag 1 (CRYPT_EXPORTABLE) is needed because the private key is exported into the PFX
+			// later.
+			if (!CAPISafe.CryptGenKey(safeCryptProvHandle, (uint)parameters.KeyNumber, 1, ref hProv))
+			{
+				throw new CryptographicException(Marshal.GetLastWin32Error());
+			}
+
+			// Only the key handle is released here. The key pair stays in the container, and
+			// CertCreateSelfSignCertificate finds it through the provider handle.
+			CAPISafe.CryptDestroyKey(hProv);
+
+			CAPIBase.CRYPT_KEY_PROV_INFO structure = new CAPIBase.CRYPT_KEY_PROV_INFO();
+			structure.pwszProvName = parameters.ProviderName;
+			structure.pwszContainerName = parameters.KeyContainerName;
+			structure.dwProvType = (uint)parameters.ProviderType;
+			structure.dwKeySpec = (uint)parameters.KeyNumber;
+			// This must match the store flag used to acquire the context, or the certificate would
+			// point to a container in the wrong key store.
+			structure.dwFlags = (uint)(((parameters.Flags & CspProviderFlags.UseMachineKeyStore) == CspProviderFlags.UseMachineKeyStore) ? 0x20 : 0);;
+			// 0x40 is LMEM_ZEROINIT, so fields that are not set are passed as zero.
+			safeLocalAllocHandle = CAPI.LocalAlloc(0x40, (uint)Marshal.SizeOf(typeof(CAPIBase.CRYPT_KEY_PROV_INFO)));
+			Marshal.StructureToPtr(structure, safeLocalAllocHandle.DangerousGetHandle(), false);
+
+			CAPIBase.CRYPT_ALGORITHM_IDENTIFIER structure2 = new CAPIBase.CRYPT_ALGORITHM_IDENTIFIER();
+			// This is the sha1RSA signature algorithm OID used to sign the self-signed
+			// certificate.
+			structure2.pszObjId = "1.3.14.3.2.29";
+			safeLocalAllocHandle2 = CAPI.LocalAlloc(0x40, (uint)Marshal.SizeOf(typeof(CAPIBase.CRYPT_ALGORITHM_IDENTIFIER)));
+			Marshal.StructureToPtr(structure2, safeLocalAllocHandle2.DangerousGetHandle(), false);
+
+			// Add codesigning usage
+			Oid codeSigningOid = new Oid("1.3.6.1.5.5.7.3.3");
+			OidCollection oidc = new OidCollection();
+			oidc.Add(codeSigningOid);
+
+			// create the certificate extension
+			X509EnhancedKeyUsageExtension eku = new X509EnhancedKeyUsageExtension(oidc, false);
+			CAPIBase.CERT_EXTENSION structure3 = new CAPIBase.CERT_EXTENSION();
+			structure3.fCritical = eku.Critical;
+			structure3.pszObjId = CAPIBase.szOID_ENHANCED_KEY_USAGE;
+			structure3.Value.cbData = (uint)eku.RawData.Length;
+			structure3.Value.pbData = Marshal.AllocHGlobal(eku.RawData.Length);
+			Marshal.Copy(eku.RawData, 0, structure3.Value.pbData, eku.RawData.Length);
+
+			CAPIBase.CERT_EXTENSIONS structure4 = new CAPIBase.CERT_EXTENSIONS();
+			structure4.cExtensions = 1;
+			ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CAPIBase.CERT_EXTENSION)));
+			Marshal.StructureToPtr(structure3, ptr, false);
+			structure4.rgExtension = ptr;
+			ptr2 = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CAPIBase.CERT_EXTENSIONS)));
+			Marshal.StructureToPtr(structure4, ptr2, false);
+
+			CAPIBase.SYSTEMTIME structure5 = new CAPIBase.SYSTEMTIME();
+			// This is the fixed expiry date of the certificate. The start date is left to the API
+			// default because null is passed.
+			structure5.wYear = 2039;
+			structure5.wMonth = 1;
+			structure5.wDay = 2;
+			ptr3 = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CAPIBase.SYSTEMTIME)));
+			Marshal.StructureToPtr(structure5, ptr3, false);
+
+			X500DistinguishedName subjectName = new X500DistinguishedName("cn=" + parameters.KeyContainerName);
+			// The subject name bytes are pinned only while the native call runs, since the blob
+			// points straight at the managed array.
+			fixed (byte* numRef = subjectName.RawData)
+			{
+				CAPIBase.CRYPTOAPI_BLOB cryptoapi_blob = new CAPIBase.CRYPTOAPI_BLOB();
+				cryptoapi_blob.cbData = (uint)subjectName.RawData.Length;
+				cryptoapi_blob.pbData = new IntPtr((void*)numRef);
+				safeCertContextHandle = CAPIUnsafe.CertCreateSelfSignCertificate(safeCryptProvHandle, new IntPtr((void*)&cryptoapi_blob), 0, safeLocalAllocHandle.DangerousGetHandle(), safeLocalAllocHandle2.DangerousGetHandle(), IntPtr.Zero, ptr3, ptr2);
+			}
+
+			// Clean up the Mashalled pointers
+			Marshal.FreeHGlobal(ptr3);
+			Marshal.FreeHGlobal(ptr2);
+			Marshal.FreeHGlobal(ptr);
+			Marshal.FreeHGlobal(structure3.Value.pbData);
+
+			// Clean up the pointers, and structures that were passed in to CertCreateSelfSignCertificate
+			Marshal.DestroyStructure(safeLocalAllocHandle.DangerousGetHandle(), typeof(CAPIBase.CRYPT_KEY_PROV_INFO));
+			safeLocalAllocHandle.Dispose();
+
+			Marshal.DestroyStructure(safeLocalAllocHandle2.DangerousGetHandle(), typeof(CAPIBase.CRYPT_ALGORITHM_IDENTIFIER));
+			safeLocalAllocHandle2.Dispose();
+
+			// The check comes after cleanup, so a failed create does not leak the buffers.
+			// GetLastWin32Error may reflect later calls, though.
+			if ((safeCertContextHandle == null) || safeCertContextHandle.IsInvalid)
+			{
+				throw new CryptographicException(Marshal.GetLastWin32Error());
+			}
+
+			X509Certificate2 cert = new X509Certificate2(safeCertContextHandle.DangerousGetHandle());
+			// The export must happen before the context handle is disposed, because the
+			// certificate object is built from that handle.
+			byte[] data = new X509Certificate2Collection(new X509Certificate2[] { cert }).Export(X509ContentType.Pfx);
+
+			safeCertContextHandle.Dispose();
+
+			// Delete the temporary key container
+			if (!CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, num | 0x10))
+			{
+				throw new CryptographicException(Marshal.GetLastWin32Error());
+			}
+
+			return data;
+		}
+
+		/// <summary>
+		/// FileMode.Create overwrites any existing file at filePath.
+		/// </summary>
+		private static void SaveBinaryFile(string filePath, byte[] data)
+		{
+			using (FileStream fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
+			{
+				fileStream.Write(data, 0, data.Length);
+				fileStream.Flush();
+			}
+		}
+
+		// Updates the blootstrapper resources
+		private void UpdateBootstraperResources(string tempDir, 
+			string binFilePath, string installationUrl, string prerequisitesPath, 
+			X509Certificate2 certificate, bool sha1, bool sha256, 
+			string timestampUri, string timestampUriSHA256)
+		{
+			// Builds a ';' list from the supportedApps bit mask in fixed bit order. For example,
+			// 1|4 gives "Excel;Outlook", and 0 gives an empty string.
+			string addinSupportedApps = string.Empty;
+			if ((this.supportedApps & 1) == 1)
+			{
+				addinSupportedApps += "Excel";
+			}
+			if ((this.supportedApps & 2) == 2)
+			{
+				if (!string.IsNullOrEmpty(addinSupportedApps)) addinSupportedApps += ";";
+				addinSupportedApps += "Word";
+			}
+            if ((this.supportedApps & 4) == 4)
+            {
+                if (!string.IsNullOrEmpty(addinSupportedApps)) addinSupportedApps += ";";
+                addinSupportedApps += "Outlook";
+            }
+			if ((this.supportedApps & 8) == 8)
+			{
+				if (!string.IsNullOrEmpty(addinSupportedApps)) addinSupportedApps += ";";
+				addinSupportedApps += "PowerPoint";
+			}
+			if ((this.supportedApps & 16) == 16)
+			{
+				if (!string.IsNullOrEmpty(addinSupportedApps)) addinSupportedApps += ";";
+				addinSupportedApps += "Access";
+			}
+			if ((this.supportedApps & 32) == 32)
+			{
+				if (!string.IsNullOrEmpty(addinSupportedApps)) addinSupportedApps += ";";
+				addinSupportedApps += "Project";
+			}
+			if ((this.supportedApps & 64) == 64)
+			{
+				if (!string.IsNullOrEmpty(addinSupportedApps)) addinSupportedApps += ";";
+				addinSupportedApps += "FrontPage";
+			}
+			if ((this.supportedApps & 128) == 128)
+			{
+				if (!string.IsNullOrEmpty(addinSupportedApps)) addinSupportedApps += ";";
+				addinSupportedApps += "MapPoint";
+			}
+			if ((this.supportedApps & 256) == 256)
+			{
+				if (!string.IsNullOrEmpty(addinSupportedApps)) addinSupportedApps += ";";
+				addinSupportedApps += "Visio";
+			}
+			if ((this.supportedApps & 512) == 512)
+			{
+				if (!string.IsNullOrEmpty(addinSupportedApps)) addinSupportedApps += ";";
+				addinSupportedApps += "Publisher";
+			}
+			if ((this.supportedApps & 1024) == 1024)
+			{
+				if (!string.IsNullOrEmpty(addinSupportedApps)) addinSupportedApps += ";";
+				addinSupportedApps += "InfoPath";
+			}
+            // Internet Explorer uses bit 30 (0x40000000), not the next free bit after InfoPath.
+            if ((this.supportedApps & 1073741824) == 1073741824)
+            {
+                if (!string.IsNullOrEmpty(addinSupportedApps)) addinSupportedApps += ";";
+                addinSupportedApps += "Internet Explorer";
+            }
+
+			if (this.useUnmanagedDownloader)
+			{
+				VersionResource version = new VersionResource();
+				version.Language = ResourceUtil.NEUTRALLANGID;
+				version.LoadFrom(binFilePath);
+				version.ProductVersion = this.msiVersion;
+				StringFileInfo fileInfo = (StringFileInfo)version["StringFileInfo"];
+				fileInfo["CompanyName"] = this.msiProductAuthorText.Text;
+				fileInfo["FileDescription"] = this.msiDescription;
+				fileInfo["ProductName"] = this.msiProductNameText.Text;
+				fileInfo["LegalCopyright"] = "\u00A9 " + this.msiProductAuthorText.Text + ". All rights reserved.";
+				fileInfo["OriginalFilename"] = this.downloaderFileName;
+
+				string fileVersion = this.msiVersion;
+				if (fileVersion.Contains("."))
+				{
+					int fileVersionPartsCount = fileVersion.Split(new char[] { '.' }).Length;
+					fileVersionPartsCount = 4 - fileVersionPartsCount;
+					while (fileVersionPartsCount-- > 0) fileVersion += ".0";
+				}
+				fileInfo["ProductVersion"] = fileVersion;
+
+				// The version resource is saved before the other resources are written to the same
+				// file.
+				version.SaveTo(binFilePath);
+
+				InstallerResourceIDs[] rids = new InstallerResourceIDs[] 
+                {
+					InstallerResourceIDs.IDS_COMPONENT_ID,
+					InstallerResourceIDs.IDS_INSTALLATION_URL,
+					InstallerResourceIDs.IDR_SETUP_COMPLETE, 
+					InstallerResourceIDs.IDS_LANGUAGE, 
+					InstallerResourceIDs.IDS_PRIVILEGES, 
+					InstallerResourceIDs.IDS_PRODUCT,
+					InstallerResourceIDs.IDS_PRODUCT_CODE,
+					InstallerResourceIDs.IDR_MANIFEST_ID,
+					InstallerResourceIDs.IDS_PROGRESS_LABEL,
+					InstallerResourceIDs.IDS_PROJECT_NAME,
+					InstallerResourceIDs.IDS_SUPPORTED_APPS,
+					InstallerResourceIDs.IDS_TITLE,
+					InstallerResourceIDs.IDS_VERSION,
+					InstallerResourceIDs.IDS_VISIBLE,
+					InstallerResourceIDs.IDI_APP_ICON,
+					InstallerResourceIDs.IDI_SMALL_ICON,
+					InstallerResourceIDs.IDS_CANCEL_TEXT
+				};
+
+				// Windows stores string resources in blocks of 16 IDs. Strings that share a block
+				// are collected into one StringResource and written once at the end, so one write
+				// does not overwrite another.
+				Dictionary<ushort, StringResource> stringBlocks = new Dictionary<ushort, StringResource>();
+
+				foreach (InstallerResourceIDs id in rids)
+				{
+					if (id == InstallerResourceIDs.IDI_APP_ICON || id == InstallerResourceIDs.IDI_SMALL_ICON)
+					{
+						// If the icon path is empty, the icon resources already in the downloader
+						// are kept.
+						string iconPath = this.msiIconFileText.Text.Trim();
+						if (!string.IsNullOrEmpty(iconPath))
+						{
+							IconFile file = new IconFile(iconPath);
+							IconDirectoryResource resource = new IconDirectoryResource(file);
+							resource.Language = ResourceUtil.NEUTRALLANGID;
+							resource.Name = new ResourceId((uint)id);
+							resource.SaveTo(binFilePath);
+						}
+					}
+					else if (id == InstallerResourceIDs.IDR_SETUP_COMPLETE)
+					{
+						// The embedded setup is extracted to sc.exe next to the downloader, given
+						// the component reference, signed, and read back. It is then put back
+						// under the same type, name and language.
+						ResourceId scType = new ResourceId("BIN");
+						ResourceId scName = new ResourceId((uint)id);
+						GenericResource scResource = new GenericResource(scType, scName, ResourceUtil.NEUTRALLANGID);
+						scResource.LoadFrom(binFilePath);
+						byte[] setup = scResource.Data;
+						string setupPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(binFilePath), "sc.exe");
+						SaveBinaryFile(setupPath, setup);
+						// App ID
+						Signer.SaveComponentRef(setupPath, "ObroVik.IE.Wizard.Resources.fp.exe", this.componentId);
+						// Sign the program
+						Signer.SignBinaryFile(certificate, setupPath, sha1, sha256, timestampUri, timestampUriSHA256);
+
+						using (FileStream fs = new FileStream(setupPath, FileMode.Open))
+						{
+							byte[] signedSetup = new byte[fs.Length];
+							fs.Read(signedSetup, 0, (int)fs.Length);
+							scResource.Data = signedSetup;
+							scResource.SaveTo(binFilePath, scType, scName, ResourceUtil.NEUTRALLANGID);
+						}
+					}
+					else if (id == InstallerResourceIDs.IDR_MANIFEST_ID)
+					{
+						ManifestResource manifestResource = new ManifestResource();
+						manifestResource.LoadFrom(binFilePath);
+
+						XmlDocument manifest = manifestResource.Manifest;
+						XmlNamespaceManager nsmanager = new XmlNamespaceManager(manifest.NameTable);
+						nsmanager.AddNamespace("v1", "urn:schemas-microsoft-com:asm.v1");
+						nsmanager.AddNamespace("v3", "urn:schemas-microsoft-com:asm.v3");
+						XmlNode node = manifest.SelectSingleNode("//v1:assembly/v3:trustInfo/v3:security/v3:requestedPrivileges/v3:requestedExecutionLevel", nsmanager);
+						// The downloader manifest must already contain requestedExecutionLevel.
+						// Only its level attribute is set or added.
+						if (node == null) throw new XmlException("Can't find the 'requestedExecutionLevel' element the the downloader manifest.");
+						XmlAttribute attr = node.Attributes["level"];
+						if (attr == null) 
+						{
+							attr = manifest.CreateAttribute("level");
+							node.Attributes.Append(attr);
+						}
+						// This must agree with the IDS_PRIVILEGES string written below, which is
+						// taken from the same elevation flag.
+						attr.Value = elevation ? "requireAdministrator" : "asInvoker";
+
+						manifestResource.SaveTo(binFilePath);
+					}
+					else
+					{
+						ushort blockId = StringResource.GetBlockId((int)id);
+						StringResource blockResource;
+						blockResource = stringBlocks.ContainsKey(blockId) ? stringBlocks[blockId] : null;
+						if (blockResource == null)
+						{
+							blockResource = new StringResource();
+							blockResource.Language = ResourceUtil.NEUTRALLANGID;
+							blockResource.Name = new ResourceId(blockId);
+							stringBlocks.Add(blockId, blockResource);
+						}
+
+						switch (id)
+						{
+							case InstallerResourceIDs.IDS_COMPONENT_ID:
+								blockResource[(ushort)InstallerResourceIDs.IDS_COMPONENT_ID] = this.componentId;
+								break;
+							case InstallerResourceIDs.IDS_INSTALLATION_URL:
+								blockResource[(ushort)InstallerResourceIDs.IDS_INSTALLATION_URL] = installationUrl;
+								break;
+							case InstallerResourceIDs.IDS_LANGUAGE:
+								blockResource[(ushort)InstallerResourceIDs.IDS_LANGUAGE] = this.msiLanguage.ToString();
+								break;
+							case InstallerResourceIDs.IDS_PRIVILEGES:
+								blockResource[(ushort)InstallerResourceIDs.IDS_PRIVILEGES] = elevation ? "administrator" : "user";
+								break;
+							case InstallerResourceIDs.IDS_PRODUCT:
+								blockResource[(ushort)InstallerResourceIDs.IDS_PRODUCT] = this.msiProductNameText.Text;
+								break;
+							case InstallerResourceIDs.IDS_PRODUCT_CODE:
+								blockResource[(ushort)InstallerResourceIDs.IDS_PRODUCT_CODE] = this.msiProductCodeText.Text;
+								break;
+							case InstallerResourceIDs.IDS_PROGRESS_LABEL:
+								// "<Empty>" is written in place of an empty string.
+								blockResource[(ushort)InstallerResourceIDs.IDS_PROGRESS_LABEL] = "<Empty>";
+								break;
+							case InstallerResourceIDs.IDS_PROJECT_NAME:
+								blockResource[(ushort)InstallerResourceIDs.IDS_PROJECT_NAME] = this.project.Name;
+								break;
+							case InstallerResourceIDs.IDS_SUPPORTED_APPS:
+								blockResource[(ushort)InstallerResourceIDs.IDS_SUPPORTED_APPS] = addinSupportedApps;
+								break;
+							case InstallerResourceIDs.IDS_TITLE:
+								blockResource[(ushort)InstallerResourceIDs.IDS_TITLE] = this.msiProductNameText.Text;
+								break;
+							case InstallerResourceIDs.IDS_VERSION:
+								blockResource[(ushort)InstallerResourceIDs.IDS_VERSION] = this.msiVersion;
+								break;
+							case InstallerResourceIDs.IDS_VISIBLE:
+								blockResource[(ushort)InstallerResourceIDs.IDS_VISIBLE] = this.msiPreferences.showDownloaderWindow ? "true" : "false";
+								break;
+							case InstallerResourceIDs.IDS_CANCEL_TEXT:
+								if (!string.IsNullOrEmpty(this.cancelText)) blockResource[(ushort)InstallerResourceIDs.IDS_CANCEL_TEXT] = this.cancelText;
+								else blockResource[(ushort)InstallerResourceIDs.IDS_CANCEL_TEXT] = "<Empty>";
+								break;
+
+						}
+					}
+				}
+
+				// Each string block is saved once, after all of its strings have been set.
+				foreach (KeyValuePair<ushort, StringResource> kvp in stringBlocks) kvp.Value.SaveTo(binFilePath);
+			}
+			else
+			{
+				// Managed downloader
+
+				IResourceReader reader = null;
+				IResourceWriter writer = null;
+				// The resources are copied entry by entry into temp.resources, and that file then
+				// replaces the original. Only the keys listed below are written, so any other key
+				// is dropped. CancelButton is also dropped when cancelText is empty.
+				string path1 = System.IO.Path.Combine(tempDir, "ObroVik.Bootstrapper.Resources.resources");
+				string path2 = System.IO.Path.Combine(tempDir, "temp.resources");
+				try
+				{
+					reader = new ResourceReader(path1);
+					IDictionaryEnumerator enumerator = reader.GetEnumerator();
+					writer = new ResourceWriter(path2);
+					enumerator.Reset();
+					while (enumerator.MoveNext())
+					{
+						if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "Title"))
+						{
+							writer.AddResource((string)enumerator.Key, this.msiProductNameText.Text);
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "ProgressLabel"))
+						{
+							writer.AddResource((string)enumerator.Key, string.Empty);
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "CancelButton"))
+						{
+							if (!string.IsNullOrEmpty(this.cancelText))
+								writer.AddResource((string)enumerator.Key, this.cancelText);
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "InstallationUrl"))
+						{
+							writer.AddResource((string)enumerator.Key, installationUrl);
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "ProjectName"))
+						{
+							writer.AddResource((string)enumerator.Key, this.project.Name);
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "Product"))
+						{
+							writer.AddResource((string)enumerator.Key, this.msiProductNameText.Text);
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "ProductCode"))
+						{
+							writer.AddResource((string)enumerator.Key, this.msiProductCodeText.Text);
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "Privileges"))
+						{
+							writer.AddResource((string)enumerator.Key, elevation ? "administrator" : "user");
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "Language"))
+						{
+							writer.AddResource((string)enumerator.Key, this.msiLanguage.ToString());
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "Version"))
+						{
+							writer.AddResource((string)enumerator.Key, this.msiVersion);
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "ComponentId"))
+						{
+							writer.AddResource((string)enumerator.Key, this.componentId);
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "AppIcon"))
+						{
+							// Unlike the unmanaged path, this path is not trimmed.
+							string iconPath = this.msiIconFileText.Text;
+							if (!string.IsNullOrEmpty(iconPath))
+							{
+								FileStream fsIcon = null;
+								try
+								{
+									fsIcon = new FileStream(iconPath, FileMode.Open);
+									byte[] iconBSData = new byte[fsIcon.Length];
+									fsIcon.Read(iconBSData, 0, (int)fsIcon.Length);
+									writer.AddResource((string)enumerator.Key, iconBSData);
+								}
+								finally
+								{
+									if (fsIcon != null)
+									{
+										fsIcon.Close();
+										fsIcon.Dispose();
+									}
+								}
+							}
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "SupportedApplications"))
+						{
+							writer.AddResource((string)enumerator.Key, addinSupportedApps);
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "Visible"))
+						{
+							writer.AddResource((string)enumerator.Key, this.msiPreferences.showDownloaderWindow ? "true" : "false");
+						}
+						else if (Utilities.CompareOBDELIXStrings((string)enumerator.Key, "ShowRunningApplicationsWarning"))
+						{
+							writer.AddResource((string)enumerator.Key, this.msiPreferences.showRunningApplicationsWarning ? "true" : "false");
+						}
+					}
+				}
+				finally
+				{
+					if (reader != null) reader.Close();
+					if (writer != null) writer.Close();
+				}
+				// The original is replaced only when the new file exists. If the delete fails, the
+				// move is skipped.
+				if (File.Exists(path2))
+				{
+					File.Delete(path1);
+					if (!File.Exists(path1))
+					{
+						File.Move(path2, path1);
+					}
+				}
+			}
+		}
+
+		// Analyzes the OBDELIXLoaderManifest.xml file and defines whether the administrator's privileges are required.
+		private bool IsAdminPrivileges(string loaderManifest)
+		{
+			// Any error reading the manifest falls through to true. Only an explicit
+			// privileges="user" turns elevation off.
+			string admin = string.Empty;
+			XmlTextReader reader = null;
+			XmlDocument manifest = new XmlDocument();
+
+			try
+			{
+				try
+				{
+					reader = new XmlTextReader(loaderManifest);
+					// The resolver is set to null so that loading the manifest never fetches
+					// external DTDs or entities.
+					reader.XmlResolver = null;
+					manifest.Load(reader);
+				}
+				finally
+				{
+					if (reader != null) reader.Close();
+				}
+
+				XmlElement root = manifest.DocumentElement;
+
+				if (root != null)
+				{
+					XmlElement settings = root["loaderSettings"];
+					if (settings != null)
+					{
+						XmlAttribute attribute = settings.Attributes["privileges"];
+						if (attribute != null)
+						{
+							if (Utilities.CompareOBDELIXStrings(attribute.Value, "user")) return false;
+						}
+					}
+				}
+			}
+			catch
+			{
+			}
+
+			return true;
+		}
+
+		// Defines whether a bootstrapper component should be generated.
+		private bool IsPrerequisitesNeeded()
+		{
+			return this.msiCreatePrerequisites;
+		}
+
+		// Checks whether the system supports WOW64 and whether the current process runs under it.
+		private bool CheckSystemWow64Support(ref bool x86Process)
+		{
+			// x86Process stays true when the system has no WOW64 directory.
+			x86Process = true;
+			StringBuilder winPath = new StringBuilder(256);
+			bool supported = WinAPI.GetSystemWow64Directory(winPath, (uint)winPath.Capacity) != 0;
+			if (supported) WinAPI.IsWow64Process(WinAPI.GetCurrentProcess(), ref x86Process);
+			return supported;
+		}
+
+		// Generates all setup bootstrapping files.
+		private void GeneratePrerequisites(string outputPath, string appUrl,
+			string componentsUrl, string defaultCultureName, string languages, bool generateMultiLangPrerequisites)
+		{
+			if (this.msiCreatePrerequisites)
+			{
+				// Generate the msbuild file
+				string tempFile = Path.Combine(outputPath, "setup.msbuild");
+				string path = this.msiBootstrapperPath;
+				string dteVer = System.IO.Path.GetFileName(this.project.DTE.Version);
+
+				if (string.IsNullOrEmpty(path))
+				{
+					path = Utilities.GetDetectedBootstrapperDirectory(dteVer, this.ImageRuntimeVersion);
+				}
+
+				// Add a culture list for the output directory
+				List<string> lstCultures = new List<string>();
+				// The empty culture stands for the default build into outputPath itself. Each
+				// extra LCID gets its own subfolder, named after its culture.
+				lstCultures.Add(string.Empty);
+				int lcid;
+				if (!string.IsNullOrEmpty(languages)) 
+				{
+					if (generateMultiLangPrerequisites)
+					{
+						string[] cultures = languages.Split(new char[] { ',' });
+						foreach (string strCulture in cultures)
+						{
+							string culture = strCulture;
+							if (!string.IsNullOrEmpty(culture.Trim()))
+							{
+								// Entries that are not numeric LCIDs are skipped silently.
+								if (int.TryParse(culture, out lcid)) lstCultures.Add(CultureInfo.GetCultureInfo(lcid).Name);
+							}
+						}
+					}
+				}
+
+				string appDir = string.Empty;
+
+				OBDELIXRegistry key = OBDELIXRegistry.LocalMachine.OpenKey(@"SOFTWARE\Microsoft\.NETFramework", false);
+				try
+				{
+					if (key.CurrentKey != null)
+					{
+						appDir = (string)key.CurrentKey.GetValue("InstallRoot", string.Empty);
+					}
+				}
+				finally
+				{
+					if (key != null) key.Dispose();
+				}
+
+				// Each culture first runs an external MSBuild on a generated project. If that
+				// fails in any way, the GenerateBootstrapper task is run in-process as a fallback.
+				foreach (string culture in lstCultures)
+				{
+					bool generateBootstrapper = false;
+					System.Diagnostics.Process process = null;
+
+					try
+					{
+#pragma warning disable 618
+						#region
+
+						string projectContent = ObroVik.IE.SetupWizard.SetupProject.bootstrapper;
+						projectContent = projectContent.Replace("$ApplicationFile$", this.downloaderFileName);
+						projectContent = projectContent.Replace("$ApplicationName$", this.msiProductNameText.Text);
+						projectContent = projectContent.Replace("$ApplicationUrl$", string.Empty);
+						projectContent = projectContent.Replace("$Path$", path);
+						// This must match task.OutputPath in the fallback, so both paths write to
+						// the same folder.
+						projectContent = projectContent.Replace("$OutputPath$", string.IsNullOrEmpty(culture) ? outputPath : Path.Combine(outputPath, culture));
+
+						if (this.msiInstallFromVendor)
+						{
+							projectContent = projectContent.Replace("$ComponentsUrl$", string.Empty);
+							projectContent = projectContent.Replace("$ComponentsLocation$", Microsoft.Build.Tasks.Deployment.Bootstrapper.ComponentsLocation.HomeSite.ToString());
+							projectContent = projectContent.Replace("$CopyComponents$", "true");
+						}
+						else if (this.msiInstallFromCustomLocation)
+						{
+							projectContent = projectContent.Replace("$ComponentsUrl$", this.msiPrerequisitesCustomLocation);
+							projectContent = projectContent.Replace("$ComponentsLocation$", Microsoft.Build.Tasks.Deployment.Bootstrapper.ComponentsLocation.Absolute.ToString());
+							projectContent = projectContent.Replace("$CopyComponents$", "false");
+						}
+						else
+						{
+							projectContent = projectContent.Replace("$ComponentsUrl$", string.Empty);
+							projectContent = projectContent.Replace("$ComponentsLocation$", Microsoft.Build.Tasks.Deployment.Bootstrapper.ComponentsLocation.Relative.ToString());
+							projectContent = projectContent.Replace("$CopyComponents$", "true");
+						}
+
+						projectContent = projectContent.Replace("$SupportUrl$", string.Empty);
+						if (string.IsNullOrEmpty(culture)) projectContent = projectContent.Replace("$Culture$", defaultCultureName);
+						else projectContent = projectContent.Replace("$Culture$", culture);
+
+						string msbuildPath = string.Empty;
+						// The DTE version picks the MSBuild ToolsVersion and the framework folder
+						// under InstallRoot. Versions after "9.0" all use ToolsVersion 4.0.
+						if (Utilities.CompareOBDELIXStrings(dteVer, "8.0"))
+						{
+							projectContent = projectContent.Replace("$ToolsVersion$", string.Empty);
+							msbuildPath = System.IO.Path.Combine(appDir, "v2.0.50727");
+						}
+						else if (Utilities.CompareOBDELIXStrings(dteVer, "9.0"))
+						{
+							projectContent = projectContent.Replace("$ToolsVersion$", "ToolsVersion=\"3.5\"");
+							msbuildPath = System.IO.Path.Combine(appDir, "v3.5");
+						}
+						else
+						{
+							projectContent = projectContent.Replace("$ToolsVersion$", "ToolsVersion=\"4.0\"");
+							msbuildPath = System.IO.Path.Combine(appDir, Utilities.GetLatestFrameworkVersion());
+						}
+						msbuildPath = System.IO.Path.Combine(msbuildPath, "MSBuild.exe");
+						projectContent = projectContent.Replace("$XmlNS$", "xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\"");
+
+						string chain = string.Empty;
+						for (int i = 0; i < this.msiPrerequisitesList.Count; i++)
+						{
+							string key2 = (string)this.msiPrerequisitesList.GetKey(i);
+
+							string format = "        <BootstrapperFile Include=\"";
+							string str3 = "\" >\r\n            <ProductName>";
+							string str4 = "</ProductName>\r\n        </BootstrapperFile>\r\n";
+
+							// Each prerequisite key becomes one BootstrapperFile item, and its
+							// list value becomes the item's ProductName.
+							chain += (format + key2 + str3 + ((string)this.msiPrerequisitesList[key2]) + str4);
+						}
+						projectContent = projectContent.Replace("$Items$", chain);
+						
+						#endregion
+
+						Utilities.SaveItem(tempFile, projectContent);
+
+						process = new System.Diagnostics.Process();
+						process.StartInfo.FileName = msbuildPath;
+						process.StartInfo.UseShellExecute = true;
+						process.StartInfo.RedirectStandardOutput = false;
+						process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+						process.StartInfo.Arguments = "/nologo /noconsolelogger \"" + tempFile + "\"";
+						process.Start();
+						process.WaitForExit();
+						if (process.ExitCode != 0)
+						{
+							// A non-zero MSBuild exit code is turned into an exception so that the
+							// fallback runs.
+							throw new Win32Exception(process.ExitCode);
+						}
+#pragma warning restore 618
+					}
+					catch
+					{
+						generateBootstrapper = true;
+					}
+					finally
+					{
+						if (process != null) process.Dispose();
+						// The generated project is deleted for every culture. A failed delete is
+						// ignored, because the next culture overwrites the file.
+						if (File.Exists(tempFile))
+						{
+							try
+							{
+								File.Delete(tempFile);
+							}
+							catch
+							{
+							}
+						}
+					}
+
+					if (generateBootstrapper)
+					{
+						try
+						{
+							Microsoft.Build.Utilities.TaskItem[] prerequisites = new Microsoft.Build.Utilities.TaskItem[this.msiPrerequisitesList.Count];
+							Microsoft.Build.Tasks.GenerateBootstrapper task = new Microsoft.Build.Tasks.GenerateBootstrapper();
+							task.ApplicationName = this.msiProductNameText.Text;
+							task.ApplicationFile = this.downloaderFileName;
+							if (string.IsNullOrEmpty(culture)) task.Culture = defaultCultureName;
+							else task.Culture = culture;
+							for (int i = 0; i < this.msiPrerequisitesList.Count; i++)
+								prerequisites[i] = new Microsoft.Build.Utilities.TaskItem((string)this.msiPrerequisitesList.GetKeyList()[i]);
+							task.BootstrapperItems = prerequisites;
+							task.Path = path;
+
+							if (this.msiInstallFromVendor)
+							{
+								task.ComponentsLocation = Microsoft.Build.Tasks.Deployment.Bootstrapper.ComponentsLocation.HomeSite.ToString();
+								task.CopyComponents = true;
+							}
+							else if (this.msiInstallFromCustomLocation)
+							{
+								task.ComponentsLocation = Microsoft.Build.Tasks.Deployment.Bootstrapper.ComponentsLocation.Absolute.ToString();
+								task.ComponentsUrl = this.msiPrerequisitesCustomLocation;
+								task.CopyComponents = false;
+							}
+							else
+							{
+								task.ComponentsLocation = Microsoft.Build.Tasks.Deployment.Bootstrapper.ComponentsLocation.Relative.ToString();
+								task.CopyComponents = true;
+							}
+
+							task.OutputPath = string.IsNullOrEmpty(culture) ? outputPath : Path.Combine(outputPath, culture);
+							task.Execute();
+						}
+						catch (Exception ex)
+						{
+							// A failure for one culture is reported and the loop goes on to the
+							// next culture.
+							OBDELIXExceptionManager.ShowDialog(this, ex, MessageBoxButtons.OK, MessageBoxIcon.Error, OBDELIXExceptionManager.UserErrorDefaultButton.Default);
+						}
+					}
+				}
+			}
+		}
+	}
+
+	#endregion
+}

@@ -1,0 +1,4 @@
+namespace ObroVik.SetupWizard {
+    partial class SetupWizardForm {
+    }
+}
