@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Security;
+
+namespace ObroVik.Tests
+{
+	/// <summary>The build's output folder, temporary folders, Mono's file registry and child processes.</summary>
+	static class TestEnv
+	{
+		public static string BinDir
+		{
+			get { return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..")); }
+		}
+
+		public static string NewTempDir()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "obrovik-tests", Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		/// <summary>Writes a string value (key path "LocalMachine\...") the way Mono's emulated registry keeps it under MONO_REGISTRY_PATH.</summary>
+		public static void SetRegistryValue(string registryDir, string keyPath, string name, string value)
+		{
+			int hive = keyPath.IndexOf('\\');
+			string dir = Path.Combine(registryDir, keyPath.Substring(0, hive) + keyPath.Substring(hive).ToLowerInvariant().Replace('\\', '/'));
+			Directory.CreateDirectory(dir);
+			string file = Path.Combine(dir, "values.xml");
+			var values = new List<string>();
+			if (File.Exists(file))
+				foreach (string line in File.ReadAllLines(file))
+					if (line != "<values>" && line != "</values>") values.Add(line);
+			values.Add(string.Format("<value name=\"{0}\" type=\"string\">{1}</value>", SecurityElement.Escape(name), SecurityElement.Escape(value)));
+			File.WriteAllText(file, "<values>\n" + string.Join("\n", values) + "\n</values>\n");
+		}
+
+		/// <summary>Runs one of the built programs under Mono and waits for it; returns its exit code.</summary>
+		public static int RunProgram(string exeName, string registryDir, params string[] args)
+		{
+			string output;
+			return RunProgram(exeName, registryDir, out output, args);
+		}
+
+		public static int RunProgram(string exeName, string registryDir, out string output, params string[] args)
+		{
+			var info = new ProcessStartInfo("mono");
+			info.Arguments = "\"" + Path.Combine(BinDir, exeName) + "\"";
+			foreach (string arg in args) info.Arguments += " \"" + arg.Replace("\"", "\\\"") + "\"";
+			info.UseShellExecute = false;
+			info.RedirectStandardOutput = true;
+			info.RedirectStandardError = true;
+			info.EnvironmentVariables["MONO_IOMAP"] = "all";
+			if (registryDir != null) info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registryDir;
+			using (Process process = Process.Start(info))
+			{
+				var error = process.StandardError.ReadToEndAsync();
+				output = process.StandardOutput.ReadToEnd();
+				if (!process.WaitForExit(120000)) { process.Kill(); throw new TimeoutException(exeName); }
+				output += error.Result;
+				return process.ExitCode;
+			}
+		}
+
+		/// <summary>Places the recording stand-in under the name of an outside program; returns its log file.</summary>
+		public static string InstallRecorder(string dir, string programName)
+		{
+			string target = Path.Combine(dir, programName);
+			File.Copy(Path.Combine(BinDir, "Recorder.exe"), target, true);
+			return target + ".log";
+		}
+
+		/// <summary>Waits for a file that another process writes, for at most the given time.</summary>
+		public static bool WaitForFile(string path, int milliseconds)
+		{
+			var watch = Stopwatch.StartNew();
+			while (watch.ElapsedMilliseconds < milliseconds)
+			{
+				if (File.Exists(path) && new FileInfo(path).Length > 0) return true;
+				System.Threading.Thread.Sleep(100);
+			}
+			return File.Exists(path);
+		}
+	}
+}
