@@ -289,7 +289,7 @@ namespace ObroVik.ToolbarControls {
                     for (int i = 0; i < subKeys.Length; i++) {
                         // The trailing comma in the search string keeps "ObroVik.MSO.2005,"
                         // entries from matching here.
-                        if (subKeys[i].IndexOf("ObroVik.MSO,") > -1) {
+                        if (subKeys[i].IndexOf("ObroVik.MSO,", StringComparison.OrdinalIgnoreCase) > -1) {
                             ExtractVersion(subKeys[i], out tempMajorVersion, out tempMinorVersion, out tempRevision, out tempBuildNumber);
 
                             // The running maximum starts at 0, so entries that parse to -1 never
@@ -342,7 +342,7 @@ namespace ObroVik.ToolbarControls {
                     regInstalledProducts.Close();
 
                     for (int i = 0; i < subKeys.Length; i++) {
-                        if (subKeys[i].IndexOf("ObroVik.MSO,") > -1) {
+                        if (subKeys[i].IndexOf("ObroVik.MSO,", StringComparison.OrdinalIgnoreCase) > -1) {
                             ExtractVersion(subKeys[i], out tempMajorVersion, out tempMinorVersion, out tempRevision, out tempBuildNumber);
 
                             if (tempMajorVersion > iLastMajor ||
@@ -390,7 +390,7 @@ namespace ObroVik.ToolbarControls {
                     regInstalledProducts.Close();
 
                     for (int i = 0; i < subKeys.Length; i++) {
-                        if (subKeys[i].IndexOf("ObroVik.MSO.2005,") > -1) {
+                        if (subKeys[i].IndexOf("ObroVik.MSO.2005,", StringComparison.OrdinalIgnoreCase) > -1) {
                             ExtractVersion(subKeys[i], out tempMajorVersion, out tempMinorVersion, out tempRevision, out tempBuildNumber);
 
                             if (tempMajorVersion > iLastMajor ||
@@ -438,7 +438,7 @@ namespace ObroVik.ToolbarControls {
                     regInstalledProducts.Close();
 
                     for (int i = 0; i < subKeys.Length; i++) {
-                        if (subKeys[i].IndexOf("ObroVik.MSO.2005,") > -1) {
+                        if (subKeys[i].IndexOf("ObroVik.MSO.2005,", StringComparison.OrdinalIgnoreCase) > -1) {
                             ExtractVersion(subKeys[i], out tempMajorVersion, out tempMinorVersion, out tempRevision, out tempBuildNumber);
 
                             if (tempMajorVersion > iLastMajor ||
@@ -777,7 +777,7 @@ namespace ObroVik.ToolbarControls {
                         List<string> assemblySubKeys = new List<string>(cinstaller.GetSubKeyNames());
                         // The cache files are cleared only when this assembly was actually
                         // registered for that version.
-                        if (assemblySubKeys.Contains(assemblyName.FullName)) {
+                        if (assemblySubKeys.Exists(k => CompareOBDELIXStrings(k, assemblyName.FullName))) {
                             // delete toolbox tab from registry
                             cinstaller.DeleteSubKey(assemblyName.FullName, false);
 
