@@ -1,9 +1,11 @@
 // Stand-in for the registry functions of advapi32.dll, which Mono does not have. Outside Windows,
-// ObroVik.dll's WinAPI hands its Reg* calls here. It keeps a table of int handles over
-// Microsoft.Win32.RegistryKey (Mono's registry emulated in files) and does the work itself: open,
+// ObroVik.dll's WinAPI hands its Reg* calls here. It keeps a table of int handles, each naming a key
+// of Microsoft.Win32's registry (Mono's registry emulated in files), and does the work itself: open,
 // create, close, query the counts, enumerate keys and values into the caller's buffers as UTF-16,
 // set and query values with the REG_* types, delete keys and values. The return codes are the
 // Win32 ones. Under Mono both views (KEY_WOW64_32KEY, KEY_WOW64_64KEY) reach the one registry.
+// Mono keeps one state per key folder, and closing any RegistryKey on it spoils the others on the
+// same key, so each call opens its key afresh and none is closed; writes are flushed at once.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -19,34 +21,45 @@ namespace Stubs
 		const int KEY_SET_VALUE = 2, KEY_CREATE_SUB_KEY = 4, KEY_WOW64_64KEY = 0x100, KEY_WOW64_32KEY = 0x200;
 		const int REG_SZ = 1, REG_EXPAND_SZ = 2, REG_BINARY = 3, REG_DWORD = 4, REG_MULTI_SZ = 7, REG_QWORD = 11;
 
-		/// <summary>An open key: the hive and view it stands in, its path from the hive, and the key.</summary>
+		/// <summary>An open key: the hive and view it stands in, its path from the hive, and its access.</summary>
 		class Entry
 		{
 			public RegistryHive Hive;
 			public RegistryView View;
 			public string Path;
-			public RegistryKey Key;
+			public bool Writable;
+
+			/// <summary>The key as it is now; null once it has been deleted.</summary>
+			public RegistryKey Key
+			{
+				get { return Open(Hive, View, Path, Writable); }
+			}
 		}
 
 		static readonly Dictionary<int, Entry> handles = new Dictionary<int, Entry>();
 		static int lastHandle = 0x1000;
 
-		/// <summary>The predefined keys HKEY_CLASSES_ROOT (0x80000000) to HKEY_DYN_DATA (0x80000006) are always open.</summary>
-		static Entry Find(int hKey)
+		/// <summary>
+		/// The entry of an open handle, with its key. The predefined keys HKEY_CLASSES_ROOT (0x80000000)
+		/// to HKEY_DYN_DATA (0x80000006) are always open.
+		/// </summary>
+		static Entry Find(int hKey, out RegistryKey key)
 		{
+			Entry entry;
 			uint root = unchecked((uint)hKey);
 			if (root >= 0x80000000 && root <= 0x80000006)
 			{
 				RegistryHive[] hives = { RegistryHive.ClassesRoot, RegistryHive.CurrentUser, RegistryHive.LocalMachine,
 					RegistryHive.Users, RegistryHive.PerformanceData, RegistryHive.CurrentConfig, RegistryHive.DynData };
-				RegistryHive hive = hives[root - 0x80000000];
-				return new Entry { Hive = hive, View = RegistryView.Default, Path = "", Key = RegistryKey.OpenBaseKey(hive, RegistryView.Default) };
+				entry = new Entry { Hive = hives[root - 0x80000000], View = RegistryView.Default, Path = "", Writable = true };
 			}
-			lock (handles)
+			else
 			{
-				Entry entry;
-				return handles.TryGetValue(hKey, out entry) ? entry : null;
+				lock (handles)
+					handles.TryGetValue(hKey, out entry);
 			}
+			key = entry == null ? null : entry.Key;
+			return key == null ? null : entry;
 		}
 
 		static RegistryView ViewOf(int samDesired, RegistryView parentView)
@@ -86,12 +99,13 @@ namespace Stubs
 
 		public static int RegOpenKeyEx(int hKey, string subKey, int samDesired, ref int phkResult)
 		{
-			Entry parent = Find(hKey);
+			RegistryKey key;
+			Entry parent = Find(hKey, out key);
 			if (parent == null) return ERROR_INVALID_HANDLE;
 			try
 			{
-				var entry = new Entry { Hive = parent.Hive, View = ViewOf(samDesired, parent.View), Path = Join(parent.Path, subKey) };
-				entry.Key = Open(entry.Hive, entry.View, entry.Path, (samDesired & (KEY_SET_VALUE | KEY_CREATE_SUB_KEY)) != 0);
+				var entry = new Entry { Hive = parent.Hive, View = ViewOf(samDesired, parent.View), Path = Join(parent.Path, subKey),
+					Writable = (samDesired & (KEY_SET_VALUE | KEY_CREATE_SUB_KEY)) != 0 };
 				if (entry.Key == null) return ERROR_FILE_NOT_FOUND;
 				phkResult = Add(entry);
 				return ERROR_SUCCESS;
@@ -105,15 +119,15 @@ namespace Stubs
 		/// <summary>Creates the key or opens it; lpdwDisposition is 1 for a new key, 2 for an existing one.</summary>
 		public static int RegCreateKeyEx(int hKey, string subKey, int samDesired, ref int phkResult, ref int lpdwDisposition)
 		{
-			Entry parent = Find(hKey);
+			RegistryKey key;
+			Entry parent = Find(hKey, out key);
 			if (parent == null) return ERROR_INVALID_HANDLE;
 			try
 			{
-				var entry = new Entry { Hive = parent.Hive, View = ViewOf(samDesired, parent.View), Path = Join(parent.Path, subKey) };
-				entry.Key = Open(entry.Hive, entry.View, entry.Path, true);
+				var entry = new Entry { Hive = parent.Hive, View = ViewOf(samDesired, parent.View), Path = Join(parent.Path, subKey), Writable = true };
 				lpdwDisposition = entry.Key == null ? 1 : 2;
-				if (entry.Key == null)
-					entry.Key = RegistryKey.OpenBaseKey(entry.Hive, entry.View).CreateSubKey(entry.Path);
+				if (lpdwDisposition == 1)
+					RegistryKey.OpenBaseKey(entry.Hive, entry.View).CreateSubKey(entry.Path).Flush();
 				phkResult = Add(entry);
 				return ERROR_SUCCESS;
 			}
@@ -126,48 +140,42 @@ namespace Stubs
 		public static int RegCloseKey(int hKey)
 		{
 			if (unchecked((uint)hKey) >= 0x80000000 && unchecked((uint)hKey) <= 0x80000006) return ERROR_SUCCESS;
-			Entry entry;
 			lock (handles)
-			{
-				if (!handles.TryGetValue(hKey, out entry)) return ERROR_INVALID_HANDLE;
-				handles.Remove(hKey);
-			}
-			entry.Key.Close();
-			return ERROR_SUCCESS;
+				return handles.Remove(hKey) ? ERROR_SUCCESS : ERROR_INVALID_HANDLE;
 		}
 
 		/// <summary>The counts and the longest names (in characters) and data (in bytes) of a key.</summary>
 		public static int RegQueryInfoKey(int hKey, out int subKeys, out int maxSubKeyLen, out int values, out int maxValueNameLen, out int maxValueLen)
 		{
 			subKeys = maxSubKeyLen = values = maxValueNameLen = maxValueLen = 0;
-			Entry entry = Find(hKey);
-			if (entry == null) return ERROR_INVALID_HANDLE;
-			string[] names = entry.Key.GetSubKeyNames();
+			RegistryKey key;
+			if (Find(hKey, out key) == null) return ERROR_INVALID_HANDLE;
+			string[] names = key.GetSubKeyNames();
 			subKeys = names.Length;
 			foreach (string name in names) maxSubKeyLen = Math.Max(maxSubKeyLen, name.Length);
-			names = entry.Key.GetValueNames();
+			names = key.GetValueNames();
 			values = names.Length;
 			foreach (string name in names)
 			{
 				int type;
 				maxValueNameLen = Math.Max(maxValueNameLen, name.Length);
-				maxValueLen = Math.Max(maxValueLen, DataOf(entry.Key, name, out type).Length);
+				maxValueLen = Math.Max(maxValueLen, DataOf(key, name, out type).Length);
 			}
 			return ERROR_SUCCESS;
 		}
 
 		public static int RegEnumKeyEx(int hKey, int index, IntPtr name, ref int cchName)
 		{
-			Entry entry = Find(hKey);
-			if (entry == null) return ERROR_INVALID_HANDLE;
-			return CopyName(entry.Key.GetSubKeyNames(), index, name, ref cchName);
+			RegistryKey key;
+			if (Find(hKey, out key) == null) return ERROR_INVALID_HANDLE;
+			return CopyName(key.GetSubKeyNames(), index, name, ref cchName);
 		}
 
 		public static int RegEnumValue(int hKey, int index, IntPtr name, ref int cchName)
 		{
-			Entry entry = Find(hKey);
-			if (entry == null) return ERROR_INVALID_HANDLE;
-			return CopyName(entry.Key.GetValueNames(), index, name, ref cchName);
+			RegistryKey key;
+			if (Find(hKey, out key) == null) return ERROR_INVALID_HANDLE;
+			return CopyName(key.GetValueNames(), index, name, ref cchName);
 		}
 
 		/// <summary>Writes names[index] with its null into a buffer of cchName characters; cchName becomes its length.</summary>
@@ -186,21 +194,19 @@ namespace Stubs
 			return ERROR_SUCCESS;
 		}
 
-		/// <summary>Deletes a subkey without subkeys of its own, whatever access the parent handle was opened with.</summary>
+		/// <summary>Deletes a subkey that has no subkeys of its own, whatever access the parent handle has.</summary>
 		public static int RegDeleteKey(int hKey, string subKey, int samDesired)
 		{
-			Entry parent = Find(hKey);
+			RegistryKey key;
+			Entry parent = Find(hKey, out key);
 			if (parent == null) return ERROR_INVALID_HANDLE;
 			try
 			{
-				using (RegistryKey writable = Open(parent.Hive, ViewOf(samDesired, parent.View), parent.Path, true))
-				using (RegistryKey key = writable == null ? null : writable.OpenSubKey(subKey))
-				{
-					if (key == null) return ERROR_FILE_NOT_FOUND;
-					if (key.SubKeyCount > 0) return ERROR_ACCESS_DENIED;
-					key.Close();
-					writable.DeleteSubKey(subKey);
-				}
+				RegistryKey writable = Open(parent.Hive, ViewOf(samDesired, parent.View), parent.Path, true);
+				RegistryKey child = writable.OpenSubKey(subKey);
+				if (child == null) return ERROR_FILE_NOT_FOUND;
+				if (child.SubKeyCount > 0) return ERROR_ACCESS_DENIED;
+				writable.DeleteSubKey(subKey);
 				return ERROR_SUCCESS;
 			}
 			catch (Exception e)
@@ -211,12 +217,13 @@ namespace Stubs
 
 		public static int RegDeleteValue(int hKey, string valueName)
 		{
-			Entry entry = Find(hKey);
-			if (entry == null) return ERROR_INVALID_HANDLE;
+			RegistryKey key;
+			if (Find(hKey, out key) == null) return ERROR_INVALID_HANDLE;
 			try
 			{
-				if (entry.Key.GetValue(valueName) == null) return ERROR_FILE_NOT_FOUND;
-				entry.Key.DeleteValue(valueName);
+				if (key.GetValue(valueName) == null) return ERROR_FILE_NOT_FOUND;
+				key.DeleteValue(valueName);
+				key.Flush();
 				return ERROR_SUCCESS;
 			}
 			catch (Exception e)
@@ -228,8 +235,8 @@ namespace Stubs
 		/// <summary>Stores cbData bytes at data as a value of the given REG_* type.</summary>
 		public static int RegSetValueEx(int hKey, string valueName, int type, IntPtr data, int cbData)
 		{
-			Entry entry = Find(hKey);
-			if (entry == null) return ERROR_INVALID_HANDLE;
+			RegistryKey key;
+			if (Find(hKey, out key) == null) return ERROR_INVALID_HANDLE;
 			byte[] bytes = new byte[cbData];
 			if (cbData > 0) Marshal.Copy(data, bytes, 0, cbData);
 			string text = Encoding.Unicode.GetString(bytes);
@@ -240,22 +247,23 @@ namespace Stubs
 					case REG_SZ:
 					case REG_EXPAND_SZ:
 						int end = text.IndexOf('\0');
-						entry.Key.SetValue(valueName, end < 0 ? text : text.Substring(0, end),
+						key.SetValue(valueName, end < 0 ? text : text.Substring(0, end),
 							type == REG_SZ ? RegistryValueKind.String : RegistryValueKind.ExpandString);
 						break;
 					case REG_MULTI_SZ:
-						entry.Key.SetValue(valueName, text.TrimEnd('\0').Split('\0'), RegistryValueKind.MultiString);
+						key.SetValue(valueName, text.TrimEnd('\0').Split('\0'), RegistryValueKind.MultiString);
 						break;
 					case REG_DWORD:
-						entry.Key.SetValue(valueName, BitConverter.ToInt32(bytes, 0), RegistryValueKind.DWord);
+						key.SetValue(valueName, BitConverter.ToInt32(bytes, 0), RegistryValueKind.DWord);
 						break;
 					case REG_QWORD:
-						entry.Key.SetValue(valueName, BitConverter.ToInt64(bytes, 0), RegistryValueKind.QWord);
+						key.SetValue(valueName, BitConverter.ToInt64(bytes, 0), RegistryValueKind.QWord);
 						break;
 					default:
-						entry.Key.SetValue(valueName, bytes, RegistryValueKind.Binary);
+						key.SetValue(valueName, bytes, RegistryValueKind.Binary);
 						break;
 				}
+				key.Flush();
 				return ERROR_SUCCESS;
 			}
 			catch (Exception e)
@@ -270,10 +278,10 @@ namespace Stubs
 		/// </summary>
 		public static int RegQueryValueEx(int hKey, string valueName, ref int type, IntPtr data, ref int cbData)
 		{
-			Entry entry = Find(hKey);
-			if (entry == null) return ERROR_INVALID_HANDLE;
-			if (entry.Key.GetValue(valueName) == null) return ERROR_FILE_NOT_FOUND;
-			byte[] bytes = DataOf(entry.Key, valueName, out type);
+			RegistryKey key;
+			if (Find(hKey, out key) == null) return ERROR_INVALID_HANDLE;
+			if (key.GetValue(valueName) == null) return ERROR_FILE_NOT_FOUND;
+			byte[] bytes = DataOf(key, valueName, out type);
 			int room = cbData;
 			cbData = bytes.Length;
 			if (data == IntPtr.Zero) return ERROR_SUCCESS;

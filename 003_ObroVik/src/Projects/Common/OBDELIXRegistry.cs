@@ -677,7 +677,7 @@ internal class OBDELIXRegistry : IDisposable
                     {                   
                         if ((type == WinAPI.REG_SZ) || (type == WinAPI.REG_EXPAND_SZ) || (type == REG_MULTI_SZ))
                         {
-                            value = Marshal.PtrToStringAuto(ptrValue);
+                            value = Marshal.PtrToStringUni(ptrValue);
                         }
                         else if (type == WinAPI.REG_BINARY)
                         {

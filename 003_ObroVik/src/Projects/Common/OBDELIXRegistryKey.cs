@@ -227,7 +227,7 @@ namespace ObroVik.Projects.Common
 							// unexpanded.
 							if(valueType == WinAPI.REG_SZ || valueType == WinAPI.REG_EXPAND_SZ || valueType == WinAPI.REG_MULTI_SZ) //string
 							{
-								value = Marshal.PtrToStringAuto(lpData);
+								value = Marshal.PtrToStringUni(lpData);
 							}
 							else if(valueType == WinAPI.REG_BINARY)
 							{
