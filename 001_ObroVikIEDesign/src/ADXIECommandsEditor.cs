@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ObroVik.Design;
-using ObroVik.IE.VisualDesigner;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.ComponentModel.Design;

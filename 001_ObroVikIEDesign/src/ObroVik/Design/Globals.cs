@@ -1,0 +1,20 @@
+using System.Globalization;
+using ObroVik.Projects.Common;
+
+namespace ObroVik.Design
+{
+	/// <summary>String helpers of the designers; they compare as Utilities does, ignoring case in the invariant culture.</summary>
+	internal static class Globals
+	{
+		public static bool CompareOBDELIXStrings(string str1, string str2)
+		{
+			return Utilities.CompareOBDELIXStrings(str1, str2);
+		}
+
+		/// <summary>Where value first stands in str, ignoring case; -1 if it is not there.</summary>
+		public static int IndexOfOBDELIXString(string str, string value)
+		{
+			return CultureInfo.InvariantCulture.CompareInfo.IndexOf(str, value, CompareOptions.IgnoreCase);
+		}
+	}
+}
