@@ -22,8 +22,8 @@ namespace ObroVik.IE.Design {
 		}
 
 		/// <summary>
-		/// Shows Button and ToggleButton as check boxes and rebuilds the ADXIECommandStyle value
-		/// from the ones that are checked. The value passes through unchanged when context,
+		/// Shows Button and ToggleButton as check boxes and takes the one the user checks as the
+		/// ADXIECommandStyle value. The value passes through unchanged when context,
 		/// instance, provider or the editor service is missing.
 		/// </summary>
 		public override System.Object EditValue(System.ComponentModel.ITypeDescriptorContext context, System.IServiceProvider provider, System.Object value) {
@@ -38,18 +38,15 @@ namespace ObroVik.IE.Design {
 						this.listBox.SetItemCheckState(1, ((cStyle & ADXIECommandStyle.ADXIEToggleButton) == ADXIECommandStyle.ADXIEToggleButton) ? System.Windows.Forms.CheckState.Checked : System.Windows.Forms.CheckState.Unchecked);
 
 						this.edSvc.DropDownControl(this.listBox);
-						// The result is rebuilt from zero, so only these two flags survive and any
-						// other bit is dropped. With both items checked the result is ADXIEButton
-						// | ADXIEToggleButton; with neither checked it is 0.
-						cStyle = (ADXIECommandStyle)0;
-						if (this.listBox.GetItemCheckState(0) == System.Windows.Forms.CheckState.Checked) {
-							cStyle |= (ADXIECommandStyle.ADXIEButton);
+						// A style is one value: the item newly checked replaces the old style. With
+						// nothing newly checked the style stays, so DropDown and WholeDropDown,
+						// which the list does not show, are kept.
+						if (this.listBox.GetItemCheckState(0) == System.Windows.Forms.CheckState.Checked && cStyle != ADXIECommandStyle.ADXIEButton) {
+							value = ADXIECommandStyle.ADXIEButton;
 						}
-						if (this.listBox.GetItemCheckState(1) == System.Windows.Forms.CheckState.Checked) {
-							cStyle |= (ADXIECommandStyle.ADXIEToggleButton);
+						if (this.listBox.GetItemCheckState(1) == System.Windows.Forms.CheckState.Checked && cStyle != ADXIECommandStyle.ADXIEToggleButton) {
+							value = ADXIECommandStyle.ADXIEToggleButton;
 						}
-
-						value = cStyle;
 					}
 				}
 				catch (System.Exception ex) {

@@ -14,11 +14,12 @@ namespace ObroVik.IE.Design {
 		/// </summary>
 		CollectionForm collectionForm;
 		Type collectionType;
-		Type[] types;
+		// Set before the base constructor runs: Mono's CollectionEditor asks for the new item
+		// types from its constructor.
+		Type[] types = new Type[] { typeof(ADXIECommandButton), typeof(ADXIECommandDropDown) };
 
 		public ADXIECommandsControlCollectionEditor(Type type) : base(type) {
 			this.collectionType = type;
-			this.types = new Type[] { typeof(ADXIECommandButton), typeof(ADXIECommandDropDown) };
 		}
 
 		/// <summary>

@@ -94,8 +94,8 @@ namespace ObroVik.IE.Design {
 		}
 
 		/// <summary>
-		/// Turns the grid text back into flags by searching the whole string for each name.
-		/// Separators and order do not matter, and an unrecognised word adds nothing.
+		/// Turns the grid text back into flags: each name between ';' separators sets its flag.
+		/// Order does not matter, and an unrecognised word adds nothing.
 		/// </summary>
 		public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) {
 			if (value is string) {
@@ -103,62 +103,59 @@ namespace ObroVik.IE.Design {
 				ADXIEHTMLSupportedEvents events = (ADXIEHTMLSupportedEvents) 0;
 				string properties = (string) value;
 
-				// Each name counts as present when the search returns a non-negative index.
-				// Because a name is searched for anywhere in the text, a longer name also contains
-				// shorter ones: "FrameSet" also matches "Frame", "OptionButton" matches "Option",
-				// "TableCell" matches "Table", "IFrame" matches "Frame". Keep this in mind when
-				// adding names.
-				if (Globals.IndexOfOBDELIXString(properties, "Anchors") >= 0) { events |= ADXIEHTMLSupportedEvents.heAnchors; }
-				if (Globals.IndexOfOBDELIXString(properties, "Area") >= 0) { events |= ADXIEHTMLSupportedEvents.heArea; }
-				if (Globals.IndexOfOBDELIXString(properties, "Block") >= 0) { events |= ADXIEHTMLSupportedEvents.heBlock; }
-				if (Globals.IndexOfOBDELIXString(properties, "Body") >= 0) { events |= ADXIEHTMLSupportedEvents.heBody; }
-				if (Globals.IndexOfOBDELIXString(properties, "BR") >= 0) { events |= ADXIEHTMLSupportedEvents.heBR; }
-				if (Globals.IndexOfOBDELIXString(properties, "Button") >= 0) { events |= ADXIEHTMLSupportedEvents.heButton; }
-				if (Globals.IndexOfOBDELIXString(properties, "Document") >= 0) { events |= ADXIEHTMLSupportedEvents.heDocument; }
-				if (Globals.IndexOfOBDELIXString(properties, "Embed") >= 0) { events |= ADXIEHTMLSupportedEvents.heEmbed; }
-				if (Globals.IndexOfOBDELIXString(properties, "FieldSet") >= 0) { events |= ADXIEHTMLSupportedEvents.heFieldSet; }
-				if (Globals.IndexOfOBDELIXString(properties, "Font") >= 0) { events |= ADXIEHTMLSupportedEvents.heFont; }
-				if (Globals.IndexOfOBDELIXString(properties, "Form") >= 0) { events |= ADXIEHTMLSupportedEvents.heForm; }
-				if (Globals.IndexOfOBDELIXString(properties, "Frame") >= 0) { events |= ADXIEHTMLSupportedEvents.heFrame; }
-				if (Globals.IndexOfOBDELIXString(properties, "FrameSet") >= 0) { events |= ADXIEHTMLSupportedEvents.heFrameSet; }
-				if (Globals.IndexOfOBDELIXString(properties, "Image") >= 0) { events |= ADXIEHTMLSupportedEvents.heImage; }
-				if (Globals.IndexOfOBDELIXString(properties, "InputButton") >= 0) { events |= ADXIEHTMLSupportedEvents.heInputButton; }
-				if (Globals.IndexOfOBDELIXString(properties, "InputFile") >= 0) { events |= ADXIEHTMLSupportedEvents.heInputFile; }
-				if (Globals.IndexOfOBDELIXString(properties, "InputImage") >= 0) { events |= ADXIEHTMLSupportedEvents.heInputImage; }
-				if (Globals.IndexOfOBDELIXString(properties, "InputText") >= 0) { events |= ADXIEHTMLSupportedEvents.heInputText; }
-				if (Globals.IndexOfOBDELIXString(properties, "Label") >= 0) { events |= ADXIEHTMLSupportedEvents.heLabel; }
-				if (Globals.IndexOfOBDELIXString(properties, "Link") >= 0) { events |= ADXIEHTMLSupportedEvents.heLink; }
-				if (Globals.IndexOfOBDELIXString(properties, "List") >= 0) { events |= ADXIEHTMLSupportedEvents.heList; }
-				if (Globals.IndexOfOBDELIXString(properties, "Map") >= 0) { events |= ADXIEHTMLSupportedEvents.heMap; }
-				if (Globals.IndexOfOBDELIXString(properties, "Marquee") >= 0) { events |= ADXIEHTMLSupportedEvents.heMarquee; }
-				if (Globals.IndexOfOBDELIXString(properties, "Object") >= 0) { events |= ADXIEHTMLSupportedEvents.heObject; }
-				if (Globals.IndexOfOBDELIXString(properties, "Option") >= 0) { events |= ADXIEHTMLSupportedEvents.heOption; }
-				if (Globals.IndexOfOBDELIXString(properties, "OptionButton") >= 0) { events |= ADXIEHTMLSupportedEvents.heOptionButton; }
-				if (Globals.IndexOfOBDELIXString(properties, "Para") >= 0) { events |= ADXIEHTMLSupportedEvents.hePara; }
-				if (Globals.IndexOfOBDELIXString(properties, "Param") >= 0) { events |= ADXIEHTMLSupportedEvents.heParam; }
-				if (Globals.IndexOfOBDELIXString(properties, "Phrase") >= 0) { events |= ADXIEHTMLSupportedEvents.hePhrase; }
-				if (Globals.IndexOfOBDELIXString(properties, "Script") >= 0) { events |= ADXIEHTMLSupportedEvents.heScript; }
-				if (Globals.IndexOfOBDELIXString(properties, "Select") >= 0) { events |= ADXIEHTMLSupportedEvents.heSelect; }
-				if (Globals.IndexOfOBDELIXString(properties, "Style") >= 0) { events |= ADXIEHTMLSupportedEvents.heStyle; }
-				if (Globals.IndexOfOBDELIXString(properties, "Table") >= 0) { events |= ADXIEHTMLSupportedEvents.heTable; }
-				if (Globals.IndexOfOBDELIXString(properties, "TableCaption") >= 0) { events |= ADXIEHTMLSupportedEvents.heTableCaption; }
-				if (Globals.IndexOfOBDELIXString(properties, "TableCell") >= 0) { events |= ADXIEHTMLSupportedEvents.heTableCell; }
-				if (Globals.IndexOfOBDELIXString(properties, "TableCol") >= 0) { events |= ADXIEHTMLSupportedEvents.heTableCol; }
-				if (Globals.IndexOfOBDELIXString(properties, "TableRow") >= 0) { events |= ADXIEHTMLSupportedEvents.heTableRow; }
-				if (Globals.IndexOfOBDELIXString(properties, "TableSection") >= 0) { events |= ADXIEHTMLSupportedEvents.heTableSection; }
-				if (Globals.IndexOfOBDELIXString(properties, "TextArea") >= 0) { events |= ADXIEHTMLSupportedEvents.heTextArea; }
-				if (Globals.IndexOfOBDELIXString(properties, "Title") >= 0) { events |= ADXIEHTMLSupportedEvents.heTitle; }
-				if (Globals.IndexOfOBDELIXString(properties, "Window") >= 0) { events |= ADXIEHTMLSupportedEvents.heWindow; }
+				// Each name counts as present when it stands as a whole token, ignoring case, so
+				// "FrameSet" does not also set Frame, nor "TableCell" Table.
+				if (IndexOfToken(properties, "Anchors") >= 0) { events |= ADXIEHTMLSupportedEvents.heAnchors; }
+				if (IndexOfToken(properties, "Area") >= 0) { events |= ADXIEHTMLSupportedEvents.heArea; }
+				if (IndexOfToken(properties, "Block") >= 0) { events |= ADXIEHTMLSupportedEvents.heBlock; }
+				if (IndexOfToken(properties, "Body") >= 0) { events |= ADXIEHTMLSupportedEvents.heBody; }
+				if (IndexOfToken(properties, "BR") >= 0) { events |= ADXIEHTMLSupportedEvents.heBR; }
+				if (IndexOfToken(properties, "Button") >= 0) { events |= ADXIEHTMLSupportedEvents.heButton; }
+				if (IndexOfToken(properties, "Document") >= 0) { events |= ADXIEHTMLSupportedEvents.heDocument; }
+				if (IndexOfToken(properties, "Embed") >= 0) { events |= ADXIEHTMLSupportedEvents.heEmbed; }
+				if (IndexOfToken(properties, "FieldSet") >= 0) { events |= ADXIEHTMLSupportedEvents.heFieldSet; }
+				if (IndexOfToken(properties, "Font") >= 0) { events |= ADXIEHTMLSupportedEvents.heFont; }
+				if (IndexOfToken(properties, "Form") >= 0) { events |= ADXIEHTMLSupportedEvents.heForm; }
+				if (IndexOfToken(properties, "Frame") >= 0) { events |= ADXIEHTMLSupportedEvents.heFrame; }
+				if (IndexOfToken(properties, "FrameSet") >= 0) { events |= ADXIEHTMLSupportedEvents.heFrameSet; }
+				if (IndexOfToken(properties, "Image") >= 0) { events |= ADXIEHTMLSupportedEvents.heImage; }
+				if (IndexOfToken(properties, "InputButton") >= 0) { events |= ADXIEHTMLSupportedEvents.heInputButton; }
+				if (IndexOfToken(properties, "InputFile") >= 0) { events |= ADXIEHTMLSupportedEvents.heInputFile; }
+				if (IndexOfToken(properties, "InputImage") >= 0) { events |= ADXIEHTMLSupportedEvents.heInputImage; }
+				if (IndexOfToken(properties, "InputText") >= 0) { events |= ADXIEHTMLSupportedEvents.heInputText; }
+				if (IndexOfToken(properties, "Label") >= 0) { events |= ADXIEHTMLSupportedEvents.heLabel; }
+				if (IndexOfToken(properties, "Link") >= 0) { events |= ADXIEHTMLSupportedEvents.heLink; }
+				if (IndexOfToken(properties, "List") >= 0) { events |= ADXIEHTMLSupportedEvents.heList; }
+				if (IndexOfToken(properties, "Map") >= 0) { events |= ADXIEHTMLSupportedEvents.heMap; }
+				if (IndexOfToken(properties, "Marquee") >= 0) { events |= ADXIEHTMLSupportedEvents.heMarquee; }
+				if (IndexOfToken(properties, "Object") >= 0) { events |= ADXIEHTMLSupportedEvents.heObject; }
+				if (IndexOfToken(properties, "Option") >= 0) { events |= ADXIEHTMLSupportedEvents.heOption; }
+				if (IndexOfToken(properties, "OptionButton") >= 0) { events |= ADXIEHTMLSupportedEvents.heOptionButton; }
+				if (IndexOfToken(properties, "Para") >= 0) { events |= ADXIEHTMLSupportedEvents.hePara; }
+				if (IndexOfToken(properties, "Param") >= 0) { events |= ADXIEHTMLSupportedEvents.heParam; }
+				if (IndexOfToken(properties, "Phrase") >= 0) { events |= ADXIEHTMLSupportedEvents.hePhrase; }
+				if (IndexOfToken(properties, "Script") >= 0) { events |= ADXIEHTMLSupportedEvents.heScript; }
+				if (IndexOfToken(properties, "Select") >= 0) { events |= ADXIEHTMLSupportedEvents.heSelect; }
+				if (IndexOfToken(properties, "Style") >= 0) { events |= ADXIEHTMLSupportedEvents.heStyle; }
+				if (IndexOfToken(properties, "Table") >= 0) { events |= ADXIEHTMLSupportedEvents.heTable; }
+				if (IndexOfToken(properties, "TableCaption") >= 0) { events |= ADXIEHTMLSupportedEvents.heTableCaption; }
+				if (IndexOfToken(properties, "TableCell") >= 0) { events |= ADXIEHTMLSupportedEvents.heTableCell; }
+				if (IndexOfToken(properties, "TableCol") >= 0) { events |= ADXIEHTMLSupportedEvents.heTableCol; }
+				if (IndexOfToken(properties, "TableRow") >= 0) { events |= ADXIEHTMLSupportedEvents.heTableRow; }
+				if (IndexOfToken(properties, "TableSection") >= 0) { events |= ADXIEHTMLSupportedEvents.heTableSection; }
+				if (IndexOfToken(properties, "TextArea") >= 0) { events |= ADXIEHTMLSupportedEvents.heTextArea; }
+				if (IndexOfToken(properties, "Title") >= 0) { events |= ADXIEHTMLSupportedEvents.heTitle; }
+				if (IndexOfToken(properties, "Window") >= 0) { events |= ADXIEHTMLSupportedEvents.heWindow; }
 
 				// These names are checked after the others. Since every check only ORs in a flag,
 				// the order has no effect on the result.
-				if (Globals.IndexOfOBDELIXString(properties, "Div") >= 0) { events |= ADXIEHTMLSupportedEvents.heDiv; }
-				if (Globals.IndexOfOBDELIXString(properties, "Span") >= 0) { events |= ADXIEHTMLSupportedEvents.heSpan; }
-				if (Globals.IndexOfOBDELIXString(properties, "Html") >= 0) { events |= ADXIEHTMLSupportedEvents.heHtml; }
-				if (Globals.IndexOfOBDELIXString(properties, "Header") >= 0) { events |= ADXIEHTMLSupportedEvents.heHeader; }
-				if (Globals.IndexOfOBDELIXString(properties, "LI") >= 0) { events |= ADXIEHTMLSupportedEvents.heLI; }
-				if (Globals.IndexOfOBDELIXString(properties, "UList") >= 0) { events |= ADXIEHTMLSupportedEvents.heUList; }
-				if (Globals.IndexOfOBDELIXString(properties, "IFrame") >= 0) { events |= ADXIEHTMLSupportedEvents.heIFrame; }
+				if (IndexOfToken(properties, "Div") >= 0) { events |= ADXIEHTMLSupportedEvents.heDiv; }
+				if (IndexOfToken(properties, "Span") >= 0) { events |= ADXIEHTMLSupportedEvents.heSpan; }
+				if (IndexOfToken(properties, "Html") >= 0) { events |= ADXIEHTMLSupportedEvents.heHtml; }
+				if (IndexOfToken(properties, "Header") >= 0) { events |= ADXIEHTMLSupportedEvents.heHeader; }
+				if (IndexOfToken(properties, "LI") >= 0) { events |= ADXIEHTMLSupportedEvents.heLI; }
+				if (IndexOfToken(properties, "UList") >= 0) { events |= ADXIEHTMLSupportedEvents.heUList; }
+				if (IndexOfToken(properties, "IFrame") >= 0) { events |= ADXIEHTMLSupportedEvents.heIFrame; }
 
 				return events;
 			}
@@ -166,6 +163,15 @@ namespace ObroVik.IE.Design {
 				// Values that are not strings go to the base converter.
 				return base.ConvertFrom(context, culture, value);
 			}
+		}
+
+		/// <summary>The position of name among the ';'-separated tokens of text, ignoring case; -1 if absent.</summary>
+		private static int IndexOfToken(string text, string name) {
+			string[] tokens = text.Split(';');
+			for (int i = 0; i < tokens.Length; i++) {
+				if (Globals.CompareOBDELIXStrings(tokens[i].Trim(), name)) { return i; }
+			}
+			return -1;
 		}
 	}
 

@@ -40,10 +40,10 @@ namespace ObroVik.IE.Design
 
                     if (imgList != null)
                     {
-                        // Values above the image count are pulled back to the last index. A
+                        // Values past the last index are pulled back to the last index. A
                         // negative value, including -1 from unparseable text, becomes -1, which is
                         // displayed as "(none)".
-                        if (imgValue > imgList.Images.Count)
+                        if (imgValue >= imgList.Images.Count)
                         {
                             imgValue = imgList.Images.Count - 1;
                         }

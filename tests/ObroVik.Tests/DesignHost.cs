@@ -90,6 +90,8 @@ namespace ObroVik.Tests
 		private IServiceProvider services;
 		/// <summary>Plays the user on a drop-down the editor shows.</summary>
 		public Action<Control> OnDropDown;
+		/// <summary>Sees a dialog the editor opens; the dialog is then cancelled.</summary>
+		public Action<Form> OnDialog;
 
 		public GridContext(object instance, string propertyName, IServiceProvider services)
 		{
@@ -116,6 +118,6 @@ namespace ObroVik.Tests
 		}
 		public void CloseDropDown() { }
 		public void DropDownControl(Control control) { if (OnDropDown != null) OnDropDown(control); }
-		public DialogResult ShowDialog(Form dialog) { return DialogResult.Cancel; }
+		public DialogResult ShowDialog(Form dialog) { if (OnDialog != null) OnDialog(dialog); return DialogResult.Cancel; }
 	}
 }

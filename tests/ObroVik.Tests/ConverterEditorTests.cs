@@ -1,0 +1,185 @@
+using System;
+using System.Drawing;
+using System.Drawing.Design;
+using System.Linq;
+using System.Windows.Forms;
+using ObroVik.IE;
+using Xunit;
+
+namespace ObroVik.Tests
+{
+	/// <summary>J22: the converters and drop-down editors the property grid finds on the ObroVik.IE components.</summary>
+	public class ConverterEditorTests
+	{
+		[Fact]
+		public void EventsSetRoundTripsThroughTheGridAndTheCheckList()
+		{
+			using (var design = new DesignHost())
+			{
+				var events = design.Create<ADXIEHTMLDocEvents>();
+				var grid = new GridContext(events, "SupportedEvents", design.Surface);
+				Assert.Equal("Unknown", grid.Text);
+
+				grid.OnDropDown = control =>
+				{
+					var list = (CheckedListBox)control;
+					list.SetItemChecked(list.Items.IndexOf("Body"), true);
+					list.SetItemChecked(list.Items.IndexOf("InputButton"), true);
+				};
+				grid.Edit();
+				Assert.Equal(ADXIEHTMLSupportedEvents.Body | ADXIEHTMLSupportedEvents.InputButton, events.SupportedEvents);
+				Assert.Equal("Body;InputButton", grid.Text);
+
+				grid.SetText("TableCell;IFrame;UList");
+				Assert.Equal(ADXIEHTMLSupportedEvents.heTableCell | ADXIEHTMLSupportedEvents.heIFrame | ADXIEHTMLSupportedEvents.heUList, events.SupportedEvents);
+				grid.SetText("body; inputbutton");
+				Assert.Equal("Body;InputButton", grid.Text);
+			}
+		}
+
+		[Fact]
+		public void ImageIndexesListClampAndPaintFromTheOwnersImages()
+		{
+			using (var design = new DesignHost())
+			{
+				var commands = design.Create<ADXIECommands>();
+				commands.NormalImages = ImagesOf(Color.Red, Color.Green, Color.Blue);
+				var command = design.Create<ADXIECommandButton>();
+				commands.Controls.Add(command);
+				var grid = new GridContext(command, "NormalImage", design.Surface);
+
+				Assert.True(grid.Converter.GetStandardValuesSupported(grid));
+				Assert.Equal(new object[] { 0, 1, 2, -1 }, grid.Converter.GetStandardValues(grid).Cast<object>());
+				Assert.Equal("(none)", grid.Text);
+				grid.SetText("7");
+				Assert.Equal(2, command.NormalImage);
+				grid.SetText("-5");
+				Assert.Equal(-1, command.NormalImage);
+				grid.SetText("1");
+				Assert.Equal("1", grid.Text);
+
+				Assert.True(grid.Editor.GetPaintValueSupported(grid));
+				Assert.Equal(Color.Green.ToArgb(), Paint(grid, 1).GetPixel(5, 10).ToArgb());
+				Assert.Equal(Color.Black.ToArgb(), Paint(grid, -1).GetPixel(10, 10).ToArgb());
+
+				var item = design.Create<ADXIEContextMenuCommandItem>();
+				item.ImageList = ImagesOf(Color.Red, Color.Green, Color.Blue);
+				var itemGrid = new GridContext(item, "ImageIndex", design.Surface);
+				Assert.Equal(new object[] { 0, 1, 2, -1 }, itemGrid.Converter.GetStandardValues(itemGrid).Cast<object>());
+				itemGrid.SetText("3");
+				Assert.Equal(2, item.ImageIndex);
+				itemGrid.SetText("(none)");
+				Assert.Equal("(none)", itemGrid.Text);
+			}
+		}
+
+		[Fact]
+		public void CommandStyleIsNamedListedAndPickedInTheCheckList()
+		{
+			using (var design = new DesignHost())
+			{
+				var command = design.Create<ADXIECommandDropDown>();
+				var grid = new GridContext(command, "Style", design.Surface);
+				Assert.Equal(new[] { "Button", "ToggleButton", "DropDown", "WholeDropDown" },
+					grid.Converter.GetStandardValues(grid).Cast<object>().Select(v => grid.Converter.ConvertToString(grid, v)));
+				grid.SetText("WholeDropDown");
+				Assert.Equal(ADXIECommandStyle.csWholeDropDown, command.Style);
+				grid.SetText("anything");
+				Assert.Equal("Button", grid.Text);
+
+				Assert.Equal(UITypeEditorEditStyle.DropDown, grid.Editor.GetEditStyle(grid));
+				grid.SetText("DropDown");
+				grid.Edit();
+				Assert.Equal("DropDown", grid.Text);
+
+				grid.SetText("Button");
+				grid.OnDropDown = control => ((CheckedListBox)control).SetItemChecked(1, true);
+				grid.Edit();
+				Assert.Equal("ToggleButton", grid.Text);
+			}
+		}
+
+		[Fact]
+		public void MenuTypeLoadBehaviorPositionAndContextsShowAndReadTheirNames()
+		{
+			using (var design = new DesignHost())
+			{
+				var item = design.Create<ADXIECommandItem>();
+				var menuType = new GridContext(item, "MenuType", design.Surface);
+				Assert.Equal("Don't Show", menuType.Text);
+				Assert.Equal(new[] { "Don't Show", "Help", "Tools" }, menuType.Converter.GetStandardValues(menuType).Cast<object>().Select(v => menuType.Converter.ConvertToString(menuType, v)));
+				menuType.SetText("tools");
+				Assert.Equal(ADXIECommandMenuType.Tools, item.MenuType);
+
+				var module = new ADXIEModule();
+				var load = new GridContext(module, "LoadBehavior", design.Surface);
+				Assert.Equal("Disconnected", load.Text);
+				load.SetText("LoadOnDemand");
+				Assert.Equal(ADXIELoadBehavior.LoadOnDemand, module.LoadBehavior);
+				Assert.Equal("LoadOnDemand", load.Text);
+
+				var toolBar = design.Create<ADXIEToolBarItem>();
+				var position = new GridContext(toolBar, "Position", design.Surface);
+				position.SetText("NewRow");
+				Assert.Equal(ADXIEToolBarPosition.NewRow, toolBar.Position);
+				position.SetText("elsewhere");
+				Assert.Equal("Default", position.Text);
+
+				var menuItem = design.Create<ADXIEContextMenuPopupItem>();
+				var contexts = new GridContext(menuItem, "Contexts", design.Surface);
+				Assert.Equal("All Contexts", contexts.Text);
+				contexts.SetText("Images; Anchor;Bogus");
+				Assert.Equal(ADXIEMenuContexts.Images | ADXIEMenuContexts.Anchor, menuItem.Contexts);
+				Assert.Equal("Anchor;Images", contexts.Text);
+			}
+		}
+
+		[Fact]
+		public void CollectionsShowTheirLabelAndCommandsOpenTheControlsEditor()
+		{
+			using (var design = new DesignHost())
+			{
+				var module = new ADXIEModule();
+				var commands = design.Create<ADXIECommands>();
+				var menuItem = design.Create<ADXIEMainMenuItem>();
+				Assert.Equal("(Items)", new GridContext(module, "ContextMenu", design.Surface).Text);
+				Assert.Equal("(Bars)", new GridContext(module, "Bars", design.Surface).Text);
+				Assert.Equal("(ToolBars)", new GridContext(module, "ToolBars", design.Surface).Text);
+				Assert.Equal("(Commands)", new GridContext(module, "Commands", design.Surface).Text);
+				Assert.Equal("(Items)", new GridContext(design.Create<ADXIEMainMenu>(), "Items", design.Surface).Text);
+				Assert.Equal("(Items)", new GridContext(menuItem, "Items", design.Surface).Text);
+				Assert.Equal("(Bars)", new GridContext(design.Create<ADXIEAdvancedBarsManager>(), "Bars", design.Surface).Text);
+
+				var controls = new GridContext(commands, "Controls", design.Surface);
+				Assert.Equal("(Controls)", controls.Text);
+				Form shown = null;
+				controls.OnDialog = form => shown = form;
+				controls.Edit();
+				Assert.Equal("ADXIECommands Collection Editor", shown.Text);
+			}
+		}
+
+		static ImageList ImagesOf(params Color[] colors)
+		{
+			var images = new ImageList();
+			foreach (Color color in colors)
+			{
+				var bitmap = new Bitmap(16, 16);
+				using (Graphics g = Graphics.FromImage(bitmap)) g.Clear(color);
+				images.Images.Add(bitmap);
+			}
+			return images;
+		}
+
+		static Bitmap Paint(GridContext grid, int index)
+		{
+			var bitmap = new Bitmap(20, 20);
+			using (Graphics g = Graphics.FromImage(bitmap))
+			{
+				g.Clear(Color.White);
+				grid.Editor.PaintValue(new PaintValueEventArgs(grid, index, g, new Rectangle(0, 0, 20, 20)));
+			}
+			return bitmap;
+		}
+	}
+}
