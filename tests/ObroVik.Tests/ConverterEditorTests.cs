@@ -159,6 +159,53 @@ namespace ObroVik.Tests
 			}
 		}
 
+		[Fact]
+		public void BrokerAppsListTheSolutionsWindowsAppsWithABrokerGuid()
+		{
+			string dir = TestEnv.NewTempDir();
+			string guid = "{5F1E1D2C-3B4A-4C5D-8E6F-7A8B9C0D1E2F}";
+			EnvDTE.Project broker = Project(dir, "Broker", 0, "Properties", "app.config", guid);
+			EnvDTE.Project noGuid = Project(dir, "NoGuid", 0, null, "App.Config", "not-a-guid");
+			EnvDTE.Project library = Project(dir, "Library", 2, null, "app.config", guid);
+			var projects = new[] { noGuid, library, broker };
+			var solution = FakeDte.Of<EnvDTE.Solution>((m, a) => m == "get_Projects" ? FakeDte.Of<EnvDTE.Projects>((n, b) =>
+				n == "get_Count" ? (object)projects.Length : n == "Item" ? projects[(int)b[0] - 1] : null) : null);
+			var dte = FakeDte.Of<EnvDTE.DTE>((m, a) => m == "get_Solution" ? solution : null);
+
+			using (var design = new DesignHost())
+			{
+				design.Services.AddService(typeof(EnvDTE.ProjectItem), FakeDte.Of<EnvDTE.ProjectItem>((m, a) => m == "get_DTE" ? dte : null));
+				var module = design.Create<ADXIEModule>();
+				var grid = new GridContext(module, "BrokerApp", design.Surface);
+				Assert.True(grid.Converter.GetStandardValuesSupported(grid));
+				Assert.Equal(new object[] { "Broker: " + guid }, grid.Converter.GetStandardValues(grid).Cast<object>());
+				grid.SetText("Broker: " + guid);
+				Assert.Equal("Broker: " + guid, module.BrokerApp);
+			}
+		}
+
+		/// <summary>A C# project of the given output type with an app.config (in a folder, if one is named) holding BROKER_GUID.</summary>
+		static EnvDTE.Project Project(string dir, string name, int outputType, string folder, string configName, string brokerGuid)
+		{
+			string config = System.IO.Path.Combine(dir, name + ".config");
+			System.IO.File.WriteAllText(config, "<configuration><appSettings><add key=\"OTHER\" value=\"1\"/><add key=\"BROKER_GUID\" value=\" " + brokerGuid + " \"/></appSettings></configuration>");
+			EnvDTE.Project project = null;
+			var item = FakeDte.Of<EnvDTE.ProjectItem>((m, a) => m == "get_Name" ? configName : m == "get_FileNames" ? config : m == "get_ContainingProject" ? (object)project : null);
+			var inner = Items(item);
+			var items = folder == null ? inner : Items(FakeDte.Of<EnvDTE.ProjectItem>((m, a) => m == "get_Name" ? folder : m == "get_ProjectItems" ? (object)inner : null));
+			var property = FakeDte.Of<EnvDTE.Property>((m, a) => m == "get_Value" ? (object)outputType : null);
+			var properties = FakeDte.Of<EnvDTE.Properties>((m, a) => m == "Item" && (string)a[0] == "OutputType" ? property : null);
+			project = FakeDte.Of<EnvDTE.Project>((m, a) =>
+				m == "get_Name" ? name : m == "get_Kind" ? "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" : m == "get_Object" ? new object() :
+				m == "get_Properties" ? properties : m == "get_ProjectItems" ? (object)items : null);
+			return project;
+		}
+
+		static EnvDTE.ProjectItems Items(params EnvDTE.ProjectItem[] items)
+		{
+			return FakeDte.Of<EnvDTE.ProjectItems>((m, a) => m == "get_Count" ? (object)items.Length : m == "Item" ? items[(int)a[0] - 1] : null);
+		}
+
 		static ImageList ImagesOf(params Color[] colors)
 		{
 			var images = new ImageList();

@@ -17,10 +17,12 @@ namespace ObroVik.Tests
 	{
 		public readonly DesignSurface Surface;
 		public readonly ArrayList Dialogs = new ArrayList();
+		/// <summary>The IDE's services behind the surface; a test adds what the IDE would also give.</summary>
+		public readonly ServiceContainer Services = new ServiceContainer();
 
 		public DesignHost()
 		{
-			var services = new ServiceContainer();
+			var services = Services;
 			services.AddService(typeof(IUIService), new RecordingUIService(Dialogs));
 			services.AddService(typeof(INameCreationService), new NameCreationService());
 			Surface = new DesignSurface(services);
