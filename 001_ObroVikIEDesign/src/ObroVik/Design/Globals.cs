@@ -1,4 +1,3 @@
-using System.Globalization;
 using ObroVik.Projects.Common;
 
 namespace ObroVik.Design
@@ -9,12 +8,6 @@ namespace ObroVik.Design
 		public static bool CompareOBDELIXStrings(string str1, string str2)
 		{
 			return Utilities.CompareOBDELIXStrings(str1, str2);
-		}
-
-		/// <summary>Where value first stands in str, ignoring case; -1 if it is not there.</summary>
-		public static int IndexOfOBDELIXString(string str, string value)
-		{
-			return CultureInfo.InvariantCulture.CompareInfo.IndexOf(str, value, CompareOptions.IgnoreCase);
 		}
 	}
 }
