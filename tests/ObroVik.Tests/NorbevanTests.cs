@@ -1,0 +1,140 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using Xunit;
+
+namespace ObroVik.Tests
+{
+	/// <summary>J02, J03: norbevan.exe shows its usage and publishes a project output folder with ClickOnce.</summary>
+	public class NorbevanTests
+	{
+		const string ConfigHead = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n<configSections><sectionGroup name=\"publish.Settings\">"
+			+ "<section name=\"clickOnce.Settings\" type=\"System.Configuration.AppSettingsSection, System.Configuration, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a\"/>"
+			+ "</sectionGroup></configSections>\n<publish.Settings><clickOnce.Settings>\n";
+		const string ConfigTail = "</clickOnce.Settings></publish.Settings>\n</configuration>\n";
+
+		[Fact]
+		public void UsageShowsInMessageBox()
+		{
+			MethodInfo main = Assembly.LoadFrom(Path.Combine(TestEnv.BinDir, "norbevan.exe"))
+				.GetType("ObroVik.Deployment.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+			var thread = new Thread(() => main.Invoke(null, new object[] { new[] { "/?" } }));
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+
+			Form dialog = null;
+			for (int i = 0; i < 300 && dialog == null; i++)
+			{
+				Thread.Sleep(100);
+				if (Application.OpenForms.Count > 0) dialog = Application.OpenForms[0];
+			}
+			Assert.NotNull(dialog);
+			string caption = null, text = null;
+			dialog.Invoke((MethodInvoker)delegate
+			{
+				caption = dialog.Text;
+				foreach (Control control in dialog.Controls) if (control is Label) text = control.Text;
+				dialog.Close();
+			});
+			Assert.True(thread.Join(30000));
+			Assert.Equal("ObroVik for Microsoft Office and .NET", caption);
+			Assert.Contains("/OutputType=[ClickOnce][ClickTwice]", text);
+		}
+
+		[Fact]
+		public void ClickOncePublishesSignedManifests()
+		{
+			string dir = TestEnv.NewTempDir();
+			MakeOutputFolder(dir);
+			X509Certificate2 cert = MakeCertificate(dir);
+			File.WriteAllText(Path.Combine(dir, "publish.config"), ConfigHead
+				+ Setting("projectOutputDirectory", "out") + Setting("publishingLocation", "pub") + Setting("assemblyFileName", "sample.exe")
+				+ Setting("installationUrl", "http://localhost/apps/sample.application") + Setting("certificateFile", "cert.pfx")
+				+ Setting("certificatePassword", "secret") + Setting("sha256Enabled", "true") + Setting("excludeFiles", @"private\notes.txt")
+				+ ConfigTail);
+
+			string output;
+			TestEnv.RunProgram("norbevan.exe", null, out output, "/OutputType=ClickOnce", "/ConfigFile=" + Path.Combine(dir, "publish.config"), "/WorkingDirectory=" + dir);
+
+			Assert.Contains("Publisher: Successfully published: " + Path.Combine(dir, "pub"), output);
+			string files = Path.Combine(dir, "pub", "Application Files", "sample_1_0_0_0");
+			Assert.True(File.Exists(Path.Combine(files, "readme.txt")));
+			Assert.False(File.Exists(Path.Combine(files, "private", "notes.txt")));
+			XmlDocument application = SignedBy(cert, Path.Combine(files, "sample.exe.manifest"));
+			Assert.Contains("readme.txt", application.OuterXml);
+			Assert.DoesNotContain("notes.txt", application.OuterXml);
+			XmlDocument deployment = SignedBy(cert, Path.Combine(dir, "pub", "sample.application"));
+			Assert.Contains(@"codebase=""Application Files\sample_1_0_0_0\sample.exe.manifest""", deployment.OuterXml);
+		}
+
+		[Fact]
+		public void BadCommandLineOrSettingsEndInPublisherFailed()
+		{
+			string dir = TestEnv.NewTempDir();
+			MakeOutputFolder(dir);
+			string config = Path.Combine(dir, "publish.config");
+			File.WriteAllText(config, ConfigHead + Setting("publishingLocation", "pub") + Setting("assemblyFileName", "sample.exe")
+				+ Setting("installationUrl", "http://localhost/apps/sample.application") + ConfigTail);
+
+			string output;
+			TestEnv.RunProgram("norbevan.exe", null, out output, "/ConfigFile=" + config, "/WorkingDirectory=" + dir);
+			Assert.Contains("Publisher failed.", output);
+			Assert.Contains("Wrong command line.", output);
+
+			TestEnv.RunProgram("norbevan.exe", null, out output, "/OutputType=ClickOnce", "/ConfigFile=" + config, "/WorkingDirectory=" + dir);
+			Assert.Contains("Publisher failed. The project output directory is not specified.", output);
+			Assert.False(Directory.Exists(Path.Combine(dir, "pub")));
+		}
+
+		static string Setting(string key, string value)
+		{
+			return "<add key=\"" + key + "\" value=\"" + value + "\"/>\n";
+		}
+
+		static void MakeOutputFolder(string dir)
+		{
+			Directory.CreateDirectory(Path.Combine(dir, "out", "private"));
+			File.Copy(Path.Combine(TestEnv.BinDir, "Recorder.exe"), Path.Combine(dir, "out", "sample.exe"));
+			File.WriteAllText(Path.Combine(dir, "out", "readme.txt"), "readme");
+			File.WriteAllText(Path.Combine(dir, "out", "private", "notes.txt"), "not for publishing");
+		}
+
+		/// <summary>A self-signed code-signing certificate in cert.pfx (password "secret"), made with openssl.</summary>
+		static X509Certificate2 MakeCertificate(string dir)
+		{
+			Openssl(dir, "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 30 -subj /CN=ObroVik-Test");
+			Openssl(dir, "pkcs12 -export -legacy -in cert.pem -inkey key.pem -out cert.pfx -passout pass:secret");
+			return new X509Certificate2(Path.Combine(dir, "cert.pfx"), "secret");
+		}
+
+		static void Openssl(string dir, string arguments)
+		{
+			var info = new ProcessStartInfo("openssl", arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
+			using (Process process = Process.Start(info))
+			{
+				process.StandardError.ReadToEnd();
+				process.WaitForExit();
+				Assert.Equal(0, process.ExitCode);
+			}
+		}
+
+		/// <summary>Loads a manifest and checks that its XML signature verifies with the certificate.</summary>
+		static XmlDocument SignedBy(X509Certificate2 cert, string path)
+		{
+			var manifest = new XmlDocument { PreserveWhitespace = true };
+			manifest.Load(path);
+			XmlNodeList signatures = manifest.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl);
+			Assert.Equal(1, signatures.Count);
+			var signed = new SignedXml(manifest);
+			signed.LoadXml((XmlElement)signatures[0]);
+			Assert.True(signed.CheckSignature(cert, true));
+			return manifest;
+		}
+	}
+}
