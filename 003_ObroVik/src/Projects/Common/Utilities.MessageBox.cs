@@ -54,7 +54,7 @@ namespace ObroVik.Projects.Common
 
 				PictureBox picture = new PictureBox();
 				picture.Image = systemIcon.ToBitmap();
-				picture.SizeMode = PictureBoxSizeMode.AutoSize;
+				picture.Size = picture.Image.Size;
 				picture.Location = new Point(12, 12);
 
 				Label label = new Label();
