@@ -1,0 +1,120 @@
+using System;
+using System.Runtime.InteropServices;
+using Microsoft.VisualStudio.OLE.Interop;
+using Microsoft.VisualStudio.Shell.Interop;
+using ObroVik.Projects.Common;
+using OleConstants = Microsoft.VisualStudio.OLE.Interop.Constants;
+
+namespace ObroVik.IE.Wizard
+{
+    /// <summary>
+    /// The package Visual Studio loads for the add-in. It is sited with the IDE's service
+    /// provider and answers the menu commands of the project command set.
+    /// </summary>
+    [Guid("F030CE9B-52AB-4546-A980-356D27CE522F")]
+    public class ADXIEPackage : IVsPackage, IOleCommandTarget
+    {
+        private Microsoft.VisualStudio.OLE.Interop.IServiceProvider site;
+
+        /// <summary>
+        /// The IDE's service provider itself, or the service of the given type queried from it;
+        /// null when the IDE has no such service.
+        /// </summary>
+        public object GetServiceObject(Type serviceType)
+        {
+            if (serviceType == typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider) || site == null)
+                return site;
+            Guid service = serviceType.GUID;
+            Guid iidUnknown = new Guid("00000000-0000-0000-C000-000000000046");
+            IntPtr unknown;
+            if (site.QueryService(ref service, ref iidUnknown, out unknown) != 0 || unknown == IntPtr.Zero)
+                return null;
+            try
+            {
+                return Marshal.GetObjectForIUnknown(unknown);
+            }
+            finally
+            {
+                Marshal.Release(unknown);
+            }
+        }
+
+        /// <summary>
+        /// Runs a command of the set, or with run false only tells whether the package handles it.
+        /// </summary>
+        private bool Dispatch(uint cmdid, bool run)
+        {
+            switch ((int)cmdid)
+            {
+                case OBDELIXConstants.cmdidPublishCTXCommand:
+                case OBDELIXConstants.cmdidPublishProjectCommand:
+                    // WebPublicationForm opens here once it is in the build.
+                    return false;
+                case OBDELIXConstants.cmdidSignCTXCommand:
+                case OBDELIXConstants.cmdidSignProjectCommand:
+                    // SignForm opens here once it is in the build.
+                    return false;
+                case OBDELIXConstants.cmdidCreateSetupCTXCommand:
+                case OBDELIXConstants.cmdidCreateSetupProjectCommand:
+                    // SetupWizardForm.CreateSetupProject is called here once it is in the build.
+                    return false;
+            }
+            return false;
+        }
+
+        int IOleCommandTarget.QueryStatus(ref Guid pguidCmdGroup, uint cCmds, OLECMD[] prgCmds, IntPtr pCmdText)
+        {
+            if (pguidCmdGroup != OBDELIXConstants.guidProjectSubtypeCmdSet)
+                return (int)OleConstants.OLECMDERR_E_UNKNOWNGROUP;
+            for (int i = 0; i < cCmds; i++)
+                prgCmds[i].cmdf = Dispatch(prgCmds[i].cmdID, false) ? (uint)(OLECMDF.OLECMDF_SUPPORTED | OLECMDF.OLECMDF_ENABLED) : 0;
+            return 0;
+        }
+
+        int IOleCommandTarget.Exec(ref Guid pguidCmdGroup, uint nCmdID, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
+        {
+            if (pguidCmdGroup != OBDELIXConstants.guidProjectSubtypeCmdSet)
+                return (int)OleConstants.OLECMDERR_E_UNKNOWNGROUP;
+            return Dispatch(nCmdID, true) ? 0 : (int)OleConstants.OLECMDERR_E_NOTSUPPORTED;
+        }
+
+        int IVsPackage.SetSite(Microsoft.VisualStudio.OLE.Interop.IServiceProvider psp)
+        {
+            site = psp;
+            return 0;
+        }
+
+        int IVsPackage.QueryClose(out int pfCanClose)
+        {
+            pfCanClose = 1;
+            return 0;
+        }
+
+        int IVsPackage.Close()
+        {
+            site = null;
+            return 0;
+        }
+
+        int IVsPackage.GetAutomationObject(string pszPropName, out object ppDisp)
+        {
+            ppDisp = null;
+            return unchecked((int)0x80004001); // E_NOTIMPL
+        }
+
+        int IVsPackage.CreateTool(ref Guid rguidPersistenceSlot)
+        {
+            return unchecked((int)0x80004001);
+        }
+
+        int IVsPackage.ResetDefaults(uint grfFlags)
+        {
+            return 0;
+        }
+
+        int IVsPackage.GetPropertyPage(ref Guid rguidPage, VSPROPSHEETPAGE[] ppage)
+        {
+            return unchecked((int)0x80004001);
+        }
+    }
+}

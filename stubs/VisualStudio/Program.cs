@@ -1,0 +1,96 @@
+// Stand-in for Visual Studio, the host of the add-in (ObroVik.dll and its designers). It is not
+// the IDE: it plays the IDE's part and no more. It keeps a solution and its projects as files on
+// disk, hands the add-in a DTE object model over them (Dte.cs, Solution.cs, Project.cs, Items.cs)
+// and starts the add-in's own classes from its commands, run in the order given:
+//   VisualStudio.exe open <solution folder or .sln> [<command> <arguments>...]...
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+using Microsoft.VisualStudio.Shell.Interop;
+using ObroVik.IE.Wizard;
+
+namespace Stubs.VisualStudio
+{
+	static class Program
+	{
+		internal static readonly Ide Dte = new Ide();
+		internal static ADXIEPackage Package;
+
+		/// <summary>The commands, by name: how many arguments each takes and what runs it.</summary>
+		static readonly Dictionary<string, KeyValuePair<int, Action<string[]>>> commands = new Dictionary<string, KeyValuePair<int, Action<string[]>>> {
+			{ "open", new KeyValuePair<int, Action<string[]>>(1, Open) },
+		};
+
+		[STAThread]
+		static int Main(string[] args)
+		{
+			if (args.Length == 0)
+				return Usage();
+			try
+			{
+				for (int i = 0; i < args.Length; )
+				{
+					KeyValuePair<int, Action<string[]>> command;
+					if (!commands.TryGetValue(args[i], out command) || i + command.Key >= args.Length)
+						return Usage();
+					string[] arguments = new string[command.Key];
+					Array.Copy(args, i + 1, arguments, 0, command.Key);
+					command.Value(arguments);
+					i += 1 + command.Key;
+				}
+				return 0;
+			}
+			catch (Exception ex)
+			{
+				Console.Error.WriteLine(ex);
+				return 1;
+			}
+		}
+
+		static int Usage()
+		{
+			Console.Error.WriteLine("usage: VisualStudio.exe <command> <arguments> [<command> <arguments>]...\ncommands: " + String.Join(", ", commands.Keys));
+			return 2;
+		}
+
+		/// <summary>Opens a solution (a .sln, or the one .sln in a folder) and loads the add-in's package.</summary>
+		static void Open(string[] args)
+		{
+			string sln = args[0];
+			if (Directory.Exists(sln))
+			{
+				string[] found = Directory.GetFiles(sln, "*.sln");
+				if (found.Length != 1)
+					throw new ArgumentException(found.Length + " solution files in " + sln);
+				sln = found[0];
+			}
+			Dte.solution.Open(sln);
+			foreach (ProjectFile p in Dte.solution.projects)
+				Console.WriteLine(p.Name + ": " + p.FullName);
+			LoadPackage();
+		}
+
+		/// <summary>Creates the package and sites it, as the IDE does when it first loads it.</summary>
+		static void LoadPackage()
+		{
+			if (Package != null)
+				return;
+			Package = new ADXIEPackage();
+			((IVsPackage)Package).SetSite(new ServiceSite());
+		}
+	}
+
+	/// <summary>The IDE's OLE service provider, as a package is sited with it: it answers the DTE.</summary>
+	class ServiceSite : Microsoft.VisualStudio.OLE.Interop.IServiceProvider
+	{
+		public int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject)
+		{
+			ppvObject = IntPtr.Zero;
+			if (guidService != typeof(SDTE).GUID && guidService != typeof(EnvDTE.DTE).GUID)
+				return unchecked((int)0x80004002); // E_NOINTERFACE
+			ppvObject = Marshal.GetIUnknownForObject(Program.Dte);
+			return 0;
+		}
+	}
+}
