@@ -1,7 +1,6 @@
 // Stand-in for Visual Studio: the DTE object, its windows, commands and selection. Only the
 // members that the add-in calls work; every other member throws NotImplementedException.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using EnvDTE;
 

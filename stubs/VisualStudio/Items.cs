@@ -128,7 +128,7 @@ namespace Stubs.VisualStudio
 		internal override string FullPath => Path.Combine(project.Folder, rel);
 
 		public string Name { get => Path.GetFileName(rel); set => throw new NotImplementedException(); }
-		public new string get_FileNames(short index) => FullPath;
+		public string get_FileNames(short index) => FullPath;
 		public ProjectItems ProjectItems => Items;
 		public Project SubProject => null;
 		public Project ContainingProject => project;
@@ -177,7 +177,7 @@ namespace Stubs.VisualStudio
 		/// <summary>A property by its 1-based index or its name.</summary>
 		public Property Item(object index)
 		{
-			int i = index is int ? (int)index - 1 : properties.FindIndex(p => p.Key == (string)index);
+			int i = index is int ? (int)index - 1 : properties.FindIndex(p => String.Equals(p.Key, (string)index, StringComparison.OrdinalIgnoreCase));
 			if (i < 0 || i >= properties.Count)
 				throw new ArgumentException("No property \"" + index + "\".");
 			return new PropertyValue(properties[i].Key, properties[i].Value);
@@ -400,7 +400,7 @@ namespace Stubs.VisualStudio
 			string[] parts = name.Split('|');
 			v = project.Evaluate(parts[0], parts.Length > 1 ? parts[1] : "Win32");
 			if (v.Get("OutDir") == null)
-				v["OutDir"] = ProjectFile.Expand(v["Platform"] == "Win32" ? @"$(SolutionDir)$(Configuration)\" : @"$(SolutionDir)$(Platform)\$(Configuration)\", v);
+				v["OutDir"] = Path.Combine(v["SolutionDir"], v["Platform"] == "Win32" ? "" : v["Platform"], v["Configuration"]) + Path.DirectorySeparatorChar;
 			folder = project.Folder;
 		}
 

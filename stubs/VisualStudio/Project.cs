@@ -3,7 +3,6 @@
 // the language objects behind Project.Object. Only the members that the add-in calls work; every
 // other member throws NotImplementedException.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -18,9 +17,10 @@ namespace Stubs.VisualStudio
 		static readonly Dictionary<string, string> kinds = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) {
 			{ ".csproj", CSharp }, { ".vbproj", "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}" }, { ".vcxproj", VC }, { ".vcproj", VC },
 			{ ".vjsproj", "{E6FDF86B-F3D1-11D4-8576-0002A516ECE8}" }, { ".oxygene", "{656346D9-4656-40DA-A068-22D5425D4639}" },
-			{ ".vdproj", "{54435603-DBB4-11D2-8724-00A0C9A8B90C}" } };
+			{ ".vdproj", "{54435603-DBB4-11D2-8724-00A0C9A8B90C}" }, { ".wixproj", "{930C7802-8A8C-48F9-8165-68863BCCD9DD}" },
+			{ ".isproj", "{6141683F-8A12-4E36-9623-2EB02B2C2303}" } };
 		// Item kinds that are no files of the project.
-		static readonly string[] notFiles = { "Reference", "ProjectReference", "COMReference", "BootstrapperPackage", "ProjectConfiguration", "PackageReference", "WCFMetadata", "Service", "Import" };
+		static readonly string[] notFiles = { "Reference", "ProjectReference", "COMReference", "BootstrapperPackage", "ProjectConfiguration", "PackageReference", "WCFMetadata", "Service" };
 
 		readonly Ide dte;
 		readonly string file;

@@ -1,7 +1,6 @@
 // Stand-in for Visual Studio: the solution, kept as a .sln file on disk, and its projects. Only
 // the members that the add-in calls work; every other member throws NotImplementedException.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
