@@ -31,6 +31,7 @@ namespace Stubs.VisualStudio
 		public string FullName => path ?? String.Empty;
 		public string FileName => FullName;
 		public Projects Projects => new ProjectList(this);
+		public SolutionBuild SolutionBuild => new BuildManager();
 
 		public void Create(string Destination, string Name)
 		{
@@ -137,7 +138,6 @@ namespace Stubs.VisualStudio
 		object _Solution.ExtenderNames { get => throw new NotImplementedException(); }
 		string _Solution.ExtenderCATID { get => throw new NotImplementedException(); }
 		bool _Solution.IsOpen { get => throw new NotImplementedException(); }
-		SolutionBuild _Solution.SolutionBuild { get => throw new NotImplementedException(); }
 		Project _Solution.Item(object index) => throw new NotImplementedException();
 		System.Collections.IEnumerator _Solution.GetEnumerator() => throw new NotImplementedException();
 		Project _Solution.AddFromTemplate(string FileName, string Destination, string ProjectName, bool Exclusive) => throw new NotImplementedException();
@@ -173,5 +173,36 @@ namespace Stubs.VisualStudio
 		Properties Projects.Properties { get => throw new NotImplementedException(); }
 		string Projects.Kind { get => throw new NotImplementedException(); }
 		System.Collections.IEnumerator Projects.GetEnumerator() => throw new NotImplementedException();
+	}
+
+	/// <summary>The solution's build: its active configuration is Debug.</summary>
+	class BuildManager : SolutionBuild
+	{
+		public SolutionConfiguration ActiveConfiguration => new BuildConfiguration();
+
+		DTE SolutionBuild.DTE { get => throw new NotImplementedException(); }
+		Solution SolutionBuild.Parent { get => throw new NotImplementedException(); }
+		BuildDependencies SolutionBuild.BuildDependencies { get => throw new NotImplementedException(); }
+		vsBuildState SolutionBuild.BuildState { get => throw new NotImplementedException(); }
+		int SolutionBuild.LastBuildInfo { get => throw new NotImplementedException(); }
+		object SolutionBuild.StartupProjects { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+		SolutionConfigurations SolutionBuild.SolutionConfigurations { get => throw new NotImplementedException(); }
+		void SolutionBuild.Build(bool WaitForBuildToFinish) => throw new NotImplementedException();
+		void SolutionBuild.Debug() => throw new NotImplementedException();
+		void SolutionBuild.Deploy(bool WaitForDeployToFinish) => throw new NotImplementedException();
+		void SolutionBuild.Clean(bool WaitForCleanToFinish) => throw new NotImplementedException();
+		void SolutionBuild.Run() => throw new NotImplementedException();
+		void SolutionBuild.BuildProject(string SolutionConfiguration, string ProjectUniqueName, bool WaitForBuildToFinish) => throw new NotImplementedException();
+	}
+
+	class BuildConfiguration : SolutionConfiguration
+	{
+		public string Name => "Debug";
+
+		DTE SolutionConfiguration.DTE { get => throw new NotImplementedException(); }
+		SolutionConfigurations SolutionConfiguration.Collection { get => throw new NotImplementedException(); }
+		SolutionContexts SolutionConfiguration.SolutionContexts { get => throw new NotImplementedException(); }
+		void SolutionConfiguration.Delete() => throw new NotImplementedException();
+		void SolutionConfiguration.Activate() => throw new NotImplementedException();
 	}
 }
