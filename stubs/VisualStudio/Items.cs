@@ -75,7 +75,7 @@ namespace Stubs.VisualStudio
 				item = list.items.Find(i => String.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase));
 				if (item == null)
 				{
-					list.items.Add(item = new FileItem(project, list, path));
+					list.items.Add(item = new FileItem(project, path));
 					added = true;
 				}
 				list = item.Items;
@@ -112,15 +112,13 @@ namespace Stubs.VisualStudio
 	class FileItem : FileNamesProperty, ProjectItem
 	{
 		readonly ProjectFile project;
-		readonly ItemList collection;
 		readonly string rel;
 		internal readonly ItemList Items;
 		IdeWindow window;
 
-		internal FileItem(ProjectFile project, ItemList collection, string rel)
+		internal FileItem(ProjectFile project, string rel)
 		{
 			this.project = project;
-			this.collection = collection;
 			this.rel = rel;
 			Items = new ItemList(project, this);
 		}
