@@ -48,7 +48,7 @@ namespace ObroVik.IE.Wizard
         {
             get
             {
-                return new IntPtr(((_DTE)application).MainWindow.HWnd);
+                return ((_DTE)application).MainWindow.HWnd;
             }
         }
 
@@ -58,7 +58,7 @@ namespace ObroVik.IE.Wizard
         /// optional [6]. customParams[0] names the template, and the WIZARD_UI flag is at [2] for
         /// projects and [1] for items.
         /// </summary>
-        public void Execute(object Application, int hwndOwner, ref object[] contextParams, ref object[] customParams, ref wizardResult retval)
+        public void Execute(object Application, IntPtr hwndOwner, ref object[] contextParams, ref object[] customParams, ref wizardResult retval)
         {
             bool runSilent = false;
             bool exclusiveProject;
@@ -70,7 +70,7 @@ namespace ObroVik.IE.Wizard
 
             application = (DTE)Application;
             activeContext = contextParams;
-            owner = hwndOwner;
+            owner = hwndOwner.ToInt32();
 
             string wizType = (string)(contextParams[0]);
             string vsInstallDiretory = string.Empty;
