@@ -33,12 +33,13 @@ namespace ObroVik.Projects.Common
 		}
 
 		/// <summary>
-		/// The product's Bin folder: the folder the add-in assembly is installed in. The product's
-		/// Redistributables and Interop Assemblies folders stand beside it.
+		/// The product's Bin folder: the folder the add-in assembly is installed in (its code base,
+		/// which stays put when the host shadow-copies it). The product's Redistributables and
+		/// Interop Assemblies folders stand beside it.
 		/// </summary>
 		public static string GetOBDELIXProductBinDirectory()
 		{
-			return Path.GetDirectoryName(typeof(Utilities).Assembly.Location);
+			return Path.GetDirectoryName(new Uri(typeof(Utilities).Assembly.CodeBase).LocalPath);
 		}
 
 		/// <summary>Writes a text file (UTF-8 with a byte order mark), replacing any file there.</summary>
