@@ -11,12 +11,13 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>
-	/// J11: the new-project wizard run through ADXIEWizard.Execute as a .vsz file starts it, with
-	/// its dialog answered the way a user clicks it.
+	/// J11 and J12: the new-project and add-item wizards run through ADXIEWizard.Execute as a .vsz
+	/// file starts them, with their dialogs answered the way a user clicks them.
 	/// </summary>
 	public class ProjectWizardTests
 	{
 		const string NewProject = "{0F90E1D0-4999-11D1-B6D1-00A0C90F2744}";
+		const string AddItem = "{0F90E1D1-4999-11D1-B6D1-00A0C90F2744}";
 		static readonly string SdkDir;
 
 		static ProjectWizardTests()
@@ -35,13 +36,13 @@ namespace ObroVik.Tests
 				key.SetValue("CurrentInstallFolder", SdkDir);
 		}
 
-		/// <summary>Clicks through the dialog once it shows.</summary>
-		static void Answer(Action<OBDELIXWizUI> clicks)
+		/// <summary>Clicks through the dialog (or message box) once it shows.</summary>
+		static void Answer<T>(Action<T> clicks) where T : Form
 		{
 			var timer = new Timer { Interval = 50 };
 			timer.Tick += (s, e) =>
 			{
-				OBDELIXWizUI ui = Application.OpenForms.OfType<OBDELIXWizUI>().FirstOrDefault(f => f.Visible);
+				T ui = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
 				if (ui == null) return;
 				timer.Dispose();
 				clicks(ui);
@@ -56,7 +57,7 @@ namespace ObroVik.Tests
 
 		static wizardResult Run(FakeIde ide, string wizard, string location, Action<OBDELIXWizUI> clicks)
 		{
-			Answer(clicks);
+			Answer<OBDELIXWizUI>(clicks);
 			return ide.Execute(
 				new object[] { NewProject, "My Addon", location, "", false, "", false },
 				new object[] { "WIZARD_NAME = " + wizard, "", "WIZARD_UI = TRUE" });
@@ -146,6 +147,59 @@ namespace ObroVik.Tests
 			Assert.Contains("<Assembly: ComVisible(True)>", File.ReadAllText(Path.Combine(dir, "My Project", "AssemblyInfo.vb")));
 			Assert.Equal(Path.Combine(dir, "My Addon.vbproj"), ide.Projects.Single().FileName);
 			Assert.Equal(1, LastLanguage());
+		}
+
+		static wizardResult Add(FakeIde ide, string wizard, string itemName)
+		{
+			FakeProject project = ide.Projects.Single();
+			return ide.Execute(
+				new object[] { AddItem, project.Name, project.Items, Path.GetDirectoryName(project.FileName), itemName, "", false },
+				new object[] { "WIZARD_NAME = " + wizard, "WIZARD_UI = TRUE" });
+		}
+
+		[Theory]
+		[InlineData("IEMODULEWIZ", "ObroVik.IE.ADXIEModule", true)]
+		[InlineData("IETOOLBARWIZ", "ObroVik.IE.ADXIEToolbar", true)]
+		[InlineData("IEBARWIZ", "ObroVik.IE.ADXIEBar", true)]
+		[InlineData("IEADVANCEDBARWIZ", "ObroVik.IE.ADXIEAdvancedBar", true)]
+		[InlineData("IESHAREDMEMORYWIZ", "", false)]
+		[InlineData("IECLICKTWICEMODULEWIZ", "ObroVik.Deployment.OBDELIXClickTwiceModule", true)]
+		public void ItemIsAddedToANewCSharpProject(string wizard, string baseClass, bool designer)
+		{
+			string dir = Path.Combine(TestEnv.NewTempDir(), "My Addon");
+			var ide = new FakeIde("10.0");
+			Run(ide, "ADXIEMODULEWIZ", dir, ui => Finish(ui, ui.CSharp));
+			ide.Opened.Clear();
+
+			Assert.Equal(wizardResult.wizardResultSuccess, Add(ide, wizard, "My Item.cs"));
+
+			AssertWritten(dir, "My Item.cs");
+			Assert.Contains("public class MyItem" + (baseClass == "" ? "" : " : " + baseClass), File.ReadAllText(Path.Combine(dir, "My Item.cs")));
+			Assert.Contains("namespace MyAddon", File.ReadAllText(Path.Combine(dir, "My Item.cs")));
+			Assert.Equal(new[] { "My Item.cs|" + (designer ? EnvDTE.Constants.vsViewKindDesigner : EnvDTE.Constants.vsViewKindTextView) }, ide.Opened);
+			string project = File.ReadAllText(Path.Combine(dir, "My Addon.csproj"));
+			Assert.Contains("<Compile Include=\"My Item.cs\" />", project);
+			Assert.Contains("<Reference Include=\"System.Windows.Forms\">", project);
+			if (wizard != "IECLICKTWICEMODULEWIZ")
+				Assert.Contains("<Reference Include=\"Microsoft.MSHTML\">", project);
+		}
+
+		[Fact]
+		public void ItemIsRefusedForAProjectWithoutTheLoaderManifest()
+		{
+			string dir = Path.Combine(TestEnv.NewTempDir(), "My Addon");
+			var ide = new FakeIde("10.0");
+			Run(ide, "ADXIEMODULEWIZ", dir, ui => Finish(ui, ui.CSharp));
+			File.Delete(Path.Combine(dir, "Loader", "adxloader.dll.manifest"));
+			string before = File.ReadAllText(Path.Combine(dir, "My Addon.csproj"));
+			string message = null;
+			Answer<Form>(box => { message = box.Text; box.Close(); });
+
+			Assert.Equal(wizardResult.wizardResultFailure, Add(ide, "IEMODULEWIZ", "My Item.cs"));
+
+			Assert.Equal("ObroVik for Internet Explorer", message);
+			Assert.False(File.Exists(Path.Combine(dir, "My Item.cs")));
+			Assert.Equal(before, File.ReadAllText(Path.Combine(dir, "My Addon.csproj")));
 		}
 
 		[Theory]
