@@ -36,18 +36,29 @@ namespace ObroVik.Tests
 				key.SetValue("CurrentInstallFolder", SdkDir);
 		}
 
-		/// <summary>Clicks through the dialog (or message box) once it shows.</summary>
-		static void Answer<T>(Action<T> clicks) where T : Form
+		/// <summary>
+		/// Clicks through the first dialog of type T (with the given caption) once it shows; closes
+		/// it if it is still open 20 seconds later, so that a broken dialog fails the test instead
+		/// of hanging it. Dispose the timer when the wizard returns.
+		/// </summary>
+		static Timer Answer<T>(Action<T> clicks, string caption = null) where T : Form
 		{
 			var timer = new Timer { Interval = 50 };
+			DateTime clicked = DateTime.MaxValue;
 			timer.Tick += (s, e) =>
 			{
-				T ui = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+				T ui = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (caption == null || f.Text == caption));
 				if (ui == null) return;
-				timer.Dispose();
-				clicks(ui);
+				if (clicked == DateTime.MaxValue)
+				{
+					clicked = DateTime.Now;
+					clicks(ui);
+				}
+				else if (DateTime.Now - clicked > TimeSpan.FromSeconds(20))
+					ui.Close();
 			};
 			timer.Start();
+			return timer;
 		}
 
 		static void Click(Form form, string button)
@@ -57,10 +68,10 @@ namespace ObroVik.Tests
 
 		static wizardResult Run(FakeIde ide, string wizard, string location, Action<OBDELIXWizUI> clicks)
 		{
-			Answer<OBDELIXWizUI>(clicks);
-			return ide.Execute(
-				new object[] { NewProject, "My Addon", location, "", false, "", false },
-				new object[] { "WIZARD_NAME = " + wizard, "", "WIZARD_UI = TRUE" });
+			using (Answer(clicks))
+				return ide.Execute(
+					new object[] { NewProject, "My Addon", location, "", false, "", false },
+					new object[] { "WIZARD_NAME = " + wizard, "", "WIZARD_UI = TRUE" });
 		}
 
 		static void Finish(OBDELIXWizUI ui, RadioButton language)
@@ -192,12 +203,12 @@ namespace ObroVik.Tests
 			Run(ide, "ADXIEMODULEWIZ", dir, ui => Finish(ui, ui.CSharp));
 			File.Delete(Path.Combine(dir, "Loader", "adxloader.dll.manifest"));
 			string before = File.ReadAllText(Path.Combine(dir, "My Addon.csproj"));
-			string message = null;
-			Answer<Form>(box => { message = box.Text; box.Close(); });
+			bool warned = false;
 
-			Assert.Equal(wizardResult.wizardResultFailure, Add(ide, "IEMODULEWIZ", "My Item.cs"));
+			using (Answer<Form>(box => { warned = true; box.Close(); }, "ObroVik for Internet Explorer"))
+				Assert.Equal(wizardResult.wizardResultFailure, Add(ide, "IEMODULEWIZ", "My Item.cs"));
 
-			Assert.Equal("ObroVik for Internet Explorer", message);
+			Assert.True(warned);
 			Assert.False(File.Exists(Path.Combine(dir, "My Item.cs")));
 			Assert.Equal(before, File.ReadAllText(Path.Combine(dir, "My Addon.csproj")));
 		}
