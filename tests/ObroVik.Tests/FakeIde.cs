@@ -1,3 +1,5 @@
+// A minimal stand-in for the IDE's EnvDTE object model, for the wizard tests only (the Visual Studio
+// stand-in in stubs/ plays the whole IDE).
 using System;
 using System.Collections;
 using System.Collections.Generic;
