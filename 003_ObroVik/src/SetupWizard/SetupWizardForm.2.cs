@@ -144,7 +144,7 @@ namespace ObroVik.SetupWizard
         /// C:\a\b to C:\a\c\d gives "..\c\d\". The result ends in a backslash because a trailing
         /// "\" is added before splitting.
         /// </summary>
-        private string GetRelativeDirectory(string absDirPath, string relDirTo)
+        internal static string GetRelativeDirectory(string absDirPath, string relDirTo)
         {
             // The trailing backslash makes the last split element empty, so the two paths split
             // the same way whether or not they end in a separator.

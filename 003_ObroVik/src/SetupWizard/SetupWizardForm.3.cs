@@ -83,7 +83,7 @@ namespace ObroVik.SetupWizard
 
 			// An empty relative path means the directories could not be related, so the absolute
 			// project path is used instead.
-			string relativePath = this.GetRelativeDirectory(Path.GetDirectoryName(setupFile), Path.GetDirectoryName(this.project.FullName));
+			string relativePath = GetRelativeDirectory(Path.GetDirectoryName(setupFile), Path.GetDirectoryName(this.project.FullName));
 			if (!string.IsNullOrEmpty(relativePath))
 				setupText = setupText.Replace("$ProjectReference$", Path.Combine(relativePath, Path.GetFileName(this.project.FullName)));
 			else
@@ -385,7 +385,7 @@ namespace ObroVik.SetupWizard
 			// below, so the last subkey name is tried first.
 			using (OBDELIXRegistry keyWin = OBDELIXRegistry.LocalMachine.OpenKey("SOFTWARE\\Microsoft\\Microsoft SDKs\\Windows", false))
 			{
-				if (keyWin != null)
+				if (keyWin.CurrentKey != null)
 				{
 					if (keyWin.CurrentKey.SubKeyCount > 0)
 						sdks.InsertRange(0, keyWin.CurrentKey.GetSubKeyNames());

@@ -724,7 +724,7 @@ namespace ObroVik.SetupWizard
 			return string.Empty;
 		}
 
-		private string GetPrimaryOutput(Project project)
+		internal static string GetPrimaryOutput(Project project)
 		{
 			string primary = string.Empty;
 
@@ -869,7 +869,7 @@ namespace ObroVik.SetupWizard
 			return primary;
 		}
 
-		private void SaveSolution(Project project)
+		private static void SaveSolution(Project project)
 		{
 			Command save_all = null;
 			try
@@ -883,7 +883,7 @@ namespace ObroVik.SetupWizard
 				project.DTE.ExecuteCommand("File.SaveAll", "");
 		}
 
-		private string GetChromeOutputPath(string fullPath, string configuration)
+		private static string GetChromeOutputPath(string fullPath, string configuration)
 		{
 			bool foundConfiguration = false;
 			XmlTextReader reader = null;
@@ -993,7 +993,7 @@ namespace ObroVik.SetupWizard
             private DTEWindow(DTE dte)
             {
                 // Wraps the Visual Studio main window handle so dialogs can use it as their owner.
-                handle = new IntPtr(dte.MainWindow.HWnd);
+                handle = dte.MainWindow.HWnd;
             }
 
             public IntPtr Handle
