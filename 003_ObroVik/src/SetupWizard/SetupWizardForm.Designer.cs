@@ -28,7 +28,9 @@ namespace ObroVik.SetupWizard {
         private string filePostfix = string.Empty;
         private string pathPostfix = string.Empty;
         private int activePage;
-        private bool lockPopulateCultures;
+        // Set until Load has shown the first page: the culture list is then filled once, and its
+        // first entry chosen only when the add-in's version is known, which names the outputs.
+        private bool lockPopulateCultures = true;
         private bool scanBrokerApps = true;
         private SortedList projectPathList = new SortedList();
         // The hex digits in the case Visual Studio writes project GUIDs, in order, to derive the upgrade code.

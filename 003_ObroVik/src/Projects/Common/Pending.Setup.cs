@@ -56,10 +56,10 @@ namespace ObroVik.Projects.Common
 			return OBDELIXCultureInfo.CompareInfo.IndexOf(s, value, startIndex, CompareOptions.IgnoreCase);
 		}
 
-		/// <summary>The product's Bin folder: the folder this assembly was loaded from.</summary>
+		/// <summary>The product's Bin folder: the folder this assembly is installed in (not a shadow copy of it).</summary>
 		public static string GetOBDELIXProductBinDirectory()
 		{
-			return Path.GetDirectoryName(typeof(Utilities).Assembly.Location);
+			return Path.GetDirectoryName(new Uri(typeof(Utilities).Assembly.CodeBase).LocalPath);
 		}
 
 		public static void SaveItem(string path, string text)

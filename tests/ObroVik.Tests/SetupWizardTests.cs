@@ -1,0 +1,193 @@
+using System;
+using System.CodeDom.Compiler;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using EnvDTE;
+using Microsoft.CSharp;
+using ObroVik.SetupWizard;
+using ObroVik.Tests.TestDoubles;
+using Xunit;
+
+namespace ObroVik.Tests
+{
+	/// <summary>
+	/// J13: the package's Create Setup command calls SetupWizardForm.CreateSetupProject for an
+	/// add-in project; the user goes through the wizard's pages and a setup project of the chosen
+	/// kind is written and added to the solution.
+	/// </summary>
+	public class SetupWizardTests
+	{
+		private const string Guid = "{3F2504E0-4F89-11D3-9A0C-0305E82C3301}";
+		private static readonly string registryDir = PrepareRegistry();
+
+		/// <summary>Visual Studio 14.0 with its setup project package, InstallShield 2015 and WiX 3.10 registered.</summary>
+		private static string PrepareRegistry()
+		{
+			string dir = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+			if (string.IsNullOrEmpty(dir))
+			{
+				dir = TestEnv.NewTempDir();
+				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", dir);
+			}
+			string package = Path.Combine(dir, "package.dll");
+			File.WriteAllBytes(package, new byte[0]);
+			string vs = @"LocalMachine\Software\Microsoft\VisualStudio\14.0\";
+			TestEnv.SetRegistryValue(dir, vs + @"Projects\{54435603-DBB4-11D2-8724-00A0C9A8B90C}", "Package", "{B66E6B0C-6C0A-4C8E-B3C3-2E2C0D3E5A11}");
+			TestEnv.SetRegistryValue(dir, vs + @"Packages\{AE39794B-B2C0-4242-B922-A14BD0BD41C1}", "InprocServer32", package);
+			TestEnv.SetRegistryValue(dir, vs + @"Packages\{AE39794B-B2C0-4242-B922-A14BD0BD41C1}", "ProductName", "InstallShield 2015");
+			TestEnv.SetRegistryValue(dir, vs + @"Packages\{AE39794B-B2C0-4242-B922-A14BD0BD41C1}", "ProductVersion", "22.0.0");
+			TestEnv.SetRegistryValue(dir, vs + @"Packages\{E0EE8E7D-F498-459E-9E90-2B3D73124AD5}", "CodeBase", package);
+			TestEnv.SetRegistryValue(dir, vs + @"Packages\{E0EE8E7D-F498-459E-9E90-2B3D73124AD5}", "ProductVersion", "3.10.0");
+			return dir;
+		}
+
+		/// <summary>An IE add-in project like the new-project wizard makes, built when asked: bin\Debug\ContosoBar.dll.</summary>
+		private static string MakeAddin(bool build)
+		{
+			string dir = Path.Combine(TestEnv.NewTempDir(), "ContosoBar");
+			Directory.CreateDirectory(Path.Combine(dir, "Loader"));
+			Directory.CreateDirectory(Path.Combine(dir, "Interops"));
+			File.WriteAllText(Path.Combine(dir, "ContosoBar.csproj"),
+				"<Project ToolsVersion=\"4.0\" xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n" +
+				"  <PropertyGroup><ProjectGuid>" + Guid + "</ProjectGuid><TargetFrameworkVersion>v4.0</TargetFrameworkVersion></PropertyGroup>\n" +
+				"  <ItemGroup><Reference Include=\"ObroVik.IE\" /><Reference Include=\"System\" />\n" +
+				"    <Reference Include=\"Interop.SHDocVw\"><HintPath>Interops\\Interop.SHDocVw.dll</HintPath><EmbedInteropTypes>False</EmbedInteropTypes></Reference></ItemGroup>\n" +
+				"</Project>\n");
+			File.WriteAllBytes(Path.Combine(dir, "Loader", "adxloader.dll"), new byte[16]);
+			File.WriteAllBytes(Path.Combine(dir, "Loader", "adxloader64.dll"), new byte[16]);
+			File.WriteAllText(Path.Combine(dir, "Loader", "adxloader.dll.manifest"),
+				"<?xml version=\"1.0\"?>\n<configuration><assemblyIdentity name=\"ContosoBar\" /><loaderSettings privileges=\"user\" /></configuration>\n");
+			File.WriteAllBytes(Path.Combine(dir, "Interops", "Interop.SHDocVw.dll"), new byte[16]);
+			if (build)
+			{
+				Directory.CreateDirectory(Path.Combine(dir, "bin", "Debug"));
+				var options = new CompilerParameters { OutputAssembly = Path.Combine(dir, "bin", "Debug", "ContosoBar.dll") };
+				CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(options,
+					"[assembly: System.Reflection.AssemblyTitle(\"Contoso Bar\")]\n" +
+					"[assembly: System.Reflection.AssemblyDescription(\"Search bar for Contoso\")]\n" +
+					"[assembly: System.Reflection.AssemblyCompany(\"Contoso Ltd\")]\n" +
+					"[assembly: System.Reflection.AssemblyProduct(\"Contoso Search Bar\")]\n" +
+					"[assembly: System.Reflection.AssemblyVersion(\"2.1.7.0\")]\n" +
+					"namespace ContosoBar { public class IEBarModule { } }\n");
+				Assert.False(results.Errors.HasErrors, string.Join("\n", results.Output.Cast<string>()));
+			}
+			return Path.Combine(dir, "ContosoBar.csproj");
+		}
+
+		/// <summary>Runs the Create Setup command for the add-in with a user working the pages; returns the messages shown.</summary>
+		private static FormClicker RunWizard(VisualStudioDoubles vs, Project addin, params Func<System.Windows.Forms.Form, bool>[] steps)
+		{
+			using (var clicker = new FormClicker(steps))
+			{
+				SetupWizardForm.CreateSetupProject(addin, 0x40000, vs);
+				return clicker;
+			}
+		}
+
+		private static void AssertFilled(string file)
+		{
+			string text = File.ReadAllText(file);
+			Assert.True(!Regex.IsMatch(text, @"\$[A-Za-z_0-9]+\$"), "placeholder left in " + file + ": " + Regex.Match(text, @"\$[A-Za-z_0-9]+\$").Value);
+		}
+
+		[Fact]
+		public void MsiSetupProjectHoldsTheAddinAndItsDependencies()
+		{
+			var vs = new VisualStudioDoubles("14.0");
+			string projectFile = MakeAddin(true);
+			string dir = Path.GetDirectoryName(projectFile);
+			Project addin = vs.AddProject(projectFile, "bin\\Debug\\", "ContosoBar.dll");
+
+			FormClicker run = RunWizard(vs, addin, FormClicker.Click("Next >"), FormClicker.Click("Finish"));
+
+			Assert.Empty(run.Messages);
+			string setup = Path.Combine(dir, "ContosoBarSetup", "2.1.7", "ContosoBarSetup(2.1.7).vdproj");
+			Assert.True(File.Exists(setup), setup);
+			AssertFilled(setup);
+			string text = File.ReadAllText(setup);
+			Assert.Contains("\"ProductName\" = \"8:Contoso Search Bar\"", text);
+			Assert.Contains("\"ProductVersion\" = \"8:2.1.7\"", text);
+			Assert.Contains("\"Manufacturer\" = \"8:Contoso Ltd\"", text);
+			Assert.Contains("\"OutputProjectGuid\" = \"8:" + Guid + "\"", text);
+			Assert.Contains("ContosoBar.dll", text);
+			// The refresh adds the product's and the interop assemblies the add-in references, and
+			// a per-user loader (privileges="user") installs under the user's application data.
+			Assert.Contains("\"AssemblyAsmDisplayName\" = \"8:ObroVik.IE\"", text);
+			Assert.Contains("\"Name\" = \"8:Interop.SHDocVw.dll\"", text);
+			Assert.Contains("\"DefaultLocation\" = \"8:[LocalAppDataFolder][Manufacturer]\\\\[ProductName]\"", text);
+			Assert.Contains(vs.Projects, p => Path.GetFullPath(p.FullName) == setup);
+		}
+
+		[Fact]
+		public void InstallShieldSetupProjectHoldsTheAddinOutput()
+		{
+			var vs = new VisualStudioDoubles("14.0");
+			string projectFile = MakeAddin(true);
+			string dir = Path.GetDirectoryName(projectFile);
+			Project addin = vs.AddProject(projectFile, "bin\\Debug\\", "ContosoBar.dll");
+
+			FormClicker run = RunWizard(vs, addin, FormClicker.Click("InstallShield"), FormClicker.Click("Next >"), FormClicker.Click("Finish"));
+
+			Assert.Empty(run.Messages);
+			// InstallShield setups are English only: the culture is fixed and names the outputs.
+			string setup = Path.Combine(dir, "ContosoBarSetup", "1033", "2.1.7", "ContosoBarSetup(1033)(2.1.7).isproj");
+			string ism = Path.ChangeExtension(setup, ".ism");
+			Assert.True(File.Exists(setup), setup);
+			AssertFilled(setup);
+			AssertFilled(ism);
+			Assert.Contains("<Name>ContosoBar</Name>", File.ReadAllText(setup));
+			string text = File.ReadAllText(ism);
+			Assert.Contains("<td>ProductName</td><td>Contoso Search Bar</td>", text);
+			Assert.Contains("<td>PATH_TO_PRIMARY_OUTPUT</td><td>" + Path.Combine(dir, "bin", "Debug") + "</td>", text);
+			Assert.Contains("&lt;ContosoBar&gt;|Built", text);
+			Assert.Contains("<td>adxloader.dll</td>", text);
+			Assert.Contains(vs.Projects, p => Path.GetFullPath(p.FullName) == setup);
+		}
+
+		[Fact]
+		public void WixSetupProjectReferencesTheAddinProject()
+		{
+			var vs = new VisualStudioDoubles("14.0");
+			string projectFile = MakeAddin(true);
+			string dir = Path.GetDirectoryName(projectFile);
+			Project addin = vs.AddProject(projectFile, "bin\\Debug\\", "ContosoBar.dll");
+
+			FormClicker run = RunWizard(vs, addin, FormClicker.Click("Windows Installer XML (WiX)"), FormClicker.Click("Next >"),
+				FormClicker.Click("Next >"), FormClicker.Click("Finish"));
+
+			Assert.Empty(run.Messages);
+			string folder = Path.Combine(dir, "ContosoBarSetup", "2.1.7");
+			string setup = Path.Combine(folder, "ContosoBarSetup(2.1.7).wixproj");
+			Assert.True(File.Exists(setup), setup);
+			AssertFilled(setup);
+			AssertFilled(Path.Combine(folder, "Product.wxs"));
+			string project = File.ReadAllText(setup);
+			Assert.Contains("<Project>" + Guid + "</Project>", project);
+			Assert.Contains("ContosoBar.csproj\"", project);
+			Assert.Contains("<OutputName>ContosoBarSetup(2.1.7)</OutputName>", project);
+			string product = File.ReadAllText(Path.Combine(folder, "Product.wxs"));
+			Assert.Contains("Name=\"Contoso Search Bar\"", product);
+			Assert.Contains("Version=\"2.1.7\"", product);
+			Assert.Contains("<Product Id=\"" + Guid.ToLowerInvariant() + "\"", product);
+			Assert.Contains("$(var.ContosoBar.ProjectDir)Loader\\adxloader.dll", product);
+			Assert.True(File.Exists(Path.Combine(folder, "XSLT", "_ContosoBar.xml")));
+			Assert.True(File.Exists(Path.Combine(folder, "Resources", "WiXDefBannerBitmap.bmp")));
+			Assert.Contains(vs.Projects, p => Path.GetFullPath(p.FullName) == setup);
+		}
+
+		[Fact]
+		public void UnbuiltProjectIsRefused()
+		{
+			var vs = new VisualStudioDoubles("14.0");
+			string projectFile = MakeAddin(false);
+			Project addin = vs.AddProject(projectFile, "bin\\Debug\\", "ContosoBar.dll");
+
+			FormClicker run = RunWizard(vs, addin, FormClicker.Click("Finish"));
+
+			Assert.Contains(run.Messages, m => m.Contains("The project is not built."));
+			Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(projectFile), "ContosoBarSetup")));
+			Assert.Single(vs.Projects);
+		}
+	}
+}
