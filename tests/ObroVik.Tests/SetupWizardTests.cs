@@ -21,7 +21,11 @@ namespace ObroVik.Tests
 		private const string Guid = "{3F2504E0-4F89-11D3-9A0C-0305E82C3301}";
 		private static readonly string registryDir = PrepareRegistry();
 
-		/// <summary>Visual Studio 14.0 with its setup project package, InstallShield 2015 and WiX 3.10 registered.</summary>
+		/// <summary>
+		/// Visual Studio 14.0 with its setup project package, InstallShield 2015 and WiX 3.10 registered,
+		/// written through the registry API into Mono's file registry (in a folder of the tests' own
+		/// unless MONO_REGISTRY_PATH already names one).
+		/// </summary>
 		private static string PrepareRegistry()
 		{
 			string dir = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
@@ -30,16 +34,22 @@ namespace ObroVik.Tests
 				dir = TestEnv.NewTempDir();
 				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", dir);
 			}
-			string package = Path.Combine(dir, "package.dll");
+			string package = Path.Combine(TestEnv.NewTempDir(), "package.dll");
 			File.WriteAllBytes(package, new byte[0]);
-			string vs = @"LocalMachine\Software\Microsoft\VisualStudio\14.0\";
-			TestEnv.SetRegistryValue(dir, vs + @"Projects\{54435603-DBB4-11D2-8724-00A0C9A8B90C}", "Package", "{B66E6B0C-6C0A-4C8E-B3C3-2E2C0D3E5A11}");
-			TestEnv.SetRegistryValue(dir, vs + @"Packages\{AE39794B-B2C0-4242-B922-A14BD0BD41C1}", "InprocServer32", package);
-			TestEnv.SetRegistryValue(dir, vs + @"Packages\{AE39794B-B2C0-4242-B922-A14BD0BD41C1}", "ProductName", "InstallShield 2015");
-			TestEnv.SetRegistryValue(dir, vs + @"Packages\{AE39794B-B2C0-4242-B922-A14BD0BD41C1}", "ProductVersion", "22.0.0");
-			TestEnv.SetRegistryValue(dir, vs + @"Packages\{E0EE8E7D-F498-459E-9E90-2B3D73124AD5}", "CodeBase", package);
-			TestEnv.SetRegistryValue(dir, vs + @"Packages\{E0EE8E7D-F498-459E-9E90-2B3D73124AD5}", "ProductVersion", "3.10.0");
+			string vs = @"SOFTWARE\Microsoft\VisualStudio\14.0\";
+			SetValue(vs + @"Projects\{54435603-DBB4-11D2-8724-00A0C9A8B90C}", "Package", "{B66E6B0C-6C0A-4C8E-B3C3-2E2C0D3E5A11}");
+			SetValue(vs + @"Packages\{AE39794B-B2C0-4242-B922-A14BD0BD41C1}", "InprocServer32", package);
+			SetValue(vs + @"Packages\{AE39794B-B2C0-4242-B922-A14BD0BD41C1}", "ProductName", "InstallShield 2015");
+			SetValue(vs + @"Packages\{AE39794B-B2C0-4242-B922-A14BD0BD41C1}", "ProductVersion", "22.0.0");
+			SetValue(vs + @"Packages\{E0EE8E7D-F498-459E-9E90-2B3D73124AD5}", "CodeBase", package);
+			SetValue(vs + @"Packages\{E0EE8E7D-F498-459E-9E90-2B3D73124AD5}", "ProductVersion", "3.10.0");
 			return dir;
+		}
+
+		private static void SetValue(string key, string name, string value)
+		{
+			using (Microsoft.Win32.RegistryKey k = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(key))
+				k.SetValue(name, value);
 		}
 
 		/// <summary>An IE add-in project like the new-project wizard makes, built when asked: bin\Debug\ContosoBar.dll.</summary>
@@ -164,7 +174,7 @@ namespace ObroVik.Tests
 			AssertFilled(Path.Combine(folder, "Product.wxs"));
 			string project = File.ReadAllText(setup);
 			Assert.Contains("<Project>" + Guid + "</Project>", project);
-			Assert.Contains("ContosoBar.csproj\"", project);
+			Assert.Contains("<ProjectReference Include=\"..\\..\\ContosoBar.csproj\"", project);
 			Assert.Contains("<OutputName>ContosoBarSetup(2.1.7)</OutputName>", project);
 			string product = File.ReadAllText(Path.Combine(folder, "Product.wxs"));
 			Assert.Contains("Name=\"Contoso Search Bar\"", product);

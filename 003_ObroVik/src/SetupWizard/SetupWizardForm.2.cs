@@ -156,8 +156,8 @@ namespace ObroVik.SetupWizard
             {
                 relDirTo = relDirTo + @"\";
             }
-            string[] strArray = absDirPath.Split(new char[] { '\\' });
-            string[] strArray2 = relDirTo.Split(new char[] { '\\' });
+            string[] strArray = absDirPath.Split(new char[] { '\\', '/' });
+            string[] strArray2 = relDirTo.Split(new char[] { '\\', '/' });
             int num = (strArray.Length < strArray2.Length) ? strArray.Length : strArray2.Length;
             int num2 = -1;
             for (int i = 0; i < num; i++)
