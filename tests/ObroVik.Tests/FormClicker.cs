@@ -38,6 +38,29 @@ namespace ObroVik.Tests
 			};
 		}
 
+		/// <summary>A step that checks the item with this text in the visible checked list of the form.</summary>
+		public static Func<Form, bool> Check(string item)
+		{
+			return form =>
+			{
+				CheckedListBox list = FindList(form);
+				if (list == null || list.Items.IndexOf(item) < 0) return false;
+				list.SetItemChecked(list.Items.IndexOf(item), true);
+				return true;
+			};
+		}
+
+		private static CheckedListBox FindList(Control parent)
+		{
+			foreach (Control child in parent.Controls)
+			{
+				if (child is CheckedListBox && child.Visible) return (CheckedListBox)child;
+				CheckedListBox found = FindList(child);
+				if (found != null) return found;
+			}
+			return null;
+		}
+
 		private void Tick()
 		{
 			Form top = null;

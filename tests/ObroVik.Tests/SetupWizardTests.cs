@@ -163,8 +163,10 @@ namespace ObroVik.Tests
 			string dir = Path.GetDirectoryName(projectFile);
 			Project addin = vs.AddProject(projectFile, "bin\\Debug\\", "ContosoBar.dll");
 
+			// A second language on the last page makes a multi-language setup.
+			string french = new System.Globalization.CultureInfo(1036).EnglishName;
 			FormClicker run = RunWizard(vs, addin, FormClicker.Click("Windows Installer XML (WiX)"), FormClicker.Click("Next >"),
-				FormClicker.Click("Next >"), FormClicker.Click("Finish"));
+				FormClicker.Click("Next >"), FormClicker.Check(french), FormClicker.Click("Finish"));
 
 			Assert.Empty(run.Messages);
 			string folder = Path.Combine(dir, "ContosoBarSetup", "2.1.7");
@@ -181,6 +183,11 @@ namespace ObroVik.Tests
 			Assert.Contains("Version=\"2.1.7\"", product);
 			Assert.Contains("<Product Id=\"" + Guid.ToLowerInvariant() + "\"", product);
 			Assert.Contains("$(var.ContosoBar.ProjectDir)Loader\\adxloader.dll", product);
+			Assert.Contains("Languages=\"1036,3072,0\"", product);
+			Assert.Contains("Culture=\"fr-FR\"", File.ReadAllText(Path.Combine(folder, "StandardUI_fr-FR.wxl")));
+			Assert.Contains("<EmbeddedResource Include=\"StandardUI_fr-FR.wxl\" />", project);
+			Assert.True(File.Exists(Path.Combine(folder, "StandardUI_neutral.wxl")));
+			Assert.True(File.Exists(Path.Combine(folder, "StandardUI.wxs")));
 			Assert.True(File.Exists(Path.Combine(folder, "XSLT", "_ContosoBar.xml")));
 			Assert.True(File.Exists(Path.Combine(folder, "Resources", "WiXDefBannerBitmap.bmp")));
 			Assert.Contains(vs.Projects, p => Path.GetFullPath(p.FullName) == setup);
