@@ -16,6 +16,7 @@ namespace ObroVik.Tests
 		public readonly List<string> Messages = new List<string>();
 		private readonly Queue<Func<Form, bool>> steps;
 		private readonly Timer timer = new Timer();
+		private readonly System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
 
 		public FormClicker(params Func<Form, bool>[] steps)
 		{
@@ -67,7 +68,13 @@ namespace ObroVik.Tests
 			foreach (Form form in Application.OpenForms)
 				if (form.Visible) top = form;
 			if (top == null) return;
-			if (top.GetType().Name.Contains("MessageBox"))
+			if (watch.Elapsed.TotalSeconds > 30)
+			{
+				// A step that never finds its control would leave the dialog waiting for ever.
+				Messages.Add("Timed out on " + top.Text);
+				top.Close();
+			}
+			else if (top.GetType().Name.Contains("MessageBox"))
 			{
 				Messages.Add(ReadMessage(top));
 				top.Close();
