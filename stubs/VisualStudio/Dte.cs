@@ -23,7 +23,7 @@ namespace Stubs.VisualStudio
 		public string Version => "14.0";
 		public bool SuppressUI { get; set; }
 		public Solution Solution => solution;
-		public Windows Windows => new WindowList(this);
+		public EnvDTE.Windows Windows => new WindowList(this);
 		public Commands Commands => new CommandList(this);
 		public SelectedItems SelectedItems => new Selection(this);
 
@@ -129,7 +129,7 @@ namespace Stubs.VisualStudio
 			dte.Activated(this);
 		}
 
-		Windows Window.Collection { get => throw new NotImplementedException(); }
+		EnvDTE.Windows Window.Collection { get => throw new NotImplementedException(); }
 		int Window.Left { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
 		int Window.Top { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
 		int Window.Width { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
@@ -160,7 +160,7 @@ namespace Stubs.VisualStudio
 		void Window.SetTabPicture(object Picture) => throw new NotImplementedException();
 	}
 
-	class WindowList : Windows
+	class WindowList : EnvDTE.Windows
 	{
 		readonly Ide dte;
 
@@ -173,12 +173,12 @@ namespace Stubs.VisualStudio
 		public Window Item(object index) => dte.ToolWindow((string)index);
 
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => throw new NotImplementedException();
-		int Windows.Count { get => throw new NotImplementedException(); }
-		DTE Windows.DTE { get => throw new NotImplementedException(); }
-		DTE Windows.Parent { get => throw new NotImplementedException(); }
-		System.Collections.IEnumerator Windows.GetEnumerator() => throw new NotImplementedException();
-		Window Windows.CreateToolWindow(AddIn AddInInst, string ProgID, string Caption, string GuidPosition, ref object DocObj) => throw new NotImplementedException();
-		Window Windows.CreateLinkedWindowFrame(Window Window1, Window Window2, vsLinkedWindowType Link) => throw new NotImplementedException();
+		int EnvDTE.Windows.Count { get => throw new NotImplementedException(); }
+		DTE EnvDTE.Windows.DTE { get => throw new NotImplementedException(); }
+		DTE EnvDTE.Windows.Parent { get => throw new NotImplementedException(); }
+		System.Collections.IEnumerator EnvDTE.Windows.GetEnumerator() => throw new NotImplementedException();
+		Window EnvDTE.Windows.CreateToolWindow(AddIn AddInInst, string ProgID, string Caption, string GuidPosition, ref object DocObj) => throw new NotImplementedException();
+		Window EnvDTE.Windows.CreateLinkedWindowFrame(Window Window1, Window Window2, vsLinkedWindowType Link) => throw new NotImplementedException();
 	}
 
 	class CommandList : Commands

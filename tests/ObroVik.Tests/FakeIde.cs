@@ -78,7 +78,7 @@ namespace ObroVik.Tests
 				{ "get_RegistryRoot", a => "Software\\Microsoft\\VisualStudio\\" + vsVersion },
 				{ "get_SuppressUI", a => suppressUI }, { "set_SuppressUI", a => suppressUI = (bool)a[0] },
 				{ "get_Solution", a => solution }, { "get_MainWindow", a => window },
-				{ "get_Windows", a => Fake.Of<Windows>(new Dictionary<string, Func<object[], object>> { { "Item", b => window } }) } });
+				{ "get_Windows", a => Fake.Of<EnvDTE.Windows>(new Dictionary<string, Func<object[], object>> { { "Item", b => window } }) } });
 		}
 
 		void SaveSolution(string path)

@@ -4,6 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Security;
 
+// The dialogs of one test must not meet another test's robot: Application.OpenForms is shared by the process.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ObroVik.Tests
 {
 	/// <summary>The build's output folder, temporary folders, Mono's file registry and child processes.</summary>

@@ -144,7 +144,7 @@ namespace ObroVik.SetupWizard
         /// C:\a\b to C:\a\c\d gives "..\c\d\". The result ends in a backslash because a trailing
         /// "\" is added before splitting.
         /// </summary>
-        private string GetRelativeDirectory(string absDirPath, string relDirTo)
+        internal static string GetRelativeDirectory(string absDirPath, string relDirTo)
         {
             // The trailing backslash makes the last split element empty, so the two paths split
             // the same way whether or not they end in a separator.
@@ -156,8 +156,8 @@ namespace ObroVik.SetupWizard
             {
                 relDirTo = relDirTo + @"\";
             }
-            string[] strArray = absDirPath.Split(new char[] { '\\' });
-            string[] strArray2 = relDirTo.Split(new char[] { '\\' });
+            string[] strArray = absDirPath.Split(new char[] { '\\', '/' });
+            string[] strArray2 = relDirTo.Split(new char[] { '\\', '/' });
             int num = (strArray.Length < strArray2.Length) ? strArray.Length : strArray2.Length;
             int num2 = -1;
             for (int i = 0; i < num; i++)

@@ -1,45 +1,15 @@
 using System;
 using System.IO;
-using System.Text;
 
 namespace ObroVik.Projects.Common
 {
 	/// <summary>Path and URL helpers of the publishers.</summary>
 	internal static class PathUtil
 	{
-		/// <summary>
-		/// Builds a path to relDirTo relative to absDirPath, comparing segments case-insensitively.
-		/// Returns null when even the first segment differs, such as on another drive. For example,
-		/// C:\a\b to C:\a\c\d gives "..\c\d\".
-		/// </summary>
+		/// <summary>The setup wizard's relative directory, for the publishers too.</summary>
 		public static string GetRelativeDirectory(string absDirPath, string relDirTo)
 		{
-			if (!absDirPath.EndsWith(@"\"))
-				absDirPath = absDirPath + @"\";
-			if (!relDirTo.EndsWith(@"\"))
-				relDirTo = relDirTo + @"\";
-			string[] strArray = absDirPath.Split(new char[] { '\\' });
-			string[] strArray2 = relDirTo.Split(new char[] { '\\' });
-			int num = (strArray.Length < strArray2.Length) ? strArray.Length : strArray2.Length;
-			int num2 = -1;
-			for (int i = 0; i < num; i++)
-			{
-				if (!strArray[i].Equals(strArray2[i], StringComparison.OrdinalIgnoreCase))
-					break;
-				num2 = i;
-			}
-			if (num2 == -1)
-				return null;
-			StringBuilder builder = new StringBuilder();
-			for (int j = num2 + 1; j < strArray.Length; j++)
-			{
-				if (strArray[j].Length > 0)
-					builder.Append(@"..\");
-			}
-			for (int k = num2 + 1; k < (strArray2.Length - 1); k++)
-				builder.Append(strArray2[k] + @"\");
-			builder.Append(strArray2[strArray2.Length - 1]);
-			return builder.ToString();
+			return ObroVik.SetupWizard.SetupWizardForm.GetRelativeDirectory(absDirPath, relDirTo);
 		}
 
 		/// <summary>
