@@ -153,6 +153,11 @@ namespace ObroVik.Projects.Common
 	{
 		private SafeLocalAllocHandle() : base(true) { }
 
+		public static SafeLocalAllocHandle InvalidHandle
+		{
+			get { return new SafeLocalAllocHandle(); }
+		}
+
 		protected override bool ReleaseHandle()
 		{
 			return CAPISafe.LocalFree(handle) == IntPtr.Zero;

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Xml;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
@@ -14,6 +16,62 @@ namespace ObroVik.Projects.Common
 	/// <summary>Finds, checks and makes the certificates that the product signs with.</summary>
 	internal static class Signer
 	{
+		/// <summary>
+		/// Signs an XML file in place with an enveloped XML signature (RSA-SHA256) that carries the
+		/// certificate; an earlier signature is replaced.
+		/// </summary>
+		public static void SignXMLFile(X509Certificate2 cert, string path)
+		{
+			RemoveSignatureFromXMLFile(path);
+			XmlDocument doc = new XmlDocument();
+			doc.PreserveWhitespace = true;
+			doc.Load(path);
+			SignedXml signed = new SignedXml(doc);
+			signed.SigningKey = cert.PrivateKey;
+			signed.SignedInfo.SignatureMethod = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
+			Reference reference = new Reference(String.Empty);
+			reference.DigestMethod = "http://www.w3.org/2001/04/xmlenc#sha256";
+			reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+			signed.AddReference(reference);
+			KeyInfo keyInfo = new KeyInfo();
+			keyInfo.AddClause(new KeyInfoX509Data(cert));
+			signed.KeyInfo = keyInfo;
+			signed.ComputeSignature();
+			doc.DocumentElement.AppendChild(doc.ImportNode(signed.GetXml(), true));
+			doc.Save(path);
+		}
+
+		/// <summary>Removes the XML signatures from the root of an XML file.</summary>
+		public static void RemoveSignatureFromXMLFile(string path)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.PreserveWhitespace = true;
+			doc.Load(path);
+			XmlNodeList signatures = doc.DocumentElement.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl);
+			if (signatures.Count == 0)
+				return;
+			for (int i = signatures.Count - 1; i >= 0; i--)
+				signatures[i].ParentNode.RemoveChild(signatures[i]);
+			doc.Save(path);
+		}
+
+		// Authenticode signing and the data stamped into the downloader's embedded program come
+		// with the publish path (folder publishing); until then they report that they can't.
+		public static void SignBinaryFile(X509Certificate2 cert, string path, bool sha1, bool sha256, string timestampUrl, string timestampUrlSHA256)
+		{
+			throw new NotSupportedException("Signing '" + Path.GetFileName(path) + "' is not supported yet.");
+		}
+
+		public static void SaveHash(string xmlPath, string exePath, string resourceName)
+		{
+			throw new NotSupportedException("Saving the hash into '" + Path.GetFileName(exePath) + "' is not supported yet.");
+		}
+
+		public static void SaveComponentRef(string exePath, string resourceName, string componentId)
+		{
+			throw new NotSupportedException("Saving the component into '" + Path.GetFileName(exePath) + "' is not supported yet.");
+		}
+
 		private const string CodeSigningOid = "1.3.6.1.5.5.7.3.3";
 
 		/// <summary>

@@ -690,7 +690,7 @@ namespace ObroVik.Projects.Common
 				}
 				finally
 				{
-					if (key != null) key.Dispose();
+					if (key != null) ((IDisposable)key).Dispose();
 				}
 
 				// Each culture first runs an external MSBuild on a generated project. If that

@@ -773,7 +773,7 @@ namespace ObroVik.Projects.Common
 					// percentages after this.
 					m_AsyncWorker.ReportProgress(100, "");
 					// this gives chance for 100% to be shown
-					Thread.Sleep(2000);
+					System.Threading.Thread.Sleep(2000);
 
 					switch (Params.publishType)
 					{
@@ -796,7 +796,7 @@ namespace ObroVik.Projects.Common
 								if (IsCancelled(e))
 									return;
 
-								Thread.Sleep(300);
+								System.Threading.Thread.Sleep(300);
 
 								if (Directory.Exists(languageFolder))
 								{

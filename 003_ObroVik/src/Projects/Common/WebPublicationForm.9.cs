@@ -13,6 +13,7 @@ using System.Threading;
 using System.Resources;
 using System.Text;
 using System.Xml.Serialization;
+using ObroVik.MSI;
 
 namespace ObroVik.Projects.Common
 {
@@ -305,7 +306,7 @@ namespace ObroVik.Projects.Common
 					info.FileName = "msiexec.exe";
 					// Runs msiexec with /x followed by the product code from the text box.
 					info.Arguments = "/x" + this.msiProductCodeText.Text;
-					using(Process p = Process.Start(info))
+					using(System.Diagnostics.Process p = System.Diagnostics.Process.Start(info))
 					{
 					}
 				}
@@ -352,12 +353,12 @@ namespace ObroVik.Projects.Common
 				{
 					// The path is quoted for the shell. If the shell launch fails, Internet
 					// Explorer opens it instead.
-					Process.Start("\"" + launchUrl + "\"");
+					System.Diagnostics.Process.Start("\"" + launchUrl + "\"");
 				}
 				catch(Exception)
 				{
 					ProcessStartInfo info = new ProcessStartInfo("iexplore.exe", "\"" + launchUrl + "\"");
-					Process.Start(info);
+					System.Diagnostics.Process.Start(info);
 					info = null;
 				}
 			}
