@@ -255,7 +255,7 @@ namespace ObroVik.Projects.Common {
             this.msiCertPwdText.CutCopyMaskFormat = System.Windows.Forms.MaskFormat.ExcludePromptAndLiterals;
             this.msiCertPwdText.Location = new System.Drawing.Point(28, 507);
             this.msiCertPwdText.Name = "msiCertPwdText";
-            this.msiCertPwdText.PromptChar = '*';
+            this.msiCertPwdText.PromptChar = '_';
             this.msiCertPwdText.Size = new System.Drawing.Size(244, 23);
             this.msiCertPwdText.TabIndex = 14;
             this.msiCertPwdText.UseSystemPasswordChar = true;
