@@ -43,9 +43,14 @@ namespace ObroVik.Tests
 		public void OpensTheLastMsiAndShowsItsData()
 		{
 			WriteLastOpenedMsi(msiPath);
+			Directory.CreateDirectory(Path.Combine(projectDir, "Loader"));
+			File.WriteAllText(Path.Combine(projectDir, "Loader", "adxloader.dll.manifest"),
+				"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration><loaderSettings privileges=\"user\" /></configuration>\n");
 			using (WebPublicationForm form = OpenDialog())
 			{
 				Assert.Equal("Publish - MyAddon", form.Text);
+				// The downloader asks for no elevation: the loader runs with the user's privileges.
+				Assert.False((bool)form.GetType().GetField("elevation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form));
 				Assert.Equal("Test Addon", Text(form, "msiProductNameText"));
 				Assert.Equal(ProductCode, Text(form, "msiProductCodeText"));
 				Assert.Equal("1.2.3", Text(form, "msiVersionText"));
@@ -134,6 +139,81 @@ namespace ObroVik.Tests
 				form.Close();
 			}
 			Assert.Empty(unexpectedDialogs);
+		}
+
+		[Fact]
+		public void PrerequisitesChosenFromTheBootstrapperPackagesAreKept()
+		{
+			string bootstrapper = Path.Combine(projectDir, "Bootstrapper");
+			MakePackage(bootstrapper, "DotNetFX48", ".NETFramework,Version=v4.8", "Microsoft .NET Framework 4.8", "en", "de");
+			MakePackage(bootstrapper, "VCRedist", "Microsoft.Visual.C++.14.0.x86", "Visual C++ Runtime", "en");
+			File.WriteAllText(Path.Combine(projectDir, "MyAddon.publish"),
+				"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<publishConfiguration version=\"1.0\" lastOpenedMSI=\"" + msiPath + "\">\n" +
+				"  <application version=\"1.2.3\" language=\"1033\"><prerequisites bootstrapperPath=\"" + bootstrapper + "\" /></application>\n" +
+				"</publishConfiguration>\n");
+			using (WebPublicationForm form = OpenDialog())
+			{
+				string[] listed = null;
+				playDialog = dialog =>
+				{
+					CheckedListBox products = (CheckedListBox)Find(dialog, "productsList");
+					listed = products.Items.Cast<object>().Select(item => item.ToString()).ToArray();
+					((CheckBox)Find(dialog, "chkCreateSetup")).Checked = true;
+					products.SetItemChecked(0, true);
+					((RadioButton)Find(dialog, "rbVendor")).Checked = true;
+					dialog.AcceptButton.PerformClick();
+					return true;
+				};
+				Click(form, "msiPrerequisitesButton");
+				Assert.Equal(new[] { "Microsoft .NET Framework 4.8", "Visual C++ Runtime" }, listed);
+				form.Close();
+			}
+			string saved = File.ReadAllText(Path.Combine(projectDir, "MyAddon.publish"));
+			Assert.Contains("<product code=\".NETFramework,Version=v4.8\" displayName=\"Microsoft .NET Framework 4.8\"", saved);
+			Assert.DoesNotContain("VCRedist", saved);
+
+			using (WebPublicationForm form = OpenDialog())
+			{
+				bool[] state = null;
+				playDialog = dialog =>
+				{
+					CheckedListBox products = (CheckedListBox)Find(dialog, "productsList");
+					state = new[] { ((CheckBox)Find(dialog, "chkCreateSetup")).Checked, products.GetItemChecked(0), products.GetItemChecked(1), ((RadioButton)Find(dialog, "rbVendor")).Checked };
+					dialog.CancelButton.PerformClick();
+					return true;
+				};
+				Click(form, "msiPrerequisitesButton");
+				Assert.Equal(new[] { true, true, false, true }, state);
+
+				// "My Prerequisites" lists the packages with the cultures they are made for.
+				string[] packages = null;
+				playDialog = dialog =>
+				{
+					ListView list = (ListView)Find(dialog, "packagesList");
+					packages = list.Items.Cast<ListViewItem>().Select(item => item.Text + ": " + item.SubItems[1].Text).ToArray();
+					dialog.CancelButton.PerformClick();
+					return true;
+				};
+				Click(form, "msiMyPrerequisitesButton");
+				Assert.Equal(new[] { "DotNetFX48: de, en", "VCRedist: en" }, packages);
+				form.Close();
+			}
+			Assert.Empty(unexpectedDialogs);
+		}
+
+		/// <summary>A bootstrapper package: product.xml with its code, and a package.xml per culture.</summary>
+		static void MakePackage(string bootstrapper, string folder, string code, string displayName, params string[] cultures)
+		{
+			string dir = Path.Combine(bootstrapper, "Packages", folder);
+			Directory.CreateDirectory(dir);
+			const string ns = "http://schemas.microsoft.com/developer/2004/01/bootstrapper";
+			File.WriteAllText(Path.Combine(dir, "product.xml"), "<Product xmlns=\"" + ns + "\" ProductCode=\"" + code + "\" />");
+			foreach (string culture in cultures)
+			{
+				Directory.CreateDirectory(Path.Combine(dir, culture));
+				File.WriteAllText(Path.Combine(dir, culture, "package.xml"), "<Package xmlns=\"" + ns + "\" Name=\"DisplayName\" Culture=\"Culture\">" +
+					"<Strings><String Name=\"DisplayName\">" + displayName + "</String><String Name=\"Culture\">" + culture + "</String></Strings></Package>");
+			}
 		}
 
 		string PrimaryOutput
@@ -241,7 +321,7 @@ namespace ObroVik.Tests
 			}
 		}
 
-		static Control Find(Form form, string name)
+		static Control Find(Control form, string name)
 		{
 			Control[] found = form.Controls.Find(name, true);
 			Assert.True(found.Length == 1, name + " found " + found.Length + " in " + form.Controls.Count);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -202,12 +203,19 @@ namespace ObroVik.Projects.Common
 			return String.IsNullOrEmpty(path) ? String.Empty : Path.Combine(path, "Packages");
 		}
 
+		private static string[] PackageFolders(string packages)
+		{
+			string[] dirs = Directory.GetDirectories(packages);
+			Array.Sort(dirs, StringComparer.OrdinalIgnoreCase);
+			return dirs;
+		}
+
 		private void ListProducts()
 		{
 			productsList.Items.Clear();
 			string packages = PackagesFolder(tbBootstrapperPath.Text.Trim());
 			if (Directory.Exists(packages))
-				foreach (string dir in Directory.GetDirectories(packages))
+				foreach (string dir in PackageFolders(packages))
 				{
 					Product product = Product.Read(dir, culture);
 					if (product != null)
@@ -223,14 +231,15 @@ namespace ObroVik.Projects.Common
 			if (!Directory.Exists(packages))
 				return;
 			Engine engine = new Engine();
-			foreach (string dir in Directory.GetDirectories(packages))
+			foreach (string dir in PackageFolders(packages))
 			{
 				Paths.Binaries = new DirectoryInfo(dir);
 				string cultures = String.Empty;
 				try
 				{
-					foreach (CultureInfo info in engine.InstalledCultures)
-						cultures += (cultures.Length > 0 ? ", " : String.Empty) + info.Name;
+					List<string> names = engine.InstalledCultures.ConvertAll(info => info.Name);
+					names.Sort(StringComparer.OrdinalIgnoreCase);
+					cultures = String.Join(", ", names.ToArray());
 				}
 				catch (CultureNotFoundException)
 				{
