@@ -216,6 +216,53 @@ namespace ObroVik.Tests
 			}
 		}
 
+		[Fact]
+		public void EditionsAreAddedAndRenamedFromTheList()
+		{
+			WriteLastOpenedMsi(msiPath);
+			using (WebPublicationForm form = OpenDialog())
+			{
+				ComboBox editions = (ComboBox)Find(form, "msiEditionCmb");
+				playDialog = dialog =>
+				{
+					Find(dialog, "tbName").Text = "Beta";
+					dialog.AcceptButton.PerformClick();
+					return true;
+				};
+				Choose(editions, "<New...>");
+				Assert.Equal(new[] { "Public", "Test", "Beta", "<New...>", "<Edit...>" }, editions.Items.Cast<string>().ToArray());
+				Assert.Equal("Public", editions.Text);
+
+				playDialog = dialog =>
+				{
+					EditEditionsForm edit = (EditEditionsForm)dialog;
+					edit.RenameEdition(edit.View.Items[0], "Release");
+					edit.AcceptButton.PerformClick();
+					return true;
+				};
+				Choose(editions, "<Edit...>");
+				Assert.Equal(new[] { "Release", "Test", "Beta", "<New...>", "<Edit...>" }, editions.Items.Cast<string>().ToArray());
+				Assert.Equal("Release", editions.Text);
+				form.Close();
+			}
+			Assert.Contains("editions=\"Release,Test,Beta\"", File.ReadAllText(Path.Combine(projectDir, "MyAddon.publish")));
+			Assert.Empty(unexpectedDialogs);
+		}
+
+		/// <summary>
+		/// Picks an entry of the open drop-down list as the user does on Windows: the selection
+		/// moves, SelectionChangeCommitted is raised, then SelectedIndexChanged.
+		/// </summary>
+		static void Choose(ComboBox box, string item)
+		{
+			const BindingFlags instance = BindingFlags.Instance | BindingFlags.NonPublic;
+			box.DroppedDown = true;
+			typeof(ComboBox).GetField("selected_index", instance).SetValue(box, box.FindStringExact(item));
+			typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", instance).Invoke(box, new object[] { EventArgs.Empty });
+			typeof(ComboBox).GetMethod("OnSelectedIndexChanged", instance).Invoke(box, new object[] { EventArgs.Empty });
+			box.DroppedDown = false;
+		}
+
 		string PrimaryOutput
 		{
 			get { return Path.Combine(projectDir, "bin", "Debug", "MyAddon.dll"); }
