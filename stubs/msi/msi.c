@@ -57,7 +57,7 @@ static uint32_t put_string(const char *text, wchar16 *buf, uint32_t *cch)
 	return ERROR_SUCCESS;
 }
 
-uint32_t MsiOpenDatabaseW(const wchar16 *path, intptr_t persist, intptr_t *database)
+uint32_t MsiOpenDatabaseW(const wchar16 *path, int32_t persist, intptr_t *database)
 {
 	GError *error = NULL;
 	char *p = to_utf8(path);
