@@ -35,5 +35,26 @@ namespace ObroVik.Projects.Common
 				return Path.GetFullPath(path);
 			return Path.GetFullPath(Path.Combine(baseDir, path));
 		}
+
+		/// <summary>Whether two paths or URLs name the same place, ignoring case and trailing separators.</summary>
+		public static bool IsEqualPath(string path1, string path2)
+		{
+			if (String.IsNullOrEmpty(path1) || String.IsNullOrEmpty(path2))
+				return String.IsNullOrEmpty(path1) && String.IsNullOrEmpty(path2);
+			string a = path1.Trim().TrimEnd('/', '\\');
+			string b = path2.Trim().TrimEnd('/', '\\');
+			if (a.IndexOf("://", StringComparison.Ordinal) < 0 && b.IndexOf("://", StringComparison.Ordinal) < 0)
+			{
+				try
+				{
+					a = Path.GetFullPath(a).TrimEnd('/', '\\');
+					b = Path.GetFullPath(b).TrimEnd('/', '\\');
+				}
+				catch (Exception)
+				{
+				}
+			}
+			return String.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+		}
 	}
 }

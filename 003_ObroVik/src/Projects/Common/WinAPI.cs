@@ -144,6 +144,17 @@ namespace ObroVik.Projects.Common
 		public static extern IntPtr GetCurrentProcess();
 		#endregion WOW64
 
+		#region Windows
+		[StructLayout(LayoutKind.Sequential)]
+		public struct RECT
+		{
+			public int Left, Top, Right, Bottom;
+		}
+
+		[DllImport("user32.dll")]
+		public static extern bool GetWindowRect(IntPtr hWnd, out RECT rect);
+		#endregion Windows
+
 		#region Native
 		[DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
 		private static extern int RegOpenKeyExW(IntPtr hKey, string lpSubKey, int ulOptions, int samDesired, out IntPtr phkResult);

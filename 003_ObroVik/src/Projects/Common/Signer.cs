@@ -1,0 +1,172 @@
+using System;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Xml;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+
+namespace ObroVik.Projects.Common
+{
+	/// <summary>Finds, checks and makes the certificates that the product signs with.</summary>
+	internal static class Signer
+	{
+		/// <summary>
+		/// Signs an XML file in place with an enveloped XML signature (RSA-SHA256) that carries the
+		/// certificate; an earlier signature is replaced.
+		/// </summary>
+		public static void SignXMLFile(X509Certificate2 cert, string path)
+		{
+			RemoveSignatureFromXMLFile(path);
+			XmlDocument doc = new XmlDocument();
+			doc.PreserveWhitespace = true;
+			doc.Load(path);
+			SignedXml signed = new SignedXml(doc);
+			signed.SigningKey = cert.PrivateKey;
+			signed.SignedInfo.SignatureMethod = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
+			Reference reference = new Reference(String.Empty);
+			reference.DigestMethod = "http://www.w3.org/2001/04/xmlenc#sha256";
+			reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+			signed.AddReference(reference);
+			KeyInfo keyInfo = new KeyInfo();
+			keyInfo.AddClause(new KeyInfoX509Data(cert));
+			signed.KeyInfo = keyInfo;
+			signed.ComputeSignature();
+			doc.DocumentElement.AppendChild(doc.ImportNode(signed.GetXml(), true));
+			doc.Save(path);
+		}
+
+		/// <summary>Removes the XML signatures from the root of an XML file.</summary>
+		public static void RemoveSignatureFromXMLFile(string path)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.PreserveWhitespace = true;
+			doc.Load(path);
+			XmlNodeList signatures = doc.DocumentElement.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl);
+			if (signatures.Count == 0)
+				return;
+			for (int i = signatures.Count - 1; i >= 0; i--)
+				signatures[i].ParentNode.RemoveChild(signatures[i]);
+			doc.Save(path);
+		}
+
+		// Authenticode signing and the data stamped into the downloader's embedded program come
+		// with the publish path (folder publishing); until then they report that they can't.
+		public static void SignBinaryFile(X509Certificate2 cert, string path, bool sha1, bool sha256, string timestampUrl, string timestampUrlSHA256)
+		{
+			throw new NotSupportedException("Signing '" + Path.GetFileName(path) + "' is not supported yet.");
+		}
+
+		public static void SaveHash(string xmlPath, string exePath, string resourceName)
+		{
+			throw new NotSupportedException("Saving the hash into '" + Path.GetFileName(exePath) + "' is not supported yet.");
+		}
+
+		public static void SaveComponentRef(string exePath, string resourceName, string componentId)
+		{
+			throw new NotSupportedException("Saving the component into '" + Path.GetFileName(exePath) + "' is not supported yet.");
+		}
+
+		private const string CodeSigningOid = "1.3.6.1.5.5.7.3.3";
+
+		/// <summary>
+		/// Looks for the certificate whose hash (thumbprint) equals the given one, ignoring case, in
+		/// the current user's My store, then Root. storeName tells where it was found.
+		/// </summary>
+		public static X509Certificate2 GetCertificateByHash(string certHash, out StoreName storeName)
+		{
+			storeName = StoreName.My;
+			if (String.IsNullOrEmpty(certHash))
+				return null;
+			foreach (StoreName name in new StoreName[] { StoreName.My, StoreName.Root })
+			{
+				X509Store store = new X509Store(name, StoreLocation.CurrentUser);
+				try
+				{
+					store.Open(OpenFlags.ReadOnly);
+					foreach (X509Certificate2 c in store.Certificates)
+						if (certHash.Equals(c.GetCertHashString(), StringComparison.OrdinalIgnoreCase))
+						{
+							storeName = name;
+							return new X509Certificate2(c);
+						}
+				}
+				finally
+				{
+					store.Close();
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// A certificate can sign code when it has no usage restriction, when its key usage allows
+		/// digital signatures, or when its enhanced key usage names code signing.
+		/// </summary>
+		public static bool CanSignWith(X509Certificate2 cert)
+		{
+			if (cert == null)
+				return false;
+			bool restricted = false;
+			foreach (System.Security.Cryptography.X509Certificates.X509Extension ext in cert.Extensions)
+			{
+				X509KeyUsageExtension keyUsage = ext as X509KeyUsageExtension;
+				if (keyUsage != null)
+				{
+					if ((keyUsage.KeyUsages & X509KeyUsageFlags.DigitalSignature) != 0)
+						return true;
+					restricted = true;
+				}
+				X509EnhancedKeyUsageExtension enhancedUsage = ext as X509EnhancedKeyUsageExtension;
+				if (enhancedUsage != null)
+				{
+					foreach (System.Security.Cryptography.Oid usage in enhancedUsage.EnhancedKeyUsages)
+						if (usage.Value == CodeSigningOid)
+							return true;
+					restricted = true;
+				}
+			}
+			return !restricted;
+		}
+
+		public static bool HasPrivateKey(X509Certificate2 cert)
+		{
+			return cert != null && cert.HasPrivateKey;
+		}
+
+		/// <summary>
+		/// Makes a self-signed code-signing certificate (RSA 2048, SHA256, valid from yesterday to
+		/// 2039-01-02) for the given X.500 name and saves it with its private key as a PFX file,
+		/// protected by the password (none when it is null).
+		/// </summary>
+		public static void CreateSelfSignCertificatePfx(string x500, string password, string pfxPath)
+		{
+			SecureRandom random = new SecureRandom();
+			RsaKeyPairGenerator keyGenerator = new RsaKeyPairGenerator();
+			keyGenerator.Init(new KeyGenerationParameters(random, 2048));
+			AsymmetricCipherKeyPair keys = keyGenerator.GenerateKeyPair();
+
+			X509Name name = new X509Name(x500);
+			Org.BouncyCastle.X509.X509V3CertificateGenerator generator = new Org.BouncyCastle.X509.X509V3CertificateGenerator();
+			generator.SetSerialNumber(BigInteger.ProbablePrime(120, random));
+			generator.SetIssuerDN(name);
+			generator.SetSubjectDN(name);
+			generator.SetNotBefore(DateTime.UtcNow.Date.AddDays(-1));
+			generator.SetNotAfter(new DateTime(2039, 1, 2, 0, 0, 0, DateTimeKind.Utc));
+			generator.SetPublicKey(keys.Public);
+			generator.AddExtension(X509Extensions.ExtendedKeyUsage, false, new ExtendedKeyUsage(KeyPurposeID.id_kp_codeSigning));
+			Org.BouncyCastle.X509.X509Certificate cert = generator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", keys.Private, random));
+
+			Pkcs12Store store = new Pkcs12StoreBuilder().Build();
+			string alias = name.ToString();
+			store.SetKeyEntry(alias, new AsymmetricKeyEntry(keys.Private), new X509CertificateEntry[] { new X509CertificateEntry(cert) });
+			using (FileStream stream = new FileStream(pfxPath, FileMode.Create))
+				store.Save(stream, (password ?? String.Empty).ToCharArray(), random);
+		}
+	}
+}
