@@ -16,34 +16,9 @@ namespace ObroVik.Projects.Common
 	{
 		private const string CodeSigningOid = "1.3.6.1.5.5.7.3.3";
 
-		/// <summary>
-		/// Looks for the certificate whose hash (thumbprint) equals the given one, ignoring case, in
-		/// the current user's My store, then Root. storeName tells where it was found.
-		/// </summary>
 		public static X509Certificate2 GetCertificateByHash(string certHash, out StoreName storeName)
 		{
-			storeName = StoreName.My;
-			if (String.IsNullOrEmpty(certHash))
-				return null;
-			foreach (StoreName name in new StoreName[] { StoreName.My, StoreName.Root })
-			{
-				X509Store store = new X509Store(name, StoreLocation.CurrentUser);
-				try
-				{
-					store.Open(OpenFlags.ReadOnly);
-					foreach (X509Certificate2 c in store.Certificates)
-						if (certHash.Equals(c.GetCertHashString(), StringComparison.OrdinalIgnoreCase))
-						{
-							storeName = name;
-							return new X509Certificate2(c);
-						}
-				}
-				finally
-				{
-					store.Close();
-				}
-			}
-			return null;
+			return StoreCertificates.GetCertificateByHash(certHash, out storeName);
 		}
 
 		/// <summary>
