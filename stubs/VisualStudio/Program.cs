@@ -8,7 +8,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.OLE.Interop;
 using ObroVik.IE.Wizard;
+using ObroVik.Projects.Common;
 
 namespace Stubs.VisualStudio
 {
@@ -20,6 +22,7 @@ namespace Stubs.VisualStudio
 		/// <summary>The commands, by name: how many arguments each takes and what runs it.</summary>
 		static readonly Dictionary<string, KeyValuePair<int, Action<string[]>>> commands = new Dictionary<string, KeyValuePair<int, Action<string[]>>> {
 			{ "open", new KeyValuePair<int, Action<string[]>>(1, Open) },
+			{ "sign", new KeyValuePair<int, Action<string[]>>(1, a => RunPackageCommand(OBDELIXConstants.cmdidSignProjectCommand, a[0])) },
 		};
 
 		[STAThread]
@@ -69,6 +72,20 @@ namespace Stubs.VisualStudio
 			foreach (ProjectFile p in Dte.solution.projects)
 				Console.WriteLine(p.Name + ": " + p.FullName);
 			LoadPackage();
+		}
+
+		/// <summary>Selects a project of the open solution, by name, and runs a command of the package's menu on it.</summary>
+		static void RunPackageCommand(int cmdid, string projectName)
+		{
+			ProjectFile project = Dte.solution.projects.Find(p => String.Equals(p.Name, projectName, StringComparison.OrdinalIgnoreCase));
+			if (project == null)
+				throw new ArgumentException("No project " + projectName + " in the solution.");
+			Dte.selection.Clear();
+			Dte.selection.Add(project);
+			Guid commandSet = OBDELIXConstants.guidProjectSubtypeCmdSet;
+			int hr = ((IOleCommandTarget)Package).Exec(ref commandSet, (uint)cmdid, 0, IntPtr.Zero, IntPtr.Zero);
+			if (hr != 0)
+				throw new COMException("The package did not run command " + cmdid + ".", hr);
 		}
 
 		/// <summary>Creates the package and sites it, as the IDE does when it first loads it.</summary>

@@ -106,7 +106,7 @@ namespace ObroVik.Tests
 		}
 
 		/// <summary>A self-signed code-signing certificate in cert.pfx (password "secret"), made with openssl.</summary>
-		static X509Certificate2 MakeCertificate(string dir)
+		internal static X509Certificate2 MakeCertificate(string dir)
 		{
 			Openssl(dir, "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 30 -subj /CN=ObroVik-Test");
 			Openssl(dir, "pkcs12 -export -legacy -in cert.pem -inkey key.pem -out cert.pfx -passout pass:secret");

@@ -82,5 +82,23 @@ namespace ObroVik.Tests
 			}
 			return File.Exists(path);
 		}
+
+		/// <summary>A solution with one C# class library project, as files on disk; returns the .sln path.</summary>
+		public static string MakeSolution(string dir, string projectName)
+		{
+			Directory.CreateDirectory(Path.Combine(dir, projectName));
+			File.WriteAllText(Path.Combine(dir, projectName, projectName + ".csproj"),
+				"<Project Sdk=\"Microsoft.NET.Sdk\">\n  <PropertyGroup>\n    <TargetFramework>net48</TargetFramework>\n  </PropertyGroup>\n</Project>\n");
+			string sln = Path.Combine(dir, projectName + ".sln");
+			File.WriteAllText(sln, "Microsoft Visual Studio Solution File, Format Version 12.00\n" +
+				"Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"" + projectName + "\", \"" + projectName + "\\" + projectName + ".csproj\", \"{" + Guid.NewGuid().ToString().ToUpper() + "}\"\nEndProject\n");
+			return sln;
+		}
+
+		/// <summary>Runs the Visual Studio stand-in in this process, as a user starts it: its commands and arguments.</summary>
+		public static int RunVisualStudio(params string[] args)
+		{
+			return (int)System.Reflection.Assembly.Load("VisualStudio").EntryPoint.Invoke(null, new object[] { args });
+		}
 	}
 }

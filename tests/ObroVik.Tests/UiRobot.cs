@@ -12,21 +12,22 @@ namespace ObroVik.Tests
 	/// </summary>
 	class UiRobot
 	{
-		readonly List<Func<Form, bool>> steps = new List<Func<Form, bool>>();
-		readonly HashSet<Form> done = new HashSet<Form>();
+		readonly List<Func<Form, Action>> steps = new List<Func<Form, Action>>();
 		System.Windows.Forms.Timer timer;
+		Exception stepFailure;
+		string seen = "";
 
-		/// <summary>Adds a step: when a form of that type is open (and not yet handled), act on it.</summary>
-		public UiRobot On<T>(Action<T> act) where T : Form
+		/// <summary>Adds a step: when a form of that type is open (and ready, if a test is given), act on it.</summary>
+		public UiRobot On<T>(Action<T> act, Func<T, bool> ready = null) where T : Form
 		{
-			steps.Add(f => { var t = f as T; if (t == null) return false; act(t); return true; });
+			steps.Add(f => { var t = f as T; if (t == null || (ready != null && !ready(t))) return null; return () => act(t); });
 			return this;
 		}
 
 		/// <summary>Adds a step for a dialog recognised by its title (file dialogs, message boxes).</summary>
 		public UiRobot OnTitle(string title, Action<Form> act)
 		{
-			steps.Add(f => { if (f.Text != title) return false; act(f); return true; });
+			steps.Add(f => { if (f.Text != title) return null; return () => act(f); });
 			return this;
 		}
 
@@ -47,7 +48,9 @@ namespace ObroVik.Tests
 			});
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.Start();
-			if (!thread.Join(120000)) throw new TimeoutException("the dialog did not close");
+			if (!thread.Join(60000))
+				throw new TimeoutException("the dialog did not close; steps left: " + steps.Count + "; open: " + seen, stepFailure);
+			if (stepFailure != null) throw new Exception("a UI step failed", stepFailure);
 			if (failure != null) throw new Exception("UI body failed", failure);
 		}
 
@@ -56,8 +59,19 @@ namespace ObroVik.Tests
 			if (steps.Count == 0) return;
 			foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
 			{
-				if (done.Contains(form) || !form.Visible) continue;
-				if (steps[0](form)) { done.Add(form); steps.RemoveAt(0); return; }
+				// A form under a modal dialog is disabled: only the dialog on top is acted on.
+				if (!form.Visible || !form.Enabled) continue;
+				if (!seen.Contains("[" + form.Text + "]")) seen += "[" + form.Text + "]";
+				Action act = steps[0](form);
+				if (act == null) continue;
+				steps.RemoveAt(0);
+				// The step runs after this tick, so that a dialog it opens does not stop the robot.
+				form.BeginInvoke((Action)(() =>
+				{
+					try { act(); }
+					catch (Exception ex) { stepFailure = ex; steps.Clear(); form.Close(); }
+				}));
+				return;
 			}
 		}
 

@@ -39,6 +39,14 @@ namespace ObroVik.IE.Wizard
             }
         }
 
+        /// <summary>The project that a command of the set works on: the first one the IDE has selected.</summary>
+        private EnvDTE.Project SelectedProject()
+        {
+            EnvDTE.DTE dte = (EnvDTE.DTE)GetServiceObject(typeof(SDTE));
+            Array projects = (Array)dte.ActiveSolutionProjects;
+            return projects.Length > 0 ? (EnvDTE.Project)projects.GetValue(0) : null;
+        }
+
         /// <summary>
         /// Runs a command of the set, or with run false only tells whether the package handles it.
         /// </summary>
@@ -52,8 +60,13 @@ namespace ObroVik.IE.Wizard
                     return false;
                 case OBDELIXConstants.cmdidSignCTXCommand:
                 case OBDELIXConstants.cmdidSignProjectCommand:
-                    // SignForm opens here once it is in the build.
-                    return false;
+                    if (run)
+                        using (SignForm form = new SignForm())
+                        {
+                            form.LoadData(SelectedProject());
+                            form.ShowDialog();
+                        }
+                    return true;
                 case OBDELIXConstants.cmdidCreateSetupCTXCommand:
                 case OBDELIXConstants.cmdidCreateSetupProjectCommand:
                     // SetupWizardForm.CreateSetupProject is called here once it is in the build.

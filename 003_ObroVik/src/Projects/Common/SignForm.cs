@@ -495,7 +495,9 @@ namespace ObroVik.Projects.Common
             if (null != pi)
             {
               int hr = (int)pi.GetValue(ex, null);
-              if (hr == -2147024810)
+              // Windows reports a missing password as ERROR_INVALID_PASSWORD; Mono only as a
+              // certificate it cannot decode.
+              if (hr == -2147024810 || (hr == -2146233296 && Type.GetType("Mono.Runtime") != null))
               {
                 needPassword = true;
                 pass = String.Empty;
