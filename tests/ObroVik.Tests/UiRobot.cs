@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace ObroVik.Tests
+{
+	/// <summary>
+	/// Plays the user for the product's dialogs: each step waits for a form that it recognises to
+	/// open and then acts on it (types, clicks). Steps run in order, on the UI thread.
+	/// </summary>
+	class UiRobot
+	{
+		readonly List<Func<Form, Action>> steps = new List<Func<Form, Action>>();
+		System.Windows.Forms.Timer timer;
+		Exception stepFailure;
+		string seen = "";
+
+		/// <summary>Adds a step: when a form of that type is open (and ready, if a test is given), act on it.</summary>
+		public UiRobot On<T>(Action<T> act, Func<T, bool> ready = null) where T : Form
+		{
+			steps.Add(f => { var t = f as T; if (t == null || (ready != null && !ready(t))) return null; return () => act(t); });
+			return this;
+		}
+
+		/// <summary>Adds a step for a dialog recognised by its title (file dialogs, message boxes).</summary>
+		public UiRobot OnTitle(string title, Action<Form> act)
+		{
+			steps.Add(f => { if (f.Text != title) return null; return () => act(f); });
+			return this;
+		}
+
+		public int Remaining { get { return steps.Count; } }
+
+		/// <summary>Runs the body on an STA thread with the robot's timer pumping through modal loops.</summary>
+		public void Run(Action body)
+		{
+			Exception failure = null;
+			var thread = new Thread(() =>
+			{
+				timer = new System.Windows.Forms.Timer { Interval = 150 };
+				timer.Tick += (s, e) => Tick();
+				timer.Start();
+				try { body(); }
+				catch (Exception ex) { failure = ex; }
+				finally { timer.Stop(); timer.Dispose(); }
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			if (!thread.Join(60000))
+				throw new TimeoutException("the dialog did not close; steps left: " + steps.Count + "; open: " + seen, stepFailure);
+			if (stepFailure != null) throw new Exception("a UI step failed", stepFailure);
+			if (failure != null) throw new Exception("UI body failed", failure);
+		}
+
+		void Tick()
+		{
+			if (steps.Count == 0) return;
+			foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+			{
+				// A form under a modal dialog is disabled: only the dialog on top is acted on.
+				if (!form.Visible || !form.Enabled) continue;
+				if (!seen.Contains("[" + form.Text + "]")) seen += "[" + form.Text + "]";
+				Action act = steps[0](form);
+				if (act == null) continue;
+				steps.RemoveAt(0);
+				// The step runs after this tick, so that a dialog it opens does not stop the robot.
+				form.BeginInvoke((Action)(() =>
+				{
+					try { act(); }
+					catch (Exception ex) { stepFailure = ex; steps.Clear(); form.Close(); }
+				}));
+				return;
+			}
+		}
+
+		public static IEnumerable<T> All<T>(Control parent) where T : Control
+		{
+			foreach (Control c in parent.Controls)
+			{
+				if (c is T) yield return (T)c;
+				foreach (T inner in All<T>(c)) yield return inner;
+			}
+		}
+
+		public static T Named<T>(Control parent, string name) where T : Control
+		{
+			return All<T>(parent).First(c => c.Name == name);
+		}
+
+		public static void Click(Control parent, string text)
+		{
+			All<Button>(parent).First(b => b.Text.Replace("&", "") == text).PerformClick();
+		}
+
+		/// <summary>Answers a file dialog: types the path in its file name box and clicks Open or Save.</summary>
+		public static void ChooseFile(Form dialog, string path)
+		{
+			All<ComboBox>(dialog).First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
+			All<Button>(dialog).First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+		}
+	}
+}
