@@ -24,19 +24,7 @@ namespace ObroVik.IE.Wizard
         {
             if (serviceType == typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider) || site == null)
                 return site;
-            Guid service = serviceType.GUID;
-            Guid iidUnknown = new Guid("00000000-0000-0000-C000-000000000046");
-            IntPtr unknown;
-            if (site.QueryService(ref service, ref iidUnknown, out unknown) != 0 || unknown == IntPtr.Zero)
-                return null;
-            try
-            {
-                return Marshal.GetObjectForIUnknown(unknown);
-            }
-            finally
-            {
-                Marshal.Release(unknown);
-            }
+            return new ServiceProvider(site).GetService(serviceType.GUID);
         }
 
         /// <summary>The project that a command of the set works on: the first one the IDE has selected.</summary>
