@@ -86,7 +86,7 @@ namespace ObroVik.IE.Design {
 			// Moves the table up to sit just under topPanel plus the base shift, and grows it by
 			// the same amount so its bottom edge stays put. Example: Top 60, panel 28, shift 4
 			// gives dlth 28, so Top becomes 32 and Height grows by 28.
-			int dlth = this.overArchingTableLayoutPanel.Top - (this.topPanel.Height + ADXIECustomCollectionForm.originalTableShift);
+			int dlth = this.overArchingTableLayoutPanel.Top - (this.topPanel.Height + originalTableShift);
 			this.overArchingTableLayoutPanel.Top = this.topPanel.Height + originalTableShift;
 			this.overArchingTableLayoutPanel.Height += dlth;
 			// The designer docks the toolbar at the bottom; this editor shows it at the top.
@@ -967,34 +967,34 @@ namespace ObroVik.IE.Design {
 			// Changes with no member name do not touch labels.
 			if (e.Member == null) { }
 			else if (e.Component is ADXIECustomContextMenuCommandItem) {
-				// The label refreshed is the selected node's; the node of e.Component is not
-				// looked up.
 				if (Globals.CompareOBDELIXStrings(e.Member.Name, "Caption") || Globals.CompareOBDELIXStrings(e.Member.Name, "Name")) {
-					if (this.listBox.SelectedNode != null) {
-						ADXIECustomContextMenuCommandItem menu = ((ListItem)this.listBox.SelectedNode.Tag).Value as ADXIECustomContextMenuCommandItem;
+					TreeNode node = this.FindNode(this.listBox.Nodes, e.Component);
+					if (node != null) {
+						ADXIECustomContextMenuCommandItem menu = ((ListItem)node.Tag).Value as ADXIECustomContextMenuCommandItem;
 						if (((IMenuItem)menu).Text != string.Empty) {
-							this.listBox.SelectedNode.Text = ((IMenuItem)menu).Text.Replace("&", string.Empty);
+							node.Text = ((IMenuItem)menu).Text.Replace("&", string.Empty);
 						}
 						else {
-							this.listBox.SelectedNode.Text = menu.Site.Name;
+							node.Text = menu.Site.Name;
 						}
 					}
 				}
 			}
 			else if (e.Component is ADXIECustomMenuItem) {
 				if (Globals.CompareOBDELIXStrings(e.Member.Name, "Caption") || Globals.CompareOBDELIXStrings(e.Member.Name, "Name")) {
-					if (this.listBox.SelectedNode != null) {
-						ADXIECustomMenuItem item = ((ListItem)this.listBox.SelectedNode.Tag).Value as ADXIECustomMenuItem;
+					TreeNode node = this.FindNode(this.listBox.Nodes, e.Component);
+					if (node != null) {
+						ADXIECustomMenuItem item = ((ListItem)node.Tag).Value as ADXIECustomMenuItem;
 						// Separators always show their site name.
 						if (item is ADXIESeparatorMenuItem) {
-							this.listBox.SelectedNode.Text = item.Site.Name;
+							node.Text = item.Site.Name;
 						}
 						else {
 							if (item.Caption!= string.Empty) {
-								this.listBox.SelectedNode.Text = item.Caption.Replace("&", string.Empty);
+								node.Text = item.Caption.Replace("&", string.Empty);
 							}
 							else {
-								this.listBox.SelectedNode.Text = item.Site.Name;
+								node.Text = item.Site.Name;
 							}
 						}
 					}
@@ -1002,9 +1002,22 @@ namespace ObroVik.IE.Design {
 			}
 		}
 
+		private TreeNode FindNode(TreeNodeCollection nodes, object value) {
+			foreach (TreeNode node in nodes) {
+				if (((ListItem)node.Tag).Value == value) {
+					return node;
+				}
+				TreeNode found = this.FindNode(node.Nodes, value);
+				if (found != null) {
+					return found;
+				}
+			}
+			return null;
+		}
+
 		/// <summary>
-		/// Adds a labelled node for a new component. The caption is used as it is, and the site
-		/// name when the caption is empty.
+		/// Adds a labelled node for a new component. The caption is used without ampersands, and the
+		/// site name when the caption is empty.
 		/// </summary>
 		private TreeNode AddInstance(TreeNodeCollection nodes, IComponent control) {
 			ListItem item = new ListItem(control);
@@ -1015,7 +1028,7 @@ namespace ObroVik.IE.Design {
 			if (control is ADXIECustomContextMenuCommandItem) {
 				string caption = (control as IMenuItem).Text;
 				if (caption != string.Empty) {
-					node.Text = caption;
+					node.Text = caption.Replace("&", string.Empty);
 				}
 				else {
 					node.Text = control.Site.Name;
@@ -1024,7 +1037,7 @@ namespace ObroVik.IE.Design {
 			else if (control is ADXIECustomMenuItem) {
 				string caption = (control as ADXIECustomMenuItem).Caption;
 				if (caption != string.Empty) {
-					node.Text = caption;
+					node.Text = caption.Replace("&", string.Empty);
 				}
 				else {
 					node.Text = control.Site.Name;
@@ -1164,7 +1177,7 @@ namespace ObroVik.IE.Design {
 				}
 				else if (dropItem is ADXIECustomContextMenuCommandItem) {
 					coll = (dropItem as ADXIECustomContextMenuCommandItem).Items;
-					if (coll != null) {
+					if (((IMenuItem)dropItem).IsParent) {
 						if (dragItem is ADXIECustomMenuItem) {
 							e.Effect = DragDropEffects.Move;
 						}

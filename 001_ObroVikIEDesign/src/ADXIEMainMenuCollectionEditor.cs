@@ -7,11 +7,11 @@ namespace ObroVik.IE.Design {
 	[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 	public class ADXIEMainMenuCollectionEditor : ADXIECustomTreeViewCollectionEditor {
 		/// <summary>
-		/// New menus are created as ADXIECommandButton, the only type listed in the field the base
+		/// New menus are created as ADXIEMainMenuItem, the only type listed in the field the base
 		/// editor reads.
 		/// </summary>
 		public ADXIEMainMenuCollectionEditor(Type type) : base(type) {
-			this.types = new Type[] { typeof(ADXIECommandButton) };
+			this.types = new Type[] { typeof(ADXIEMainMenuItem) };
 		}
 
 		/// <summary>
