@@ -358,7 +358,8 @@ namespace ObroVik.IE.Design {
 			private static void RemoveFromLists(IList list, object instance) {
 				if (list == null)
 					return;
-				list.Remove(instance);
+				if (list.Contains(instance))
+					list.Remove(instance);
 				foreach (object item in list) {
 					PropertyDescriptor items = TypeDescriptor.GetProperties(item)["Items"];
 					if (items != null)

@@ -19,11 +19,13 @@ namespace ObroVik.Tests
 		public readonly ArrayList Dialogs = new ArrayList();
 		/// <summary>The IDE's services behind the surface; a test adds what the IDE would also give.</summary>
 		public readonly ServiceContainer Services = new ServiceContainer();
+		/// <summary>Shows the dialogs the designers open, modally, instead of cancelling them.</summary>
+		public bool ShowDialogs;
 
 		public DesignHost()
 		{
 			var services = Services;
-			services.AddService(typeof(IUIService), new RecordingUIService(Dialogs));
+			services.AddService(typeof(IUIService), new RecordingUIService(this));
 			services.AddService(typeof(INameCreationService), new NameCreationService());
 			Surface = new DesignSurface(services);
 			Surface.BeginLoad(typeof(UserControl));
@@ -66,10 +68,10 @@ namespace ObroVik.Tests
 
 		class RecordingUIService : IUIService
 		{
-			private ArrayList dialogs;
-			public RecordingUIService(ArrayList dialogs) { this.dialogs = dialogs; }
+			private DesignHost host;
+			public RecordingUIService(DesignHost host) { this.host = host; }
 			public IDictionary Styles { get { return new Hashtable(); } }
-			public DialogResult ShowDialog(Form form) { dialogs.Add(form); return DialogResult.Cancel; }
+			public DialogResult ShowDialog(Form form) { host.Dialogs.Add(form); return host.ShowDialogs ? form.ShowDialog() : DialogResult.Cancel; }
 			public bool CanShowComponentEditor(object component) { return false; }
 			public IWin32Window GetDialogOwnerWindow() { return null; }
 			public void SetUIDirty() { }
@@ -94,6 +96,8 @@ namespace ObroVik.Tests
 		public Action<Control> OnDropDown;
 		/// <summary>Sees a dialog the editor opens; the dialog is then cancelled.</summary>
 		public Action<Form> OnDialog;
+		/// <summary>Shows the dialog modally instead of cancelling it.</summary>
+		public bool ShowDialogs;
 
 		public GridContext(object instance, string propertyName, IServiceProvider services)
 		{
@@ -120,6 +124,6 @@ namespace ObroVik.Tests
 		}
 		public void CloseDropDown() { }
 		public void DropDownControl(Control control) { if (OnDropDown != null) OnDropDown(control); }
-		public DialogResult ShowDialog(Form dialog) { if (OnDialog != null) OnDialog(dialog); return DialogResult.Cancel; }
+		public DialogResult ShowDialog(Form dialog) { if (OnDialog != null) OnDialog(dialog); return ShowDialogs ? dialog.ShowDialog() : DialogResult.Cancel; }
 	}
 }

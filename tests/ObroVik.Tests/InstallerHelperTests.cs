@@ -18,6 +18,7 @@ namespace ObroVik.Tests
 	/// a GAC and files that each test makes. Runs of the exe get no display, so an operation that
 	/// fails ends without its dialog; the dialogs are driven in-process through Main.
 	/// </summary>
+	[Collection("Open forms")]
 	public class InstallerHelperTests
 	{
 		const string Mso2003 = "ObroVik.MSO, Version={0}, Culture=neutral, PublicKeyToken=e69a7e0f3592d2b8";

@@ -12,6 +12,7 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>J02, J03: norbevan.exe shows its usage and publishes a project output folder with ClickOnce.</summary>
+	[Collection("Open forms")]
 	public class NorbevanTests
 	{
 		const string ConfigHead = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n<configSections><sectionGroup name=\"publish.Settings\">"

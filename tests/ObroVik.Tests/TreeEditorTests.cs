@@ -1,0 +1,283 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using ObroVik.IE;
+using ObroVik.IE.Design;
+using Xunit;
+
+namespace ObroVik.Tests
+{
+	/// <summary>
+	/// J21: the tree collection editors, opened as the designer host opens them (the property grid's
+	/// "..." and the designers' Edit verbs) on components on a DesignSurface, and driven as a user
+	/// clicks: tree nodes selected, context menu entries, message box and dialog buttons clicked.
+	/// </summary>
+	[Collection("Open forms")]
+	public class TreeEditorTests
+	{
+		[Fact]
+		public void ContextMenuEditorAddsNestsMovesAndDeletesItemsOfTheModule()
+		{
+			Sta(() =>
+			{
+				using (var design = new DesignHost())
+				{
+					var module = design.Create<ADXIEModule>();
+					var open = (ADXIEContextMenuCommandItem)design.Drop(typeof(ADXIEContextMenuCommandItem));
+					module.ContextMenu.Add(open);
+					var grid = new GridContext(module, "ContextMenu", design.Surface) { ShowDialogs = true };
+					var user = new User();
+					user.Steps.Add(form =>
+					{
+						Assert.Equal("ADXIEModule Context Menu Collection", form.Text);
+						Assert.Equal(new[] { module.Site.Name, open.Site.Name }, Nodes(form).Select(n => n.Text));
+						user.Click(form, "Menu Item");
+						user.Click(form, "Popup Menu");
+						user.Click(form, "Menu Separator");
+						user.Select(form, "adxieContextMenuPopupItem1");
+						user.Click(form, "Menu Item");
+						user.Select(form, "adxieContextMenuSeparatorItem1");
+						user.Click(form, "Move Up");
+						user.Select(form, open.Site.Name);
+						Assert.Same(open, Find<PropertyGrid>(form).SelectedObject);
+						user.Answer = "Yes";
+						user.Click(form, "Delete");
+						// A caption set elsewhere relabels that item's node, not the selected one.
+						user.Select(form, module.Site.Name);
+						var popup = module.ContextMenu.Cast<object>().OfType<ADXIEContextMenuPopupItem>().Single();
+						TypeDescriptor.GetProperties(popup)["Caption"].SetValue(popup, "&Tools");
+						Assert.Equal(new[] { module.Site.Name, "adxieContextMenuCommandItem2", "adxieContextMenuSeparatorItem1", "Tools", "adxieMenuItem1" }, Nodes(form).Select(n => n.Text));
+						user.ClickButton(form, "OK");
+					});
+					user.Start();
+					Assert.Same(module.ContextMenu, grid.Edit());
+					user.Check();
+
+					Assert.Equal(new[] { "Would you like to delete the '" + "adxieContextMenuCommandItem1" + "' control?" }, user.Messages);
+					Assert.Equal(new[] { typeof(ADXIEContextMenuCommandItem), typeof(ADXIEContextMenuSeparatorItem), typeof(ADXIEContextMenuPopupItem) },
+						module.ContextMenu.Cast<object>().Select(i => i.GetType()));
+					var items = module.ContextMenu.Cast<ADXIECustomContextMenuCommandItem>().ToArray();
+					Assert.Equal("adxieMenuItem1", items[2].Items.Cast<ADXIECustomMenuItem>().Single().Caption);
+					Assert.Null(open.Site);
+					Assert.All(items, i => Assert.NotNull(i.Site));
+				}
+			});
+		}
+
+		[Fact]
+		public void MainMenuEditVerbKeepsChangesOnOkAndCancelPutsBackTheItems()
+		{
+			Sta(() =>
+			{
+				using (var design = new DesignHost())
+				{
+					var menu = design.Create<ADXIEMainMenu>();
+					var file = design.Create<ADXIEMainMenuItem>();
+					var popup = (ADXIEPopupMenuItem)design.Drop(typeof(ADXIEPopupMenuItem));
+					var inner = (ADXIEMenuItem)design.Drop(typeof(ADXIEMenuItem));
+					popup.Items.Add(inner);
+					file.Items.Add(popup);
+					menu.Items.Add(file);
+					design.ShowDialogs = true;
+					DesignerVerb edit = ((ComponentDesigner)design.Host.GetDesigner(menu)).Verbs.Cast<DesignerVerb>().Single();
+
+					// Add a menu, nest an item in it and move it before the existing one; OK keeps it.
+					var user = new User();
+					user.Steps.Add(form =>
+					{
+						user.Click(form, "Menu Item");
+						user.Click(form, "Menu Item");
+						user.Select(form, "adxieMainMenuItem2");
+						user.Click(form, "Move Up");
+						user.ClickButton(form, "OK");
+					});
+					user.Start();
+					edit.Invoke();
+					user.Check();
+					var added = menu.Items[0];
+					Assert.Equal(new[] { added, file }, menu.Items.Cast<object>());
+					Assert.Equal(new[] { "adxieMenuItem2" }, added.Items.Cast<ADXIECustomMenuItem>().Select(i => i.Caption));
+					int components = design.Host.Container.Components.Count;
+
+					// Delete a nested item, add and move others, then Cancel: all of it is undone.
+					user = new User();
+					user.Steps.Add(form =>
+					{
+						user.Select(form, inner.Caption);
+						user.Answer = "Yes";
+						user.Click(form, "Delete");
+						user.Select(form, popup.Caption);
+						user.Click(form, "Popup Menu");
+						user.Select(form, file.Site.Name);
+						user.Click(form, "Move Up");
+						user.Click(form, "Menu Separator");
+						Assert.Equal(new[] { menu.Site.Name, file.Site.Name, popup.Caption, "adxiePopupMenuItem2", "adxieSeparatorMenuItem1", "adxieMainMenuItem2", "adxieMenuItem2" }, Nodes(form).Select(n => n.Text));
+						user.ClickButton(form, "Cancel");
+					});
+					user.Start();
+					edit.Invoke();
+					user.Check();
+					Assert.Single(user.Messages);
+					Assert.Equal(new[] { added, file }, menu.Items.Cast<object>());
+					Assert.Equal(new object[] { popup }, file.Items.Cast<object>());
+					Assert.Equal(new object[] { inner }, popup.Items.Cast<object>());
+					Assert.NotNull(inner.Site);
+					Assert.Equal(components, design.Host.Container.Components.Count);
+				}
+			});
+		}
+
+		[Fact]
+		public void CommandsEditorAddsAndMovesModuleCommands()
+		{
+			Sta(() =>
+			{
+				using (var design = new DesignHost())
+				{
+					var module = design.Create<ADXIEModule>();
+					var grid = new GridContext(module, "Commands", design.Surface) { ShowDialogs = true };
+					var user = new User();
+					user.Steps.Add(form =>
+					{
+						user.Click(form, "Command");
+						user.Select(form, module.Site.Name);
+						user.Click(form, "Command");
+						Assert.False(Item(form, "Command").Enabled);
+						user.Click(form, "Move Up");
+						user.ClickButton(form, "OK");
+					});
+					user.Start();
+					Assert.Same(module.Commands, grid.Edit());
+					user.Check();
+					Assert.Equal(new[] { "adxieCommandButton2", "adxieCommandButton1" }, module.Commands.Cast<ADXIECustomCommand>().Select(c => c.Site.Name));
+					Assert.All(module.Commands.Cast<ADXIECustomCommand>(), c => Assert.Same(module.Commands, c.Collection));
+				}
+			});
+		}
+
+		/// <summary>Plays the user on the editor form from a timer on the UI thread, one step per tick.</summary>
+		class User
+		{
+			public readonly List<Action<Form>> Steps = new List<Action<Form>>();
+			public readonly List<string> Messages = new List<string>();
+			/// <summary>The button to click on the next message box.</summary>
+			public string Answer;
+			// A timer does not tick again while its handler runs: a second one answers the message
+			// boxes that a step waits in.
+			private System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+			private System.Windows.Forms.Timer boxTimer = new System.Windows.Forms.Timer { Interval = 50 };
+			private Exception failure;
+
+			public void Start()
+			{
+				timer.Tick += Tick;
+				boxTimer.Tick += BoxTick;
+				timer.Start();
+				boxTimer.Start();
+			}
+
+			public void Check()
+			{
+				timer.Dispose();
+				boxTimer.Dispose();
+				if (failure != null) throw new Exception("UI step failed", failure);
+				Assert.Empty(Steps);
+			}
+
+			void Tick(object sender, EventArgs e)
+			{
+				Form editor = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f is ADXIECustomTreeViewCollectionEditor.ADXIECustomCollectionForm);
+				if (editor == null || Steps.Count == 0) return;
+				Action<Form> step = Steps[0];
+				Steps.RemoveAt(0);
+				try { step(editor); }
+				catch (Exception ex) { failure = ex; Steps.Clear(); editor.Close(); }
+			}
+
+			/// <summary>Reads the message box a step waits in and clicks the Answer button.</summary>
+			void BoxTick(object sender, EventArgs e)
+			{
+				Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && !(f is ADXIECustomTreeViewCollectionEditor.ADXIECustomCollectionForm));
+				if (box == null || Answer == null) return;
+				Messages.Add(MessageText(box));
+				string answer = Answer;
+				Answer = null;
+				((Button)All(box).First(c => c is Button && c.Text.Replace("&", "") == answer)).PerformClick();
+			}
+
+			public void Select(Form form, string text)
+			{
+				TreeNode node = Nodes(form).First(n => n.Text == text);
+				node.TreeView.SelectedNode = node;
+			}
+
+			/// <summary>Clicks an entry of the tree's context menu, which must be enabled.</summary>
+			public void Click(Form form, string text)
+			{
+				MenuItem item = Item(form, text);
+				Assert.True(item.Enabled, text + " is disabled");
+				item.PerformClick();
+			}
+
+			public void ClickButton(Form form, string text)
+			{
+				((Button)All(form).First(c => c is Button && c.Text == text)).PerformClick();
+			}
+
+			static string MessageText(Form box)
+			{
+				string text = string.Join("|", All(box).Where(c => c is Label).Select(c => c.Text));
+				if (text.Length > 0) return text;
+				// Mono's message box draws its text; the form keeps it in a field.
+				var field = box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				return field != null ? (string)field.GetValue(box) : box.Text;
+			}
+		}
+
+		static MenuItem Item(Form form, string text)
+		{
+			return Find<TreeView>(form).ContextMenu.MenuItems.Cast<MenuItem>().First(m => m.Text == text);
+		}
+
+		static IEnumerable<Control> All(Control parent)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				yield return c;
+				foreach (Control d in All(c)) yield return d;
+			}
+		}
+
+		static T Find<T>(Form form) where T : Control
+		{
+			return All(form).OfType<T>().First();
+		}
+
+		/// <summary>The tree's nodes, depth first.</summary>
+		static IEnumerable<TreeNode> Nodes(Form form)
+		{
+			var stack = new Stack<TreeNode>(Find<TreeView>(form).Nodes.Cast<TreeNode>().Reverse());
+			while (stack.Count > 0)
+			{
+				TreeNode node = stack.Pop();
+				yield return node;
+				foreach (TreeNode child in node.Nodes.Cast<TreeNode>().Reverse()) stack.Push(child);
+			}
+		}
+
+		/// <summary>Runs a test body on an STA thread, as the designer host's UI thread is.</summary>
+		static void Sta(Action body)
+		{
+			Exception failure = null;
+			var thread = new Thread(() => { try { body(); } catch (Exception e) { failure = e; } });
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			Assert.True(thread.Join(30000), "the editor was not closed");
+			if (failure != null) throw new Exception("test failed", failure);
+		}
+	}
+}
