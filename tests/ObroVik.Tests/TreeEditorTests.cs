@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.Design;
+using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using ObroVik.IE;
@@ -64,6 +66,41 @@ namespace ObroVik.Tests
 					Assert.Equal("adxieMenuItem1", items[2].Items.Cast<ADXIECustomMenuItem>().Single().Caption);
 					Assert.Null(open.Site);
 					Assert.All(items, i => Assert.NotNull(i.Site));
+				}
+			});
+		}
+
+		[Fact]
+		public void ContextMenuItemsAreDraggedOnlyWhereTheyFit()
+		{
+			Sta(() =>
+			{
+				using (var design = new DesignHost())
+				{
+					var module = design.Create<ADXIEModule>();
+					var first = (ADXIEContextMenuCommandItem)design.Drop(typeof(ADXIEContextMenuCommandItem));
+					var second = (ADXIEContextMenuCommandItem)design.Drop(typeof(ADXIEContextMenuCommandItem));
+					var popup = (ADXIEContextMenuPopupItem)design.Drop(typeof(ADXIEContextMenuPopupItem));
+					var inner = (ADXIEMenuItem)design.Drop(typeof(ADXIEMenuItem));
+					popup.Items.Add(inner);
+					foreach (var item in new ADXIECustomContextMenuCommandItem[] { first, second, popup }) module.ContextMenu.Add(item);
+					var grid = new GridContext(module, "ContextMenu", design.Surface) { ShowDialogs = true };
+					var user = new User();
+					user.Steps.Add(form =>
+					{
+						// A menu item goes into a popup but not among the module's commands; a command goes
+						// before another, not into a popup.
+						Assert.Equal(DragDropEffects.None, user.Drag(form, inner.Caption, first.Caption));
+						Assert.Equal(DragDropEffects.None, user.Drag(form, first.Caption, popup.Caption));
+						Assert.Equal(DragDropEffects.Move, user.Drag(form, second.Caption, first.Caption));
+						Assert.Equal(DragDropEffects.Move, user.Drag(form, inner.Caption, popup.Caption));
+						user.ClickButton(form, "OK");
+					});
+					user.Start();
+					grid.Edit();
+					user.Check();
+					Assert.Equal(new ADXIECustomContextMenuCommandItem[] { second, first, popup }, module.ContextMenu.Cast<object>());
+					Assert.Equal(new object[] { inner }, popup.Items.Cast<object>());
 				}
 			});
 		}
@@ -221,6 +258,23 @@ namespace ObroVik.Tests
 				MenuItem item = Item(form, text);
 				Assert.True(item.Enabled, text + " is disabled");
 				item.PerformClick();
+			}
+
+			/// <summary>
+			/// Drags a node onto another: the form takes the node up as on ItemDrag, then the tree gets
+			/// the drag events at the target's place on the screen, and the drop when it is allowed.
+			/// </summary>
+			public DragDropEffects Drag(Form form, string text, string onto)
+			{
+				TreeNode node = Nodes(form).First(n => n.Text == text), target = Nodes(form).First(n => n.Text == onto);
+				TreeView tree = node.TreeView;
+				typeof(ADXIECustomTreeViewCollectionEditor.ADXIECustomCollectionForm).GetField("dragNode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, node);
+				Point at = tree.PointToScreen(new Point(target.Bounds.X + 2, target.Bounds.Y + 2));
+				var e = new DragEventArgs(new DataObject(node), 0, at.X, at.Y, DragDropEffects.Move, DragDropEffects.None);
+				typeof(Control).GetMethod("OnDragOver", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { e });
+				if (e.Effect == DragDropEffects.Move)
+					typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { e });
+				return e.Effect;
 			}
 
 			public void ClickButton(Form form, string text)
