@@ -227,7 +227,7 @@ namespace ObroVik.Tests
 
 			void Tick(object sender, EventArgs e)
 			{
-				Form editor = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f is ADXIECustomTreeViewCollectionEditor.ADXIECustomCollectionForm);
+				Form editor = OpenForms().FirstOrDefault(f => f.Visible && f is ADXIECustomTreeViewCollectionEditor.ADXIECustomCollectionForm);
 				if (editor == null || Steps.Count == 0) return;
 				Action<Form> step = Steps[0];
 				Steps.RemoveAt(0);
@@ -238,12 +238,26 @@ namespace ObroVik.Tests
 			/// <summary>Reads the message box a step waits in and clicks the Answer button.</summary>
 			void BoxTick(object sender, EventArgs e)
 			{
-				Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && !(f is ADXIECustomTreeViewCollectionEditor.ADXIECustomCollectionForm));
-				if (box == null || Answer == null) return;
+				if (Answer == null) return;
+				try { Answer = AnswerBox(Answer); }
+				catch (Exception ex) { failure = ex; }
+			}
+
+			string AnswerBox(string answer)
+			{
+				Form box = OpenForms().FirstOrDefault(f => f.Visible && f is not ADXIECustomTreeViewCollectionEditor.ADXIECustomCollectionForm);
+				Button button = (box != null) ? (Button)All(box).FirstOrDefault(c => c is Button && c.Text.Replace("&", "") == answer) : null;
+				if (button == null) return answer;
 				Messages.Add(MessageText(box));
-				string answer = Answer;
-				Answer = null;
-				((Button)All(box).First(c => c is Button && c.Text.Replace("&", "") == answer)).PerformClick();
+				button.PerformClick();
+				return null;
+			}
+
+			/// <summary>The open forms; another thread may be opening one meanwhile, then it is the next tick's turn.</summary>
+			static Form[] OpenForms()
+			{
+				try { return Application.OpenForms.Cast<Form>().Where(f => f != null).ToArray(); }
+				catch (InvalidOperationException) { return new Form[0]; }
 			}
 
 			public void Select(Form form, string text)
