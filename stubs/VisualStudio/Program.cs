@@ -1,6 +1,7 @@
 // Stand-in for Visual Studio, the host of the add-in (ObroVik.dll and its designers). It is not
 // the IDE: it plays the IDE's part and no more. It keeps a solution and its projects as files on
-// disk, hands the add-in a DTE object model over them (Dte.cs, Solution.cs, Project.cs, Items.cs)
+// disk, hands the add-in a DTE object model over them (Dte.cs, Solution.cs, Project.cs, Items.cs,
+// the solution service in Shell.cs)
 // and starts the add-in's own classes from its commands, run in the order given:
 //   VisualStudio.exe open <solution folder or .sln> [<command> <arguments>...]...
 using System;
@@ -23,6 +24,8 @@ namespace Stubs.VisualStudio
 		static readonly Dictionary<string, KeyValuePair<int, Action<string[]>>> commands = new Dictionary<string, KeyValuePair<int, Action<string[]>>> {
 			{ "open", new KeyValuePair<int, Action<string[]>>(1, Open) },
 			{ "sign", new KeyValuePair<int, Action<string[]>>(1, a => RunPackageCommand(OBDELIXConstants.cmdidSignProjectCommand, a[0])) },
+			{ "setup", new KeyValuePair<int, Action<string[]>>(1, a => RunPackageCommand(OBDELIXConstants.cmdidCreateSetupProjectCommand, a[0])) },
+			{ "save", new KeyValuePair<int, Action<string[]>>(0, a => Dte.ExecuteCommand("File.SaveAll")) },
 		};
 
 		[STAThread]
@@ -98,15 +101,18 @@ namespace Stubs.VisualStudio
 		}
 	}
 
-	/// <summary>The IDE's OLE service provider, as a package is sited with it: it answers the DTE.</summary>
+	/// <summary>The IDE's OLE service provider, as a package is sited with it: it answers the DTE and the solution service.</summary>
 	class ServiceSite : Microsoft.VisualStudio.OLE.Interop.IServiceProvider
 	{
 		public int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject)
 		{
 			ppvObject = IntPtr.Zero;
-			if (guidService != typeof(SDTE).GUID && guidService != typeof(EnvDTE.DTE).GUID)
+			if (guidService == typeof(SVsSolution).GUID || guidService == typeof(IVsSolution).GUID)
+				ppvObject = Marshal.GetIUnknownForObject(new SolutionService(Program.Dte));
+			else if (guidService == typeof(SDTE).GUID || guidService == typeof(EnvDTE.DTE).GUID)
+				ppvObject = Marshal.GetIUnknownForObject(Program.Dte);
+			else
 				return unchecked((int)0x80004002); // E_NOINTERFACE
-			ppvObject = Marshal.GetIUnknownForObject(Program.Dte);
 			return 0;
 		}
 	}

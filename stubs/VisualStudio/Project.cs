@@ -67,8 +67,11 @@ namespace Stubs.VisualStudio
 		public ProjectItems ProjectItems => Items;
 		public ConfigurationManager ConfigurationManager => new ConfigurationList(this);
 
-		/// <summary>The language's project object: References for managed projects; Save and Configurations for C++.</summary>
-		public object Object => IsVC ? (object)new VCProjectObject(this) : new ProjectObject(this);
+		/// <summary>
+		/// The language's project object: References for managed projects; Save and Configurations for
+		/// C++; the deployment model of a setup (.vdproj) project.
+		/// </summary>
+		public object Object => IsVC ? new VCProjectObject(this) : Kind == kinds[".vdproj"] ? new DeployPluginsLib80.VdprojDeployable(file) : (object)new ProjectObject(this);
 
 		/// <summary>The properties Visual Studio shows for the project, taken from the project file.</summary>
 		public Properties Properties
@@ -85,9 +88,20 @@ namespace Stubs.VisualStudio
 					p["RootNamespace"] = p["DefaultNamespace"] = v.Get("RootNamespace") ?? assembly;
 					p["OutputType"] = type.Equals("WinExe", StringComparison.OrdinalIgnoreCase) ? 0 : type.Equals("Exe", StringComparison.OrdinalIgnoreCase) ? 1 : 2;
 					p["OutputFileName"] = assembly + ((int)p["OutputType"] == 2 ? ".dll" : ".exe");
+					p["TargetFramework"] = FrameworkCode(v.Get("TargetFrameworkVersion") ?? v.Get("TargetFramework"));
 				}
 				return new PropertyList(p);
 			}
+		}
+
+		/// <summary>
+		/// The target framework as Visual Studio numbers it: the major version in the high word and the
+		/// minor one's digits in the low word ("v3.5" 0x30005, "v4.5.1" 0x40033, "net48" 0x40008); 0 when unset.
+		/// </summary>
+		static uint FrameworkCode(string version)
+		{
+			Match m = Regex.Match(version ?? String.Empty, @"^(?:v|net)(\d)\.?(\d*)\.?(\d*)$", RegexOptions.IgnoreCase);
+			return m.Success ? (uint.Parse(m.Groups[1].Value) << 16) + uint.Parse("0" + m.Groups[2].Value + m.Groups[3].Value) : 0;
 		}
 
 		/// <summary>Writes the project file (to its own path when fileName is empty).</summary>

@@ -3,10 +3,9 @@ using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using EnvDTE;
+using System.Windows.Forms;
 using Microsoft.CSharp;
 using ObroVik.SetupWizard;
-using ObroVik.Tests.TestDoubles;
 using Xunit;
 
 namespace ObroVik.Tests
@@ -52,15 +51,19 @@ namespace ObroVik.Tests
 				k.SetValue(name, value);
 		}
 
-		/// <summary>An IE add-in project like the new-project wizard makes, built when asked: bin\Debug\ContosoBar.dll.</summary>
+		/// <summary>
+		/// A solution with an IE add-in project like the new-project wizard makes, built when asked
+		/// (bin\\Debug\\ContosoBar.dll); returns the .sln path.
+		/// </summary>
 		private static string MakeAddin(bool build)
 		{
-			string dir = Path.Combine(TestEnv.NewTempDir(), "ContosoBar");
+			string sln = TestEnv.MakeSolution(TestEnv.NewTempDir(), "ContosoBar");
+			string dir = Path.Combine(Path.GetDirectoryName(sln), "ContosoBar");
 			Directory.CreateDirectory(Path.Combine(dir, "Loader"));
 			Directory.CreateDirectory(Path.Combine(dir, "Interops"));
 			File.WriteAllText(Path.Combine(dir, "ContosoBar.csproj"),
 				"<Project ToolsVersion=\"4.0\" xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n" +
-				"  <PropertyGroup><ProjectGuid>" + Guid + "</ProjectGuid><TargetFrameworkVersion>v4.0</TargetFrameworkVersion></PropertyGroup>\n" +
+				"  <PropertyGroup><ProjectGuid>" + Guid + "</ProjectGuid><TargetFrameworkVersion>v4.0</TargetFrameworkVersion><OutputPath>bin\\Debug\\</OutputPath></PropertyGroup>\n" +
 				"  <ItemGroup><Reference Include=\"ObroVik.IE\" /><Reference Include=\"System\" />\n" +
 				"    <Reference Include=\"Interop.SHDocVw\"><HintPath>Interops\\Interop.SHDocVw.dll</HintPath><EmbedInteropTypes>False</EmbedInteropTypes></Reference></ItemGroup>\n" +
 				"</Project>\n");
@@ -82,17 +85,43 @@ namespace ObroVik.Tests
 					"namespace ContosoBar { public class IEBarModule { } }\n");
 				Assert.False(results.Errors.HasErrors, string.Join("\n", results.Output.Cast<string>()));
 			}
-			return Path.Combine(dir, "ContosoBar.csproj");
+			return sln;
 		}
 
-		/// <summary>Runs the Create Setup command for the add-in with a user working the pages; returns the messages shown.</summary>
-		private static FormClicker RunWizard(VisualStudioDoubles vs, Project addin, params Func<System.Windows.Forms.Form, bool>[] steps)
+		/// <summary>
+		/// Runs the stand-in's setup command on the add-in, the user choosing the installer on the
+		/// first page and going on to Finish (checking a language on the WiX one), then Save All.
+		/// </summary>
+		private static void RunWizard(string sln, string installer, string language = null)
 		{
-			using (var clicker = new FormClicker(steps))
+			UiRobot robot = new UiRobot().On<SetupWizardForm>(form =>
 			{
-				SetupWizardForm.CreateSetupProject(addin, 0x40000, vs);
-				return clicker;
-			}
+				UiRobot.All<RadioButton>(form).First(r => r.Text == installer).PerformClick();
+				UiRobot.Click(form, "Next >");
+			}, form => UiRobot.All<RadioButton>(form).First(r => r.Text == installer).Enabled);
+			if (language != null)
+				robot.On<SetupWizardForm>(form => UiRobot.Click(form, "Next >"));
+			robot.On<SetupWizardForm>(form =>
+			{
+				if (language != null)
+				{
+					CheckedListBox list = UiRobot.All<CheckedListBox>(form).First();
+					list.SetItemChecked(list.Items.IndexOf(language), true);
+				}
+				UiRobot.Click(form, "Finish");
+			}, form => UiRobot.All<Button>(form).Any(b => b.Text == "Finish"))
+				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("open", sln, "setup", "ContosoBar", "save")));
+		}
+
+		/// <summary>Whether the solution file lists the setup project.</summary>
+		private static bool InSolution(string sln, string setup)
+		{
+			return File.ReadAllText(sln).Contains(SolutionPath(sln, setup));
+		}
+
+		private static string SolutionPath(string sln, string setup)
+		{
+			return setup.Substring(Path.GetDirectoryName(sln).Length + 1).Replace('/', '\\');
 		}
 
 		private static void AssertFilled(string file)
@@ -104,14 +133,11 @@ namespace ObroVik.Tests
 		[Fact]
 		public void MsiSetupProjectHoldsTheAddinAndItsDependencies()
 		{
-			var vs = new VisualStudioDoubles("14.0");
-			string projectFile = MakeAddin(true);
-			string dir = Path.GetDirectoryName(projectFile);
-			Project addin = vs.AddProject(projectFile, "bin\\Debug\\", "ContosoBar.dll");
+			string sln = MakeAddin(true);
+			string dir = Path.Combine(Path.GetDirectoryName(sln), "ContosoBar");
 
-			FormClicker run = RunWizard(vs, addin, FormClicker.Click("Next >"), FormClicker.Click("Finish"));
+			RunWizard(sln, "Visual Studio Installer (MSI)");
 
-			Assert.Empty(run.Messages);
 			string setup = Path.Combine(dir, "ContosoBarSetup", "2.1.7", "ContosoBarSetup(2.1.7).vdproj");
 			Assert.True(File.Exists(setup), setup);
 			AssertFilled(setup);
@@ -126,20 +152,17 @@ namespace ObroVik.Tests
 			Assert.Contains("\"AssemblyAsmDisplayName\" = \"8:ObroVik.IE\"", text);
 			Assert.Contains("\"Name\" = \"8:Interop.SHDocVw.dll\"", text);
 			Assert.Contains("\"DefaultLocation\" = \"8:[LocalAppDataFolder][Manufacturer]\\\\[ProductName]\"", text);
-			Assert.Contains(vs.Projects, p => Path.GetFullPath(p.FullName) == setup);
+			Assert.True(InSolution(sln, setup), SolutionPath(sln, setup));
 		}
 
 		[Fact]
 		public void InstallShieldSetupProjectHoldsTheAddinOutput()
 		{
-			var vs = new VisualStudioDoubles("14.0");
-			string projectFile = MakeAddin(true);
-			string dir = Path.GetDirectoryName(projectFile);
-			Project addin = vs.AddProject(projectFile, "bin\\Debug\\", "ContosoBar.dll");
+			string sln = MakeAddin(true);
+			string dir = Path.Combine(Path.GetDirectoryName(sln), "ContosoBar");
 
-			FormClicker run = RunWizard(vs, addin, FormClicker.Click("InstallShield"), FormClicker.Click("Next >"), FormClicker.Click("Finish"));
+			RunWizard(sln, "InstallShield");
 
-			Assert.Empty(run.Messages);
 			// InstallShield setups are English only: the culture is fixed and names the outputs.
 			string setup = Path.Combine(dir, "ContosoBarSetup", "1033", "2.1.7", "ContosoBarSetup(1033)(2.1.7).isproj");
 			string ism = Path.ChangeExtension(setup, ".ism");
@@ -152,23 +175,19 @@ namespace ObroVik.Tests
 			Assert.Contains("<td>PATH_TO_PRIMARY_OUTPUT</td><td>" + Path.Combine(dir, "bin", "Debug") + "</td>", text);
 			Assert.Contains("&lt;ContosoBar&gt;|Built", text);
 			Assert.Contains("<td>adxloader.dll</td>", text);
-			Assert.Contains(vs.Projects, p => Path.GetFullPath(p.FullName) == setup);
+			Assert.True(InSolution(sln, setup), SolutionPath(sln, setup));
 		}
 
 		[Fact]
 		public void WixSetupProjectReferencesTheAddinProject()
 		{
-			var vs = new VisualStudioDoubles("14.0");
-			string projectFile = MakeAddin(true);
-			string dir = Path.GetDirectoryName(projectFile);
-			Project addin = vs.AddProject(projectFile, "bin\\Debug\\", "ContosoBar.dll");
+			string sln = MakeAddin(true);
+			string dir = Path.Combine(Path.GetDirectoryName(sln), "ContosoBar");
 
 			// A second language on the last page makes a multi-language setup.
 			string french = new System.Globalization.CultureInfo(1036).EnglishName;
-			FormClicker run = RunWizard(vs, addin, FormClicker.Click("Windows Installer XML (WiX)"), FormClicker.Click("Next >"),
-				FormClicker.Click("Next >"), FormClicker.Check(french), FormClicker.Click("Finish"));
+			RunWizard(sln, "Windows Installer XML (WiX)", french);
 
-			Assert.Empty(run.Messages);
 			string folder = Path.Combine(dir, "ContosoBarSetup", "2.1.7");
 			string setup = Path.Combine(folder, "ContosoBarSetup(2.1.7).wixproj");
 			Assert.True(File.Exists(setup), setup);
@@ -190,21 +209,25 @@ namespace ObroVik.Tests
 			Assert.True(File.Exists(Path.Combine(folder, "StandardUI.wxs")));
 			Assert.True(File.Exists(Path.Combine(folder, "XSLT", "_ContosoBar.xml")));
 			Assert.True(File.Exists(Path.Combine(folder, "Resources", "WiXDefBannerBitmap.bmp")));
-			Assert.Contains(vs.Projects, p => Path.GetFullPath(p.FullName) == setup);
+			Assert.True(InSolution(sln, setup), SolutionPath(sln, setup));
 		}
 
 		[Fact]
 		public void UnbuiltProjectIsRefused()
 		{
-			var vs = new VisualStudioDoubles("14.0");
-			string projectFile = MakeAddin(false);
-			Project addin = vs.AddProject(projectFile, "bin\\Debug\\", "ContosoBar.dll");
+			string sln = MakeAddin(false);
+			string message = null;
+			new UiRobot()
+				.OnTitle("ObroVik for Internet Explorer and .NET", box =>
+				{
+					message = string.Join("|", UiRobot.All<Label>(box).Select(l => l.Text));
+					UiRobot.Click(box, "OK");
+				})
+				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("open", sln, "setup", "ContosoBar", "save")));
 
-			FormClicker run = RunWizard(vs, addin, FormClicker.Click("Finish"));
-
-			Assert.Contains(run.Messages, m => m.Contains("The project is not built."));
-			Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(projectFile), "ContosoBarSetup")));
-			Assert.Single(vs.Projects);
+			Assert.Contains("The project is not built.", message);
+			Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(sln), "ContosoBar", "ContosoBarSetup")));
+			Assert.DoesNotContain("Setup", File.ReadAllText(sln));
 		}
 	}
 }

@@ -9,10 +9,11 @@ namespace ObroVik.IE.Wizard
 {
     /// <summary>
     /// The package Visual Studio loads for the add-in. It is sited with the IDE's service
-    /// provider and answers the menu commands of the project command set.
+    /// provider and answers the menu commands of the project command set; it serves the IDE's
+    /// services on to the add-in's dialogs.
     /// </summary>
     [Guid("F030CE9B-52AB-4546-A980-356D27CE522F")]
-    public class ADXIEPackage : IVsPackage, IOleCommandTarget
+    public class ADXIEPackage : IVsPackage, IOleCommandTarget, System.IServiceProvider
     {
         private Microsoft.VisualStudio.OLE.Interop.IServiceProvider site;
 
@@ -37,6 +38,11 @@ namespace ObroVik.IE.Wizard
             {
                 Marshal.Release(unknown);
             }
+        }
+
+        object System.IServiceProvider.GetService(Type serviceType)
+        {
+            return GetServiceObject(serviceType);
         }
 
         /// <summary>The project that a command of the set works on: the first one the IDE has selected.</summary>
@@ -69,8 +75,12 @@ namespace ObroVik.IE.Wizard
                     return true;
                 case OBDELIXConstants.cmdidCreateSetupCTXCommand:
                 case OBDELIXConstants.cmdidCreateSetupProjectCommand:
-                    // SetupWizardForm.CreateSetupProject is called here once it is in the build.
-                    return false;
+                    if (run)
+                    {
+                        EnvDTE.Project project = SelectedProject();
+                        ObroVik.SetupWizard.SetupWizardForm.CreateSetupProject(project, Convert.ToUInt32(project.Properties.Item("TargetFramework").Value), this);
+                    }
+                    return true;
             }
             return false;
         }
