@@ -200,6 +200,8 @@ namespace ObroVik.Tests
 			string product = File.ReadAllText(Path.Combine(folder, "Product.wxs"));
 			Assert.Contains("Name=\"Contoso Search Bar\"", product);
 			Assert.Contains("Version=\"2.1.7\"", product);
+			// The package hands on the project's target framework (v4.0) for the setup's launch condition.
+			Assert.Contains("NETFRAMEWORK40FULL OR NETFRAMEWORK40CLIENT", product);
 			Assert.Contains("<Product Id=\"" + Guid.ToLowerInvariant() + "\"", product);
 			Assert.Contains("$(var.ContosoBar.ProjectDir)Loader\\adxloader.dll", product);
 			Assert.Contains("Languages=\"1036,3072,0\"", product);
