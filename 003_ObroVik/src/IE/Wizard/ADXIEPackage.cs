@@ -40,17 +40,17 @@ namespace ObroVik.IE.Wizard
             }
         }
 
-        object System.IServiceProvider.GetService(Type serviceType)
-        {
-            return GetServiceObject(serviceType);
-        }
-
         /// <summary>The project that a command of the set works on: the first one the IDE has selected.</summary>
         private EnvDTE.Project SelectedProject()
         {
             EnvDTE.DTE dte = (EnvDTE.DTE)GetServiceObject(typeof(SDTE));
             Array projects = (Array)dte.ActiveSolutionProjects;
             return projects.Length > 0 ? (EnvDTE.Project)projects.GetValue(0) : null;
+        }
+
+        object System.IServiceProvider.GetService(Type serviceType)
+        {
+            return GetServiceObject(serviceType);
         }
 
         /// <summary>
