@@ -67,6 +67,15 @@ namespace Stubs.VisualStudio
 			active = w;
 		}
 
+		/// <summary>How many times a document was opened; each one is told on the console.</summary>
+		internal int documentsOpened;
+
+		internal void DocumentOpened(string file, string viewKind)
+		{
+			documentsOpened++;
+			Console.WriteLine("Opened " + file + (viewKind == Constants.vsViewKindDesigner ? " in the designer" : viewKind == Constants.vsViewKindTextView ? " in the text editor" : ""));
+		}
+
 		string DTE.Name { get => throw new NotImplementedException(); }
 		string DTE.FileName { get => throw new NotImplementedException(); }
 		object DTE.CommandBars { get => throw new NotImplementedException(); }

@@ -138,6 +138,7 @@ namespace Stubs.VisualStudio
 		/// <summary>Opens the item in a view (designer, code...): a document window of its own.</summary>
 		public Window Open(string ViewKind = "{00000000-0000-0000-0000-000000000000}")
 		{
+			((Ide)project.DTE).DocumentOpened(FullPath, ViewKind);
 			return window ?? (window = new IdeWindow((Ide)project.DTE, null));
 		}
 

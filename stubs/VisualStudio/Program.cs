@@ -2,7 +2,7 @@
 // the IDE: it plays the IDE's part and no more. It keeps a solution and its projects as files on
 // disk, hands the add-in a DTE object model over them (Dte.cs, Solution.cs, Project.cs, Items.cs)
 // and starts the add-in's own classes from its commands, run in the order given:
-//   VisualStudio.exe open <solution folder or .sln> [<command> <arguments>...]...
+//   VisualStudio.exe [open <solution folder or .sln>] <command> <arguments> [<command> <arguments>]...
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,13 +16,15 @@ namespace Stubs.VisualStudio
 {
 	static class Program
 	{
-		internal static readonly Ide Dte = new Ide();
+		internal static Ide Dte;
 		internal static ADXIEPackage Package;
 
 		/// <summary>The commands, by name: how many arguments each takes and what runs it.</summary>
 		static readonly Dictionary<string, KeyValuePair<int, Action<string[]>>> commands = new Dictionary<string, KeyValuePair<int, Action<string[]>>> {
 			{ "open", new KeyValuePair<int, Action<string[]>>(1, Open) },
 			{ "sign", new KeyValuePair<int, Action<string[]>>(1, a => RunPackageCommand(OBDELIXConstants.cmdidSignProjectCommand, a[0])) },
+			{ "new-project", new KeyValuePair<int, Action<string[]>>(3, Wizards.NewProject) },
+			{ "add-item", new KeyValuePair<int, Action<string[]>>(3, Wizards.AddItem) },
 		};
 
 		[STAThread]
@@ -30,6 +32,9 @@ namespace Stubs.VisualStudio
 		{
 			if (args.Length == 0)
 				return Usage();
+			// Each run starts as the IDE does: no solution, no package loaded.
+			Dte = new Ide();
+			Package = null;
 			try
 			{
 				for (int i = 0; i < args.Length; )

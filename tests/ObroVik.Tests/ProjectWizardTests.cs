@@ -1,9 +1,7 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using EnvDTE;
 using Microsoft.Win32;
 using ObroVik.IE.Wizard;
 using Xunit;
@@ -11,13 +9,12 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>
-	/// J11 and J12: the new-project and add-item wizards run through ADXIEWizard.Execute as a .vsz
-	/// file starts them, with their dialogs answered the way a user clicks them.
+	/// J11 and J12: the new-project and add-item wizards, started by the Visual Studio stand-in's
+	/// new-project and add-item commands as the IDE starts them from a .vsz file, with their dialogs
+	/// answered the way a user clicks them.
 	/// </summary>
 	public class ProjectWizardTests
 	{
-		const string NewProject = "{0F90E1D0-4999-11D1-B6D1-00A0C90F2744}";
-		const string AddItem = "{0F90E1D1-4999-11D1-B6D1-00A0C90F2744}";
 		static readonly string SdkDir;
 
 		static ProjectWizardTests()
@@ -30,55 +27,38 @@ namespace ObroVik.Tests
 			Directory.CreateDirectory(Path.Combine(SdkDir, "Bin"));
 			File.Copy(Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "sn.exe"), Path.Combine(SdkDir, "Bin", "sn.exe"));
 			foreach (string language in new[] { "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}", "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}" })
-				using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\VisualStudio\10.0\Projects\" + language))
+				using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\VisualStudio\14.0\Projects\" + language))
 					key.SetValue("ProjectTemplatesDir", SdkDir);
 			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Microsoft SDKs\Windows"))
 				key.SetValue("CurrentInstallFolder", SdkDir);
 		}
 
-		/// <summary>
-		/// Clicks through the first dialog of type T (with the given caption) once it shows; closes
-		/// it if it is still open 20 seconds later, so that a broken dialog fails the test instead
-		/// of hanging it. Dispose the timer when the wizard returns.
-		/// </summary>
-		static Timer Answer<T>(Action<T> clicks, string caption = null) where T : Form
+		/// <summary>Runs the stand-in with the robot answering the dialogs; returns what it printed.</summary>
+		static string RunVisualStudio(UiRobot robot, int exitCode, params string[] args)
 		{
-			var timer = new Timer { Interval = 50 };
-			DateTime clicked = DateTime.MaxValue;
-			timer.Tick += (s, e) =>
+			var output = new StringWriter();
+			TextWriter console = Console.Out;
+			Console.SetOut(output);
+			try
 			{
-				T ui = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (caption == null || f.Text == caption));
-				if (ui == null) return;
-				if (clicked == DateTime.MaxValue)
-				{
-					clicked = DateTime.Now;
-					clicks(ui);
-				}
-				else if (DateTime.Now - clicked > TimeSpan.FromSeconds(20))
-					ui.Close();
-			};
-			timer.Start();
-			return timer;
+				robot.Run(() => Assert.Equal(exitCode, TestEnv.RunVisualStudio(args)));
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			return output.ToString();
 		}
 
-		static void Click(Form form, string button)
+		/// <summary>The user picks a language on the wizard's first page, then clicks Next and Finish.</summary>
+		static UiRobot Finish(Func<OBDELIXWizUI, RadioButton> language)
 		{
-			((Button)form.Controls.Find(button, true)[0]).PerformClick();
-		}
-
-		static wizardResult Run(FakeIde ide, string wizard, string location, Action<OBDELIXWizUI> clicks)
-		{
-			using (Answer(clicks))
-				return ide.Execute(
-					new object[] { NewProject, "My Addon", location, "", false, "", false },
-					new object[] { "WIZARD_NAME = " + wizard, "", "WIZARD_UI = TRUE" });
-		}
-
-		static void Finish(OBDELIXWizUI ui, RadioButton language)
-		{
-			language.PerformClick();
-			Click(ui, "btnNext");
-			Click(ui, "btnFinish");
+			return new UiRobot().On<OBDELIXWizUI>(ui =>
+			{
+				language(ui).PerformClick();
+				UiRobot.Click(ui, "Next >");
+				UiRobot.Click(ui, "Finish");
+			});
 		}
 
 		static int LastLanguage()
@@ -99,15 +79,14 @@ namespace ObroVik.Tests
 		}
 
 		[Theory]
-		[InlineData("ADXIEMODULEWIZ", "IEModule", "ObroVik.IE.ADXIEModule", "administrator")]
-		[InlineData("ADXIEBARWIZ", "IEBarModule", "ObroVik.IE.ADXIEBarModule", "user")]
-		[InlineData("ADXIETOOLBARWIZ", "IEToolbarModule", "ObroVik.IE.ADXIEToolbarModule", "administrator")]
-		public void NewCSharpProjectIsWrittenAndAddedToTheSolution(string wizard, string module, string baseClass, string privileges)
+		[InlineData("module", "IEModule", "ObroVik.IE.ADXIEModule", "administrator")]
+		[InlineData("bar", "IEBarModule", "ObroVik.IE.ADXIEBarModule", "user")]
+		[InlineData("toolbar", "IEToolbarModule", "ObroVik.IE.ADXIEToolbarModule", "administrator")]
+		public void NewCSharpProjectIsWrittenAndAddedToTheSolution(string kind, string module, string baseClass, string privileges)
 		{
-			string dir = Path.Combine(TestEnv.NewTempDir(), "My Addon");
-			var ide = new FakeIde("10.0");
+			string parent = TestEnv.NewTempDir(), dir = Path.Combine(parent, "My Addon");
 
-			Assert.Equal(wizardResult.wizardResultSuccess, Run(ide, wizard, dir, ui => Finish(ui, ui.CSharp)));
+			string output = RunVisualStudio(Finish(ui => ui.CSharp), 0, "new-project", kind, parent, "My Addon");
 
 			AssertWritten(dir, "My Addon.csproj", module + ".cs", @"Properties/AssemblyInfo.cs", "Icons.resx", "My Addon.snk",
 				@"Resources/SampleIcon1.ico", @"Resources/SampleIcon2.ico", @"Loader/adxloader.dll", @"Loader/adxloader64.dll",
@@ -122,91 +101,93 @@ namespace ObroVik.Tests
 			Assert.Matches("name=\"My Addon, PublicKeyToken=[0-9a-f]{16}\"", manifest);
 			Assert.Contains("privileges=\"" + privileges + "\"", manifest);
 
-			Assert.Equal(Path.Combine(dir, "My Addon.csproj"), ide.Projects.Single().FileName);
 			Assert.Contains("\"My Addon.csproj\"", File.ReadAllText(Path.Combine(dir, "My Addon.sln")));
-			Assert.Equal(new[] { module + ".cs|" + EnvDTE.Constants.vsViewKindDesigner }, ide.Opened);
+			// At VS 14 the wizard opens the main module from its timer, after Execute has returned.
+			Assert.Contains("Opened " + Path.Combine(dir, module + ".cs") + " in the designer", output);
 			Assert.Equal(0, LastLanguage());
 		}
 
 		[Fact]
 		public void NewCSharpBrokerApplicationHasNoLoaderAndNamesItsGuid()
 		{
-			string dir = Path.Combine(TestEnv.NewTempDir(), "My Addon");
-			var ide = new FakeIde("10.0");
+			string parent = TestEnv.NewTempDir(), dir = Path.Combine(parent, "My Addon");
 
-			Assert.Equal(wizardResult.wizardResultSuccess, Run(ide, "ADXIEBROKERAPPWIZ", dir, ui => Finish(ui, ui.CSharp)));
+			RunVisualStudio(Finish(ui => ui.CSharp), 0, "new-project", "broker", parent, "My Addon");
 
 			AssertWritten(dir, "My Addon.csproj", "Program.cs", "IEBrokerModule.cs", @"Properties/AssemblyInfo.cs", "App.config");
 			Assert.False(Directory.Exists(Path.Combine(dir, "Loader")));
 			Assert.False(Directory.Exists(Path.Combine(dir, "Interops")));
 			Assert.Contains("<OutputType>WinExe</OutputType>", File.ReadAllText(Path.Combine(dir, "My Addon.csproj")));
 			Assert.Matches("<add key=\"BROKER_GUID\" value=\"[0-9A-F-]{36}\"/>", File.ReadAllText(Path.Combine(dir, "App.config")));
-			Assert.Equal("My Addon", ide.Projects.Single().Name);
+			Assert.Contains("\"My Addon.csproj\"", File.ReadAllText(Path.Combine(dir, "My Addon.sln")));
 		}
 
 		[Fact]
 		public void NewVBBarProjectIsWritten()
 		{
-			string dir = Path.Combine(TestEnv.NewTempDir(), "My Addon");
-			var ide = new FakeIde("10.0");
+			string parent = TestEnv.NewTempDir(), dir = Path.Combine(parent, "My Addon");
 
-			Assert.Equal(wizardResult.wizardResultSuccess, Run(ide, "ADXIEBARWIZ", dir, ui => Finish(ui, ui.VB)));
+			RunVisualStudio(Finish(ui => ui.VB), 0, "new-project", "bar", parent, "My Addon");
 
 			AssertWritten(dir, "My Addon.vbproj", "IEBarModule.vb", @"My Project/AssemblyInfo.vb", @"My Project/Application.myapp",
 				@"My Project/Resources.resx", @"My Project/Settings.settings", "Icons.resx", @"Loader/adxloader.dll.manifest");
 			Assert.Contains("Inherits ObroVik.IE.ADXIEBarModule", File.ReadAllText(Path.Combine(dir, "IEBarModule.vb")));
 			Assert.Contains("<Assembly: ComVisible(True)>", File.ReadAllText(Path.Combine(dir, "My Project", "AssemblyInfo.vb")));
-			Assert.Equal(Path.Combine(dir, "My Addon.vbproj"), ide.Projects.Single().FileName);
+			Assert.Contains("\"My Addon.vbproj\"", File.ReadAllText(Path.Combine(dir, "My Addon.sln")));
 			Assert.Equal(1, LastLanguage());
 		}
 
-		static wizardResult Add(FakeIde ide, string wizard, string itemName)
-		{
-			FakeProject project = ide.Projects.Single();
-			return ide.Execute(
-				new object[] { AddItem, project.Name, project.Items, Path.GetDirectoryName(project.FileName), itemName, "", false },
-				new object[] { "WIZARD_NAME = " + wizard, "WIZARD_UI = TRUE" });
-		}
-
 		[Theory]
-		[InlineData("IEMODULEWIZ", "ObroVik.IE.ADXIEModule", true)]
-		[InlineData("IETOOLBARWIZ", "ObroVik.IE.ADXIEToolbar", true)]
-		[InlineData("IEBARWIZ", "ObroVik.IE.ADXIEBar", true)]
-		[InlineData("IEADVANCEDBARWIZ", "ObroVik.IE.ADXIEAdvancedBar", true)]
-		[InlineData("IESHAREDMEMORYWIZ", "", false)]
-		[InlineData("IECLICKTWICEMODULEWIZ", "ObroVik.Deployment.OBDELIXClickTwiceModule", true)]
-		public void ItemIsAddedToANewCSharpProject(string wizard, string baseClass, bool designer)
+		[InlineData("module", "ObroVik.IE.ADXIEModule", true)]
+		[InlineData("toolbar", "ObroVik.IE.ADXIEToolbar", true)]
+		[InlineData("bar", "ObroVik.IE.ADXIEBar", true)]
+		[InlineData("advanced-bar", "ObroVik.IE.ADXIEAdvancedBar", true)]
+		[InlineData("shared-data", "", false)]
+		[InlineData("clicktwice", "ObroVik.Deployment.OBDELIXClickTwiceModule", true)]
+		public void ItemIsAddedToANewCSharpProject(string kind, string baseClass, bool designer)
 		{
-			string dir = Path.Combine(TestEnv.NewTempDir(), "My Addon");
-			var ide = new FakeIde("10.0");
-			Run(ide, "ADXIEMODULEWIZ", dir, ui => Finish(ui, ui.CSharp));
-			ide.Opened.Clear();
+			string parent = TestEnv.NewTempDir(), dir = Path.Combine(parent, "My Addon");
 
-			Assert.Equal(wizardResult.wizardResultSuccess, Add(ide, wizard, "My Item.cs"));
+			string output = RunVisualStudio(Finish(ui => ui.CSharp), 0, "new-project", "module", parent, "My Addon", "add-item", kind, "My Addon", "My Item");
 
 			AssertWritten(dir, "My Item.cs");
 			Assert.Contains("public class MyItem" + (baseClass == "" ? "" : " : " + baseClass), File.ReadAllText(Path.Combine(dir, "My Item.cs")));
 			Assert.Contains("namespace MyAddon", File.ReadAllText(Path.Combine(dir, "My Item.cs")));
-			Assert.Equal(new[] { "My Item.cs|" + (designer ? EnvDTE.Constants.vsViewKindDesigner : EnvDTE.Constants.vsViewKindTextView) }, ide.Opened);
+			Assert.Contains("Opened " + Path.Combine(dir, "My Item.cs") + (designer ? " in the designer" : " in the text editor"), output);
 			string project = File.ReadAllText(Path.Combine(dir, "My Addon.csproj"));
 			Assert.Contains("<Compile Include=\"My Item.cs\" />", project);
-			Assert.Contains("<Reference Include=\"System.Windows.Forms\">", project);
-			if (wizard != "IECLICKTWICEMODULEWIZ")
-				Assert.Contains("<Reference Include=\"Microsoft.MSHTML\">", project);
+			Assert.Contains("<Reference Include=\"System.Windows.Forms\"", project);
+			if (kind != "clicktwice")
+				Assert.Contains("<Reference Include=\"ObroVik.IE\"", project);
+		}
+
+		[Fact]
+		public void ItemAddsTheReferencesTheProjectLacks()
+		{
+			string parent = TestEnv.NewTempDir(), dir = Path.Combine(parent, "My Addon"), file = Path.Combine(dir, "My Addon.csproj");
+			RunVisualStudio(Finish(ui => ui.CSharp), 0, "new-project", "module", parent, "My Addon");
+			File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "<Reference Include=\"(ObroVik.IE|Interop.SHDocVw.dll|Microsoft.mshtml.dll)\" ?>.*?</Reference>|<Reference Include=\"System.Windows.Forms\" />", "", RegexOptions.Singleline));
+
+			RunVisualStudio(Finish(ui => ui.CSharp), 0, "open", dir, "add-item", "toolbar", "My Addon", "My Toolbar");
+
+			string project = File.ReadAllText(file);
+			Assert.Matches(@"<Reference Include=""ObroVik.IE, [^""]*""><HintPath>[^<]*ObroVik.IE.dll</HintPath><Private>False</Private><SpecificVersion>False</SpecificVersion></Reference>", project);
+			Assert.Matches(@"<Reference Include=""Microsoft.MSHTML""><HintPath>[^<]*Interop Assemblies\\Microsoft.MSHTML.dll</HintPath></Reference>", project);
+			Assert.Matches(@"<Reference Include=""Interop.SHDocVw""><HintPath>[^<]*Interop Assemblies\\Interop.SHDocVw.dll</HintPath></Reference>", project);
+			Assert.Contains("<Reference Include=\"System.Windows.Forms\" />", project);
 		}
 
 		[Fact]
 		public void ItemIsRefusedForAProjectWithoutTheLoaderManifest()
 		{
-			string dir = Path.Combine(TestEnv.NewTempDir(), "My Addon");
-			var ide = new FakeIde("10.0");
-			Run(ide, "ADXIEMODULEWIZ", dir, ui => Finish(ui, ui.CSharp));
+			string parent = TestEnv.NewTempDir(), dir = Path.Combine(parent, "My Addon");
+			RunVisualStudio(Finish(ui => ui.CSharp), 0, "new-project", "module", parent, "My Addon");
 			File.Delete(Path.Combine(dir, "Loader", "adxloader.dll.manifest"));
 			string before = File.ReadAllText(Path.Combine(dir, "My Addon.csproj"));
 			bool warned = false;
 
-			using (Answer<Form>(box => { warned = true; box.Close(); }, "ObroVik for Internet Explorer"))
-				Assert.Equal(wizardResult.wizardResultFailure, Add(ide, "IEMODULEWIZ", "My Item.cs"));
+			RunVisualStudio(new UiRobot().OnTitle("ObroVik for Internet Explorer", box => { warned = true; UiRobot.Click(box, "OK"); }),
+				1, "open", dir, "add-item", "module", "My Addon", "My Item");
 
 			Assert.True(warned);
 			Assert.False(File.Exists(Path.Combine(dir, "My Item.cs")));
@@ -214,18 +195,17 @@ namespace ObroVik.Tests
 		}
 
 		[Theory]
-		[InlineData("btnCancel", wizardResult.wizardResultCancel)]
-		[InlineData("btnBack", wizardResult.wizardResultBackOut)]
-		public void CancelOrBackOnTheFirstPageWritesNothing(string button, wizardResult expected)
+		[InlineData("Cancel", "wizardResultCancel")]
+		[InlineData("Back", "wizardResultBackOut")]
+		public void CancelOrBackOnTheFirstPageWritesNothing(string button, string result)
 		{
-			string dir = Path.Combine(TestEnv.NewTempDir(), "My Addon");
-			var ide = new FakeIde("10.0");
+			string parent = TestEnv.NewTempDir();
 
-			Assert.Equal(expected, Run(ide, "ADXIEMODULEWIZ", dir, ui => Click(ui, button)));
+			string output = RunVisualStudio(new UiRobot().On<OBDELIXWizUI>(ui => UiRobot.Click(ui, button == "Back" ? "< Back" : button)),
+				0, "new-project", "module", parent, "My Addon");
 
-			Assert.False(Directory.Exists(dir));
-			Assert.Empty(ide.Projects);
-			Assert.Equal(string.Empty, ide.SolutionFile);
+			Assert.Contains("The wizard returned " + result + ".", output);
+			Assert.Empty(Directory.GetFileSystemEntries(parent));
 		}
 	}
 }
