@@ -1,6 +1,7 @@
 // Stand-in for Visual Studio, the host of the add-in (ObroVik.dll and its designers). It is not
 // the IDE: it plays the IDE's part and no more. It keeps a solution and its projects as files on
-// disk, hands the add-in a DTE object model over them (Dte.cs, Solution.cs, Project.cs, Items.cs)
+// disk, hands the add-in a DTE object model over them (Dte.cs, Solution.cs, Project.cs, Items.cs;
+// Wizards.cs plays the New Project and Add New Item dialogs)
 // and starts the add-in's own classes from its commands, run in the order given:
 //   VisualStudio.exe [open <solution folder or .sln>] <command> <arguments> [<command> <arguments>]...
 using System;
