@@ -1,9 +1,9 @@
 // Stand-in for Visual Studio, the host of the add-in (ObroVik.dll and its designers). It is not
 // the IDE: it plays the IDE's part and no more. It keeps a solution and its projects as files on
 // disk, hands the add-in a DTE object model over them (Dte.cs, Solution.cs, Project.cs, Items.cs,
-// the solution service in Shell.cs)
+// the solution service in Shell.cs; Wizards.cs plays the New Project and Add New Item dialogs)
 // and starts the add-in's own classes from its commands, run in the order given:
-//   VisualStudio.exe open <solution folder or .sln> [<command> <arguments>...]...
+//   VisualStudio.exe [open <solution folder or .sln>] <command> <arguments> [<command> <arguments>]...
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +17,7 @@ namespace Stubs.VisualStudio
 {
 	static class Program
 	{
-		internal static readonly Ide Dte = new Ide();
+		internal static Ide Dte;
 		internal static ADXIEPackage Package;
 
 		/// <summary>The commands, by name: how many arguments each takes and what runs it.</summary>
@@ -26,6 +26,8 @@ namespace Stubs.VisualStudio
 			{ "sign", new KeyValuePair<int, Action<string[]>>(1, a => RunPackageCommand(OBDELIXConstants.cmdidSignProjectCommand, a[0])) },
 			{ "setup", new KeyValuePair<int, Action<string[]>>(1, a => RunPackageCommand(OBDELIXConstants.cmdidCreateSetupProjectCommand, a[0])) },
 			{ "save", new KeyValuePair<int, Action<string[]>>(0, a => Dte.ExecuteCommand("File.SaveAll")) },
+			{ "new-project", new KeyValuePair<int, Action<string[]>>(3, Wizards.NewProject) },
+			{ "add-item", new KeyValuePair<int, Action<string[]>>(3, Wizards.AddItem) },
 		};
 
 		[STAThread]
@@ -33,6 +35,9 @@ namespace Stubs.VisualStudio
 		{
 			if (args.Length == 0)
 				return Usage();
+			// Each run starts as the IDE does: no solution, no package loaded.
+			Dte = new Ide();
+			Package = null;
 			try
 			{
 				for (int i = 0; i < args.Length; )
