@@ -22,6 +22,7 @@ namespace Stubs.VisualStudio
 		/// <summary>The commands, by name: how many arguments each takes and what runs it.</summary>
 		static readonly Dictionary<string, KeyValuePair<int, Action<string[]>>> commands = new Dictionary<string, KeyValuePair<int, Action<string[]>>> {
 			{ "open", new KeyValuePair<int, Action<string[]>>(1, Open) },
+			{ "publish", new KeyValuePair<int, Action<string[]>>(1, a => RunPackageCommand(OBDELIXConstants.cmdidPublishProjectCommand, a[0])) },
 			{ "sign", new KeyValuePair<int, Action<string[]>>(1, a => RunPackageCommand(OBDELIXConstants.cmdidSignProjectCommand, a[0])) },
 		};
 

@@ -85,6 +85,9 @@ namespace Stubs.VisualStudio
 					p["RootNamespace"] = p["DefaultNamespace"] = v.Get("RootNamespace") ?? assembly;
 					p["OutputType"] = type.Equals("WinExe", StringComparison.OrdinalIgnoreCase) ? 0 : type.Equals("Exe", StringComparison.OrdinalIgnoreCase) ? 1 : 2;
 					p["OutputFileName"] = assembly + ((int)p["OutputType"] == 2 ? ".dll" : ".exe");
+					// The framework as Visual Studio codes it: major in the high word, the minor digits in the low one (v4.8 and net48: 0x40008).
+					string framework = (v.Get("TargetFrameworkVersion") ?? v.Get("TargetFramework") ?? "v4.0").TrimStart('v', 'n', 'e', 't').Replace(".", "");
+					p["TargetFramework"] = (uint)((framework[0] - '0') << 16 | (framework.Length > 1 ? int.Parse(framework.Substring(1)) : 0));
 				}
 				return new PropertyList(p);
 			}

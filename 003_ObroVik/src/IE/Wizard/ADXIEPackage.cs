@@ -1,8 +1,11 @@
 using System;
+using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 using ObroVik.Projects.Common;
+using ObroVik.SetupWizard;
 using OleConstants = Microsoft.VisualStudio.OLE.Interop.Constants;
 
 namespace ObroVik.IE.Wizard
@@ -12,7 +15,7 @@ namespace ObroVik.IE.Wizard
     /// provider and answers the menu commands of the project command set.
     /// </summary>
     [Guid("F030CE9B-52AB-4546-A980-356D27CE522F")]
-    public class ADXIEPackage : IVsPackage, IOleCommandTarget
+    public class ADXIEPackage : IVsPackage, IOleCommandTarget, System.IServiceProvider
     {
         private Microsoft.VisualStudio.OLE.Interop.IServiceProvider site;
 
@@ -39,6 +42,29 @@ namespace ObroVik.IE.Wizard
             }
         }
 
+        object System.IServiceProvider.GetService(Type serviceType)
+        {
+            return GetServiceObject(serviceType);
+        }
+
+        /// <summary>
+        /// The Publish command: the publish dialog on the project's primary output, owned by the
+        /// IDE's main window; an Internet Explorer add-on, on the project's runtime and framework.
+        /// </summary>
+        private void Publish(EnvDTE.Project project)
+        {
+            string message;
+            string output = Registrator.GetPrimaryOutput(project, out message);
+            using (WebPublicationForm form = new WebPublicationForm(project, SetupWizardForm.DTEWindow.GetHandle(project.DTE), output, this))
+            {
+                form.Package = this;
+                form.ImageRuntimeVersion = File.Exists(output) ? Assembly.ReflectionOnlyLoadFrom(output).ImageRuntimeVersion : String.Empty;
+                form.TargetFramework = Convert.ToUInt32(project.Properties.Item("TargetFramework").Value);
+                form.SupportedApps = 0x40000000; // Internet Explorer
+                form.ShowDialog(SetupWizardForm.DTEWindow.GetHandle(project.DTE));
+            }
+        }
+
         /// <summary>The project that a command of the set works on: the first one the IDE has selected.</summary>
         private EnvDTE.Project SelectedProject()
         {
@@ -56,8 +82,9 @@ namespace ObroVik.IE.Wizard
             {
                 case OBDELIXConstants.cmdidPublishCTXCommand:
                 case OBDELIXConstants.cmdidPublishProjectCommand:
-                    // WebPublicationForm opens here once it is in the build.
-                    return false;
+                    if (run)
+                        Publish(SelectedProject());
+                    return true;
                 case OBDELIXConstants.cmdidSignCTXCommand:
                 case OBDELIXConstants.cmdidSignProjectCommand:
                     if (run)
