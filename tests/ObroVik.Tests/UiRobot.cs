@@ -39,6 +39,7 @@ namespace ObroVik.Tests
 			Exception failure = null;
 			var thread = new Thread(() =>
 			{
+				OwnSynchronizationContext();
 				timer = new System.Windows.Forms.Timer { Interval = 150 };
 				timer.Tick += (s, e) => Tick();
 				timer.Start();
@@ -52,6 +53,20 @@ namespace ObroVik.Tests
 				throw new TimeoutException("the dialog did not close; steps left: " + steps.Count + "; open: " + seen, stepFailure);
 			if (stepFailure != null) throw new Exception("a UI step failed", stepFailure);
 			if (failure != null) throw new Exception("UI body failed", failure);
+		}
+
+		/// <summary>
+		/// Mono's Windows Forms posts to the UI thread (BackgroundWorker's completion among others)
+		/// through one control made on the first thread that needed it; a program has one UI
+		/// thread, the tests a new one for each run, so each run makes that control its own.
+		/// </summary>
+		static void OwnSynchronizationContext()
+		{
+			var field = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			if (field == null) return;
+			var control = new Control();
+			control.CreateControl();
+			field.SetValue(null, control);
 		}
 
 		void Tick()

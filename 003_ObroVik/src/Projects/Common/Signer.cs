@@ -55,21 +55,36 @@ namespace ObroVik.Projects.Common
 			doc.Save(path);
 		}
 
-		// Authenticode signing and the data stamped into the downloader's embedded program come
-		// with the publish path (folder publishing); until then they report that they can't.
+		/// <summary>
+		/// Authenticode-signs a PE file or an MSI database in place: with SHA-1, with SHA-256, or
+		/// with both (the SHA-256 signature nested beside the SHA-1 one), each countersigned by its
+		/// timestamp server when one is given. Off Windows the stand-in Stubs.Authenticode signs.
+		/// </summary>
 		public static void SignBinaryFile(X509Certificate2 cert, string path, bool sha1, bool sha256, string timestampUrl, string timestampUrlSHA256)
 		{
-			throw new NotSupportedException("Signing '" + Path.GetFileName(path) + "' is not supported yet.");
+			if (sha1 || !sha256)
+				Stubs.Authenticode.Authenticode.Sign(cert, path, "sha1", timestampUrl, false);
+			if (sha256)
+				Stubs.Authenticode.Authenticode.Sign(cert, path, "sha256", timestampUrlSHA256, sha1);
 		}
 
+		/// <summary>Stores the MD5 hash of the XML file in the program, as its RCDATA resource HASH.</summary>
 		public static void SaveHash(string xmlPath, string exePath, string resourceName)
 		{
-			throw new NotSupportedException("Saving the hash into '" + Path.GetFileName(exePath) + "' is not supported yet.");
+			SaveData(exePath, "HASH", Crypto.GetMD5FileHash(xmlPath));
 		}
 
+		/// <summary>Stores the component id of the add-in in the program, as its RCDATA resource COMPONENTID.</summary>
 		public static void SaveComponentRef(string exePath, string resourceName, string componentId)
 		{
-			throw new NotSupportedException("Saving the component into '" + Path.GetFileName(exePath) + "' is not supported yet.");
+			SaveData(exePath, "COMPONENTID", componentId);
+		}
+
+		private static void SaveData(string exePath, string name, string text)
+		{
+			GenericResource resource = new GenericResource(new ResourceId(10u), new ResourceId(name), ResourceUtil.NEUTRALLANGID);
+			resource.Data = System.Text.Encoding.Unicode.GetBytes(text ?? String.Empty);
+			resource.SaveTo(exePath);
 		}
 
 		private const string CodeSigningOid = "1.3.6.1.5.5.7.3.3";
