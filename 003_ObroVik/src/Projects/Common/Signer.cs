@@ -56,9 +56,10 @@ namespace ObroVik.Projects.Common
 		}
 
 		/// <summary>
-		/// Authenticode-signs a PE file or an MSI database in place: with SHA-1, with SHA-256, or
-		/// with both (the SHA-256 signature nested beside the SHA-1 one), each countersigned by its
-		/// timestamp server when one is given. Off Windows the stand-in Stubs.Authenticode signs.
+		/// Authenticode-signs a PE file or an MSI database in place: with SHA-1 (also when neither
+		/// is chosen), with SHA-256, or with both (the SHA-256 signature nested beside the SHA-1
+		/// one), each countersigned by its timestamp server when one is given. The signing itself
+		/// is the stand-in Stubs.Authenticode's (Windows' mssign32 is not here).
 		/// </summary>
 		public static void SignBinaryFile(X509Certificate2 cert, string path, bool sha1, bool sha256, string timestampUrl, string timestampUrlSHA256)
 		{
