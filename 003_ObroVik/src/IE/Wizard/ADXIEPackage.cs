@@ -1,8 +1,11 @@
 using System;
+using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 using ObroVik.Projects.Common;
+using ObroVik.SetupWizard;
 using OleConstants = Microsoft.VisualStudio.OLE.Interop.Constants;
 
 namespace ObroVik.IE.Wizard
@@ -28,17 +31,35 @@ namespace ObroVik.IE.Wizard
             return new ServiceProvider(site).GetService(serviceType.GUID);
         }
 
+        object System.IServiceProvider.GetService(Type serviceType)
+        {
+            return GetServiceObject(serviceType);
+        }
+
+        /// <summary>
+        /// The Publish command: the publish dialog on the project's primary output, owned by the
+        /// IDE's main window; an Internet Explorer add-on, on the project's runtime and framework.
+        /// </summary>
+        private void Publish(EnvDTE.Project project)
+        {
+            string message;
+            string output = Registrator.GetPrimaryOutput(project, out message);
+            using (WebPublicationForm form = new WebPublicationForm(project, SetupWizardForm.DTEWindow.GetHandle(project.DTE), output, this))
+            {
+                form.Package = this;
+                form.ImageRuntimeVersion = File.Exists(output) ? Assembly.ReflectionOnlyLoadFrom(output).ImageRuntimeVersion : String.Empty;
+                form.TargetFramework = Convert.ToUInt32(project.Properties.Item("TargetFramework").Value);
+                form.SupportedApps = 0x40000000; // Internet Explorer
+                form.ShowDialog(SetupWizardForm.DTEWindow.GetHandle(project.DTE));
+            }
+        }
+
         /// <summary>The project that a command of the set works on: the first one the IDE has selected.</summary>
         private EnvDTE.Project SelectedProject()
         {
             EnvDTE.DTE dte = (EnvDTE.DTE)GetServiceObject(typeof(SDTE));
             Array projects = (Array)dte.ActiveSolutionProjects;
             return projects.Length > 0 ? (EnvDTE.Project)projects.GetValue(0) : null;
-        }
-
-        object System.IServiceProvider.GetService(Type serviceType)
-        {
-            return GetServiceObject(serviceType);
         }
 
         /// <summary>
@@ -50,8 +71,9 @@ namespace ObroVik.IE.Wizard
             {
                 case OBDELIXConstants.cmdidPublishCTXCommand:
                 case OBDELIXConstants.cmdidPublishProjectCommand:
-                    // WebPublicationForm opens here once it is in the build.
-                    return false;
+                    if (run)
+                        Publish(SelectedProject());
+                    return true;
                 case OBDELIXConstants.cmdidSignCTXCommand:
                 case OBDELIXConstants.cmdidSignProjectCommand:
                     if (run)
