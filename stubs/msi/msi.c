@@ -14,6 +14,7 @@
 #define ERROR_MORE_DATA 234
 #define ERROR_NO_MORE_ITEMS 259
 #define ERROR_UNKNOWN_PRODUCT 1605
+#define ERROR_UNKNOWN_PROPERTY 1608
 #define ERROR_BAD_QUERY_SYNTAX 1615
 #define ERROR_FUNCTION_FAILED 1627
 #define MSI_NULL_INTEGER ((int)0x80000000)
@@ -244,10 +245,31 @@ uint32_t MsiCloseHandle(intptr_t handle)
 	return ERROR_SUCCESS;
 }
 
-/* No product is installed through Windows Installer on this machine: every product is unknown. */
+/* The products installed on this machine are those that the registry lists as Windows Installer
+ * lists them for Add/Remove Programs: HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\
+ * {ProductCode}, read from Mono's file registry (MONO_REGISTRY_PATH, else /etc/mono/registry).
+ * VersionString is that key's DisplayVersion; any other product is unknown. */
 uint32_t MsiGetProductInfoW(const wchar16 *product, const wchar16 *property, wchar16 *buf, uint32_t *cch)
 {
 	if (!product || !property)
 		return ERROR_INVALID_PARAMETER;
-	return ERROR_UNKNOWN_PRODUCT;
+	char *code = to_utf8(product), *name = to_utf8(property), *text = NULL, *value = NULL;
+	char *key = g_ascii_strdown(code, -1);
+	const char *root = g_getenv("MONO_REGISTRY_PATH");
+	char *file = g_build_filename(root ? root : "/etc/mono/registry", "LocalMachine", "software", "microsoft",
+		"windows", "currentversion", "uninstall", key, "values.xml", NULL);
+	uint32_t r = ERROR_UNKNOWN_PRODUCT;
+	if (g_file_get_contents(file, &text, NULL, NULL)) {
+		r = ERROR_UNKNOWN_PROPERTY;
+		const char *start = strcmp(name, "VersionString") == 0 ? strstr(text, "<value name=\"DisplayVersion\" type=\"string\">") : NULL;
+		if (start) {
+			start = strchr(start, '>') + 1;
+			const char *end = strstr(start, "</value>");
+			value = end ? g_strndup(start, end - start) : NULL;
+		}
+		if (value)
+			r = put_string(value, buf, cch);
+	}
+	g_free(code); g_free(name); g_free(key); g_free(file); g_free(text); g_free(value);
+	return r;
 }

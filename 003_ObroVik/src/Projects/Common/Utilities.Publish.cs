@@ -149,16 +149,20 @@ namespace ObroVik.Projects.Common
 			}
 		}
 
+		/// <summary>Makes the folder unless it is there already (the publishing location, say).</summary>
 		public static void FtpCreateDirectory(string url, ICredentials credentials, int passive)
 		{
+			if (FtpDirectoryExists(url, credentials, passive))
+				return;
 			FtpWebRequest request = FtpGetRequest(url, credentials, passive);
 			request.Method = WebRequestMethods.Ftp.MakeDirectory;
 			FtpGetStringResponse(request);
 		}
 
+		/// <summary>Asks for the file's time: servers refuse SIZE in ASCII mode, which FtpWebRequest keeps for commands.</summary>
 		public static bool FtpFileExists(string url, ICredentials credentials, int passive)
 		{
-			return FtpRun(url, WebRequestMethods.Ftp.GetFileSize, credentials, passive);
+			return FtpRun(url, WebRequestMethods.Ftp.GetDateTimestamp, credentials, passive);
 		}
 
 		/// <summary>False when url names no file (for instance a folder).</summary>
