@@ -38,7 +38,8 @@ namespace Stubs.VisualStudio
 			string location = Path.GetFullPath(Path.Combine(args[1], args[2]));
 			if (Directory.Exists(location) && Directory.GetFileSystemEntries(location).Length > 0)
 				throw new IOException("The folder " + location + " already exists and is not empty.");
-			Run(new object[] { NewProjectContext, args[2], location, AppDomain.CurrentDomain.BaseDirectory, !Program.Dte.solution.Opened, String.Empty, false },
+			// The last entry is the target framework chosen in the dialog (.NET Framework 4).
+			Run(new object[] { NewProjectContext, args[2], location, AppDomain.CurrentDomain.BaseDirectory, !Program.Dte.solution.Opened, String.Empty, false, "4.0" },
 				// The .vsz's Param lines; the second one is not read by the wizard.
 				new object[] { "WIZARD_NAME = " + Kind(projectKinds, args[0]), String.Empty, "WIZARD_UI = TRUE" });
 		}

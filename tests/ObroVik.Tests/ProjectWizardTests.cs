@@ -51,7 +51,7 @@ namespace ObroVik.Tests
 		}
 
 		/// <summary>The user picks a language on the wizard's first page, then clicks Next and Finish.</summary>
-		static UiRobot Finish(Func<OBDELIXWizUI, RadioButton> language)
+		internal static UiRobot Finish(Func<OBDELIXWizUI, RadioButton> language)
 		{
 			return new UiRobot().On<OBDELIXWizUI>(ui =>
 			{

@@ -181,28 +181,35 @@ namespace ObroVik.Tests
 		[Fact]
 		public void WixSetupProjectReferencesTheAddinProject()
 		{
-			string sln = MakeAddin(true);
-			string dir = Path.Combine(Path.GetDirectoryName(sln), "ContosoBar");
+			// The add-in is a C# module made by the stand-in's new-project command and built with xbuild.
+			string dir = Path.Combine(TestEnv.NewTempDir(), "ContosoBar");
+			string sln = Path.Combine(dir, "ContosoBar.sln");
+			ProjectWizardTests.Finish(ui => ui.CSharp).Run(() => Assert.Equal(0,
+				TestEnv.RunVisualStudio("new-project", "module", Path.GetDirectoryName(dir), "ContosoBar")));
+			string output;
+			string xbuild = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "..", "xbuild", "14.0", "bin", "xbuild.exe");
+			Assert.True(TestEnv.RunProgram(xbuild, null, out output, sln) == 0, output);
+			string guid = Regex.Match(File.ReadAllText(Path.Combine(dir, "ContosoBar.csproj")), "<ProjectGuid>(.*)</ProjectGuid>").Groups[1].Value;
 
 			// A second language on the last page makes a multi-language setup.
 			string french = new System.Globalization.CultureInfo(1036).EnglishName;
 			RunWizard(sln, "Windows Installer XML (WiX)", french);
 
-			string folder = Path.Combine(dir, "ContosoBarSetup", "2.1.7");
-			string setup = Path.Combine(folder, "ContosoBarSetup(2.1.7).wixproj");
+			string folder = Path.Combine(dir, "ContosoBarSetup", "1.0.0");
+			string setup = Path.Combine(folder, "ContosoBarSetup(1.0.0).wixproj");
 			Assert.True(File.Exists(setup), setup);
 			AssertFilled(setup);
 			AssertFilled(Path.Combine(folder, "Product.wxs"));
 			string project = File.ReadAllText(setup);
-			Assert.Contains("<Project>" + Guid + "</Project>", project);
+			Assert.Contains("<Project>" + guid + "</Project>", project);
 			Assert.Contains("<ProjectReference Include=\"..\\..\\ContosoBar.csproj\"", project);
-			Assert.Contains("<OutputName>ContosoBarSetup(2.1.7)</OutputName>", project);
+			Assert.Contains("<OutputName>ContosoBarSetup(1.0.0)</OutputName>", project);
 			string product = File.ReadAllText(Path.Combine(folder, "Product.wxs"));
-			Assert.Contains("Name=\"Contoso Search Bar\"", product);
-			Assert.Contains("Version=\"2.1.7\"", product);
+			Assert.Contains("Name=\"ContosoBar\"", product);
+			Assert.Contains("Version=\"1.0.0\"", product);
 			// The package hands on the project's target framework (v4.0) for the setup's launch condition.
 			Assert.Contains("NETFRAMEWORK40FULL OR NETFRAMEWORK40CLIENT", product);
-			Assert.Contains("<Product Id=\"" + Guid.ToLowerInvariant() + "\"", product);
+			Assert.Contains("<Product Id=\"" + guid.ToLowerInvariant() + "\"", product);
 			Assert.Contains("$(var.ContosoBar.ProjectDir)Loader\\adxloader.dll", product);
 			Assert.Contains("Languages=\"1036,3072,0\"", product);
 			Assert.Contains("Culture=\"fr-FR\"", File.ReadAllText(Path.Combine(folder, "StandardUI_fr-FR.wxl")));
