@@ -53,7 +53,7 @@ namespace ObroVik.IE.Design
 		{
 			GetDTE();
 			if (dteObj is DTE)
-				return ((_DTE)(dteObj as DTE)).MainWindow.HWnd;
+				return (int)((_DTE)(dteObj as DTE)).MainWindow.HWnd;
 			else
 				return 0;
 		}

@@ -66,7 +66,7 @@ namespace ObroVik.IE.Design
 		private int GetHWND() {
 			GetDTE();
 			if (dteObj is DTE)
-				return (dteObj as DTE).MainWindow.HWnd;
+				return (int)(dteObj as DTE).MainWindow.HWnd;
 			else
 				return 0;
 		}

@@ -775,7 +775,7 @@ namespace ObroVik.IE.Design
             {
                 // MainWindow.HWnd gives the handle used as the owner for dialogs. Returns 0 when
                 // no DTE is available.
-                return ((DTE)(dteObj as EnvDTE.DTE)).MainWindow.HWnd;
+                return (int)((DTE)(dteObj as EnvDTE.DTE)).MainWindow.HWnd;
             }
             else
                 return 0;

@@ -69,7 +69,7 @@ public partial class IEModuleDesigner: ComponentDocumentDesigner, IRootDesigner,
 	{
 		GetDTE();
 		if (dteObj is DTE)
-			return (dteObj as DTE).MainWindow.HWnd;
+			return (int)(dteObj as DTE).MainWindow.HWnd;
 		return 0;
 	}
 
@@ -206,6 +206,7 @@ public partial class IEModuleDesigner: ComponentDocumentDesigner, IRootDesigner,
   public override void Initialize(IComponent component)
 	{
 		base.Initialize(component);
+		ConnectEditCommands();
     // The OLE service provider is stored in a static field, so the first designer that initializes
     // supplies it for every later instance in the same process.
     if (VSOLEServises == null)
@@ -813,10 +814,10 @@ public partial class IEModuleDesigner: ComponentDocumentDesigner, IRootDesigner,
             {
               plainText = "ObroVik.IE." + plainText;
             }
-            // Type.GetType with ignoreCase true only finds types in the calling assembly or in
-            // mscorlib unless the name is assembly-qualified. Other names come back null and go to
-            // the recursive branch.
-            type = Type.GetType(plainText, false, true);
+            // Type.GetType only finds types in the calling assembly or in mscorlib unless the name
+            // is assembly-qualified, so the base type's own assembly (ObroVik.IE) is asked too.
+            // Names found in neither go to the recursive branch.
+            type = Type.GetType(plainText, false, true) ?? baseType.Assembly.GetType(plainText, false, true);
 
             if (type != null)
             {
@@ -939,7 +940,7 @@ public partial class IEModuleDesigner: ComponentDocumentDesigner, IRootDesigner,
       countItems = (int)subItems.GetType().InvokeMember("Count", System.Reflection.BindingFlags.GetProperty, null, subItems, null);
       for (int i = 1; i <= countItems; ++i)
       {
-        item = null;
+        item = fileCodeModel = modelElements = null;
         try
         {
           item = subItems.GetType().InvokeMember("Item", System.Reflection.BindingFlags.InvokeMethod, null, subItems, new object[] { i });
@@ -978,9 +979,6 @@ public partial class IEModuleDesigner: ComponentDocumentDesigner, IRootDesigner,
         }
         finally
         {
-          // These variables stay set across loop passes. After an item without a code model, the
-          // finally can release the previous item's objects a second time. Resetting them to null
-          // at the top of each pass would prevent that.
           if (modelElements != null) Marshal.ReleaseComObject(modelElements);
           if (fileCodeModel != null) Marshal.ReleaseComObject(fileCodeModel);
           if (item != null) Marshal.ReleaseComObject(item);

@@ -67,7 +67,7 @@ namespace ObroVik.IE.Design
 		{
 			GetDTE();
 			if (dteObj is DTE)
-				return (dteObj as DTE).MainWindow.HWnd;
+				return (int)(dteObj as DTE).MainWindow.HWnd;
 			else
 				return 0;
 		}

@@ -469,7 +469,7 @@ namespace ObroVik.IE.Design
 		{
 			GetDTE();
 			if (this.dteObj is EnvDTE.DTE)
-				return ((_DTE)(this.dteObj as EnvDTE.DTE)).MainWindow.HWnd;
+				return (int)((_DTE)(this.dteObj as EnvDTE.DTE)).MainWindow.HWnd;
 			else
 				return 0;
 		}

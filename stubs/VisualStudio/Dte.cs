@@ -11,6 +11,7 @@ namespace Stubs.VisualStudio
 	{
 		internal readonly SolutionFile solution;
 		internal readonly List<object> selection = new List<object>();
+		internal readonly IdeEvents events = new IdeEvents();
 		IdeWindow main, active;
 		readonly Dictionary<string, IdeWindow> toolWindows = new Dictionary<string, IdeWindow>(StringComparer.OrdinalIgnoreCase);
 
@@ -25,6 +26,7 @@ namespace Stubs.VisualStudio
 		public Solution Solution => solution;
 		public EnvDTE.Windows Windows => new WindowList(this);
 		public Commands Commands => new CommandList(this);
+		public Events Events => events;
 		public SelectedItems SelectedItems => new Selection(this);
 
 		/// <summary>The IDE's main window: a form that is created the first time it is asked for.</summary>
@@ -70,7 +72,6 @@ namespace Stubs.VisualStudio
 		string DTE.Name { get => throw new NotImplementedException(); }
 		string DTE.FileName { get => throw new NotImplementedException(); }
 		object DTE.CommandBars { get => throw new NotImplementedException(); }
-		Events DTE.Events { get => throw new NotImplementedException(); }
 		AddIns DTE.AddIns { get => throw new NotImplementedException(); }
 		vsDisplay DTE.DisplayMode { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
 		Properties DTE.get_Properties(string Category, string Page) => throw new NotImplementedException();

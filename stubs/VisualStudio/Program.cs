@@ -26,6 +26,7 @@ namespace Stubs.VisualStudio
 			{ "sign", new KeyValuePair<int, Action<string[]>>(1, a => RunPackageCommand(OBDELIXConstants.cmdidSignProjectCommand, a[0])) },
 			{ "setup", new KeyValuePair<int, Action<string[]>>(1, a => RunPackageCommand(OBDELIXConstants.cmdidCreateSetupProjectCommand, a[0])) },
 			{ "save", new KeyValuePair<int, Action<string[]>>(0, a => Dte.ExecuteCommand("File.SaveAll")) },
+			{ "design", new KeyValuePair<int, Action<string[]>>(1, a => Designer.Open(a[0])) },
 		};
 
 		[STAThread]

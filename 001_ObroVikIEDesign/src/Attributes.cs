@@ -1,0 +1,4 @@
+// The namespace of the designers' attributes, which two root designers import; none is used yet.
+namespace ObroVik.IE.Design.Attributes
+{
+}

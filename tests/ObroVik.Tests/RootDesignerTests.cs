@@ -1,0 +1,91 @@
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+using ObroVik.IE;
+using ObroVik.IE.Design;
+using Xunit;
+
+namespace ObroVik.Tests
+{
+	/// <summary>
+	/// J18, J19: the root designers, opened by the Visual Studio stand-in's design command on a
+	/// DesignSurface, with their verbs run from the designer's menu as a user runs them.
+	/// (The ADXIEModule designer derives from ComponentDocumentDesigner, which Mono does not implement.)
+	/// </summary>
+	public class RootDesignerTests
+	{
+		[Fact]
+		public void BarModuleVerbsAddComponentsAndASecondMainMenuIsRefused()
+		{
+			string sln = TestEnv.MakeSolution(TestEnv.NewTempDir(), "Demo");
+			string[] added = null;
+			string message = null;
+			int mainMenus = 0;
+			new UiRobot()
+				.OnTitle("ADXIEBarModule [Design]", window =>
+				{
+					Verb(window, "Add Main Menu");
+					Verb(window, "Add Keyboard Shortcut");
+					Verb(window, "Add HTML Events");
+					added = Components(window).Select(c => c.GetType().Name + ":" + c.Site.Name).ToArray();
+					Verb(window, "Add Main Menu");
+				})
+				.OnTitle("Microsoft Visual Studio", box =>
+				{
+					message = string.Join("|", UiRobot.All<Label>(box).Select(l => l.Text));
+					UiRobot.Click(box, "OK");
+				})
+				.OnTitle("ADXIEBarModule [Design]", window =>
+				{
+					mainMenus = Components(window).OfType<ADXIEMainMenu>().Count();
+					window.Close();
+				})
+				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("open", sln, "design", "ADXIEBarModule")));
+
+			Assert.Equal(new[] { "ADXIEBarModule:adxieBarModule1", "ADXIEMainMenu:adxieMainMenu1",
+				"ADXIEKeyboardShortcut:adxieKeyboardShortcut1", "ADXIEHTMLDocEvents:adxiehtmlDocEvents1" }, added);
+			Assert.Equal("This components is already added.", message);
+			Assert.Equal(1, mainMenus);
+		}
+
+		[Fact]
+		public void ToolbarDesignerShowsTheToolbarAndItsAboutBox()
+		{
+			string sln = TestEnv.MakeSolution(TestEnv.NewTempDir(), "Demo");
+			bool shown = false;
+			string status = null;
+			new UiRobot()
+				.OnTitle("ADXIEToolbar [Design]", window =>
+				{
+					shown = UiRobot.All<ADXIEToolbar>(window).Count() == 1;
+					Verb(window, "About...");
+				})
+				.On<About>(about =>
+				{
+					status = string.Join("|", UiRobot.All<Label>(about).Select(l => l.Text));
+					UiRobot.Click(about, "OK");
+				})
+				.OnTitle("ADXIEToolbar [Design]", window => window.Close())
+				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("open", sln, "design", "ADXIEToolbar")));
+
+			Assert.True(shown);
+			Assert.Contains("Status: Registered", status);
+		}
+
+		/// <summary>Runs a verb from the design window's Designer menu.</summary>
+		static void Verb(Form window, string text)
+		{
+			ToolStripMenuItem menu = (ToolStripMenuItem)window.MainMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "Designer");
+			menu.ShowDropDown();
+			ToolStripItem verb = menu.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == text);
+			menu.HideDropDown();
+			verb.PerformClick();
+		}
+
+		static IComponent[] Components(Form window)
+		{
+			Control root = UiRobot.All<Control>(window).First(c => c.Site != null);
+			return root.Site.Container.Components.Cast<IComponent>().ToArray();
+		}
+	}
+}
