@@ -12,15 +12,17 @@ namespace ObroVik.Tests
 	/// DesignSurface, with their verbs run from the designer's menu as a user runs them.
 	/// (The ADXIEModule designer derives from ComponentDocumentDesigner, which Mono does not implement.)
 	/// </summary>
+	[Collection("Open forms")]
 	public class RootDesignerTests
 	{
 		[Fact]
-		public void BarModuleVerbsAddComponentsAndASecondMainMenuIsRefused()
+		public void BarModuleVerbsAddComponentsRefuseASecondMainMenuAndEditTheContextMenu()
 		{
 			string sln = TestEnv.MakeSolution(TestEnv.NewTempDir(), "Demo");
 			string[] added = null;
 			string message = null;
 			int mainMenus = 0;
+			string editorTitle = null;
 			new UiRobot()
 				.OnTitle("ADXIEBarModule [Design]", window =>
 				{
@@ -38,14 +40,21 @@ namespace ObroVik.Tests
 				.OnTitle("ADXIEBarModule [Design]", window =>
 				{
 					mainMenus = Components(window).OfType<ADXIEMainMenu>().Count();
-					window.Close();
+					Verb(window, "Edit Context Menu Items");
 				})
+				.On<ADXIEContextMenuEditorForm>(editor =>
+				{
+					editorTitle = editor.Text;
+					UiRobot.Click(editor, "Cancel");
+				})
+				.OnTitle("ADXIEBarModule [Design]", window => window.Close())
 				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("open", sln, "design", "ADXIEBarModule")));
 
 			Assert.Equal(new[] { "ADXIEBarModule:adxieBarModule1", "ADXIEMainMenu:adxieMainMenu1",
 				"ADXIEKeyboardShortcut:adxieKeyboardShortcut1", "ADXIEHTMLDocEvents:adxiehtmlDocEvents1" }, added);
 			Assert.Equal("This components is already added.", message);
 			Assert.Equal(1, mainMenus);
+			Assert.Equal("ADXIEBarModule Context Menu Collection", editorTitle);
 		}
 
 		[Fact]
