@@ -29,6 +29,7 @@ namespace Stubs.VisualStudio
 			{ "save", new KeyValuePair<int, Action<string[]>>(0, a => Dte.ExecuteCommand("File.SaveAll")) },
 			{ "new-project", new KeyValuePair<int, Action<string[]>>(3, Wizards.NewProject) },
 			{ "add-item", new KeyValuePair<int, Action<string[]>>(3, Wizards.AddItem) },
+			{ "design", new KeyValuePair<int, Action<string[]>>(1, a => Designer.Open(a[0])) },
 		};
 
 		[STAThread]
