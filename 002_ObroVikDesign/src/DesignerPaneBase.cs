@@ -792,6 +792,7 @@ namespace ObroVik.Design {
                                 else {
                                     if (controlInfo.Node.Index + 1 < Tree.SelectedNode.Parent.Nodes.Count) {
                                         try {
+                                            this.lockUpdates = true;
                                             designerPane.DoOnChangeParent(controlId, parentId, controlInfo.Node.Index + 1);
                                         } finally {
                                             this.lockUpdates = false;
@@ -874,8 +875,8 @@ namespace ObroVik.Design {
 
         protected void ShowComponentProperties() {
             if (Tree.SelectedNode != null) {
-                // Properties are requested for the control of the selected node's parent.
-                int controlId = GetControlInfoKey(TreeModel.FindNode(Tree.GetPath(Tree.SelectedNode.Parent)));
+                // Properties are requested for the control of the selected node.
+                int controlId = GetControlInfoKey(TreeModel.FindNode(Tree.GetPath(Tree.SelectedNode)));
                 if (controlId != 0) {
                     designerPane.DoOnShowProperties(controlId);
                 }
@@ -929,7 +930,7 @@ namespace ObroVik.Design {
             {
                 if (tSpan.TotalMilliseconds > 250) // To Slow down the scrolling
                 {
-                    dropNode = dropNode.PrevVisibleNode;
+                    dropNode = dropNode.PrevVisibleNode ?? dropNode;
                     if (dropNode.PrevVisibleNode != null) {
                         dropNode = dropNode.PrevVisibleNode;
                     }
@@ -956,7 +957,7 @@ namespace ObroVik.Design {
             {
                 if (tSpan.TotalMilliseconds > 250) // To Slow down the scrolling
                 {
-                    dropNode = dropNode.NextVisibleNode;
+                    dropNode = dropNode.NextVisibleNode ?? dropNode;
 
                     if (dropNode.NextVisibleNode != null) {
                         dropNode = dropNode.NextVisibleNode;
@@ -1119,7 +1120,7 @@ namespace ObroVik.Design {
             bool reset = false;
 
             using (OBDELIXRegistry key = OBDELIXRegistry.CurrentUser.CreateKey(
-                @"SOFTWARE\Northwind Labs\User Settings\Northwind Browser Toolkit\")) {
+                @"SOFTWARE\ObroVik\User Settings\ObroVik for Internet Explorer and .NET\")) {
                 if (key.CurrentKey != null) {
                     if (reset) {
                         key.CurrentKey.DeleteValue(DesignerName, false);
@@ -1187,7 +1188,7 @@ namespace ObroVik.Design {
         private void RestoreSplitterPosition() {
 
             using (OBDELIXRegistry root = OBDELIXRegistry.CurrentUser.CreateKey(
-                @"SOFTWARE\Northwind Labs\User Settings\Northwind Browser Toolkit\")) {
+                @"SOFTWARE\ObroVik\User Settings\ObroVik for Internet Explorer and .NET\")) {
                 if (root.CurrentKey != null) {
                     string val = (string)root.CurrentKey.GetValue(DesignerName, string.Empty);
                     if (val != string.Empty) {
