@@ -22,6 +22,7 @@ namespace ObroVik.Design {
         private readonly Panel viewPanel;
         private readonly PresentationLayer presentation;
         private readonly ImageList images;
+        private ToolStripMenuItem addItem;
 
         public ComponentTreePane(string designerName) {
             this.designerName = designerName;
@@ -84,7 +85,20 @@ namespace ObroVik.Design {
             foreach (string action in new string[] { "Move Up", "Move Down", "Move Left", "Move Right", "Delete", "Properties" }) {
                 menu.Items.Add(action);
             }
-            menu.ItemClicked += delegate(object sender, ToolStripItemClickedEventArgs e) { ProcessToolClick(e.ClickedItem.Text); };
+            menu.ItemClicked += delegate(object sender, ToolStripItemClickedEventArgs e) {
+                if (e.ClickedItem != addItem) ProcessToolClick(e.ClickedItem.Text);
+            };
+            // Add offers the types that the selected component's collection takes.
+            addItem = new ToolStripMenuItem("Add");
+            addItem.DropDownItemClicked += delegate(object sender, ToolStripItemClickedEventArgs e) { ProcessToolClick(e.ClickedItem.Text); };
+            menu.Items.Insert(0, addItem);
+            menu.Opening += delegate {
+                addItem.DropDownItems.Clear();
+                foreach (string typeName in GetAddableTypes()) {
+                    addItem.DropDownItems.Add(typeName);
+                }
+                addItem.Enabled = addItem.DropDownItems.Count > 0;
+            };
             if (vsCTXRenderer != null) {
                 menu.Renderer = vsCTXRenderer;
             }
@@ -112,6 +126,29 @@ namespace ObroVik.Design {
             tree.GiveFeedback += DoGiveFeedback;
             tree.MouseUp += DoMouseUp;
             splitter.SplitterMoved += delegate { SaveSplitterPosition(); };
+        }
+
+        /// <summary>
+        /// The names (without the namespace) of the creatable types in the namespace of the pane
+        /// that the selected node's collection takes.
+        /// </summary>
+        internal System.Collections.Generic.List<string> GetAddableTypes() {
+            System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
+            int id = Tree.SelectedNode == null ? 0 : GetControlInfoKey(TreeModel.FindNode(Tree.GetPath(Tree.SelectedNode)));
+            ControlInfo info = id == 0 ? null : DesignerPane.ControlList[id] as ControlInfo;
+            Type itemType = info == null ? null : info.ItemType;
+            if (itemType == null || IsExceededControlsCount(id)) {
+                return names;
+            }
+            string ns = GetTypeNamespace();
+            foreach (Type type in itemType.Assembly.GetExportedTypes()) {
+                if (!type.IsAbstract && itemType.IsAssignableFrom(type) && (type.Namespace + ".") == ns
+                    && type.GetConstructor(Type.EmptyTypes) != null && IsControlAllowed(id, type.FullName)) {
+                    names.Add(type.Name);
+                }
+            }
+            names.Sort();
+            return names;
         }
 
         internal override void DoControlSelect(string controlID, string collectionName, int index, SelectionTypes mode) {

@@ -63,16 +63,23 @@ namespace ObroVik.Design {
             }
         }
 
+        /// <summary>The type of the collection's items (its indexer's type), or null when it has no collection.</summary>
+        internal Type ItemType {
+            get {
+                System.Collections.IList collection = Collection;
+                if (collection == null) {
+                    return null;
+                }
+                System.Reflection.PropertyInfo indexer = collection.GetType().GetProperty("Item", new Type[] { typeof(int) });
+                return indexer != null ? indexer.PropertyType : typeof(object);
+            }
+        }
+
         /// <summary>True when the collection takes components of the type (its indexer's type or a subclass).</summary>
         public bool IsTypeSupported(string typeName) {
-            System.Collections.IList collection = Collection;
-            if (collection == null) {
+            Type itemType = ItemType;
+            if (itemType == null) {
                 return false;
-            }
-            Type itemType = typeof(object);
-            System.Reflection.PropertyInfo indexer = collection.GetType().GetProperty("Item", new Type[] { typeof(int) });
-            if (indexer != null) {
-                itemType = indexer.PropertyType;
             }
             Type type = null;
             IDesignerHost host = Component.Site == null ? null : Component.Site.GetService(typeof(IDesignerHost)) as IDesignerHost;

@@ -149,7 +149,7 @@ namespace ObroVik.Tests
 		}
 
 		[Fact]
-		public void MovingAnItemRightPutsItIntoThePopupAboveIt()
+		public void MovingAnItemRightPutsItIntoThePopupAboveItAndAddPutsANewOneThere()
 		{
 			var designer = Open();
 			var pane = designer.PaneManager.Pane;
@@ -172,6 +172,15 @@ namespace ObroVik.Tests
 			Assert.Same(leaf, popup.Items[0]);
 			Assert.Equal(1, item.Items.Count);
 			Assert.Equal(popup.Site.Name, ParentText(NodeOf(pane, leaf.Site.Name)));
+
+			// Add on the popup offers the menu item types and puts the new item into it.
+			pane.Tree.SelectedNode = NodeOf(pane, popup.Site.Name);
+			var addable = ((ComponentTreePane)pane).GetAddableTypes();
+			Assert.Equal(new[] { "ADXIEMenuItem", "ADXIEPopupMenuItem", "ADXIESeparatorMenuItem" }, addable.ToArray());
+			pane.ProcessToolClick("ADXIESeparatorMenuItem");
+			Pump(() => popup.Items.Count == 2);
+			Assert.IsType<ADXIESeparatorMenuItem>(popup.Items[1]);
+			Assert.Equal(popup.Site.Name, ParentText(NodeOf(pane, popup.Items[1].Site.Name)));
 		}
 
 		[Fact]
