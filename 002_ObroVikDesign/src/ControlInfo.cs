@@ -52,7 +52,7 @@ namespace ObroVik.Design {
             get { return controls; }
         }
 
-        /// <summary>The root and the components at top level stay where they are.</summary>
+        /// <summary>False for the root, which stays where it is.</summary>
         public bool IsMovable { get; set; }
 
         /// <summary>The component's collection of children, or null when it has none.</summary>
