@@ -3,10 +3,10 @@ using System.Collections;
 namespace ObroVik.Design
 {
 	/// <summary>
-	/// The help panel of a root designer's visual designer: its links (by position, from 0) and
-	/// what a click on one does.
+	/// A root designer's help panel: the visual designer shows its verbs as links (keys 0..n-1; an
+	/// empty text takes its index but shows no link) and tells it when the panel shows or hides.
 	/// </summary>
-	internal interface IHelpPanel
+	public interface IHelpPanel
 	{
 		SortedList GetVerbs();
 		void VisibleChanged(bool visible);
