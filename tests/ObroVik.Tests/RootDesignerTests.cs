@@ -15,6 +15,11 @@ namespace ObroVik.Tests
 	[Collection("Open forms")]
 	public class RootDesignerTests
 	{
+		public RootDesignerTests()
+		{
+			TestEnv.ForgetIdeServices();
+		}
+
 		[Fact]
 		public void BarModuleVerbsAddComponentsRefuseASecondMainMenuAndEditTheContextMenu()
 		{

@@ -103,5 +103,18 @@ namespace ObroVik.Tests
 		{
 			return (int)System.Reflection.Assembly.Load("VisualStudio").EntryPoint.Invoke(null, new object[] { args });
 		}
+
+		/// <summary>
+		/// The root designers keep the IDE's service provider of the first designer in a static field,
+		/// as one IDE serves one process; each test is a new IDE, so the field is cleared before it.
+		/// </summary>
+		public static void ForgetIdeServices()
+		{
+			foreach (Type type in typeof(ObroVik.IE.Design.IEBaseControlDesigner).Assembly.GetTypes())
+			{
+				var field = type.GetField("VSOLEServises", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+				if (field != null) field.SetValue(null, null);
+			}
+		}
 	}
 }

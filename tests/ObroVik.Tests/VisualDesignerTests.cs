@@ -27,6 +27,7 @@ namespace ObroVik.Tests
 
 		public VisualDesignerTests()
 		{
+			TestEnv.ForgetIdeServices();
 			ClearLayout();
 		}
 
