@@ -162,43 +162,7 @@ namespace ObroVik.Deployment
             SignManifest(cert, deploymentManifestPath);
 
             if (CreateSetupExe)
-                BuildSetup(deploymentFileName);
-        }
-
-        /// <summary>setup.exe in the publishing location installs the prerequisites, then the application.</summary>
-        void BuildSetup(string deploymentFileName)
-        {
-            if (bootstrapper == null)
-            {
-                bootstrapper = new BootstrapperBuilder();
-                bootstrapper.Path = BootstrapperDirectory;
-            }
-            BuildSettings settings = new BuildSettings();
-            settings.ApplicationFile = deploymentFileName;
-            settings.ApplicationName = DeploymentManifestName;
-            settings.OutputPath = OutputDirectory;
-            settings.SupportUrl = SupportLocationUrl;
-            settings.CopyComponents = !DownloadFromVendor && !DownloadFromCustomLocation;
-            if (DownloadFromVendor)
-                settings.ComponentsLocation = ComponentsLocation.HomeSite;
-            else if (DownloadFromCustomLocation)
-            {
-                settings.ComponentsLocation = ComponentsLocation.Absolute;
-                settings.ComponentsUrl = PrerequisitesCustomLocation;
-            }
-            else
-                settings.ComponentsLocation = ComponentsLocation.Relative;
-            foreach (string productCode in Prerequisites.Values)
-                if (!string.IsNullOrEmpty(productCode))
-                    settings.ProductBuilders.Add(bootstrapper.Products.Product(productCode).ProductBuilder);
-            BuildResults results = bootstrapper.Build(settings);
-            if (!results.Succeeded)
-            {
-                foreach (BuildMessage message in results.Messages)
-                    if (message.Severity == BuildMessageSeverity.Error)
-                        throw new ApplicationException("setup.exe can't be built. " + message.Message);
-                throw new ApplicationException("setup.exe can't be built.");
-            }
+                BuildSetup(deploymentFileName, DeploymentManifestName, OutputDirectory, SupportLocationUrl);
         }
 
         bool IsExcluded(string targetPath)

@@ -880,7 +880,10 @@ namespace ObroVik.Deployment
                             // When no installationUrl is given, users install from the same
                             // location that is published to.
                             if (string.IsNullOrEmpty(publisher.InstallationUrl))
+                            {
                                 publisher.InstallationUrl = strTargetLocation;
+                                publisher.InstallType = publisher.PublishType;
+                            }
                             else
                             {
                                 // InstallationUrl is passed by ref, so ParseTargetLocation may
@@ -893,6 +896,9 @@ namespace ObroVik.Deployment
 
                                 publisher.InstallationUrl = PathUtil.AddTrailingSlash(publisher.InstallationUrl);
                             }
+                            // As in the publish dialog, users can't install from an FTP server.
+                            if (publisher.InstallType == Utilities.PublishType.Ftp)
+                                throw new ApplicationException("The installation Url can't point to an FTP server. It can be a file share or a Web site.");
 
                             if (string.IsNullOrEmpty(publisher.DownloaderFileName))
                                 throw new FileNotFoundException("The downloader file name is not specified.");

@@ -77,5 +77,41 @@ namespace ObroVik.Deployment
                 Prerequisites[name] = found.ProductCode;
             }
         }
+
+        /// <summary>setup.exe in the output folder installs the prerequisites, then the application.</summary>
+        protected void BuildSetup(string applicationFile, string applicationName, string outputPath, string supportUrl)
+        {
+            if (bootstrapper == null)
+            {
+                bootstrapper = new BootstrapperBuilder();
+                bootstrapper.Path = BootstrapperDirectory;
+            }
+            BuildSettings settings = new BuildSettings();
+            settings.ApplicationFile = applicationFile;
+            settings.ApplicationName = applicationName;
+            settings.OutputPath = outputPath;
+            settings.SupportUrl = supportUrl;
+            settings.CopyComponents = !DownloadFromVendor && !DownloadFromCustomLocation;
+            if (DownloadFromVendor)
+                settings.ComponentsLocation = ComponentsLocation.HomeSite;
+            else if (DownloadFromCustomLocation)
+            {
+                settings.ComponentsLocation = ComponentsLocation.Absolute;
+                settings.ComponentsUrl = PrerequisitesCustomLocation;
+            }
+            else
+                settings.ComponentsLocation = ComponentsLocation.Relative;
+            foreach (string productCode in Prerequisites.Values)
+                if (!string.IsNullOrEmpty(productCode))
+                    settings.ProductBuilders.Add(bootstrapper.Products.Product(productCode).ProductBuilder);
+            BuildResults results = bootstrapper.Build(settings);
+            if (!results.Succeeded)
+            {
+                foreach (BuildMessage message in results.Messages)
+                    if (message.Severity == BuildMessageSeverity.Error)
+                        throw new ApplicationException("setup.exe can't be built. " + message.Message);
+                throw new ApplicationException("setup.exe can't be built.");
+            }
+        }
     }
 }

@@ -23,45 +23,7 @@ namespace ObroVik.Projects.Common
 
 			private void CopyAll(string source, string target, DoWorkEventArgs e)
 			{
-				if(IsCancelled(e))
-					return;
-
-				if(!Directory.Exists(target))
-					Directory.CreateDirectory(target);
-
-				string[] files = Directory.GetFiles(source);
-
-				// Resets progress at the start of each directory. Nested calls restart the bar
-				// from zero.
-				m_AsyncWorker.ReportProgress(0, "");
-
-				if(files.Length > 0)
-				{
-					int percent = 0;
-					// Every file adds the same step. With 3 files the step is 33, so progress ends
-					// at 99. Above 100 files the step is held at 1 and the value exceeds 100.
-					int step = 100 / files.Length;
-					if(step == 0)
-						step = 1;
-					foreach(string file in files)
-					{
-						if(IsCancelled(e))
-							return;
-						percent += step;
-						m_AsyncWorker.ReportProgress(percent, ".\\" + Path.Combine(Path.GetFileName(source), Path.GetFileName(file)));
-
-						// File.Copy without overwrite throws if the target already holds this
-						// file.
-						File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
-						System.Threading.Thread.Sleep(300);
-					}
-				}
-
-				foreach(string directory in Directory.GetDirectories(source))
-				{
-					// Recurses depth first, mirroring the source tree under target.
-					CopyAll(directory, Path.Combine(target, Path.GetFileName(directory)), e);
-				}
+				ClickTwicePublication.CopyAll(source, target, m_AsyncWorker, e);
 			}
 			#endregion
 
@@ -425,7 +387,7 @@ namespace ObroVik.Projects.Common
 				public string tempDir;
 			}
 
-			private class PreferencesData
+			internal class PreferencesData
 			{
 				public bool showInstallUI;
 				public bool showUninstallUI;

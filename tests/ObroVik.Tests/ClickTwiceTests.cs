@@ -1,0 +1,71 @@
+using System.IO;
+using System.Linq;
+using System.Xml;
+using ObroVik.Projects.Common;
+using Xunit;
+
+namespace ObroVik.Tests
+{
+	/// <summary>J04: norbevan.exe publishes an MSI with ClickTwice from the settings of a config file.</summary>
+	public class ClickTwiceTests
+	{
+		static string Config(params string[] settings)
+		{
+			return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n<configSections><sectionGroup name=\"publish.Settings\">"
+				+ "<section name=\"clickTwice.Settings\" type=\"System.Configuration.AppSettingsSection, System.Configuration, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a\"/>"
+				+ "</sectionGroup></configSections>\n<publish.Settings><clickTwice.Settings>\n"
+				+ string.Concat(Enumerable.Range(0, settings.Length / 2).Select(i => "<add key=\"" + settings[2 * i] + "\" value=\"" + settings[2 * i + 1] + "\"/>\n"))
+				+ "</clickTwice.Settings></publish.Settings>\n</configuration>\n";
+		}
+
+		static string Publish(string dir, params string[] settings)
+		{
+			File.WriteAllText(Path.Combine(dir, "publish.config"), Config(settings));
+			string output;
+			TestEnv.RunProgram("norbevan.exe", null, out output, "/OutputType=ClickTwice", "/ConfigFile=" + Path.Combine(dir, "publish.config"), "/WorkingDirectory=" + dir);
+			return output;
+		}
+
+		[Fact]
+		public void PublishesTheMsiToAFolderAsTheDialogDoes()
+		{
+			string dir = TestEnv.NewTempDir();
+			PublishDialogTests.MakeMsi(Path.Combine(dir, "setup", "MyAddon.msi"), "1.2.3");
+			NorbevanTests.MakeCertificate(dir);
+			string output = Publish(dir, "installerFile", @"setup\MyAddon.msi", "publishingLocation", "site", "downloaderFileName", "myaddon.exe",
+				"certificateFile", "cert.pfx", "certificatePassword", "secret", "sha256Enabled", "true", "postBuildCommandLine", "mkdir " + Path.Combine(dir, "after"));
+			Assert.Contains("Publisher: Successfully published: site\\", output);
+
+			string version = Path.Combine(dir, "site", "1033", "1.2.3");
+			Assert.Equal(new[] { "MyAddon.msi", "myaddon.exe" }, Directory.GetFiles(version).Select(Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal).ToArray());
+			XmlDocument info = new XmlDocument();
+			info.Load(Path.Combine(dir, "site", "version_info.xml"));
+			Assert.Equal("myaddon", info.DocumentElement.GetAttribute("name"));
+			XmlElement published = (XmlElement)info.SelectSingleNode("//product[@language='1033']/version[@name='1.2.3']");
+			Assert.Equal(PublishDialogTests.ProductCode, published.GetAttribute("productCode"));
+			XmlElement files = (XmlElement)published.SelectSingleNode("files");
+			Assert.Equal("MyAddon", files.GetAttribute("msi"));
+			Assert.Equal(Crypto.GetMD5FileHash(Path.Combine(version, "myaddon.exe")), files.GetAttribute("hash"));
+			XmlElement msi = (XmlElement)files.SelectSingleNode("file");
+			Assert.Equal("MyAddon.msi", msi.InnerText);
+			Assert.Equal(Crypto.GetMD5FileHash(Path.Combine(version, "MyAddon.msi")), msi.GetAttribute("hash"));
+			foreach (string signedFile in new[] { "myaddon.exe", "MyAddon.msi" })
+				PublishDialogTests.Run(dir, "osslsigncode", "verify -CAfile cert.pem -in \"" + Path.Combine(version, signedFile) + "\"");
+			Assert.True(Directory.Exists(Path.Combine(dir, "after")));
+		}
+
+		[Fact]
+		public void RequiredOrWrongSettingsEndInPublisherFailed()
+		{
+			string dir = TestEnv.NewTempDir();
+			PublishDialogTests.MakeMsi(Path.Combine(dir, "setup", "MyAddon.msi"), "1.2.3");
+			Assert.Contains("Publisher failed. The downloader file name is not specified.",
+				Publish(dir, "installerFile", @"setup\MyAddon.msi", "publishingLocation", "site"));
+			Assert.Contains("Publisher failed. The installation Url is not correctly formed.",
+				Publish(dir, "installerFile", @"setup\MyAddon.msi", "publishingLocation", "site", "installationUrl", "http://"));
+			Assert.Contains("Publisher failed. The installation Url can't point to an FTP server.",
+				Publish(dir, "installerFile", @"setup\MyAddon.msi", "publishingLocation", "site", "installationUrl", "ftp://localhost/addon/"));
+			Assert.False(Directory.Exists(Path.Combine(dir, "site")));
+		}
+	}
+}
