@@ -55,6 +55,24 @@ namespace ObroVik.Tests
 		}
 
 		[Fact]
+		public void PublishesTheMsiToAnFtpServer()
+		{
+			string dir = TestEnv.NewTempDir();
+			PublishDialogTests.MakeMsi(Path.Combine(dir, "setup", "MyAddon.msi"), "1.2.3");
+			NorbevanTests.MakeCertificate(dir);
+			using (var server = new FtpPublishTests.FtpServer("elr"))
+			{
+				string output = Publish(dir, "installerFile", @"setup\MyAddon.msi", "publishingLocation", server.Url + "addon", "installationUrl", "http://downloads.test/addon/",
+					"downloaderFileName", "myaddon.exe", "certificateFile", "cert.pfx", "certificatePassword", "secret", "ftpAnonymous", "false", "ftpUserName", "publisher", "ftpPassword", "secret");
+				Assert.Contains("Publisher: Successfully published: " + server.Url + "addon/", output);
+				XmlDocument info = new XmlDocument();
+				info.Load(Path.Combine(server.Root, "addon", "version_info.xml"));
+				XmlElement msi = (XmlElement)info.SelectSingleNode("//product[@language='1033']/version[@name='1.2.3']/files/file");
+				Assert.Equal(Crypto.GetMD5FileHash(Path.Combine(server.Root, "addon", "1033", "1.2.3", "MyAddon.msi")), msi.GetAttribute("hash"));
+			}
+		}
+
+		[Fact]
 		public void RequiredOrWrongSettingsEndInPublisherFailed()
 		{
 			string dir = TestEnv.NewTempDir();

@@ -173,7 +173,7 @@ namespace ObroVik.Tests
 		/// pyftpdlib serving a new folder on 127.0.0.1 at a free port: the user "publisher" (password
 		/// "secret") with every right, anonymous users with the rights given (pyftpdlib's letters).
 		/// </summary>
-		sealed class FtpServer : IDisposable
+		internal sealed class FtpServer : IDisposable
 		{
 			const string Script =
 				"import sys\n" +
