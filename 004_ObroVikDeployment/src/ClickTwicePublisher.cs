@@ -244,6 +244,23 @@ namespace ObroVik.Deployment
                     MsiInterop.MsiCloseHandle(record);
                 }
                 MsiInterop.MsiCloseHandle(view);
+                // As the publish dialog reads them: the first Cancel button's text without its '&' and
+                // "{font}" prefix, and the component of the last file named as the primary output (here
+                // the custom action assembly; with none, as with no primary output, the last file).
+                foreach (string[] row in Rows(db, "SELECT * FROM Control WHERE Type='PushButton'", 2, 10))
+                    if (Utilities.IndexOfOBDELIXString(row[0], "Cancel") == 0 && !string.IsNullOrEmpty(row[1]))
+                    {
+                        p.cancelText = row[1].Replace("&", string.Empty);
+                        p.cancelText = p.cancelText.StartsWith("{") ? p.cancelText.Remove(0, p.cancelText.LastIndexOf('}') + 1) : p.cancelText;
+                        break;
+                    }
+                string component = string.Empty, primaryOutput = Path.GetFileName(CustomActionFilePath ?? string.Empty);
+                foreach (string[] row in Rows(db, "SELECT * FROM File", 3, 2))
+                    if (row[0].EndsWith(primaryOutput, true, System.Globalization.CultureInfo.InstalledUICulture))
+                        component = row[1];
+                foreach (string[] row in Rows(db, "SELECT * FROM Component", 1, 2))
+                    if (Utilities.CompareOBDELIXStrings(row[0], component))
+                        p.componentId = row[1];
             }
             finally
             {
@@ -268,6 +285,29 @@ namespace ObroVik.Deployment
             p.msiPreferences.multiLangSetup = GenerateMultiLanguagePrerequisites;
             p.msiPreferences.supportedEditions = SupportedEditions ?? string.Empty;
             return p;
+        }
+
+        /// <summary>The given string fields of each row of a query; none when the MSI lacks the table (as the dialog, which then reads on without it).</summary>
+        static List<string[]> Rows(IntPtr db, string query, params uint[] fields)
+        {
+            List<string[]> rows = new List<string[]>();
+            IntPtr view, record = IntPtr.Zero;
+            if (MsiInterop.MsiDatabaseOpenView(db, query, out view) != MsiError.NoError)
+                return rows;
+            try
+            {
+                Check(MsiInterop.MsiViewExecute(view, IntPtr.Zero));
+                while (MsiInterop.MsiViewFetch(view, ref record) == MsiError.NoError)
+                {
+                    rows.Add(Array.ConvertAll(fields, field => RecordString(record, field)));
+                    MsiInterop.MsiCloseHandle(record);
+                }
+            }
+            finally
+            {
+                MsiInterop.MsiCloseHandle(view);
+            }
+            return rows;
         }
 
         static void Check(MsiError err)

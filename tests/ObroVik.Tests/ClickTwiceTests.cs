@@ -46,6 +46,10 @@ namespace ObroVik.Tests
 			XmlElement files = (XmlElement)published.SelectSingleNode("files");
 			Assert.Equal("MyAddon", files.GetAttribute("msi"));
 			Assert.Equal(Crypto.GetMD5FileHash(Path.Combine(version, "myaddon.exe")), files.GetAttribute("hash"));
+			// The downloader's string table holds the primary output's component id and the MSI's Cancel text (each string after its length).
+			string downloader = System.Text.Encoding.Unicode.GetString(File.ReadAllBytes(Path.Combine(version, "myaddon.exe")));
+			Assert.Contains((char)PublishDialogTests.ComponentGuid.Length + PublishDialogTests.ComponentGuid, downloader);
+			Assert.Contains("\u0006Cancel", downloader);
 			XmlElement msi = (XmlElement)files.SelectSingleNode("file");
 			Assert.Equal("MyAddon.msi", msi.InnerText);
 			Assert.Equal(Crypto.GetMD5FileHash(Path.Combine(version, "MyAddon.msi")), msi.GetAttribute("hash"));

@@ -16,7 +16,7 @@ namespace ObroVik.Tests
 	public class PublishDialogTests
 	{
 		internal const string ProductCode = "{6F1C2B0A-3E4D-4C5B-9A8F-1D2E3F4A5B6C}";
-		const string ComponentGuid = "{11111111-2222-4333-8444-555555555555}";
+		internal const string ComponentGuid = "{11111111-2222-4333-8444-555555555555}";
 
 		[Fact]
 		public void OpensTheLastMsiAndShowsItsData()
