@@ -140,20 +140,7 @@ namespace ObroVik.Deployment
 
                 SortedList actions = new SortedList();
                 if (!string.IsNullOrEmpty(CustomActionFilePath))
-                {
-                    string actionFolder = Path.Combine(versionFolder, "actions");
-                    string sourceDir = Path.GetDirectoryName(CustomActionFilePath);
-                    foreach (string file in Directory.GetFiles(sourceDir, "*", SearchOption.AllDirectories))
-                    {
-                        string extension = Path.GetExtension(file).ToLowerInvariant();
-                        if (extension == ".ilk" || extension == ".metagen")
-                            continue;
-                        string relative = file.Substring(sourceDir.Length + 1) + ((extension == ".config" || extension == ".pdb") ? ".deploy" : string.Empty);
-                        Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(actionFolder, relative)));
-                        File.Copy(file, Path.Combine(actionFolder, relative), true);
-                        actions[relative] = Path.Combine(actionFolder, relative);
-                    }
-                }
+                    ClickTwicePublication.CopyCustomAction(CustomActionFilePath, versionFolder, IntPtr.Zero, actions);
 
                 X509Certificate2 cert = CertificateObject;
                 if (cert == null)

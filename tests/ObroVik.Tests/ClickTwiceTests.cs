@@ -59,6 +59,26 @@ namespace ObroVik.Tests
 		}
 
 		[Fact]
+		public void CopiesTheCustomActionWithItsFolderAndTheFilesItLinks()
+		{
+			string dir = TestEnv.NewTempDir(), action = Path.Combine(dir, "action");
+			PublishDialogTests.MakeMsi(Path.Combine(dir, "setup", "MyAddon.msi"), "1.2.3");
+			NorbevanTests.MakeCertificate(dir);
+			Directory.CreateDirectory(action);
+			File.Copy(Path.Combine(TestEnv.BinDir, "ObroVik.IE.dll"), Path.Combine(action, "ObroVik.IE.dll"));
+			File.WriteAllText(Path.Combine(action, "MyAction.dll.config"), "<configuration/>");
+			var compiled = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
+				new System.CodeDom.Compiler.CompilerParameters(new[] { "System.dll", Path.Combine(action, "ObroVik.IE.dll") }, Path.Combine(action, "MyAction.dll")),
+				"public class MyModule : ObroVik.Deployment.OBDELIXClickTwiceModule { }");
+			Assert.Empty(compiled.Errors);
+			Assert.Contains("Publisher: Successfully published", Publish(dir, "installerFile", @"setup\MyAddon.msi", "publishingLocation", "site", "downloaderFileName", "myaddon.exe",
+				"certificateFile", "cert.pfx", "certificatePassword", "secret", "customActionAssembly", Path.Combine(action, "MyAction.dll"), "customActionClass", "MyModule"));
+			string actions = Path.Combine(dir, "site", "1033", "1.2.3", "actions");
+			Assert.Equal(new[] { "MyAction.dll", "MyAction.dll.config.deploy", "ObroVik.IE.dll" }, Directory.GetFiles(actions).Select(Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal).ToArray());
+			Assert.Contains("MyAction.dll.config.deploy", File.ReadAllText(Path.Combine(dir, "site", "version_info.xml")));
+		}
+
+		[Fact]
 		public void PublishesTheMsiToAnFtpServer()
 		{
 			string dir = TestEnv.NewTempDir();

@@ -944,6 +944,91 @@ namespace ObroVik.Projects.Common
 			}
 		}
 
+		/// <summary>Copies the custom action assembly's folder and the external files it links into the version's "actions" folder, listing each copy.</summary>
+		internal static void CopyCustomAction(string customActionFilePath, string versionFolder, IntPtr hwnd, SortedList addinFilesList)
+		{
+			int loopController = 0;
+			string asm = String.Empty;
+			string asmCore = String.Empty;
+			string bindingRedirects = String.Empty;
+			string exceptions = String.Empty;
+			string assemblyReferencesFolder = String.Empty;
+			string externalFileLinks = String.Empty;
+			string outputErrors = String.Empty;
+			string dependencyLocations = String.Empty;
+
+			Utilities.ExamineAssembly(true, customActionFilePath, hwnd,
+					ref asm, ref asmCore, ref bindingRedirects, ref exceptions, ref externalFileLinks, ref assemblyReferencesFolder,
+					ref outputErrors, ref loopController, ref dependencyLocations);
+
+			string actionFolder = Path.Combine(versionFolder, "actions");
+
+			if (!Directory.Exists(actionFolder))
+				Directory.CreateDirectory(actionFolder);
+
+			string originalFileDir = System.IO.Path.GetDirectoryName(customActionFilePath);
+
+			// The whole folder tree of the custom action assembly is copied into
+			// "actions", keeping subfolders. Linker and metagen leftovers (.ilk,
+			// .metagen) are skipped.
+			string[] cafiles = Directory.GetFiles(originalFileDir, "*", SearchOption.AllDirectories);
+			for (int i = 0; i < cafiles.Length; i++)
+			{
+				string originalExtension = System.IO.Path.GetExtension(cafiles[i]);
+				if (originalExtension.Equals(".ilk", StringComparison.OrdinalIgnoreCase) ||
+					originalExtension.Equals(".metagen", StringComparison.OrdinalIgnoreCase))
+					continue;
+
+				string relativePath = String.Empty;
+				string currentcafolder = actionFolder;
+				if (!Utilities.CompareOBDELIXStrings(System.IO.Path.GetDirectoryName(cafiles[i]), originalFileDir))
+				{
+					currentcafolder = System.IO.Path.GetDirectoryName(cafiles[i]);
+					relativePath = currentcafolder.Substring(originalFileDir.Length + 1, currentcafolder.Length - originalFileDir.Length - 1);
+
+					currentcafolder = Path.Combine(actionFolder, relativePath);
+
+					if (!Directory.Exists(currentcafolder))
+						Directory.CreateDirectory(currentcafolder);
+				}
+
+				string correctedFile = System.IO.Path.Combine(currentcafolder, System.IO.Path.GetFileName(cafiles[i]));
+				if (originalExtension.Equals(".config", StringComparison.OrdinalIgnoreCase) ||
+					originalExtension.Equals(".pdb", StringComparison.OrdinalIgnoreCase))
+					correctedFile = correctedFile + ".deploy";
+
+				// A file that fails to copy is left out silently and is not listed
+				// in the manifest.
+				try
+				{
+					File.Copy(cafiles[i], correctedFile, true);
+					addinFilesList[Path.Combine(relativePath, System.IO.Path.GetFileName(correctedFile))] = correctedFile;
+				}
+				catch (Exception)
+				{
+				}
+			}
+
+			// External files found by ExamineAssembly are copied flat into
+			// "actions", keyed by file name only, so two files with the same name
+			// overwrite each other.
+			foreach (string fileName in externalFileLinks.Split(';'))
+			{
+				if (!String.IsNullOrEmpty(fileName))
+				{
+					string correctedFile = Path.Combine(actionFolder, Path.GetFileName(fileName));
+					try
+					{
+						File.Copy(fileName, correctedFile, true);
+						addinFilesList[Path.GetFileName(correctedFile)] = correctedFile;
+					}
+					catch (Exception)
+					{
+					}
+				}
+			}
+		}
+
 		internal static void CopyAll(string source, string target, BackgroundWorker worker, DoWorkEventArgs e)
 		{
 			if(IsCancelled(worker, e))
