@@ -2,8 +2,8 @@
 // toolbar of an add-in project in its designer. A DesignSurface loads the component as its root;
 // the IDE's services the designers ask for stand behind it (the UI service with the IDE's styles,
 // names for new components, types from the project's references, the project item of the
-// designed file, whose DTE is this IDE), and its view is shown in a plain window with the Edit
-// commands and the designer's verbs.
+// designed file, whose DTE is this IDE, and its OLE service provider), and its view is shown in a
+// plain window with the Edit commands, the designer's verbs and a Properties window.
 //   VisualStudio.exe [open <solution>] design <component type>
 using System;
 using System.Collections;
@@ -29,6 +29,7 @@ namespace Stubs.VisualStudio
 			services.AddService(typeof(IUIService), new UIService());
 			services.AddService(typeof(INameCreationService), new NameCreator());
 			services.AddService(typeof(ITypeResolutionService), types);
+			services.AddService(typeof(ObroVik.Design.IOleServiceProvider), new OleServices(services));
 			FileItem item = null;
 			if (Program.Dte.solution.projects.Count > 0)
 			{
@@ -75,12 +76,13 @@ namespace Stubs.VisualStudio
 	class DesignWindow : Form
 	{
 		readonly IDesignerHost host;
+		readonly DesignSurface surface;
 
 		internal DesignWindow(DesignSurface surface, IDesignerHost host, string name)
 		{
 			this.host = host;
 			Text = name + " [Design]";
-			ClientSize = new Size(640, 480);
+			ClientSize = new Size(860, 560);
 			MenuStrip menu = new MenuStrip();
 			ToolStripMenuItem edit = new ToolStripMenuItem("Edit");
 			edit.DropDownItems.Add(EditCommand("Cut", 16, StandardCommands.Cut));
@@ -91,11 +93,31 @@ namespace Stubs.VisualStudio
 			verbs.DropDownItems.Add("-");
 			verbs.DropDownOpening += (s, e) => ListVerbs(verbs);
 			menu.Items.AddRange(new ToolStripItem[] { edit, verbs });
+			// The Properties window: the selected components, whose sites give the converters and editors the designer's services.
+			PropertyGrid properties = new PropertyGrid { Dock = DockStyle.Right, Width = 220, SelectedObject = host.RootComponent };
+			ISelectionService selection = (ISelectionService)host.GetService(typeof(ISelectionService));
+			selection.SelectionChanged += (s, e) => properties.SelectedObjects = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Cast<object>(selection.GetSelectedComponents()));
+			Controls.Add(properties);
+			Controls.Add(menu);
+			MainMenuStrip = menu;
+			this.surface = surface;
+		}
+
+		/// <summary>The window is up before the designer's view goes into it, as in the IDE.</summary>
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
 			Control view = (Control)surface.View;
 			view.Dock = DockStyle.Fill;
 			Controls.Add(view);
-			Controls.Add(menu);
-			MainMenuStrip = menu;
+			view.BringToFront();
+		}
+
+		/// <summary>The view belongs to the designer, which disposes it with the surface: the closed window lets it go.</summary>
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			Controls.Remove((Control)surface.View);
+			base.OnFormClosed(e);
 		}
 
 		/// <summary>An Edit command: the IDE's command events first (the designers take it over there), then the designer's own command.</summary>
@@ -130,6 +152,33 @@ namespace Stubs.VisualStudio
 				while (ex is TargetInvocationException && ex.InnerException != null) ex = ex.InnerException;
 				((IUIService)host.GetService(typeof(IUIService))).ShowError(ex);
 			}
+		}
+	}
+
+	/// <summary>The IDE's OLE service provider, as it hands it to a designer: it answers what the IDE answers (a caller in this process asks it directly).</summary>
+	class OleServices : ObroVik.Design.IOleServiceProvider, IServiceProvider
+	{
+		readonly IServiceProvider ide;
+
+		internal OleServices(IServiceProvider ide)
+		{
+			this.ide = ide;
+		}
+
+		public object GetService(Type serviceType) => serviceType == typeof(ObroVik.Design.IOleServiceProvider) ? null : ide.GetService(serviceType);
+
+		public int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject)
+		{
+			ppvObject = IntPtr.Zero;
+			foreach (Type type in new[] { typeof(IUIService), typeof(ITypeResolutionService), typeof(INameCreationService) })
+				if (type.GUID == guidService && GetService(type) != null)
+				{
+					IntPtr unknown = System.Runtime.InteropServices.Marshal.GetIUnknownForObject(GetService(type));
+					int hr = System.Runtime.InteropServices.Marshal.QueryInterface(unknown, ref riid, out ppvObject);
+					System.Runtime.InteropServices.Marshal.Release(unknown);
+					return hr;
+				}
+			return unchecked((int)0x80004002);
 		}
 	}
 

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
+using ObroVik.Design;
 using ObroVik.IE;
 using ObroVik.IE.Design;
 using Xunit;
@@ -84,6 +85,40 @@ namespace ObroVik.Tests
 
 			Assert.True(shown);
 			Assert.Contains("Status: Registered", status);
+		}
+
+		[Fact]
+		public void DesignWindowShowsTheVisualDesignerItsPaneAndTheSelectedComponentsProperties()
+		{
+			bool surface = false;
+			DesignerPaneManager pane = null;
+			string parent = null;
+			object shown = null;
+			ADXIEMainMenu menu = null;
+			new UiRobot()
+				.OnTitle("ADXIEBarModule [Design]", window =>
+				{
+					surface = UiRobot.All<DesignerSurface>(window).Count() == 1;
+					Verb(window, "Add Main Menu");
+					pane = UiRobot.All<DesignerPaneManager>(window).Single();
+					if (pane.CurrentState != DesignerPaneManager.DPState.Opened)
+						pane.ToggleState();
+				})
+				.OnTitle("ADXIEBarModule [Design]", window =>
+				{
+					menu = Components(window).OfType<ADXIEMainMenu>().Single();
+					var node = VisualDesignerTests.NodeOf(pane.Pane, menu.Site.Name);
+					parent = node.Parent.TreeNode.Text;
+					// The user picks the menu in the pane's tree; the Properties window follows.
+					pane.Pane.Tree.SelectedNode = node;
+					shown = UiRobot.All<PropertyGrid>(window).Single().SelectedObject;
+					window.Close();
+				})
+				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("design", "ADXIEBarModule")));
+
+			Assert.True(surface);
+			Assert.Equal("adxieBarModule1", parent);
+			Assert.Same(menu, shown);
 		}
 
 		/// <summary>Runs a verb from the design window's Designer menu.</summary>

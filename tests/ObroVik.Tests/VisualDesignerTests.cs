@@ -96,7 +96,7 @@ namespace ObroVik.Tests
 			}
 		}
 
-		static TreeViewNode NodeOf(DesignerPaneBase pane, string text)
+		internal static TreeViewNode NodeOf(DesignerPaneBase pane, string text)
 		{
 			foreach (ControlInfo info in pane.DesignerPane.ControlList.Values)
 				if (info.Node.Text == text) return pane.Tree.FindNode(pane.TreeModel.GetPath(info.Node));
