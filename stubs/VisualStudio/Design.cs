@@ -116,7 +116,9 @@ namespace Stubs.VisualStudio
 		/// <summary>The view belongs to the designer, which disposes it with the surface: the closed window lets it go.</summary>
 		protected override void OnFormClosed(FormClosedEventArgs e)
 		{
-			Controls.Remove((Control)surface.View);
+			Control view = (Control)surface.View;
+			view.Visible = false;
+			Controls.Remove(view);
 			base.OnFormClosed(e);
 		}
 

@@ -87,6 +87,11 @@ namespace ObroVik.Tests
 			Assert.Contains("Status: Registered", status);
 		}
 
+		/// <summary>
+		/// J20, J22: the design window holds the visual designer, whose pane lists an added main menu and
+		/// whose Help Panel verb shows the help panel; the Properties window shows the component picked in
+		/// the tree with the converter and editor its attributes name.
+		/// </summary>
 		[Fact]
 		public void DesignWindowShowsTheVisualDesignerItsPaneAndTheSelectedComponentsProperties()
 		{
@@ -95,6 +100,8 @@ namespace ObroVik.Tests
 			string parent = null;
 			object shown = null;
 			ADXIEMainMenu menu = null;
+			GridItem items = null;
+			bool help = false;
 			new UiRobot()
 				.OnTitle("ADXIEBarModule [Design]", window =>
 				{
@@ -111,7 +118,17 @@ namespace ObroVik.Tests
 					parent = node.Parent.TreeNode.Text;
 					// The user picks the menu in the pane's tree; the Properties window follows.
 					pane.Pane.Tree.SelectedNode = node;
-					shown = UiRobot.All<PropertyGrid>(window).Single().SelectedObject;
+					PropertyGrid grid = UiRobot.All<PropertyGrid>(window).Single();
+					shown = grid.SelectedObject;
+					GridItem item = grid.SelectedGridItem;
+					while (item.Parent != null) item = item.Parent;
+					items = Flatten(item).First(i => i.Label == "Items");
+					var helpPanel = UiRobot.All<BottomLayout>(window).Single().HelpPanel;
+					// The verb toggles the panel's button, which the saved layout may have left checked.
+					Verb(window, "Help Panel");
+					if (!UiRobot.All<DesignerSurface>(window).Single().IsHelpPanelVisible)
+						Verb(window, "Help Panel");
+					help = helpPanel.Visible;
 					window.Close();
 				})
 				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("design", "ADXIEBarModule")));
@@ -119,6 +136,14 @@ namespace ObroVik.Tests
 			Assert.True(surface);
 			Assert.Equal("adxieBarModule1", parent);
 			Assert.Same(menu, shown);
+			Assert.Equal("(Items)", items.PropertyDescriptor.Converter.ConvertToString(items.Value));
+			Assert.IsType<ADXIEMainMenuCollectionEditor>(items.PropertyDescriptor.GetEditor(typeof(System.Drawing.Design.UITypeEditor)));
+			Assert.True(help);
+		}
+
+		static System.Collections.Generic.IEnumerable<GridItem> Flatten(GridItem item)
+		{
+			return new[] { item }.Concat(item.GridItems.Cast<GridItem>().SelectMany(Flatten));
 		}
 
 		/// <summary>Runs a verb from the design window's Designer menu.</summary>
