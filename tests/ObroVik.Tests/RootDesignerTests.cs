@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
+using ObroVik.Design;
 using ObroVik.IE;
 using ObroVik.IE.Design;
 using Xunit;
@@ -84,6 +85,65 @@ namespace ObroVik.Tests
 
 			Assert.True(shown);
 			Assert.Contains("Status: Registered", status);
+		}
+
+		/// <summary>
+		/// J20, J22: the design window holds the visual designer, whose pane lists an added main menu and
+		/// whose Help Panel verb shows the help panel; the Properties window shows the component picked in
+		/// the tree with the converter and editor its attributes name.
+		/// </summary>
+		[Fact]
+		public void DesignWindowShowsTheVisualDesignerItsPaneAndTheSelectedComponentsProperties()
+		{
+			bool surface = false;
+			DesignerPaneManager pane = null;
+			string parent = null;
+			object shown = null;
+			ADXIEMainMenu menu = null;
+			GridItem items = null;
+			bool help = false;
+			new UiRobot()
+				.OnTitle("ADXIEBarModule [Design]", window =>
+				{
+					surface = UiRobot.All<DesignerSurface>(window).Count() == 1;
+					Verb(window, "Add Main Menu");
+					pane = UiRobot.All<DesignerPaneManager>(window).Single();
+					if (pane.CurrentState != DesignerPaneManager.DPState.Opened)
+						pane.ToggleState();
+				})
+				.OnTitle("ADXIEBarModule [Design]", window =>
+				{
+					menu = Components(window).OfType<ADXIEMainMenu>().Single();
+					var node = VisualDesignerTests.NodeOf(pane.Pane, menu.Site.Name);
+					parent = node.Parent.TreeNode.Text;
+					// The user picks the menu in the pane's tree; the Properties window follows.
+					pane.Pane.Tree.SelectedNode = node;
+					PropertyGrid grid = UiRobot.All<PropertyGrid>(window).Single();
+					shown = grid.SelectedObject;
+					GridItem item = grid.SelectedGridItem;
+					while (item.Parent != null) item = item.Parent;
+					items = Flatten(item).First(i => i.Label == "Items");
+					var helpPanel = UiRobot.All<BottomLayout>(window).Single().HelpPanel;
+					// The verb toggles the panel's button, which the saved layout may have left checked.
+					Verb(window, "Help Panel");
+					if (!UiRobot.All<DesignerSurface>(window).Single().IsHelpPanelVisible)
+						Verb(window, "Help Panel");
+					help = helpPanel.Visible;
+					window.Close();
+				})
+				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("design", "ADXIEBarModule")));
+
+			Assert.True(surface);
+			Assert.Equal("adxieBarModule1", parent);
+			Assert.Same(menu, shown);
+			Assert.Equal("(Items)", items.PropertyDescriptor.Converter.ConvertToString(items.Value));
+			Assert.IsType<ADXIEMainMenuCollectionEditor>(items.PropertyDescriptor.GetEditor(typeof(System.Drawing.Design.UITypeEditor)));
+			Assert.True(help);
+		}
+
+		static System.Collections.Generic.IEnumerable<GridItem> Flatten(GridItem item)
+		{
+			return new[] { item }.Concat(item.GridItems.Cast<GridItem>().SelectMany(Flatten));
 		}
 
 		/// <summary>Runs a verb from the design window's Designer menu.</summary>
