@@ -1002,19 +1002,6 @@ namespace ObroVik.IE.Design {
 			}
 		}
 
-		private TreeNode FindNode(TreeNodeCollection nodes, object value) {
-			foreach (TreeNode node in nodes) {
-				if (((ListItem)node.Tag).Value == value) {
-					return node;
-				}
-				TreeNode found = this.FindNode(node.Nodes, value);
-				if (found != null) {
-					return found;
-				}
-			}
-			return null;
-		}
-
 		/// <summary>
 		/// Adds a labelled node for a new component. The caption is used without ampersands, and the
 		/// site name when the caption is empty.

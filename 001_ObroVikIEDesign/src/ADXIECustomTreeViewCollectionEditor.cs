@@ -405,6 +405,18 @@ namespace ObroVik.IE.Design {
 				return GetDisplayShortText(item) + " (" + ((item.Value != null) ? item.Value.GetType().Name : string.Empty) + ")";
 			}
 
+			/// <summary>The node, at any depth, whose item holds the value; null when there is none.</summary>
+			protected TreeNode FindNode(TreeNodeCollection nodes, object value) {
+				foreach (TreeNode node in nodes) {
+					if (((ListItem)node.Tag).Value == value)
+						return node;
+					TreeNode found = FindNode(node.Nodes, value);
+					if (found != null)
+						return found;
+				}
+				return null;
+			}
+
 			protected void AdjustListBoxItemHeight() {
 				ImageList images = GetImages();
 				int height = this.listBox.Font.Height;

@@ -116,7 +116,6 @@ namespace ObroVik.IE.Design {
 			if (changes != null && owner != null)
 				changes.OnComponentChanging(owner, property);
 			change(ChildList(parent));
-			dirty = true;
 			if (changes != null && owner != null)
 				changes.OnComponentChanged(owner, property, null, null);
 		}
@@ -211,9 +210,6 @@ namespace ObroVik.IE.Design {
 			try {
 				object instance = CreateInstance(types[command]);
 				ChangeList(parentItem, delegate(IList list) { list.Add(instance); });
-				if (this.createdItems == null)
-					this.createdItems = new ArrayList();
-				this.createdItems.Add(instance);
 				TreeNode node = MakeNode(instance);
 				parent.Nodes.Add(node);
 				parent.Expand();
@@ -303,22 +299,9 @@ namespace ObroVik.IE.Design {
 		protected override void ComponentChanged(ComponentChangedEventArgs e) {
 			if (e.Member == null || (e.Member.Name != "Caption" && e.Member.Name != "Name") || this.listBox.Nodes.Count == 0)
 				return;
-			TreeNode node = FindNode(this.listBox.Nodes[0], e.Component);
-			if (node != null) {
+			TreeNode node = FindNode(this.listBox.Nodes, e.Component);
+			if (node != null)
 				node.Text = NodeText(e.Component);
-				dirty = true;
-			}
-		}
-
-		private static TreeNode FindNode(TreeNode node, object value) {
-			if (ValueOf(node) == value)
-				return node;
-			foreach (TreeNode child in node.Nodes) {
-				TreeNode found = FindNode(child, value);
-				if (found != null)
-					return found;
-			}
-			return null;
 		}
 	}
 

@@ -13,15 +13,17 @@ namespace ObroVik.Design {
     /// </summary>
     internal class ControlInfo {
         internal readonly IComponent Component;
+        /// <summary>The property (such as Items) of the collection that holds its children, or null.</summary>
+        internal readonly PropertyDescriptor CollectionProperty;
         private readonly List<int> controls = new List<int>();
 
         public ControlInfo(int id, IComponent component) {
             Id = id;
             Component = component;
             TypeName = component.GetType().FullName;
-            PropertyDescriptor collection = GetCollectionProperty(component);
-            if (collection != null) {
-                DefaultCollectionName = collection.Name;
+            CollectionProperty = GetCollectionProperty(component);
+            if (CollectionProperty != null) {
+                DefaultCollectionName = CollectionProperty.Name;
             }
         }
 
@@ -57,10 +59,7 @@ namespace ObroVik.Design {
 
         /// <summary>The component's collection of children, or null when it has none.</summary>
         internal System.Collections.IList Collection {
-            get {
-                PropertyDescriptor property = GetCollectionProperty(Component);
-                return property == null ? null : property.GetValue(Component) as System.Collections.IList;
-            }
+            get { return CollectionProperty == null ? null : CollectionProperty.GetValue(Component) as System.Collections.IList; }
         }
 
         /// <summary>The type of the collection's items (its indexer's type), or null when it has no collection.</summary>

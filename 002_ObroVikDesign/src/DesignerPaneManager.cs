@@ -303,7 +303,7 @@ namespace ObroVik.Design {
 
         private void ChangeCollection(ControlInfo owner, Action<IList> change) {
             IComponentChangeService changes = (IComponentChangeService)host.GetService(typeof(IComponentChangeService));
-            PropertyDescriptor property = TypeDescriptor.GetProperties(owner.Component)[owner.DefaultCollectionName];
+            PropertyDescriptor property = owner.CollectionProperty;
             if (changes != null) changes.OnComponentChanging(owner.Component, property);
             change(owner.Collection);
             if (changes != null) changes.OnComponentChanged(owner.Component, property, null, null);

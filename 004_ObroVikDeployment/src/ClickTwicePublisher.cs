@@ -188,9 +188,7 @@ namespace ObroVik.Deployment
                     string target = Path.Combine(location, versionPath);
                     if (Directory.Exists(target))
                         Directory.Delete(target, true);
-                    BackgroundWorker worker = new BackgroundWorker();
-                    worker.WorkerReportsProgress = true;
-                    ClickTwicePublication.CopyAll(versionFolder, target, worker, new DoWorkEventArgs(null));
+                    ClickTwicePublication.CopyAll(versionFolder, target, null, null);
                 }
             }
             finally
@@ -326,12 +324,10 @@ namespace ObroVik.Deployment
         {
             ICredentials credentials = (FtpAnonimous == 1) ? new NetworkCredential("anonymous", string.Empty) : new NetworkCredential(FtpUserName, FtpPassword);
             string old = PathUtil.CombineUrl(PublishingLocation, "version_info_old.xml");
-            if (!Utilities.FtpDirectoryExists(PublishingLocation, credentials, FtpPassiveMode))
-                Utilities.FtpCreateDirectory(PublishingLocation, credentials, FtpPassiveMode);
+            Utilities.FtpCreateDirectory(PublishingLocation, credentials, FtpPassiveMode);
             if (Utilities.FtpFileExists(PublishingVersionInfo, credentials, FtpPassiveMode))
             {
-                if (Utilities.FtpFileExists(old, credentials, FtpPassiveMode))
-                    Utilities.FtpDeleteFile(old, credentials, FtpPassiveMode);
+                Utilities.FtpDeleteFile(old, credentials, FtpPassiveMode);
                 if (!Utilities.FtpFileRename(PublishingVersionInfo, "version_info_old.xml", credentials, FtpPassiveMode))
                     Utilities.FtpDeleteFile(PublishingVersionInfo, credentials, FtpPassiveMode);
             }
@@ -348,18 +344,15 @@ namespace ObroVik.Deployment
                 }
                 throw;
             }
-            if (Utilities.FtpFileExists(old, credentials, FtpPassiveMode))
-                Utilities.FtpDeleteFile(old, credentials, FtpPassiveMode);
+            Utilities.FtpDeleteFile(old, credentials, FtpPassiveMode);
             string languageUrl = PathUtil.AddTrailingSlash(PathUtil.CombineUrl(PublishingLocation, language));
-            if (!Utilities.FtpDirectoryExists(languageUrl, credentials, FtpPassiveMode))
-                Utilities.FtpCreateDirectory(languageUrl, credentials, FtpPassiveMode);
+            Utilities.FtpCreateDirectory(languageUrl, credentials, FtpPassiveMode);
             FtpUploadAll(Path.Combine(root, Path.Combine(language, version)), PathUtil.AddTrailingSlash(PathUtil.CombineUrl(languageUrl, version)), credentials);
         }
 
         void FtpUploadAll(string source, string url, ICredentials credentials)
         {
-            if (!Utilities.FtpDirectoryExists(url, credentials, FtpPassiveMode))
-                Utilities.FtpCreateDirectory(url, credentials, FtpPassiveMode);
+            Utilities.FtpCreateDirectory(url, credentials, FtpPassiveMode);
             foreach (string file in Directory.GetFiles(source))
                 FtpUpload(file, PathUtil.CombineUrl(url, Path.GetFileName(file)), credentials);
             foreach (string directory in Directory.GetDirectories(source))

@@ -3,7 +3,7 @@ namespace ObroVik.IE.SetupWizard
 	using System;
 	using System.Drawing;
 	using System.IO;
-	using System.Text;
+	using ObroVik.Projects.Common;
 
 	/// <summary>
 	/// The templates of the setup projects the wizard writes, embedded from the Templates folder
@@ -15,18 +15,12 @@ namespace ObroVik.IE.SetupWizard
 	{
 		private static byte[] GetData(string fileName)
 		{
-			using (Stream stream = typeof(SetupProject).Assembly.GetManifestResourceStream("ObroVik.IE.SetupWizard.Templates." + fileName))
-			{
-				byte[] data = new byte[stream.Length];
-				stream.Read(data, 0, data.Length);
-				return data;
-			}
+			return Utilities.GetEmbeddedStream("ObroVik.IE.SetupWizard.Templates." + fileName);
 		}
 
 		private static string GetText(string fileName)
 		{
-			using (StreamReader reader = new StreamReader(typeof(SetupProject).Assembly.GetManifestResourceStream("ObroVik.IE.SetupWizard.Templates." + fileName), Encoding.UTF8))
-				return reader.ReadToEnd();
+			return Utilities.GetEmbeddedText("ObroVik.IE.SetupWizard.Templates." + fileName);
 		}
 
 		internal static Image SetupWizard { get { return Image.FromStream(new MemoryStream(GetData("SetupWizard.bmp"))); } }

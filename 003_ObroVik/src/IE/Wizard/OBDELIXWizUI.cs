@@ -10,14 +10,12 @@ namespace ObroVik.IE.Wizard
     /// </summary>
     internal partial class OBDELIXWizUI : Form
     {
-        private string vsVersion;
         private OBDELIXNewProjectType projectType = OBDELIXNewProjectType.IEModule;
         private MinimumInteropsVersion minimumIEVersion = MinimumInteropsVersion.IE6;
         private int activePage = 0;
 
         public OBDELIXWizUI(string vsVersion)
         {
-            this.vsVersion = vsVersion;
             InitializeComponent();
             installedIEVersions.SelectedIndex = 0;
             DisplayPage(0);
@@ -56,7 +54,6 @@ namespace ObroVik.IE.Wizard
             activePage = page;
             languagePage.Visible = (page == 0);
             optionsPage.Visible = (page == 1);
-            btnNext.Enabled = (page == 0);
             CheckState();
         }
 

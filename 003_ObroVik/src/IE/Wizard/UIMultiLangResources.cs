@@ -2,8 +2,7 @@ namespace ObroVik.IE.Wizard
 {
 	using System;
 	using System.Globalization;
-	using System.IO;
-	using System.Text;
+	using ObroVik.Projects.Common;
 
 	/// <summary>
 	/// The WiX user interface pieces the setup wizard writes, per language (by LCID; 0 is the
@@ -16,8 +15,7 @@ namespace ObroVik.IE.Wizard
 	{
 		private static string Get(string fileName)
 		{
-			using (StreamReader reader = new StreamReader(typeof(UIMultiLangResources).Assembly.GetManifestResourceStream("ObroVik.IE.Wizard.UIMultiLang." + fileName), Encoding.UTF8))
-				return reader.ReadToEnd();
+			return Utilities.GetEmbeddedText("ObroVik.IE.Wizard.UIMultiLang." + fileName);
 		}
 
 		private static string BaseUI(int lcid)

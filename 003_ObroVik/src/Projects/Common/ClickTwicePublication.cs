@@ -47,9 +47,11 @@ namespace ObroVik.Projects.Common
 			return this.msiCreatePrerequisites;
 		}
 
-		/// <summary>Sets e.Cancel when the worker is asked to stop.</summary>
-		private static bool IsCancelled(BackgroundWorker worker, DoWorkEventArgs e)
+		/// <summary>Sets e.Cancel when the worker is asked to stop; without a worker (the command-line publisher) nothing stops.</summary>
+		internal static bool IsCancelled(BackgroundWorker worker, DoWorkEventArgs e)
 		{
+			if (worker == null)
+				return false;
 			if (worker.CancellationPending)
 				e.Cancel = true;
 			return e.Cancel;
@@ -1040,8 +1042,9 @@ namespace ObroVik.Projects.Common
 			string[] files = Directory.GetFiles(source);
 
 			// Resets progress at the start of each directory. Nested calls restart the bar
-			// from zero.
-			worker.ReportProgress(0, "");
+			// from zero. Without a worker there is no bar to show, nor a reason to pause.
+			if(worker != null)
+				worker.ReportProgress(0, "");
 
 			if(files.Length > 0)
 			{
@@ -1056,12 +1059,14 @@ namespace ObroVik.Projects.Common
 					if(IsCancelled(worker, e))
 						return;
 					percent += step;
-					worker.ReportProgress(percent, ".\\" + Path.Combine(Path.GetFileName(source), Path.GetFileName(file)));
+					if(worker != null)
+						worker.ReportProgress(percent, ".\\" + Path.Combine(Path.GetFileName(source), Path.GetFileName(file)));
 
 					// File.Copy without overwrite throws if the target already holds this
 					// file.
 					File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
-					System.Threading.Thread.Sleep(300);
+					if(worker != null)
+						System.Threading.Thread.Sleep(300);
 				}
 			}
 

@@ -12,13 +12,11 @@ namespace ObroVik.Projects.Common
 	internal class CustomActionsForm : Form
 	{
 		private const string ModuleBaseType = "ObroVik.Deployment.OBDELIXClickTwiceModule";
-		private readonly IApplicationContext context;
 		public TextBox CAAssemblyText;
 		public ComboBox CAClassNameDropDown;
 
 		public CustomActionsForm(IApplicationContext context)
 		{
-			this.context = context;
 			Label assemblyLabel = new Label();
 			assemblyLabel.AutoSize = true;
 			assemblyLabel.Location = new Point(12, 12);

@@ -19,7 +19,6 @@ namespace ObroVik.Projects.Common
 	internal class PrerequisitesForm : Form
 	{
 		private const string BootstrapperNamespace = "http://schemas.microsoft.com/developer/2004/01/bootstrapper";
-		private readonly System.IServiceProvider serviceProvider;
 		private readonly bool packagesView;
 		private string dteVersion = String.Empty;
 		private string imageRuntimeVersion = String.Empty;
@@ -38,7 +37,6 @@ namespace ObroVik.Projects.Common
 
 		public PrerequisitesForm(System.IServiceProvider serviceProvider)
 		{
-			this.serviceProvider = serviceProvider;
 			chkCreateSetup = new CheckBox();
 			chkCreateSetup.Name = "chkCreateSetup";
 			chkCreateSetup.Text = "Create setup program to install prerequisite components";

@@ -134,12 +134,14 @@ namespace ObroVik.Projects.Common
 				return reader.ReadToEnd();
 		}
 
-		private static bool FtpRun(string url, string method, ICredentials credentials, int passive)
+		private static bool FtpRun(string url, string method, ICredentials credentials, int passive, string renameTo = null)
 		{
 			try
 			{
 				FtpWebRequest request = FtpGetRequest(url, credentials, passive);
 				request.Method = method;
+				if (renameTo != null)
+					request.RenameTo = renameTo;
 				FtpGetStringResponse(request);
 				return true;
 			}
@@ -173,18 +175,7 @@ namespace ObroVik.Projects.Common
 
 		public static bool FtpFileRename(string url, string newName, ICredentials credentials, int passive)
 		{
-			try
-			{
-				FtpWebRequest request = FtpGetRequest(url, credentials, passive);
-				request.Method = WebRequestMethods.Ftp.Rename;
-				request.RenameTo = newName;
-				FtpGetStringResponse(request);
-				return true;
-			}
-			catch (WebException)
-			{
-				return false;
-			}
+			return FtpRun(url, WebRequestMethods.Ftp.Rename, credentials, passive, newName);
 		}
 
 		public static bool FtpDirectoryExists(string url, ICredentials credentials, int passive)

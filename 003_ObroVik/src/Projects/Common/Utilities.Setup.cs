@@ -20,6 +20,13 @@ namespace ObroVik.Projects.Common
 			}
 		}
 
+		/// <summary>The UTF-8 text of a resource embedded in this assembly (a template), by its manifest name.</summary>
+		public static string GetEmbeddedText(string manifestResourceName)
+		{
+			using (StreamReader reader = new StreamReader(new MemoryStream(GetEmbeddedStream(manifestResourceName)), System.Text.Encoding.UTF8))
+				return reader.ReadToEnd();
+		}
+
 		public static void SafelyDeleteDirectory(string path, bool recursive)
 		{
 			if (Directory.Exists(path)) Directory.Delete(path, recursive);

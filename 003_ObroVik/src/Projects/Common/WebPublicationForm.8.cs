@@ -672,13 +672,7 @@ namespace ObroVik.Projects.Common
 		/// </summary>
 		private bool IsCancelled(DoWorkEventArgs e)
 		{
-			if (m_AsyncWorker.CancellationPending)
-			{
-				e.Cancel = true;
-				return true;
-			}
-			else
-				return false;
+			return ClickTwicePublication.IsCancelled(m_AsyncWorker, e);
 		}
 
 		private void bwAsync_DoWork(object sender, DoWorkEventArgs e)

@@ -361,16 +361,6 @@ namespace ObroVik.Projects.Common {
 		}
 
 		/// <summary>
-		/// Parses "Key: value" parts separated by ';'. "Issued By:" and "Issued To:" are both 10
-		/// characters and "Expiration Date:" is 16, which are the Substring offsets. If a key
-		/// repeats, the last one wins. Returns true when an issuer name was found, even without a
-		/// date.
-		/// </summary>
-		bool ExtractCertificateIssuer(String certDescription, out String issuer, out String expirationDate) {
-			return StoreCertificates.ExtractCertificateIssuer(certDescription, out issuer, out expirationDate);
-		}
-
-		/// <summary>
 		/// Uses the same parsing as ExtractCertificateIssuer, but needs both a name and an
 		/// expiration date. That is the form OpenCertStore writes.
 		/// </summary>
@@ -401,15 +391,6 @@ namespace ObroVik.Projects.Common {
 		/// </summary>
 		X509Certificate2 GetCertificateByDescription(String certDescription, out StoreName storeName) {
 			return StoreCertificates.GetCertificateByDescription(certDescription, out storeName);
-		}
-
-		/// <summary>
-		/// The hash is compared ignoring case, so upper- and lower-case hex both match. My is
-		/// searched before Root. storeName is Root only when the match came from Root. A null or
-		/// empty hash returns null and leaves storeName as My.
-		/// </summary>
-		X509Certificate2 GetCertificateByHash(String certHash, out StoreName storeName) {
-			return StoreCertificates.GetCertificateByHash(certHash, out storeName);
 		}
 
 		/// <summary>
