@@ -189,7 +189,6 @@ namespace ObroVik.Projects.Common
 	public class VersionResource : Resource
 	{
 		private readonly StringFileInfo stringFileInfo = new StringFileInfo();
-		private string fileName;
 		public string ProductVersion;
 
 		public VersionResource()
@@ -201,12 +200,6 @@ namespace ObroVik.Projects.Common
 		public object this[string key]
 		{
 			get { return key == "StringFileInfo" ? stringFileInfo : null; }
-		}
-
-		public override void LoadFrom(string fileName)
-		{
-			base.LoadFrom(fileName);
-			this.fileName = fileName;
 		}
 
 		/// <summary>Sets the product version and the strings that were set in the file's version resource.</summary>

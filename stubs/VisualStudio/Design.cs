@@ -157,7 +157,7 @@ namespace Stubs.VisualStudio
 		}
 	}
 
-	/// <summary>The IDE's OLE service provider, as it hands it to a designer: it answers what the IDE answers (a caller in this process asks it directly).</summary>
+	/// <summary>The IDE's OLE service provider, as it hands it to a designer: it answers what the IDE answers to a caller in this process, which asks it directly (not through QueryService, the COM way).</summary>
 	class OleServices : ObroVik.Design.IOleServiceProvider, IServiceProvider
 	{
 		readonly IServiceProvider ide;
@@ -169,19 +169,7 @@ namespace Stubs.VisualStudio
 
 		public object GetService(Type serviceType) => serviceType == typeof(ObroVik.Design.IOleServiceProvider) ? null : ide.GetService(serviceType);
 
-		public int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject)
-		{
-			ppvObject = IntPtr.Zero;
-			foreach (Type type in new[] { typeof(IUIService), typeof(ITypeResolutionService), typeof(INameCreationService) })
-				if (type.GUID == guidService && GetService(type) != null)
-				{
-					IntPtr unknown = System.Runtime.InteropServices.Marshal.GetIUnknownForObject(GetService(type));
-					int hr = System.Runtime.InteropServices.Marshal.QueryInterface(unknown, ref riid, out ppvObject);
-					System.Runtime.InteropServices.Marshal.Release(unknown);
-					return hr;
-				}
-			return unchecked((int)0x80004002);
-		}
+		public int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject) => throw new NotImplementedException();
 	}
 
 	/// <summary>The IDE's UI service: its dialogs and messages, and the styles of its theme.</summary>

@@ -87,9 +87,7 @@ namespace Stubs.VisualStudio
 		/// <summary>Selects a project of the open solution, by name, and runs a command of the package's menu on it.</summary>
 		static void RunPackageCommand(int cmdid, string projectName)
 		{
-			ProjectFile project = Dte.solution.projects.Find(p => String.Equals(p.Name, projectName, StringComparison.OrdinalIgnoreCase));
-			if (project == null)
-				throw new ArgumentException("No project " + projectName + " in the solution.");
+			ProjectFile project = Dte.solution.Find(projectName);
 			Dte.selection.Clear();
 			Dte.selection.Add(project);
 			Guid commandSet = OBDELIXConstants.guidProjectSubtypeCmdSet;

@@ -23,6 +23,15 @@ namespace Stubs.VisualStudio
 			this.dte = dte;
 		}
 
+		/// <summary>A project of the solution by its name, in any case, as a user names it on the command line.</summary>
+		internal ProjectFile Find(string name)
+		{
+			ProjectFile project = projects.Find(p => String.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
+			if (project == null)
+				throw new ArgumentException("No project " + name + " in the solution.");
+			return project;
+		}
+
 		/// <summary>True from Create, Open or AddFromFile until Close.</summary>
 		internal bool Opened { get; private set; }
 

@@ -47,9 +47,7 @@ namespace Stubs.VisualStudio
 		/// <summary>Add New Item on a project of the open solution: the item goes in the project's folder.</summary>
 		internal static void AddItem(string[] args)
 		{
-			ProjectFile project = Program.Dte.solution.projects.Find(p => String.Equals(p.Name, args[1], StringComparison.OrdinalIgnoreCase));
-			if (project == null)
-				throw new ArgumentException("No project " + args[1] + " in the solution.");
+			ProjectFile project = Program.Dte.solution.Find(args[1]);
 			string name = args[2], extension;
 			if (!Path.HasExtension(name) && itemExtensions.TryGetValue(Path.GetExtension(project.FullName), out extension))
 				name += extension;
