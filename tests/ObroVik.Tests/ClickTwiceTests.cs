@@ -9,18 +9,9 @@ namespace ObroVik.Tests
 	/// <summary>J04: norbevan.exe publishes an MSI with ClickTwice from the settings of a config file.</summary>
 	public class ClickTwiceTests
 	{
-		static string Config(params string[] settings)
-		{
-			return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n<configSections><sectionGroup name=\"publish.Settings\">"
-				+ "<section name=\"clickTwice.Settings\" type=\"System.Configuration.AppSettingsSection, System.Configuration, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a\"/>"
-				+ "</sectionGroup></configSections>\n<publish.Settings><clickTwice.Settings>\n"
-				+ string.Concat(Enumerable.Range(0, settings.Length / 2).Select(i => "<add key=\"" + settings[2 * i] + "\" value=\"" + settings[2 * i + 1] + "\"/>\n"))
-				+ "</clickTwice.Settings></publish.Settings>\n</configuration>\n";
-		}
-
 		static string Publish(string dir, params string[] settings)
 		{
-			File.WriteAllText(Path.Combine(dir, "publish.config"), Config(settings));
+			File.WriteAllText(Path.Combine(dir, "publish.config"), NorbevanTests.Config("clickTwice", settings));
 			string output;
 			TestEnv.RunProgram("norbevan.exe", null, out output, "/OutputType=ClickTwice", "/ConfigFile=" + Path.Combine(dir, "publish.config"), "/WorkingDirectory=" + dir);
 			return output;

@@ -53,7 +53,7 @@ namespace ObroVik.Tests
 		}
 
 		/// <summary>Names a new component as the IDE does: "adxieMenuItem1" for the first ADXIEMenuItem.</summary>
-		class NameCreationService : INameCreationService
+		internal class NameCreationService : INameCreationService
 		{
 			public string CreateName(IContainer container, Type dataType)
 			{

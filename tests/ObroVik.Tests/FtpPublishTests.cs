@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using ObroVik.Projects.Common;
@@ -118,8 +117,7 @@ namespace ObroVik.Tests
 					.On<WebPublicationForm>(form => UiRobot.Named<Button>(form, "msiUninstallButton").PerformClick(), PublishDialogTests.MsiRead)
 					.OnTitle(Caption, box =>
 					{
-						// Mono's MessageBox draws its text itself.
-						notInstalled = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+						notInstalled = UiRobot.MessageText(box);
 						UiRobot.Click(box, "OK");
 					})
 					.On<WebPublicationForm>(form =>

@@ -53,7 +53,7 @@ namespace ObroVik.Tests
 
 			object result = RunMain(new[] { "ANY", "Install", "GAC", "1.0", dir, name }, form =>
 			{
-				shown.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form));
+				shown.Add(UiRobot.MessageText(form));
 				((Button)form.AcceptButton).PerformClick();
 			});
 			Assert.Equal(1, result);
@@ -134,7 +134,7 @@ namespace ObroVik.Tests
 
 			Assert.Equal(0, Run(registry, home, "ANY", "Install", "AssemblyFolder", "x", "ObroVik IE", dir));
 			Assert.Equal(0, Run(registry, home, "ANY", "Install", "AssemblyFolder", "x", "ObroVik IE", "/elsewhere"));
-			Assert.Contains(">" + dir + "<", File.ReadAllText(ValuesFile(registry, folders + @"\ObroVik IE")));
+			Assert.Contains(">" + dir + "<", File.ReadAllText(TestEnv.RegistryValuesFile(registry, folders + @"\ObroVik IE")));
 
 			Assert.Equal(0, Run(registry, home, "ANY", "UnInstall", "AssemblyFolder", "x", "ObroVik IE", dir));
 			Assert.False(KeyExists(registry, folders + @"\ObroVik IE"));
@@ -154,7 +154,7 @@ namespace ObroVik.Tests
 
 			Assert.Equal(0, Run(registry, home, "ANY", "Install", "ToolBox", "2015", "ObroVik Controls", assembly));
 			Assert.Equal(0, Run(registry, home, "ANY", "Install", "ToolBox", "2010", "ObroVik Controls", assembly));
-			string values = File.ReadAllText(ValuesFile(registry, entry));
+			string values = File.ReadAllText(TestEnv.RegistryValuesFile(registry, entry));
 			Assert.Contains("name=\"\" type=\"string\">ObroVik Controls<", values.Replace("\n", " "));
 			Assert.Contains(">" + assembly + "<", values);
 			Assert.Contains(">.NETFramework,Version=v2.0<", values);
@@ -249,15 +249,9 @@ namespace ObroVik.Tests
 			return entry;
 		}
 
-		static string ValuesFile(string registry, string keyPath)
-		{
-			int hive = keyPath.IndexOf('\\');
-			return Path.Combine(registry, keyPath.Substring(0, hive) + keyPath.Substring(hive).ToLowerInvariant().Replace('\\', '/'), "values.xml");
-		}
-
 		static bool KeyExists(string registry, string keyPath)
 		{
-			return Directory.Exists(Path.GetDirectoryName(ValuesFile(registry, keyPath)));
+			return Directory.Exists(Path.GetDirectoryName(TestEnv.RegistryValuesFile(registry, keyPath)));
 		}
 
 		static byte[] Resource(string name)

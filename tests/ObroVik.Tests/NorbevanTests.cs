@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -15,10 +16,15 @@ namespace ObroVik.Tests
 	[Collection("Open forms")]
 	public class NorbevanTests
 	{
-		const string ConfigHead = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n<configSections><sectionGroup name=\"publish.Settings\">"
-			+ "<section name=\"clickOnce.Settings\" type=\"System.Configuration.AppSettingsSection, System.Configuration, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a\"/>"
-			+ "</sectionGroup></configSections>\n<publish.Settings><clickOnce.Settings>\n";
-		const string ConfigTail = "</clickOnce.Settings></publish.Settings>\n</configuration>\n";
+		/// <summary>A config file with the publisher's settings section ("clickOnce" or "clickTwice"): keys and values in turn.</summary>
+		internal static string Config(string section, params string[] settings)
+		{
+			return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n<configSections><sectionGroup name=\"publish.Settings\">"
+				+ "<section name=\"" + section + ".Settings\" type=\"System.Configuration.AppSettingsSection, System.Configuration, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a\"/>"
+				+ "</sectionGroup></configSections>\n<publish.Settings><" + section + ".Settings>\n"
+				+ string.Concat(Enumerable.Range(0, settings.Length / 2).Select(i => "<add key=\"" + settings[2 * i] + "\" value=\"" + settings[2 * i + 1] + "\"/>\n"))
+				+ "</" + section + ".Settings></publish.Settings>\n</configuration>\n";
+		}
 
 		[Fact]
 		public void UsageShowsInMessageBox()
@@ -54,11 +60,10 @@ namespace ObroVik.Tests
 			string dir = TestEnv.NewTempDir();
 			MakeOutputFolder(dir);
 			X509Certificate2 cert = MakeCertificate(dir);
-			File.WriteAllText(Path.Combine(dir, "publish.config"), ConfigHead
-				+ Setting("projectOutputDirectory", "out") + Setting("publishingLocation", "pub") + Setting("assemblyFileName", "sample.exe")
-				+ Setting("installationUrl", "http://localhost/apps/sample.application") + Setting("certificateFile", "cert.pfx")
-				+ Setting("certificatePassword", "secret") + Setting("sha256Enabled", "true") + Setting("excludeFiles", @"private\notes.txt")
-				+ ConfigTail);
+			File.WriteAllText(Path.Combine(dir, "publish.config"), Config("clickOnce",
+				"projectOutputDirectory", "out", "publishingLocation", "pub", "assemblyFileName", "sample.exe",
+				"installationUrl", "http://localhost/apps/sample.application", "certificateFile", "cert.pfx",
+				"certificatePassword", "secret", "sha256Enabled", "true", "excludeFiles", @"private\notes.txt"));
 
 			string output;
 			TestEnv.RunProgram("norbevan.exe", null, out output, "/OutputType=ClickOnce", "/ConfigFile=" + Path.Combine(dir, "publish.config"), "/WorkingDirectory=" + dir);
@@ -80,8 +85,8 @@ namespace ObroVik.Tests
 			string dir = TestEnv.NewTempDir();
 			MakeOutputFolder(dir);
 			string config = Path.Combine(dir, "publish.config");
-			File.WriteAllText(config, ConfigHead + Setting("publishingLocation", "pub") + Setting("assemblyFileName", "sample.exe")
-				+ Setting("installationUrl", "http://localhost/apps/sample.application") + ConfigTail);
+			File.WriteAllText(config, Config("clickOnce", "publishingLocation", "pub", "assemblyFileName", "sample.exe",
+				"installationUrl", "http://localhost/apps/sample.application"));
 
 			string output;
 			TestEnv.RunProgram("norbevan.exe", null, out output, "/ConfigFile=" + config, "/WorkingDirectory=" + dir);
@@ -91,11 +96,6 @@ namespace ObroVik.Tests
 			TestEnv.RunProgram("norbevan.exe", null, out output, "/OutputType=ClickOnce", "/ConfigFile=" + config, "/WorkingDirectory=" + dir);
 			Assert.Contains("Publisher failed. The project output directory is not specified.", output);
 			Assert.False(Directory.Exists(Path.Combine(dir, "pub")));
-		}
-
-		static string Setting(string key, string value)
-		{
-			return "<add key=\"" + key + "\" value=\"" + value + "\"/>\n";
 		}
 
 		static void MakeOutputFolder(string dir)
@@ -109,20 +109,9 @@ namespace ObroVik.Tests
 		/// <summary>A self-signed code-signing certificate in cert.pfx (password "secret"), made with openssl.</summary>
 		internal static X509Certificate2 MakeCertificate(string dir)
 		{
-			Openssl(dir, "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 30 -subj /CN=ObroVik-Test");
-			Openssl(dir, "pkcs12 -export -legacy -in cert.pem -inkey key.pem -out cert.pfx -passout pass:secret");
+			PublishDialogTests.Run(dir, "openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 30 -subj /CN=ObroVik-Test");
+			PublishDialogTests.Run(dir, "openssl", "pkcs12 -export -legacy -in cert.pem -inkey key.pem -out cert.pfx -passout pass:secret");
 			return new X509Certificate2(Path.Combine(dir, "cert.pfx"), "secret");
-		}
-
-		static void Openssl(string dir, string arguments)
-		{
-			var info = new ProcessStartInfo("openssl", arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
-			using (Process process = Process.Start(info))
-			{
-				process.StandardError.ReadToEnd();
-				process.WaitForExit();
-				Assert.Equal(0, process.ExitCode);
-			}
 		}
 
 		/// <summary>Loads a manifest and checks that its XML signature verifies with the certificate.</summary>

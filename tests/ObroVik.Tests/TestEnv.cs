@@ -27,16 +27,21 @@ namespace ObroVik.Tests
 		/// <summary>Writes a string value (key path "LocalMachine\...") the way Mono's emulated registry keeps it under MONO_REGISTRY_PATH.</summary>
 		public static void SetRegistryValue(string registryDir, string keyPath, string name, string value)
 		{
-			int hive = keyPath.IndexOf('\\');
-			string dir = Path.Combine(registryDir, keyPath.Substring(0, hive) + keyPath.Substring(hive).ToLowerInvariant().Replace('\\', '/'));
-			Directory.CreateDirectory(dir);
-			string file = Path.Combine(dir, "values.xml");
+			string file = RegistryValuesFile(registryDir, keyPath);
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
 			var values = new List<string>();
 			if (File.Exists(file))
 				foreach (string line in File.ReadAllLines(file))
 					if (line != "<values>" && line != "</values>") values.Add(line);
 			values.Add(string.Format("<value name=\"{0}\" type=\"string\">{1}</value>", SecurityElement.Escape(name), SecurityElement.Escape(value)));
 			File.WriteAllText(file, "<values>\n" + string.Join("\n", values) + "\n</values>\n");
+		}
+
+		/// <summary>The file in which Mono's emulated registry keeps a key's values (key path "LocalMachine\...").</summary>
+		public static string RegistryValuesFile(string registryDir, string keyPath)
+		{
+			int hive = keyPath.IndexOf('\\');
+			return Path.Combine(registryDir, keyPath.Substring(0, hive) + keyPath.Substring(hive).ToLowerInvariant().Replace('\\', '/'), "values.xml");
 		}
 
 		/// <summary>Runs one of the built programs under Mono and waits for it; returns its exit code.</summary>

@@ -45,7 +45,7 @@ namespace ObroVik.Tests
 						user.Select(form, "adxieContextMenuSeparatorItem1");
 						user.Click(form, "Move Up");
 						user.Select(form, open.Site.Name);
-						Assert.Same(open, Find<PropertyGrid>(form).SelectedObject);
+						Assert.Same(open, UiRobot.All<PropertyGrid>(form).First().SelectedObject);
 						user.Answer = "Yes";
 						user.Click(form, "Delete");
 						// A caption set elsewhere relabels that item's node, not the selected one.
@@ -53,7 +53,7 @@ namespace ObroVik.Tests
 						var popup = module.ContextMenu.Cast<object>().OfType<ADXIEContextMenuPopupItem>().Single();
 						TypeDescriptor.GetProperties(popup)["Caption"].SetValue(popup, "&Tools");
 						Assert.Equal(new[] { module.Site.Name, "adxieContextMenuCommandItem2", "adxieContextMenuSeparatorItem1", "Tools", "adxieMenuItem1" }, Nodes(form).Select(n => n.Text));
-						user.ClickButton(form, "OK");
+						UiRobot.Click(form, "OK");
 					});
 					user.Start();
 					Assert.Same(module.ContextMenu, grid.Edit());
@@ -94,7 +94,7 @@ namespace ObroVik.Tests
 						Assert.Equal(DragDropEffects.None, user.Drag(form, first.Caption, popup.Caption));
 						Assert.Equal(DragDropEffects.Move, user.Drag(form, second.Caption, first.Caption));
 						Assert.Equal(DragDropEffects.Move, user.Drag(form, inner.Caption, popup.Caption));
-						user.ClickButton(form, "OK");
+						UiRobot.Click(form, "OK");
 					});
 					user.Start();
 					grid.Edit();
@@ -130,7 +130,7 @@ namespace ObroVik.Tests
 						user.Click(form, "Menu Item");
 						user.Select(form, "adxieMainMenuItem2");
 						user.Click(form, "Move Up");
-						user.ClickButton(form, "OK");
+						UiRobot.Click(form, "OK");
 					});
 					user.Start();
 					edit.Invoke();
@@ -153,7 +153,7 @@ namespace ObroVik.Tests
 						user.Click(form, "Move Up");
 						user.Click(form, "Menu Separator");
 						Assert.Equal(new[] { menu.Site.Name, file.Site.Name, popup.Caption, "adxiePopupMenuItem2", "adxieSeparatorMenuItem1", "adxieMainMenuItem2", "adxieMenuItem2" }, Nodes(form).Select(n => n.Text));
-						user.ClickButton(form, "Cancel");
+						UiRobot.Click(form, "Cancel");
 					});
 					user.Start();
 					edit.Invoke();
@@ -185,7 +185,7 @@ namespace ObroVik.Tests
 						user.Click(form, "Command");
 						Assert.False(Item(form, "Command").Enabled);
 						user.Click(form, "Move Up");
-						user.ClickButton(form, "OK");
+						UiRobot.Click(form, "OK");
 					});
 					user.Start();
 					Assert.Same(module.Commands, grid.Edit());
@@ -246,9 +246,9 @@ namespace ObroVik.Tests
 			string AnswerBox(string answer)
 			{
 				Form box = OpenForms().FirstOrDefault(f => f.Visible && f is not ADXIECustomTreeViewCollectionEditor.ADXIECustomCollectionForm);
-				Button button = (box != null) ? (Button)All(box).FirstOrDefault(c => c is Button && c.Text.Replace("&", "") == answer) : null;
+				Button button = (box != null) ? UiRobot.All<Button>(box).FirstOrDefault(c => c.Text.Replace("&", "") == answer) : null;
 				if (button == null) return answer;
-				Messages.Add(MessageText(box));
+				Messages.Add(UiRobot.MessageText(box));
 				button.PerformClick();
 				return null;
 			}
@@ -291,44 +291,17 @@ namespace ObroVik.Tests
 				return e.Effect;
 			}
 
-			public void ClickButton(Form form, string text)
-			{
-				((Button)All(form).First(c => c is Button && c.Text == text)).PerformClick();
-			}
-
-			static string MessageText(Form box)
-			{
-				string text = string.Join("|", All(box).Where(c => c is Label).Select(c => c.Text));
-				if (text.Length > 0) return text;
-				// Mono's message box draws its text; the form keeps it in a field.
-				var field = box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-				return field != null ? (string)field.GetValue(box) : box.Text;
-			}
 		}
 
 		static MenuItem Item(Form form, string text)
 		{
-			return Find<TreeView>(form).ContextMenu.MenuItems.Cast<MenuItem>().First(m => m.Text == text);
-		}
-
-		static IEnumerable<Control> All(Control parent)
-		{
-			foreach (Control c in parent.Controls)
-			{
-				yield return c;
-				foreach (Control d in All(c)) yield return d;
-			}
-		}
-
-		static T Find<T>(Form form) where T : Control
-		{
-			return All(form).OfType<T>().First();
+			return UiRobot.All<TreeView>(form).First().ContextMenu.MenuItems.Cast<MenuItem>().First(m => m.Text == text);
 		}
 
 		/// <summary>The tree's nodes, depth first.</summary>
 		static IEnumerable<TreeNode> Nodes(Form form)
 		{
-			var stack = new Stack<TreeNode>(Find<TreeView>(form).Nodes.Cast<TreeNode>().Reverse());
+			var stack = new Stack<TreeNode>(UiRobot.All<TreeView>(form).First().Nodes.Cast<TreeNode>().Reverse());
 			while (stack.Count > 0)
 			{
 				TreeNode node = stack.Pop();

@@ -109,6 +109,15 @@ namespace ObroVik.Tests
 			All<Button>(parent).First(b => b.Text.Replace("&", "") == text).PerformClick();
 		}
 
+		/// <summary>A message box's text: its labels', or, as Mono's message box draws its text, the field that keeps it.</summary>
+		public static string MessageText(Form box)
+		{
+			string text = string.Join("|", All<Label>(box).Select(c => c.Text));
+			if (text.Length > 0) return text;
+			var field = box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			return field != null ? (string)field.GetValue(box) : box.Text;
+		}
+
 		/// <summary>Answers a file dialog: types the path in its file name box and clicks Open or Save.</summary>
 		public static void ChooseFile(Form dialog, string path)
 		{

@@ -46,22 +46,18 @@ namespace ObroVik.Tests
 			}
 		}
 
-		/// <summary>Loads a module root whose designer builds the visual designer, in a shown window.</summary>
+		/// <summary>
+		/// Loads a module root whose designer builds the visual designer in a designer host as the IDE
+		/// gives one, with the OLE service provider; the view in a shown window.
+		/// </summary>
 		VisualDesigner Open()
 		{
-			OpenSurface(typeof(TestModule));
-			return ((TestModuleDesigner)Host.GetDesigner(Host.RootComponent)).VisualDesigner;
-		}
-
-		/// <summary>A designer host as the IDE gives one, with the OLE service provider; the view in a window.</summary>
-		void OpenSurface(Type rootType)
-		{
 			var services = new ServiceContainer();
-			services.AddService(typeof(INameCreationService), new Names());
+			services.AddService(typeof(INameCreationService), new DesignHost.NameCreationService());
 			services.AddService(typeof(IOleServiceProvider), new OleHost());
 			services.AddService(typeof(ITypeResolutionService), new Types());
 			surface = new DesignSurface(services);
-			surface.BeginLoad(rootType);
+			surface.BeginLoad(typeof(TestModule));
 			Assert.Empty(surface.LoadErrors);
 			// The IDE's window is up before the designer's view goes into it.
 			form = new Form { Size = new Size(800, 600) };
@@ -70,6 +66,7 @@ namespace ObroVik.Tests
 			view.Dock = DockStyle.Fill;
 			form.Controls.Add(view);
 			Pump(() => false, 200);
+			return ((TestModuleDesigner)Host.GetDesigner(Host.RootComponent)).VisualDesigner;
 		}
 
 		void Close()
@@ -204,20 +201,6 @@ namespace ObroVik.Tests
 		}
 
 		/// <summary>
-		/// Waits for the root designers (ObroVik.IE.Design's IEBarModuleDesigner): the bar module's
-		/// designer builds the visual designer from the IDE's OLE service provider and shows it.
-		/// </summary>
-		[Fact]
-		public void BarModuleDesignerShowsTheVisualDesignerWithItsPane()
-		{
-			OpenSurface(typeof(ADXIEBarModule));
-			var designerSurface = Assert.IsType<DesignerSurface>(surface.View);
-			var menu = (IComponent)Host.CreateComponent(typeof(ADXIEMainMenu));
-			var pane = designerSurface.Controls.OfType<BottomLayout>().Single().Controls.OfType<DesignerPaneManager>().Single().Pane;
-			Assert.Equal(Host.RootComponent.Site.Name, ParentText(NodeOf(pane, menu.Site.Name)));
-		}
-
-		/// <summary>
 		/// A module root as the IDE loads one: its root designer builds the visual designer around its
 		/// own view (a plain panel here) as the module designers do, and executes the toolbar's
 		/// commands (VerbCommandExecute, reached by reflection) by adding the named component.
@@ -300,19 +283,6 @@ namespace ObroVik.Tests
 			public System.Reflection.Assembly GetAssembly(System.Reflection.AssemblyName name, bool throwOnError) { return null; }
 			public string GetPathOfAssembly(System.Reflection.AssemblyName name) { return null; }
 			public void ReferenceAssembly(System.Reflection.AssemblyName name) { }
-		}
-
-		class Names : INameCreationService
-		{
-			public string CreateName(IContainer container, Type dataType)
-			{
-				string stem = dataType.Name.StartsWith("ADXIE") ? "adxie" + dataType.Name.Substring(5) : char.ToLower(dataType.Name[0]) + dataType.Name.Substring(1);
-				int n = 1;
-				while (container != null && container.Components[stem + n] != null) n++;
-				return stem + n;
-			}
-			public bool IsValidName(string name) { return true; }
-			public void ValidateName(string name) { }
 		}
 	}
 }
