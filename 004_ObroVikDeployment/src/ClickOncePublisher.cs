@@ -85,6 +85,7 @@ namespace ObroVik.Deployment
                 if (name != null)
                 {
                     AssemblyReference reference = new AssemblyReference(published);
+                    reference.ReferenceType = AssemblyReferenceType.ManagedAssembly;
                     reference.TargetPath = targetPath;
                     reference.ResolvedPath = published;
                     reference.AssemblyIdentity = new AssemblyIdentity(name.Name, name.Version.ToString(), Token(name), string.IsNullOrEmpty(name.CultureName) ? "neutral" : name.CultureName, Architecture(name));

@@ -80,6 +80,31 @@ namespace ObroVik.Tests
 		}
 
 		[Fact]
+		public void ClickOnceListsManagedDllsWithHashAndIdentity()
+		{
+			string dir = TestEnv.NewTempDir();
+			MakeOutputFolder(dir);
+			File.Copy(Path.Combine(TestEnv.BinDir, "Stubs.Advapi32.dll"), Path.Combine(dir, "out", "lib.dll"));
+			X509Certificate2 cert = MakeCertificate(dir);
+			File.WriteAllText(Path.Combine(dir, "publish.config"), Config("clickOnce",
+				"projectOutputDirectory", "out", "publishingLocation", "pub", "assemblyFileName", "lib.dll",
+				"installationUrl", "http://localhost/apps/sample.application", "certificateFile", "cert.pfx", "certificatePassword", "secret"));
+
+			string output;
+			TestEnv.RunProgram("norbevan.exe", null, out output, "/OutputType=ClickOnce", "/ConfigFile=" + Path.Combine(dir, "publish.config"), "/WorkingDirectory=" + dir);
+
+			Assert.Contains("Publisher: Successfully published", output);
+			XmlDocument application = SignedBy(cert, Path.Combine(dir, "pub", "Application Files", "sample_1_0_0_0", "lib.dll.manifest"));
+			var ns = new XmlNamespaceManager(application.NameTable);
+			ns.AddNamespace("a", "urn:schemas-microsoft-com:asm.v2");
+			ns.AddNamespace("d", SignedXml.XmlDsigNamespaceUrl);
+			XmlNode lib = application.SelectSingleNode("//a:dependentAssembly[@codebase='lib.dll']", ns);
+			Assert.Equal("Stubs.Advapi32", lib.SelectSingleNode("a:assemblyIdentity/@name", ns).Value);
+			Assert.NotEmpty(lib.SelectSingleNode("a:hash/d:DigestValue", ns).InnerText);
+			Assert.Equal("lib.dll", application.SelectSingleNode("//a:entryPoint/a:commandLine/@file", ns).Value);
+		}
+
+		[Fact]
 		public void BadCommandLineOrSettingsEndInPublisherFailed()
 		{
 			string dir = TestEnv.NewTempDir();

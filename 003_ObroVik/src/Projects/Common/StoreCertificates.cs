@@ -8,6 +8,7 @@ namespace ObroVik.Projects.Common
 	/// Finds signing certificates in the current user's My and Root stores, by hash or by the
 	/// description that the publish dialog writes ("Issued To: name; Expiration Date: date").
 	/// The publish dialog's and the command-line publisher's lookups are these.
+	/// A store that does not exist holds no certificates.
 	/// </summary>
 	internal static class StoreCertificates
 	{
@@ -105,6 +106,8 @@ namespace ObroVik.Projects.Common
 						}
 					}
 				}
+				catch (CryptographicException) {
+				}
 				finally {
 					if (store != null)
 						store.Close();
@@ -138,6 +141,8 @@ namespace ObroVik.Projects.Common
 						}
 					}
 				}
+				catch (CryptographicException) {
+				}
 				finally {
 					if (store != null) {
 						store.Close();
@@ -156,6 +161,8 @@ namespace ObroVik.Projects.Common
 								break;
 							}
 						}
+					}
+					catch (CryptographicException) {
 					}
 					finally {
 						if (store != null)  store.Close();
