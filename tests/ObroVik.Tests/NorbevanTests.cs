@@ -121,6 +121,11 @@ namespace ObroVik.Tests
 			TestEnv.RunProgram("norbevan.exe", null, out output, "/OutputType=ClickOnce", "/ConfigFile=" + config, "/WorkingDirectory=" + dir);
 			Assert.Contains("Publisher failed. The project output directory is not specified.", output);
 			Assert.False(Directory.Exists(Path.Combine(dir, "pub")));
+
+			File.WriteAllText(config, Config("clickOnce", "projectOutputDirectory", "out", "publishingLocation", "pub", "assemblyFileName", "sample.exe",
+				"installationUrl", "http://localhost/apps/sample.application", "certificateThumbprint", "00112233445566778899AABBCCDDEEFF00112233"));
+			TestEnv.RunProgram("norbevan.exe", null, out output, "/OutputType=ClickOnce", "/ConfigFile=" + config, "/WorkingDirectory=" + dir);
+			Assert.Contains("Publisher failed. The certificate is not found in the store.", output);
 		}
 
 		static void MakeOutputFolder(string dir)
