@@ -218,7 +218,14 @@ namespace ObroVik.Tests
 			Assert.True(File.Exists(Path.Combine(folder, "StandardUI.wxs")));
 			Assert.True(File.Exists(Path.Combine(folder, "XSLT", "_ContosoBar.xml")));
 			Assert.True(File.Exists(Path.Combine(folder, "Resources", "WiXDefBannerBitmap.bmp")));
+			Assert.True(File.Exists(Path.Combine(folder, "Resources", "vdwtool.exe")));
 			Assert.True(InSolution(sln, setup), SolutionPath(sln, setup));
+
+			// The solution with the setup project in it still loads, and the add-in builds again.
+			File.Delete(Path.Combine(dir, "bin", "Debug", "ContosoBar.dll"));
+			TestEnv.RunProgram(xbuild, null, out output, sln);
+			Assert.DoesNotContain("is unrecognized", output);
+			Assert.True(File.Exists(Path.Combine(dir, "bin", "Debug", "ContosoBar.dll")), output);
 		}
 
 		[Fact]
