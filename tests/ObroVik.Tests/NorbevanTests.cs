@@ -106,10 +106,10 @@ namespace ObroVik.Tests
 			File.WriteAllText(Path.Combine(dir, "out", "private", "notes.txt"), "not for publishing");
 		}
 
-		/// <summary>A self-signed code-signing certificate in cert.pfx (password "secret"), made with openssl.</summary>
-		internal static X509Certificate2 MakeCertificate(string dir)
+		/// <summary>A self-signed certificate in cert.pfx (password "secret"), made with openssl as the README makes one.</summary>
+		internal static X509Certificate2 MakeCertificate(string dir, string name = "ObroVik-Test")
 		{
-			PublishDialogTests.Run(dir, "openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 30 -subj /CN=ObroVik-Test");
+			PublishDialogTests.Run(dir, "openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 30 -subj /CN=" + name);
 			PublishDialogTests.Run(dir, "openssl", "pkcs12 -export -legacy -in cert.pem -inkey key.pem -out cert.pfx -passout pass:secret");
 			return new X509Certificate2(Path.Combine(dir, "cert.pfx"), "secret");
 		}

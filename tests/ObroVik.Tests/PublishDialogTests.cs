@@ -91,6 +91,24 @@ namespace ObroVik.Tests
 			Assert.Equal(new[] { "True", "http://example.test/help", "publisher", "secret" }, shown);
 		}
 
+		[Fact]
+		public void EditEntryLeavesTheRealEditionSelectedAndSaved()
+		{
+			string sln, projectDir, msi = MakeProject(out sln, out projectDir);
+			string shown = null;
+			new UiRobot()
+				.On<WebPublicationForm>(form => UiRobot.Pick(UiRobot.Named<ComboBox>(form, "msiEditionCmb"), "<Edit...>"), MsiRead)
+				.On<EditEditionsForm>(editions => UiRobot.Click(editions, "Close"))
+				.On<WebPublicationForm>(form => { shown = Text(form, "msiEditionCmb"); form.Close(); })
+				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("open", sln, "publish", "MyAddon")));
+
+			Assert.Equal("Public", shown);
+			var options = new System.Xml.XmlDocument();
+			options.Load(Path.Combine(projectDir, "MyAddon.publish"));
+			Assert.Equal("Public", ((System.Xml.XmlElement)options.SelectSingleNode("//application")).GetAttribute("edition"));
+			Assert.DoesNotContain("<", ((System.Xml.XmlElement)options.SelectSingleNode("//*[@supportedEditions]")).GetAttribute("supportedEditions"));
+		}
+
 		/// <summary>The dialog has read its MSI.</summary>
 		internal static bool MsiRead(WebPublicationForm form)
 		{

@@ -41,7 +41,36 @@ namespace ObroVik.Tests
 			Assert.Equal(options.SelectSingleNode("//issuedTo").InnerText, loadedIssuedTo);
 		}
 
-		static string IssuedTo(SignForm form)
+		[Fact]
+		public void PfxMadeAsTheReadmeSaysIsAccepted()
+		{
+			string dir = TestEnv.NewTempDir(), sln = TestEnv.MakeSolution(dir, "Demo");
+			// openssl's certificate carries no key usage, only the key identifiers (2.5.29.35 among them).
+			NorbevanTests.MakeCertificate(dir);
+			string pfx = Path.Combine(dir, "cert.pfx"), issuedTo = null;
+			new UiRobot()
+				.On<SignForm>(form =>
+				{
+					UiRobot.Named<CheckBox>(form, "chkSign").Checked = true;
+					UiRobot.Click(form, "Select from File...");
+				})
+				.OnTitle("Open", dialog => UiRobot.ChooseFile(dialog, pfx))
+				.On<CertificatePasswordForm>(form =>
+				{
+					UiRobot.Named<TextBox>(form, "tbPassword").Text = "secret";
+					UiRobot.Click(form, "OK");
+				})
+				.On<SignForm>(form => { issuedTo = IssuedTo(form); UiRobot.Click(form, "OK"); }, form => IssuedTo(form) != "(none)")
+				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("open", sln, "sign", "Demo")));
+
+			Assert.Equal("ObroVik-Test", issuedTo);
+			var options = new XmlDocument();
+			options.Load(Path.Combine(dir, "Demo", "Demo.sign"));
+			Assert.Equal(pfx, options.SelectSingleNode("//certificatePath").InnerText);
+			Assert.Equal("ObroVik-Test", options.SelectSingleNode("//issuedTo").InnerText);
+		}
+
+		internal static string IssuedTo(SignForm form)
 		{
 			return UiRobot.Named<ListView>(form, "detailsView").Items[0].SubItems[1].Text;
 		}

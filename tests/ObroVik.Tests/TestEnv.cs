@@ -110,6 +110,38 @@ namespace ObroVik.Tests
 		}
 
 		/// <summary>
+		/// Puts cert.pfx (password "secret") of the folder into the current user's My store with Mono's
+		/// certmgr, as the README says: its key, then its certificate. Disposing takes out the files
+		/// that this added to Mono's store folders.
+		/// </summary>
+		public static IDisposable AddToUserStore(string dir)
+		{
+			string mono = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono");
+			string[] folders = { Path.Combine(mono, "keypairs"), Path.Combine(mono, "certs", "My") };
+			var before = new HashSet<string>();
+			foreach (string folder in folders)
+				if (Directory.Exists(folder)) before.UnionWith(Directory.GetFiles(folder));
+			var added = new Cleanup(() =>
+			{
+				foreach (string folder in folders)
+					if (Directory.Exists(folder))
+						foreach (string file in Directory.GetFiles(folder))
+							if (!before.Contains(file)) File.Delete(file);
+			});
+			PublishDialogTests.Run(dir, "openssl", "x509 -in cert.pem -outform der -out cert.cer");
+			PublishDialogTests.Run(dir, "certmgr", "-importKey -c -p secret My cert.pfx");
+			PublishDialogTests.Run(dir, "certmgr", "-add -c My cert.cer");
+			return added;
+		}
+
+		class Cleanup : IDisposable
+		{
+			readonly Action action;
+			public Cleanup(Action action) { this.action = action; }
+			public void Dispose() { action(); }
+		}
+
+		/// <summary>
 		/// The root designers keep the IDE's service provider of the first designer in a static field,
 		/// as one IDE serves one process; each test is a new IDE, so the field is cleared before it.
 		/// </summary>

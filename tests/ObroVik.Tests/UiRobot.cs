@@ -118,6 +118,21 @@ namespace ObroVik.Tests
 			return field != null ? (string)field.GetValue(box) : box.Text;
 		}
 
+		/// <summary>
+		/// Picks an item of a drop-down list as a mouse click does in Mono's Windows Forms: the list
+		/// drops down, and the button is released over the item's row in it (Mono then selects the item,
+		/// raising SelectedIndexChanged, and commits it, raising SelectionChangeCommitted).
+		/// </summary>
+		public static void Pick(ComboBox combo, string item)
+		{
+			const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			combo.DroppedDown = true;
+			object list = typeof(ComboBox).GetField("listbox_ctrl", flags).GetValue(combo);
+			int top = (int)list.GetType().GetField("top_item", flags).GetValue(list);
+			var row = (System.Drawing.Rectangle)list.GetType().GetMethod("GetItemDisplayRectangle", flags).Invoke(list, new object[] { combo.FindStringExact(item), top });
+			list.GetType().GetMethod("OnMouseUp", flags).Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 1, row.X + row.Width / 2, row.Y + row.Height / 2, 0) });
+		}
+
 		/// <summary>Answers a file dialog: types the path in its file name box and clicks Open or Save.</summary>
 		public static void ChooseFile(Form dialog, string path)
 		{

@@ -657,7 +657,7 @@ namespace ObroVik.Projects.Common
               result += oid.FriendlyName;
             }
           }
-          else if (ext.Oid.FriendlyName == "Authority Key Identifier")
+          else if (ext.Oid.Value == "2.5.29.35")
           {
             // Every certificate contains an extension with the Oid 2.5.29.35, 
             // but the certificate should be ignored. 
@@ -854,7 +854,7 @@ namespace ObroVik.Projects.Common
       {
         try
         {
-          X509Certificate2UI.DisplayCertificate(certificate, this.Handle);
+          WinAPI.DisplayCertificate(certificate, this.Handle);
         }
         catch (Exception ex)
         {
@@ -970,7 +970,7 @@ namespace ObroVik.Projects.Common
                     valid = true;
                 }
               }
-              else if (ext.Oid.FriendlyName == "Authority Key Identifier")
+              else if (ext.Oid.Value == "2.5.29.35")
               {
                 // Every certificate contains an extension with the Oid 2.5.29.35, 
                 // but the certificate should be ignored. 
@@ -984,7 +984,7 @@ namespace ObroVik.Projects.Common
         if (col.Count > 0)
         {
           //Then select certificate. The user interface offers another browser.
-          X509Certificate2Collection items = X509Certificate2UI.SelectFromCollection(col,
+          X509Certificate2Collection items = WinAPI.SelectFromCollection(col,
               "Windows Security", "Select a certificate to sign your ClickOnce manifests",
               X509SelectionFlag.SingleSelection, this.Handle);
           if (items.Count > 0)

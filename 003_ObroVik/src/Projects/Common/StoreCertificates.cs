@@ -35,8 +35,8 @@ namespace ObroVik.Projects.Common
 
 		/// <summary>
 		/// Looks in the current user's My store first, then Root. A certificate with no extensions
-		/// is always a candidate. One with extensions must allow digital signature or carry the
-		/// code-signing usage. It matches when its friendly name (or CN, if there is none) and its
+		/// is always a candidate. One with extensions must allow digital signature, carry the
+		/// code-signing usage or the Authority Key Identifier. It matches when its friendly name (or CN, if there is none) and its
 		/// expiration string both equal the description, ignoring case. Returns null without
 		/// opening a store when the description has no issuer. When nothing matches, storeName is
 		/// left as Root.
@@ -73,6 +73,11 @@ namespace ObroVik.Projects.Common
 										if ((usage.FriendlyName == "Code Signing") || (usage.Value == "1.3.6.1.5.5.7.3.3"))
 											keepCert = true;
 									}
+								}
+								// The Authority Key Identifier (2.5.29.35), as the publish dialog's store
+								// selection takes it, so that the certificate chosen there is found.
+								else if (ext.Oid.Value == "2.5.29.35") {
+									keepCert = true;
 								}
 								if (keepCert)
 									break;

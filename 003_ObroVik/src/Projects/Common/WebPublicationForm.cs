@@ -383,8 +383,8 @@ namespace ObroVik.Projects.Common {
 
 		/// <summary>
 		/// Looks in the current user's My store first, then Root. A certificate with no extensions
-		/// is always a candidate. One with extensions must allow digital signature or carry the
-		/// code-signing usage. It matches when its friendly name (or CN, if there is none) and its
+		/// is always a candidate. One with extensions must allow digital signature, carry the
+		/// code-signing usage or the Authority Key Identifier. It matches when its friendly name (or CN, if there is none) and its
 		/// expiration string both equal the description, ignoring case. Returns null without
 		/// opening a store when the description has no issuer. When nothing matches, storeName is
 		/// left as Root.
@@ -468,7 +468,7 @@ namespace ObroVik.Projects.Common {
 										keepCert = true;
 								}
 							}
-							else if (ext.Oid.FriendlyName == "Authority Key Identifier") {
+							else if (ext.Oid.Value == "2.5.29.35") {
 								keepCert = true;
 							}
 							if (keepCert)
@@ -479,7 +479,7 @@ namespace ObroVik.Projects.Common {
 						filteredCerts.Add(c);
 				}
 				if (filteredCerts.Count > 0) {
-					X509Certificate2Collection col = X509Certificate2UI.SelectFromCollection(filteredCerts, "Windows Security", "Select a certificate to sign your ClickOnce manifests", X509SelectionFlag.SingleSelection, base.Handle);
+					X509Certificate2Collection col = WinAPI.SelectFromCollection(filteredCerts, "Windows Security", "Select a certificate to sign your ClickOnce manifests", X509SelectionFlag.SingleSelection, base.Handle);
 					if (col.Count > 0) {
 						// The dialog uses single selection, so the first entry is the chosen
 						// certificate.
@@ -601,8 +601,9 @@ namespace ObroVik.Projects.Common {
 
 		private void msiEditionCmb_SelectedIndexChanged(object sender, System.EventArgs e) {
 			// lockEditionUpdate lets code change the selection without it being recorded as the
-			// user's choice.
-			if (!this.lockEditionUpdate) {
+			// user's choice. A command entry ("<New...>", "<Edit...>") is never recorded: Mono raises
+			// this before SelectionChangeCommitted, which reverts to the recorded edition.
+			if (!this.lockEditionUpdate && !this.msiEditionCmb.Text.StartsWith("<")) {
 				if (!(this.editionSelectedIndex == this.msiEditionCmb.SelectedIndex)) {
 					this.editionSelectedIndex = this.msiEditionCmb.SelectedIndex;
 				}

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
 namespace ObroVik.Projects.Common
@@ -10,6 +11,8 @@ namespace ObroVik.Projects.Common
 	/// widened with new IntPtr(int), which sign-extends the predefined keys (0x80000002...) as a
 	/// 64-bit process needs. Outside Windows there is no advapi32: the Reg* calls go to the managed
 	/// stand-in Stubs.Advapi32 over Microsoft.Win32.RegistryKey, and there is no WOW64 directory.
+	/// The certificate dialogs of X509Certificate2UI (cryptui), which Mono does not implement, go to
+	/// the stand-in Stubs.CryptUI there.
 	/// </summary>
 	internal static class WinAPI
 	{
@@ -154,6 +157,23 @@ namespace ObroVik.Projects.Common
 		[DllImport("user32.dll")]
 		public static extern bool GetWindowRect(IntPtr hWnd, out RECT rect);
 		#endregion Windows
+
+		#region Certificate dialogs
+		public static X509Certificate2Collection SelectFromCollection(X509Certificate2Collection certificates, string title, string message,
+			X509SelectionFlag selectionFlag, IntPtr hwndParent)
+		{
+			return windows ? X509Certificate2UI.SelectFromCollection(certificates, title, message, selectionFlag, hwndParent)
+				: Stubs.CryptUI.SelectFromCollection(certificates, title, message, selectionFlag, hwndParent);
+		}
+
+		public static void DisplayCertificate(X509Certificate2 certificate, IntPtr hwndParent)
+		{
+			if (windows)
+				X509Certificate2UI.DisplayCertificate(certificate, hwndParent);
+			else
+				Stubs.CryptUI.DisplayCertificate(certificate, hwndParent);
+		}
+		#endregion Certificate dialogs
 
 		#region Native
 		[DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
