@@ -50,6 +50,8 @@ namespace Stubs
 					ScrollBars = ScrollBars.Both, WordWrap = false, Font = new Font(FontFamily.GenericMonospace, 9),
 					Text = certificate.ToString(true).Replace("\r\n", "\n").Replace("\n", Environment.NewLine) });
 				AddButtons(form, false);
+				// OK has the focus, so the text does not show as selected.
+				form.ActiveControl = (Control)form.AcceptButton;
 				form.ShowDialog(Control.FromHandle(hwndParent));
 			}
 		}
@@ -60,7 +62,7 @@ namespace Stubs
 				MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false };
 		}
 
-		/// <summary>OK (and Cancel) in a row at the bottom right.</summary>
+		/// <summary>OK (and Cancel right of it) in a row at the bottom right.</summary>
 		static void AddButtons(Form form, bool cancel)
 		{
 			var row = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, FlowDirection = FlowDirection.RightToLeft, Padding = new Padding(4) };
@@ -72,7 +74,6 @@ namespace Stubs
 			}
 			var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
 			row.Controls.Add(ok);
-			row.Controls.SetChildIndex(ok, 0);
 			form.AcceptButton = ok;
 			if (!cancel) form.CancelButton = ok;
 			form.Controls.Add(row);
