@@ -16,7 +16,6 @@ namespace ObroVik.Design {
             HelpPanel = new Panel();
             HelpPanel.Dock = DockStyle.Top;
             HelpPanel.Height = 27;
-            HelpPanel.Visible = false;
 
             HelpToolStrip = new ToolStrip();
             HelpToolStrip.Dock = DockStyle.Fill;

@@ -90,7 +90,8 @@ namespace Stubs.VisualStudio
 			edit.DropDownItems.Add(EditCommand("Paste", 26, StandardCommands.Paste));
 			edit.DropDownItems.Add(EditCommand("Delete", 17, StandardCommands.Delete));
 			ToolStripMenuItem verbs = new ToolStripMenuItem("Designer");
-			verbs.DropDownItems.Add("-");
+			// The IDE reads the designer's verbs as it opens the designer, before its view shows.
+			ListVerbs(verbs);
 			verbs.DropDownOpening += (s, e) => ListVerbs(verbs);
 			menu.Items.AddRange(new ToolStripItem[] { edit, verbs });
 			// The Properties window: the selected components, whose sites give the converters and editors the designer's services.

@@ -88,9 +88,9 @@ namespace ObroVik.Tests
 		}
 
 		/// <summary>
-		/// J20, J22: the design window holds the visual designer, whose pane lists an added main menu and
-		/// whose Help Panel verb shows the help panel; the Properties window shows the component picked in
-		/// the tree with the converter and editor its attributes name.
+		/// J20, J22: the design window holds the visual designer, whose pane lists an added main menu; the
+		/// Properties window shows the component picked in the tree with the converter and editor its
+		/// attributes name.
 		/// </summary>
 		[Fact]
 		public void DesignWindowShowsTheVisualDesignerItsPaneAndTheSelectedComponentsProperties()
@@ -101,7 +101,6 @@ namespace ObroVik.Tests
 			object shown = null;
 			ADXIEMainMenu menu = null;
 			GridItem items = null;
-			bool help = false;
 			new UiRobot()
 				.OnTitle("ADXIEBarModule [Design]", window =>
 				{
@@ -123,12 +122,6 @@ namespace ObroVik.Tests
 					GridItem item = grid.SelectedGridItem;
 					while (item.Parent != null) item = item.Parent;
 					items = Flatten(item).First(i => i.Label == "Items");
-					var helpPanel = UiRobot.All<BottomLayout>(window).Single().HelpPanel;
-					// The verb toggles the panel's button, which the saved layout may have left checked.
-					Verb(window, "Help Panel");
-					if (!UiRobot.All<DesignerSurface>(window).Single().IsHelpPanelVisible)
-						Verb(window, "Help Panel");
-					help = helpPanel.Visible;
 					window.Close();
 				})
 				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("design", "ADXIEBarModule")));
@@ -138,7 +131,40 @@ namespace ObroVik.Tests
 			Assert.Same(menu, shown);
 			Assert.Equal("(Items)", items.PropertyDescriptor.Converter.ConvertToString(items.Value));
 			Assert.IsType<ADXIEMainMenuCollectionEditor>(items.PropertyDescriptor.GetEditor(typeof(System.Drawing.Design.UITypeEditor)));
-			Assert.True(help);
+		}
+
+		/// <summary>J20: the help panel starts as its button says, the first Help Panel verb toggles it, and the layout saved on close shows it again.</summary>
+		[Fact]
+		public void HelpPanelStartsAsItsButtonSaysAndTheSavedLayoutBringsItBack()
+		{
+			Form first = null;
+			bool startsAsButton = false;
+			bool[] shown = new bool[3];
+			new UiRobot()
+				.OnTitle("ADXIEBar [Design]", window =>
+				{
+					first = window;
+					Panel panel = UiRobot.All<BottomLayout>(window).Single().HelpPanel;
+					startsAsButton = panel.Visible == UiRobot.All<DesignerSurface>(window).Single().IsHelpPanelVisible;
+					shown[0] = panel.Visible;
+					Verb(window, "Help Panel");
+					shown[1] = panel.Visible;
+					window.Close();
+				})
+				.On<Form>(window =>
+				{
+					shown[2] = UiRobot.All<BottomLayout>(window).Single().HelpPanel.Visible;
+					window.Close();
+				}, window => window != first && window.Text == "ADXIEBar [Design]")
+				.Run(() =>
+				{
+					Assert.Equal(0, TestEnv.RunVisualStudio("design", "ADXIEBar"));
+					Assert.Equal(0, TestEnv.RunVisualStudio("design", "ADXIEBar"));
+				});
+
+			Assert.True(startsAsButton);
+			Assert.NotEqual(shown[0], shown[1]);
+			Assert.Equal(shown[1], shown[2]);
 		}
 
 		static System.Collections.Generic.IEnumerable<GridItem> Flatten(GridItem item)
