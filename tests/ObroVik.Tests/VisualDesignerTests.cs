@@ -182,6 +182,32 @@ namespace ObroVik.Tests
 		}
 
 		[Fact]
+		public void CtrlUpMovesTheItemTheKeyWasPressedOn()
+		{
+			var designer = Open();
+			var pane = designer.PaneManager.Pane;
+			var menu = (ADXIEMainMenu)Host.CreateComponent(typeof(ADXIEMainMenu));
+			var first = (ADXIEMainMenuItem)Host.CreateComponent(typeof(ADXIEMainMenuItem));
+			var second = (ADXIEMainMenuItem)Host.CreateComponent(typeof(ADXIEMainMenuItem));
+			menu.Items.Add(first);
+			menu.Items.Add(second);
+			((IComponentChangeService)surface.GetService(typeof(IComponentChangeService))).OnComponentChanged(menu, TypeDescriptor.GetProperties(menu)["Items"], null, null);
+
+			// The key reaches the opened pane's tree as Mono's TreeView gets it: the preview, then the
+			// tree's own handling, which moves the selection up before the pane's move runs.
+			designer.PaneManager.ToggleState();
+			Pump(() => pane.Tree.Visible && pane.Tree.IsHandleCreated);
+			pane.Tree.SelectedNode = NodeOf(pane, second.Site.Name);
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			typeof(Control).GetMethod("OnPreviewKeyDown", flags).Invoke(pane.Tree.InnerTree, new object[] { new PreviewKeyDownEventArgs(Keys.Control | Keys.Up) });
+			typeof(TreeView).GetMethod("OnKeyDown", flags).Invoke(pane.Tree.InnerTree, new object[] { new KeyEventArgs(Keys.Control | Keys.Up) });
+			Pump(() => menu.Items[0] == second);
+
+			Assert.Equal(new[] { second, first }, menu.Items.Cast<object>());
+			Assert.Same(second, ((ISelectionService)surface.GetService(typeof(ISelectionService))).PrimarySelection);
+		}
+
+		[Fact]
 		public void TheSavedLayoutIsRestoredOnTheNextOpen()
 		{
 			var designer = Open();
