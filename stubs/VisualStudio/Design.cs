@@ -2,8 +2,8 @@
 // toolbar of an add-in project in its designer. A DesignSurface loads the component as its root;
 // the IDE's services the designers ask for stand behind it (the UI service with the IDE's styles,
 // names for new components, types from the project's references, the project item of the
-// designed file, whose DTE is this IDE, and its OLE service provider), and its view is shown in a
-// plain window with the Edit commands, the designer's verbs and a Properties window.
+// designed file, whose DTE is this IDE, its OLE service provider and its event binding), and its
+// view is shown in a plain window with the Edit commands, the verbs and a Properties window.
 //   VisualStudio.exe [open <solution>] design <component type>
 using System;
 using System.Collections;
@@ -30,6 +30,7 @@ namespace Stubs.VisualStudio
 			services.AddService(typeof(INameCreationService), new NameCreator());
 			services.AddService(typeof(ITypeResolutionService), types);
 			services.AddService(typeof(ObroVik.Design.IOleServiceProvider), new OleServices(services));
+			services.AddService(typeof(IEventBindingService), new EventBindings());
 			FileItem item = null;
 			if (Program.Dte.solution.projects.Count > 0)
 			{
@@ -171,6 +172,75 @@ namespace Stubs.VisualStudio
 		public object GetService(Type serviceType) => serviceType == typeof(ObroVik.Design.IOleServiceProvider) ? null : ide.GetService(serviceType);
 
 		public int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject) => throw new NotImplementedException();
+	}
+
+	/// <summary>
+	/// The IDE's event binding: a component's event is bound, through the event's property, to a handler
+	/// named after the component and the event ("adxieBarModule1_Load"); showing the code prints the
+	/// handler that the IDE would open in the code window.
+	/// </summary>
+	class EventBindings : IEventBindingService
+	{
+		// The designed class's handlers with their event types, and the handler of each component's event.
+		readonly Hashtable methods = new Hashtable();
+		readonly Hashtable handlers = new Hashtable();
+
+		public string CreateUniqueMethodName(IComponent component, EventDescriptor e)
+		{
+			string name = component.Site.Name + "_" + e.Name;
+			for (int n = 1; methods.Contains(name); n++)
+				name = component.Site.Name + "_" + e.Name + n;
+			return name;
+		}
+
+		public ICollection GetCompatibleMethods(EventDescriptor e)
+		{
+			ArrayList compatible = new ArrayList();
+			foreach (DictionaryEntry method in methods)
+				if ((Type)method.Value == e.EventType)
+					compatible.Add(method.Key);
+			return compatible;
+		}
+
+		public PropertyDescriptor GetEventProperty(EventDescriptor e) => new EventProperty(this, e);
+
+		public bool ShowCode(IComponent component, EventDescriptor e)
+		{
+			Console.WriteLine("Show code: " + handlers[Tuple.Create((object)component, e.Name)]);
+			return true;
+		}
+
+		public EventDescriptor GetEvent(PropertyDescriptor property) => throw new NotImplementedException();
+		public PropertyDescriptorCollection GetEventProperties(EventDescriptorCollection events) => throw new NotImplementedException();
+		public bool ShowCode() => throw new NotImplementedException();
+		public bool ShowCode(int lineNumber) => throw new NotImplementedException();
+
+		/// <summary>An event as a property: its value is the name of the handler bound to it.</summary>
+		class EventProperty : PropertyDescriptor
+		{
+			readonly EventBindings bindings;
+			readonly EventDescriptor e;
+
+			internal EventProperty(EventBindings bindings, EventDescriptor e) : base(e.Name, null)
+			{
+				this.bindings = bindings;
+				this.e = e;
+			}
+
+			public override Type ComponentType => e.ComponentType;
+			public override Type PropertyType => typeof(string);
+			public override bool IsReadOnly => false;
+			public override bool CanResetValue(object component) => false;
+			public override void ResetValue(object component) => throw new NotImplementedException();
+			public override bool ShouldSerializeValue(object component) => GetValue(component) != null;
+			public override object GetValue(object component) => bindings.handlers[Tuple.Create(component, e.Name)];
+
+			public override void SetValue(object component, object value)
+			{
+				bindings.handlers[Tuple.Create(component, e.Name)] = value;
+				bindings.methods[value] = e.EventType;
+			}
+		}
 	}
 
 	/// <summary>The IDE's UI service: its dialogs and messages, and the styles of its theme.</summary>

@@ -1,5 +1,7 @@
 using System.ComponentModel;
+using System.ComponentModel.Design;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using ObroVik.Design;
 using ObroVik.IE;
@@ -165,6 +167,45 @@ namespace ObroVik.Tests
 			Assert.True(startsAsButton);
 			Assert.NotEqual(shown[0], shown[1]);
 			Assert.Equal(shown[1], shown[2]);
+		}
+
+		/// <summary>
+		/// J20: a double click on the module in the pane binds its default event through the IDE's event
+		/// binding service, which shows the handler; the designer's transaction is closed, so the window
+		/// closes normally.
+		/// </summary>
+		[Fact]
+		public void DoubleClickInThePaneBindsTheDefaultEventAndShowsItsHandler()
+		{
+			var output = new System.IO.StringWriter();
+			var console = System.Console.Out;
+			bool inTransaction = true;
+			System.Console.SetOut(output);
+			try
+			{
+				new UiRobot()
+					.OnTitle("ADXIEBarModule [Design]", window =>
+					{
+						var pane = UiRobot.All<DesignerPaneManager>(window).Single().Pane;
+						var node = VisualDesignerTests.NodeOf(pane, "adxieBarModule1");
+						pane.Tree.SelectedNode = node;
+						typeof(TreeView).GetMethod("OnNodeMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+							.Invoke(pane.Tree.InnerTree, new object[] { new TreeNodeMouseClickEventArgs(node.TreeNode, MouseButtons.Left, 2, 0, 0) });
+					})
+					.On<Form>(window =>
+					{
+						inTransaction = ((IDesignerHost)Components(window)[0].Site.GetService(typeof(IDesignerHost))).InTransaction;
+						window.Close();
+					}, window => window.Text == "ADXIEBarModule [Design]" && output.ToString().Contains("Show code"))
+					.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("design", "ADXIEBarModule")));
+			}
+			finally
+			{
+				System.Console.SetOut(console);
+			}
+
+			Assert.Contains("Show code: adxieBarModule1_Load", output.ToString());
+			Assert.False(inTransaction);
 		}
 
 		static System.Collections.Generic.IEnumerable<GridItem> Flatten(GridItem item)
