@@ -504,6 +504,8 @@ namespace ObroVik.IE.Design {
 				else {
 					Undo();
 				}
+				if (Context != null && savedLists.Count > 0)
+					Context.OnComponentChanged();
 				removedItems.Clear();
 				madeItems.Clear();
 				SaveSize();
@@ -522,8 +524,6 @@ namespace ObroVik.IE.Design {
 				}
 				foreach (object item in madeItems)
 					Destroy(item);
-				if (Context != null && savedLists.Count > 0)
-					Context.OnComponentChanged();
 			}
 
 			private void SaveList(object owner, PropertyDescriptor property, IList list) {

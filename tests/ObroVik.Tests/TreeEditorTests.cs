@@ -121,8 +121,11 @@ namespace ObroVik.Tests
 					menu.Items.Add(file);
 					design.ShowDialogs = true;
 					DesignerVerb edit = ((ComponentDesigner)design.Host.GetDesigner(menu)).Verbs.Cast<DesignerVerb>().Single();
+					var changed = new List<object>();
+					((IComponentChangeService)design.Host.GetService(typeof(IComponentChangeService))).ComponentChanged += (s, e) => changed.Add(e.Component);
 
-					// Add a menu, nest an item in it and move it before the existing one; OK keeps it.
+					// Add a menu, nest an item in it and move it before the existing one; OK keeps it and
+					// tells the host that the menu's items changed, so the designer's pane follows.
 					var user = new User();
 					user.Steps.Add(form =>
 					{
@@ -130,11 +133,13 @@ namespace ObroVik.Tests
 						user.Click(form, "Menu Item");
 						user.Select(form, "adxieMainMenuItem2");
 						user.Click(form, "Move Up");
+						changed.Clear();
 						UiRobot.Click(form, "OK");
 					});
 					user.Start();
 					edit.Invoke();
 					user.Check();
+					Assert.Contains(menu, changed);
 					var added = menu.Items[0];
 					Assert.Equal(new[] { added, file }, menu.Items.Cast<object>());
 					Assert.Equal(new[] { "adxieMenuItem2" }, added.Items.Cast<ADXIECustomMenuItem>().Select(i => i.Caption));
