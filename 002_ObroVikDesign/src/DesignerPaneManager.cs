@@ -183,6 +183,10 @@ namespace ObroVik.Design {
             IComponent component;
             using (DesignerTransaction transaction = host.CreateTransaction("Add " + type.Name)) {
                 component = host.CreateComponent(type);
+                IComponentInitializer initializer = host.GetDesigner(component) as IComponentInitializer;
+                if (initializer != null) {
+                    initializer.InitializeNewComponent(null);
+                }
                 if (parent.Collection != null && parent.IsTypeSupported(type.FullName)) {
                     ChangeCollection(parent, delegate(IList items) { items.Add(component); });
                 }

@@ -171,14 +171,16 @@ namespace ObroVik.Tests
 			Assert.Equal(1, item.Items.Count);
 			Assert.Equal(popup.Site.Name, ParentText(NodeOf(pane, leaf.Site.Name)));
 
-			// Add on the popup offers the menu item types and puts the new item into it.
+			// Add on the popup offers the menu item types and puts the new item into it; its designer
+			// names it after its site.
 			pane.Tree.SelectedNode = NodeOf(pane, popup.Site.Name);
 			var addable = ((ComponentTreePane)pane).GetAddableTypes();
 			Assert.Equal(new[] { "ADXIEMenuItem", "ADXIEPopupMenuItem", "ADXIESeparatorMenuItem" }, addable.ToArray());
-			pane.ProcessToolClick("ADXIESeparatorMenuItem");
+			pane.ProcessToolClick("ADXIEMenuItem");
 			Pump(() => popup.Items.Count == 2);
-			Assert.IsType<ADXIESeparatorMenuItem>(popup.Items[1]);
-			Assert.Equal(popup.Site.Name, ParentText(NodeOf(pane, popup.Items[1].Site.Name)));
+			var added = Assert.IsType<ADXIEMenuItem>(popup.Items[1]);
+			Assert.Equal(popup.Site.Name, ParentText(NodeOf(pane, added.Site.Name)));
+			Assert.Equal(added.Site.Name, added.Caption);
 		}
 
 		[Fact]
