@@ -134,10 +134,16 @@ namespace Stubs.VisualStudio
 			});
 		}
 
+		/// <summary>The verbs, as the IDE's menu command service offers them: the selected component's designer's, then the root designer's.</summary>
 		void ListVerbs(ToolStripMenuItem menu)
 		{
 			menu.DropDownItems.Clear();
-			foreach (DesignerVerb verb in host.GetDesigner(host.RootComponent).Verbs)
+			IComponent selected = ((ISelectionService)host.GetService(typeof(ISelectionService))).PrimarySelection as IComponent;
+			ArrayList verbs = new ArrayList();
+			if (selected != null && selected != host.RootComponent)
+				verbs.AddRange(host.GetDesigner(selected).Verbs);
+			verbs.AddRange(host.GetDesigner(host.RootComponent).Verbs);
+			foreach (DesignerVerb verb in verbs)
 			{
 				DesignerVerb v = verb;
 				menu.DropDownItems.Add(new ToolStripMenuItem(v.Text, null, (s, e) => Run(v)) { Checked = v.Checked, Enabled = v.Enabled });

@@ -208,6 +208,35 @@ namespace ObroVik.Tests
 			Assert.False(inTransaction);
 		}
 
+		/// <summary>J23: the Designer menu offers the selected component's verbs with the root's, as the IDE's menu command service does.</summary>
+		[Fact]
+		public void DesignerMenuOffersTheSelectedComponentsVerbsWithTheRoots()
+		{
+			string[] verbs = null;
+			string editorTitle = null;
+			new UiRobot()
+				.OnTitle("ADXIEBarModule [Design]", window =>
+				{
+					// The new main menu is the selected component.
+					Verb(window, "Add Main Menu");
+					ToolStripMenuItem menu = (ToolStripMenuItem)window.MainMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "Designer");
+					menu.ShowDropDown();
+					verbs = menu.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
+					menu.HideDropDown();
+					Verb(window, "Edit Items");
+				})
+				.On<ADXIECustomTreeViewCollectionEditor.ADXIECustomCollectionForm>(editor =>
+				{
+					editorTitle = editor.Text;
+					UiRobot.Click(editor, "Cancel");
+				})
+				.OnTitle("ADXIEBarModule [Design]", window => window.Close())
+				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("design", "ADXIEBarModule")));
+
+			Assert.Equal(new[] { "Edit Items", "Add Main Menu", "Add Keyboard Shortcut", "Add HTML Events", "Edit Context Menu Items", "Help Panel", "About..." }, verbs);
+			Assert.Equal("ADXIEMainMenu Items Collection", editorTitle);
+		}
+
 		static System.Collections.Generic.IEnumerable<GridItem> Flatten(GridItem item)
 		{
 			return new[] { item }.Concat(item.GridItems.Cast<GridItem>().SelectMany(Flatten));
