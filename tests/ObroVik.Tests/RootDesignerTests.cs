@@ -1,5 +1,7 @@
 using System.ComponentModel;
+using System.ComponentModel.Design;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using ObroVik.Design;
 using ObroVik.IE;
@@ -88,9 +90,9 @@ namespace ObroVik.Tests
 		}
 
 		/// <summary>
-		/// J20, J22: the design window holds the visual designer, whose pane lists an added main menu and
-		/// whose Help Panel verb shows the help panel; the Properties window shows the component picked in
-		/// the tree with the converter and editor its attributes name.
+		/// J20, J22: the design window holds the visual designer, whose pane lists an added main menu; the
+		/// Properties window shows the component picked in the tree with the converter and editor its
+		/// attributes name.
 		/// </summary>
 		[Fact]
 		public void DesignWindowShowsTheVisualDesignerItsPaneAndTheSelectedComponentsProperties()
@@ -101,7 +103,6 @@ namespace ObroVik.Tests
 			object shown = null;
 			ADXIEMainMenu menu = null;
 			GridItem items = null;
-			bool help = false;
 			new UiRobot()
 				.OnTitle("ADXIEBarModule [Design]", window =>
 				{
@@ -123,12 +124,6 @@ namespace ObroVik.Tests
 					GridItem item = grid.SelectedGridItem;
 					while (item.Parent != null) item = item.Parent;
 					items = Flatten(item).First(i => i.Label == "Items");
-					var helpPanel = UiRobot.All<BottomLayout>(window).Single().HelpPanel;
-					// The verb toggles the panel's button, which the saved layout may have left checked.
-					Verb(window, "Help Panel");
-					if (!UiRobot.All<DesignerSurface>(window).Single().IsHelpPanelVisible)
-						Verb(window, "Help Panel");
-					help = helpPanel.Visible;
 					window.Close();
 				})
 				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("design", "ADXIEBarModule")));
@@ -138,7 +133,108 @@ namespace ObroVik.Tests
 			Assert.Same(menu, shown);
 			Assert.Equal("(Items)", items.PropertyDescriptor.Converter.ConvertToString(items.Value));
 			Assert.IsType<ADXIEMainMenuCollectionEditor>(items.PropertyDescriptor.GetEditor(typeof(System.Drawing.Design.UITypeEditor)));
-			Assert.True(help);
+		}
+
+		/// <summary>J20: the help panel starts as its button says, the first Help Panel verb toggles it, and the layout saved on close shows it again.</summary>
+		[Fact]
+		public void HelpPanelStartsAsItsButtonSaysAndTheSavedLayoutBringsItBack()
+		{
+			Form first = null;
+			bool startsAsButton = false;
+			bool[] shown = new bool[3];
+			new UiRobot()
+				.OnTitle("ADXIEBar [Design]", window =>
+				{
+					first = window;
+					Panel panel = UiRobot.All<BottomLayout>(window).Single().HelpPanel;
+					startsAsButton = panel.Visible == UiRobot.All<DesignerSurface>(window).Single().IsHelpPanelVisible;
+					shown[0] = panel.Visible;
+					Verb(window, "Help Panel");
+					shown[1] = panel.Visible;
+					window.Close();
+				})
+				.On<Form>(window =>
+				{
+					shown[2] = UiRobot.All<BottomLayout>(window).Single().HelpPanel.Visible;
+					window.Close();
+				}, window => window != first && window.Text == "ADXIEBar [Design]")
+				.Run(() =>
+				{
+					Assert.Equal(0, TestEnv.RunVisualStudio("design", "ADXIEBar"));
+					Assert.Equal(0, TestEnv.RunVisualStudio("design", "ADXIEBar"));
+				});
+
+			Assert.True(startsAsButton);
+			Assert.NotEqual(shown[0], shown[1]);
+			Assert.Equal(shown[1], shown[2]);
+		}
+
+		/// <summary>
+		/// J20: a double click on the module in the pane binds its default event through the IDE's event
+		/// binding service, which shows the handler; the designer's transaction is closed, so the window
+		/// closes normally.
+		/// </summary>
+		[Fact]
+		public void DoubleClickInThePaneBindsTheDefaultEventAndShowsItsHandler()
+		{
+			var output = new System.IO.StringWriter();
+			var console = System.Console.Out;
+			bool inTransaction = true;
+			System.Console.SetOut(output);
+			try
+			{
+				new UiRobot()
+					.OnTitle("ADXIEBarModule [Design]", window =>
+					{
+						var pane = UiRobot.All<DesignerPaneManager>(window).Single().Pane;
+						var node = VisualDesignerTests.NodeOf(pane, "adxieBarModule1");
+						pane.Tree.SelectedNode = node;
+						typeof(TreeView).GetMethod("OnNodeMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+							.Invoke(pane.Tree.InnerTree, new object[] { new TreeNodeMouseClickEventArgs(node.TreeNode, MouseButtons.Left, 2, 0, 0) });
+					})
+					.On<Form>(window =>
+					{
+						inTransaction = ((IDesignerHost)Components(window)[0].Site.GetService(typeof(IDesignerHost))).InTransaction;
+						window.Close();
+					}, window => window.Text == "ADXIEBarModule [Design]" && output.ToString().Contains("Show code"))
+					.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("design", "ADXIEBarModule")));
+			}
+			finally
+			{
+				System.Console.SetOut(console);
+			}
+
+			Assert.Contains("Show code: adxieBarModule1_Load", output.ToString());
+			Assert.False(inTransaction);
+		}
+
+		/// <summary>J23: the Designer menu offers the selected component's verbs with the root's, as the IDE's menu command service does.</summary>
+		[Fact]
+		public void DesignerMenuOffersTheSelectedComponentsVerbsWithTheRoots()
+		{
+			string[] verbs = null;
+			string editorTitle = null;
+			new UiRobot()
+				.OnTitle("ADXIEBarModule [Design]", window =>
+				{
+					// The new main menu is the selected component.
+					Verb(window, "Add Main Menu");
+					ToolStripMenuItem menu = (ToolStripMenuItem)window.MainMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "Designer");
+					menu.ShowDropDown();
+					verbs = menu.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
+					menu.HideDropDown();
+					Verb(window, "Edit Items");
+				})
+				.On<ADXIECustomTreeViewCollectionEditor.ADXIECustomCollectionForm>(editor =>
+				{
+					editorTitle = editor.Text;
+					UiRobot.Click(editor, "Cancel");
+				})
+				.OnTitle("ADXIEBarModule [Design]", window => window.Close())
+				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("design", "ADXIEBarModule")));
+
+			Assert.Equal(new[] { "Edit Items", "Add Main Menu", "Add Keyboard Shortcut", "Add HTML Events", "Edit Context Menu Items", "Help Panel", "About..." }, verbs);
+			Assert.Equal("ADXIEMainMenu Items Collection", editorTitle);
 		}
 
 		static System.Collections.Generic.IEnumerable<GridItem> Flatten(GridItem item)

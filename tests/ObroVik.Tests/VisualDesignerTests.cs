@@ -171,14 +171,42 @@ namespace ObroVik.Tests
 			Assert.Equal(1, item.Items.Count);
 			Assert.Equal(popup.Site.Name, ParentText(NodeOf(pane, leaf.Site.Name)));
 
-			// Add on the popup offers the menu item types and puts the new item into it.
+			// Add on the popup offers the menu item types and puts the new item into it; its designer
+			// names it after its site.
 			pane.Tree.SelectedNode = NodeOf(pane, popup.Site.Name);
 			var addable = ((ComponentTreePane)pane).GetAddableTypes();
 			Assert.Equal(new[] { "ADXIEMenuItem", "ADXIEPopupMenuItem", "ADXIESeparatorMenuItem" }, addable.ToArray());
-			pane.ProcessToolClick("ADXIESeparatorMenuItem");
+			pane.ProcessToolClick("ADXIEMenuItem");
 			Pump(() => popup.Items.Count == 2);
-			Assert.IsType<ADXIESeparatorMenuItem>(popup.Items[1]);
-			Assert.Equal(popup.Site.Name, ParentText(NodeOf(pane, popup.Items[1].Site.Name)));
+			var added = Assert.IsType<ADXIEMenuItem>(popup.Items[1]);
+			Assert.Equal(popup.Site.Name, ParentText(NodeOf(pane, added.Site.Name)));
+			Assert.Equal(added.Site.Name, added.Caption);
+		}
+
+		[Fact]
+		public void CtrlUpMovesTheItemTheKeyWasPressedOn()
+		{
+			var designer = Open();
+			var pane = designer.PaneManager.Pane;
+			var menu = (ADXIEMainMenu)Host.CreateComponent(typeof(ADXIEMainMenu));
+			var first = (ADXIEMainMenuItem)Host.CreateComponent(typeof(ADXIEMainMenuItem));
+			var second = (ADXIEMainMenuItem)Host.CreateComponent(typeof(ADXIEMainMenuItem));
+			menu.Items.Add(first);
+			menu.Items.Add(second);
+			((IComponentChangeService)surface.GetService(typeof(IComponentChangeService))).OnComponentChanged(menu, TypeDescriptor.GetProperties(menu)["Items"], null, null);
+
+			// The key reaches the opened pane's tree as Mono's TreeView gets it: the preview, then the
+			// tree's own handling, which moves the selection up before the pane's move runs.
+			designer.PaneManager.ToggleState();
+			Pump(() => pane.Tree.Visible && pane.Tree.IsHandleCreated);
+			pane.Tree.SelectedNode = NodeOf(pane, second.Site.Name);
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			typeof(Control).GetMethod("OnPreviewKeyDown", flags).Invoke(pane.Tree.InnerTree, new object[] { new PreviewKeyDownEventArgs(Keys.Control | Keys.Up) });
+			typeof(TreeView).GetMethod("OnKeyDown", flags).Invoke(pane.Tree.InnerTree, new object[] { new KeyEventArgs(Keys.Control | Keys.Up) });
+			Pump(() => menu.Items[0] == second);
+
+			Assert.Equal(new[] { second, first }, menu.Items.Cast<object>());
+			Assert.Same(second, ((ISelectionService)surface.GetService(typeof(ISelectionService))).PrimarySelection);
 		}
 
 		[Fact]
