@@ -95,18 +95,26 @@ namespace ObroVik.Tests
 		public void EditEntryLeavesTheRealEditionSelectedAndSaved()
 		{
 			string sln, projectDir, msi = MakeProject(out sln, out projectDir);
+			File.WriteAllText(Path.Combine(projectDir, "MyAddon.publish"), "<publishConfiguration version=\"1.0\" lastOpenedMSI=\"" + msi
+				+ "\"><application version=\"1.2.3\" language=\"1033\"><preferences supportedEditions=\"Public\" /></application></publishConfiguration>");
 			string shown = null;
 			new UiRobot()
 				.On<WebPublicationForm>(form => UiRobot.Pick(UiRobot.Named<ComboBox>(form, "msiEditionCmb"), "<Edit...>"), MsiRead)
 				.On<EditEditionsForm>(editions => UiRobot.Click(editions, "Close"))
-				.On<WebPublicationForm>(form => { shown = Text(form, "msiEditionCmb"); form.Close(); })
+				.On<WebPublicationForm>(form =>
+				{
+					shown = Text(form, "msiEditionCmb");
+					// Another edition then takes the place of the one before it among the supported editions.
+					UiRobot.Pick(UiRobot.Named<ComboBox>(form, "msiEditionCmb"), "Test");
+					form.Close();
+				})
 				.Run(() => Assert.Equal(0, TestEnv.RunVisualStudio("open", sln, "publish", "MyAddon")));
 
 			Assert.Equal("Public", shown);
 			var options = new System.Xml.XmlDocument();
 			options.Load(Path.Combine(projectDir, "MyAddon.publish"));
-			Assert.Equal("Public", ((System.Xml.XmlElement)options.SelectSingleNode("//application")).GetAttribute("edition"));
-			Assert.DoesNotContain("<", ((System.Xml.XmlElement)options.SelectSingleNode("//*[@supportedEditions]")).GetAttribute("supportedEditions"));
+			Assert.Equal("Test", ((System.Xml.XmlElement)options.SelectSingleNode("//application")).GetAttribute("edition"));
+			Assert.Equal("Test", ((System.Xml.XmlElement)options.SelectSingleNode("//*[@supportedEditions]")).GetAttribute("supportedEditions"));
 		}
 
 		/// <summary>The dialog has read its MSI.</summary>

@@ -139,6 +139,7 @@ namespace ObroVik.Projects.Common {
                     }
                 }
             }
+            this.editionSelectedIndex = this.msiEditionCmb.SelectedIndex;
             this.lockEditionUpdate = false;
         }
     }

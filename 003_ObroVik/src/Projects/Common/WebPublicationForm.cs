@@ -601,9 +601,10 @@ namespace ObroVik.Projects.Common {
 
 		private void msiEditionCmb_SelectedIndexChanged(object sender, System.EventArgs e) {
 			// lockEditionUpdate lets code change the selection without it being recorded as the
-			// user's choice. A command entry ("<New...>", "<Edit...>") is never recorded: Mono raises
-			// this before SelectionChangeCommitted, which reverts to the recorded edition.
-			if (!this.lockEditionUpdate && !this.msiEditionCmb.Text.StartsWith("<")) {
+			// user's choice. A choice in the dropped-down list is recorded when it is committed (Mono
+			// raises this before SelectionChangeCommitted, which reads the edition recorded before),
+			// and a command entry ("<New...>", "<Edit...>") is never recorded.
+			if (!this.lockEditionUpdate && !this.msiEditionCmb.DroppedDown && !this.msiEditionCmb.Text.StartsWith("<")) {
 				if (!(this.editionSelectedIndex == this.msiEditionCmb.SelectedIndex)) {
 					this.editionSelectedIndex = this.msiEditionCmb.SelectedIndex;
 				}
