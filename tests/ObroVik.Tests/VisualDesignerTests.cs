@@ -184,10 +184,11 @@ namespace ObroVik.Tests
 		}
 
 		[Fact]
-		public void CtrlUpMovesTheItemTheKeyWasPressedOn()
+		public void KeysAndRightClickActOnTheItemTheyReach()
 		{
 			var designer = Open();
 			var pane = designer.PaneManager.Pane;
+			var selection = (ISelectionService)surface.GetService(typeof(ISelectionService));
 			var menu = (ADXIEMainMenu)Host.CreateComponent(typeof(ADXIEMainMenu));
 			var first = (ADXIEMainMenuItem)Host.CreateComponent(typeof(ADXIEMainMenuItem));
 			var second = (ADXIEMainMenuItem)Host.CreateComponent(typeof(ADXIEMainMenuItem));
@@ -195,18 +196,29 @@ namespace ObroVik.Tests
 			menu.Items.Add(second);
 			((IComponentChangeService)surface.GetService(typeof(IComponentChangeService))).OnComponentChanged(menu, TypeDescriptor.GetProperties(menu)["Items"], null, null);
 
-			// The key reaches the opened pane's tree as Mono's TreeView gets it: the preview, then the
-			// tree's own handling, which moves the selection up before the pane's move runs.
+			// A key reaches the opened pane's tree as Mono's TreeView gets it: the preview, then the
+			// tree's own handling. Down selects the next item, Ctrl+Up moves the selected one up.
 			designer.PaneManager.ToggleState();
 			Pump(() => pane.Tree.Visible && pane.Tree.IsHandleCreated);
-			pane.Tree.SelectedNode = NodeOf(pane, second.Site.Name);
 			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-			typeof(Control).GetMethod("OnPreviewKeyDown", flags).Invoke(pane.Tree.InnerTree, new object[] { new PreviewKeyDownEventArgs(Keys.Control | Keys.Up) });
-			typeof(TreeView).GetMethod("OnKeyDown", flags).Invoke(pane.Tree.InnerTree, new object[] { new KeyEventArgs(Keys.Control | Keys.Up) });
+			Action<Keys> press = keys =>
+			{
+				typeof(Control).GetMethod("OnPreviewKeyDown", flags).Invoke(pane.Tree.InnerTree, new object[] { new PreviewKeyDownEventArgs(keys) });
+				typeof(TreeView).GetMethod("OnKeyDown", flags).Invoke(pane.Tree.InnerTree, new object[] { new KeyEventArgs(keys) });
+			};
+			pane.Tree.SelectedNode = NodeOf(pane, menu.Site.Name);
+			press(Keys.Down);
+			Assert.Same(first, selection.PrimarySelection);
+			press(Keys.Down);
+			press(Keys.Control | Keys.Up);
 			Pump(() => menu.Items[0] == second);
-
 			Assert.Equal(new[] { second, first }, menu.Items.Cast<object>());
-			Assert.Same(second, ((ISelectionService)surface.GetService(typeof(ISelectionService))).PrimarySelection);
+			Assert.Same(second, selection.PrimarySelection);
+
+			// A right click selects the item under the mouse before the context menu asks what it can add.
+			Rectangle bounds = NodeOf(pane, menu.Site.Name).TreeNode.Bounds;
+			typeof(Control).GetMethod("OnMouseDown", flags).Invoke(pane.Tree.InnerTree, new object[] { new MouseEventArgs(MouseButtons.Right, 1, bounds.X + 2, bounds.Y + bounds.Height / 2, 0) });
+			Assert.Same(menu, selection.PrimarySelection);
 		}
 
 		[Fact]

@@ -256,7 +256,7 @@ namespace ObroVik.Design.Controls {
 
         public TreeViewPane() {
             root = new TreeViewNode(this, null);
-            InnerTree = new TreeView();
+            InnerTree = new PaneTreeView();
             InnerTree.Dock = DockStyle.Fill;
             InnerTree.HideSelection = false;
             InnerTree.BorderStyle = BorderStyle.None;
@@ -273,9 +273,25 @@ namespace ObroVik.Design.Controls {
             InnerTree.GiveFeedback += (s, e) => OnGiveFeedback(e);
             InnerTree.MouseUp += (s, e) => OnMouseUp(e);
             InnerTree.NodeMouseDoubleClick += (s, e) => OnDoubleClick(EventArgs.Empty);
-            InnerTree.NodeMouseClick += (s, e) => { if (e.Button == MouseButtons.Right) InnerTree.SelectedNode = e.Node; };
+            // A right click selects its node before the context menu opens (under Mono the menu opens
+            // before NodeMouseClick).
+            InnerTree.MouseDown += (s, e) => { if (e.Button == MouseButtons.Right && InnerTree.GetNodeAt(e.Location) != null) InnerTree.SelectedNode = InnerTree.GetNodeAt(e.Location); };
             Controls.Add(InnerTree);
             nodeControls.Add(new NodeIcon(this));
+        }
+
+        /// <summary>
+        /// Leaves the arrow keys without Shift to the pane, which moves the selection or the component
+        /// on them (Mono's TreeView would move the selection itself before raising KeyDown).
+        /// </summary>
+        private class PaneTreeView : TreeView {
+            protected override void OnKeyDown(KeyEventArgs e) {
+                if (!e.Shift && (e.KeyCode == Keys.Up || e.KeyCode == Keys.Down || e.KeyCode == Keys.Left || e.KeyCode == Keys.Right)) {
+                    e.Handled = true;
+                    return;
+                }
+                base.OnKeyDown(e);
+            }
         }
 
         public TreeModel Model {
