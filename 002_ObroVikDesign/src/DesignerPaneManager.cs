@@ -196,7 +196,11 @@ namespace ObroVik.Design {
             if (info != null && parent.Collection != null && parent.Collection.Contains(component)) {
                 Reparent(info, parent, -1, true);
             }
-            Select(component, SelectionTypes.Replace);
+            // Selected through the host's selection service, so that the tree selects the new node too.
+            ISelectionService selection = (ISelectionService)host.GetService(typeof(ISelectionService));
+            if (selection != null) {
+                selection.SetSelectedComponents(new object[] { component }, SelectionTypes.Replace);
+            }
         }
 
         /// <summary>Deletes the component with its children.</summary>

@@ -180,6 +180,7 @@ namespace ObroVik.Tests
 			Pump(() => popup.Items.Count == 2);
 			var added = Assert.IsType<ADXIEMenuItem>(popup.Items[1]);
 			Assert.Equal(popup.Site.Name, ParentText(NodeOf(pane, added.Site.Name)));
+			Assert.Same(NodeOf(pane, added.Site.Name), pane.Tree.SelectedNode);
 			Assert.Equal(added.Site.Name, added.Caption);
 		}
 
