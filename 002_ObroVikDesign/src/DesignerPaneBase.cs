@@ -766,7 +766,6 @@ namespace ObroVik.Design {
         }
 
         protected void MoveComponent(MovingDirection direction) {
-            Tree.SelectedNode = targetNode;
             if (Tree.SelectedNode != null) {
                 if (direction == MovingDirection.Up || direction == MovingDirection.Down) {
                     int controlId = GetControlInfoKey(TreeModel.FindNode(Tree.GetPath(Tree.SelectedNode)));
@@ -1249,7 +1248,6 @@ namespace ObroVik.Design {
         protected ToolStripProfessionalRenderer vsCTXRenderer;
         private System.Windows.Forms.Timer clickTimer;
         private string targetAction = string.Empty;
-        private TreeViewNode targetNode;
         private bool busy = false;
 
         #endregion Private Fields
@@ -1404,7 +1402,6 @@ namespace ObroVik.Design {
         /// </summary>
         internal void ProcessToolClick(string actionName) {
             this.targetAction = actionName;
-            this.targetNode = Tree.SelectedNode;
             clickTimer.Enabled = true;
         }
 
