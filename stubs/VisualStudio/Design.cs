@@ -193,10 +193,10 @@ namespace Stubs.VisualStudio
 
 		public string CreateUniqueMethodName(IComponent component, EventDescriptor e)
 		{
-			string name = component.Site.Name + "_" + e.Name;
-			for (int n = 1; methods.Contains(name); n++)
-				name = component.Site.Name + "_" + e.Name + n;
-			return name;
+			string name = component.Site.Name + "_" + e.Name, unique = name;
+			for (int n = 1; methods.Contains(unique); n++)
+				unique = name + n;
+			return unique;
 		}
 
 		public ICollection GetCompatibleMethods(EventDescriptor e)
