@@ -92,7 +92,7 @@ namespace ObroVik.Tests
 		}
 
 		[Fact]
-		public void EditEntryLeavesTheRealEditionSelectedAndSaved()
+		public void EditEntryKeepsTheRealEditionAndAnotherChoiceTakesItsPlace()
 		{
 			string sln, projectDir, msi = MakeProject(out sln, out projectDir);
 			File.WriteAllText(Path.Combine(projectDir, "MyAddon.publish"), "<publishConfiguration version=\"1.0\" lastOpenedMSI=\"" + msi
