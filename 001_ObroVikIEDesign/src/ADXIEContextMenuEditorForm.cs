@@ -750,6 +750,12 @@ namespace ObroVik.IE.Design {
 						this.createdItems.Remove(item.Value);
 						this.listBox.SelectedNode.Remove();
 						this.listBox.SelectedNode = null;
+
+						object[] newItems = new object[this.listBox.Nodes[0].Nodes.Count];
+						for (int i = 0; i < newItems.Length; i++) {
+							newItems[i] = ((ListItem)this.listBox.Nodes[0].Nodes[i].Tag).Value;
+						}
+						this.Items = newItems;
 					}
 					else {
 						try {
