@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace ObroVik.Projects.Common
@@ -16,6 +17,27 @@ namespace ObroVik.Projects.Common
             Unknown = 0x0,
             Bytes = 0x1,
             Hashtable = 0x2
+        }
+
+        private static readonly Type[] allowedTypes =
+        {
+            typeof(Hashtable), typeof(bool), typeof(byte), typeof(sbyte), typeof(char),
+            typeof(short), typeof(ushort), typeof(int), typeof(uint), typeof(long), typeof(ulong),
+            typeof(float), typeof(double), typeof(decimal), typeof(string),
+            typeof(DateTime), typeof(TimeSpan), typeof(Guid)
+        };
+
+        private sealed class HashtableBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (Type t in allowedTypes)
+                {
+                    if (typeName == t.FullName) return t;
+                    if (typeName == t.FullName + "[]") return t.MakeArrayType();
+                }
+                throw new SerializationException("Unexpected type: " + typeName);
+            }
         }
         
         public IPC() : base()
@@ -57,7 +79,7 @@ namespace ObroVik.Projects.Common
                     {                        
                         using (MemoryStream ms = new MemoryStream(buffer, 1, dataLength - 1))
                         {                            
-                            BinaryFormatter b = new BinaryFormatter();
+                            BinaryFormatter b = new BinaryFormatter { Binder = new HashtableBinder() };
                             data = b.Deserialize(ms) as Hashtable;
                         }                        
                     }
@@ -78,7 +100,7 @@ namespace ObroVik.Projects.Common
 				    {
 					    using (MemoryStream ms = new MemoryStream(buffer, 0, dataLength))
 					    {						    
-						    BinaryFormatter b = new BinaryFormatter();
+						    BinaryFormatter b = new BinaryFormatter { Binder = new HashtableBinder() };
 						    data = b.Deserialize(ms) as Hashtable;
 					    }
 				    }
@@ -306,7 +328,7 @@ namespace ObroVik.Projects.Common
                         dataType = MessageDataType.Hashtable;
                         using (MemoryStream ms = new MemoryStream(receivedData, 1, receivedData.Length - 1))
                         {                            
-                            BinaryFormatter b = new BinaryFormatter();
+                            BinaryFormatter b = new BinaryFormatter { Binder = new HashtableBinder() };
                             data = b.Deserialize(ms) as Hashtable;
                             return (int)ms.Length;
                         }
