@@ -156,8 +156,8 @@ namespace ObroVik.Projects.Common
 					{
 						valueType = WinAPI.REG_SZ;
 						lpData = Marshal.StringToHGlobalUni((string)value);
-						// Two bytes per UTF-16 character: "abc" gives 6.
-						valueSize = ((string)value).Length * 2;
+						// Two bytes per UTF-16 character plus the terminating null: "abc" gives 8.
+						valueSize = (((string)value).Length + 1) * 2;
 					}
 					else if(value is byte[])
 					{
