@@ -730,6 +730,7 @@ namespace ObroVik.Projects.Common
 
     private unsafe byte[] CreateCertificate(System.Security.Cryptography.CspParameters parameters)
     {
+      string subjectName = parameters.KeyContainerName;
       SafeCertContextHandle certContextHandle = SafeCertContextHandle.InvalidHandle;
       SafeCryptProvHandle hProv = SafeCryptProvHandle.InvalidHandle;
       uint flags = 0;
@@ -747,10 +748,12 @@ namespace ObroVik.Projects.Common
       }
       if (retval)
       {
-        retval = CAPI.CryptAcquireContext(ref hProv, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, flags);
+        retval = CAPI.CryptAcquireContext(ref hProv, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, flags | CAPIBase.CRYPT_NEWKEYSET);
       }
       if (!retval)
       {
+        // A container of that name holds someone's keys already; the key is made in a new one.
+        parameters.KeyContainerName = Guid.NewGuid().ToString();
         retval = CAPI.CryptAcquireContext(ref hProv, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, flags | CAPIBase.CRYPT_NEWKEYSET);
       }
       if (!retval)
@@ -798,7 +801,7 @@ namespace ObroVik.Projects.Common
       systemTime.wDay = 2;
       IntPtr pEndTime = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CAPIBase.SYSTEMTIME)));
       Marshal.StructureToPtr(systemTime, pEndTime, false);
-      X500DistinguishedName x500 = new X500DistinguishedName("cn=" + parameters.KeyContainerName);
+      X500DistinguishedName x500 = new X500DistinguishedName("cn=" + subjectName);
       fixed (byte* pData = x500.RawData)
       {
         CAPIBase.CRYPTOAPI_BLOB san = new CAPIBase.CRYPTOAPI_BLOB();
