@@ -341,23 +341,23 @@ namespace ObroVik.Projects.Common {
         process.StartInfo.WindowStyle             = ProcessWindowStyle.Hidden;
         process.StartInfo.Arguments               = commandLine;
         process.StartInfo.CreateNoWindow          = true;
-        // Only standard error is redirected. A child that fills the pipe buffer before exiting
-        // would block WaitForExit, since the stream is read only afterwards.
+        // Only standard error is redirected. It is read to the end before WaitForExit, so a child
+        // that writes more than the pipe buffer holds is not left blocked.
         process.StartInfo.RedirectStandardError   = true;
         process.Start();
+        string errorStr = string.Empty;
+        try
+        {
+          // Failure to read standard error is ignored, so the exit code is still reported.
+          errorStr = process.StandardError.ReadToEnd();
+        }
+        catch (Exception)
+        {
+        }
         process.WaitForExit();
         if (process.ExitCode != 0)
         {
           int exitCode = process.ExitCode;
-          string errorStr = string.Empty;
-          try
-          {
-            // Failure to read standard error is ignored, so the exit code is still reported.
-            errorStr = process.StandardError.ReadToEnd();
-          }
-          catch (Exception)
-          {
-          }
           errorStr = errorStr.Trim();
           // Error text from the tool is preferred. The bare exit code is turned into a
           // Win32Exception, which formats it as a system error message.
