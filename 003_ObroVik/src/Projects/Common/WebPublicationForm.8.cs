@@ -215,6 +215,8 @@ namespace ObroVik.Projects.Common
 								}
 								catch (Exception)
 								{
+									if (Utilities.FtpFileExists(versionInfoPath, FtpGetCredentials(), ftpPassiveMode))
+										throw;
 								}
 							}
 
