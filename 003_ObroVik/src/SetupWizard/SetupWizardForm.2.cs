@@ -51,7 +51,7 @@ namespace ObroVik.SetupWizard
             if (!string.IsNullOrEmpty(brokerProjectName))
             {
                 string str3 = Guid.NewGuid().ToString("B").ToUpperInvariant();
-                string str4 = Guid.NewGuid().ToString("D").ToUpperInvariant().Replace('-', '_') + "_FILTER";
+                string str4 = "_" + Guid.NewGuid().ToString("D").ToUpperInvariant().Replace('-', '_') + "_FILTER";
                 string str5 = brokerProjectName.ToLowerInvariant();
                 // Each helper table row is built with the same helper name, so the component, file
                 // and feature rows refer to one another by "<name>.Primary_output" and "<lowercase
