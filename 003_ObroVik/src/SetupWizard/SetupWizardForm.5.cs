@@ -121,7 +121,7 @@ namespace ObroVik.SetupWizard {
                                 return;
                             }
                             break;
-                        } else if (ObroVik.Projects.Common.Utilities.CompareOBDELIXStrings(System.IO.Path.GetFileNameWithoutExtension(prj.UniqueName).ToLowerInvariant(), System.IO.Path.GetFileNameWithoutExtension(FileName.ToLowerInvariant()))) {
+                        } else if (ObroVik.Projects.Common.Utilities.CompareOBDELIXStrings(System.IO.Path.GetFileNameWithoutExtension(prj != null ? prj.UniqueName : oldLocation).ToLowerInvariant(), System.IO.Path.GetFileNameWithoutExtension(FileName.ToLowerInvariant()))) {
                             System.Windows.Forms.MessageBox.Show(this, "Cannot create the setup project because a project with the same name already exists in this solution.", "ObroVik for Internet Explorer and .NET", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             return;
                         }
