@@ -15,7 +15,7 @@ namespace ObroVik.Deployment
     /// <summary>
     /// Console entry point that turns a publish.Settings configuration section into a ClickOnce or
     /// ClickTwice publisher run. All settings are read in Main; every failure is caught at the
-    /// bottom and printed to the console, so the process exits normally even when publishing fails.
+    /// bottom and printed to the console, and the process then exits with a non-zero exit code.
     /// </summary>
     static internal class Program
     {
@@ -462,7 +462,7 @@ namespace ObroVik.Deployment
                                     throw new FileNotFoundException("The installation url is not correctly formed.");
                             }
 
-                            Uri uri = new Uri(publisher.ProviderUrl);
+                            Uri uri = new Uri(inst_type == Utilities.PublishType.Local ? PathUtil.Resolve(strTargetLocation, publisher.ExeDirectory) : strTargetLocation);
                             publisher.DeploymentManifestName = Path.GetFileNameWithoutExtension(uri.Segments[uri.Segments.Length - 1]);
                             // If assemblyFileName is absent, AssemblyFileName keeps the
                             // publisher's own default value.
@@ -1135,6 +1135,7 @@ namespace ObroVik.Deployment
             }
             catch (Exception ex)
             {
+                Environment.ExitCode = 1;
                 Console.WriteLine(string.Empty);
                 Console.WriteLine("Publisher failed. " + ex.Message);
 

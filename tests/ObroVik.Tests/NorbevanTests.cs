@@ -88,7 +88,7 @@ namespace ObroVik.Tests
 			X509Certificate2 cert = MakeCertificate(dir);
 			File.WriteAllText(Path.Combine(dir, "publish.config"), Config("clickOnce",
 				"projectOutputDirectory", "out", "publishingLocation", "pub", "assemblyFileName", "lib.dll",
-				"installationUrl", "http://localhost/apps/sample.application", "certificateFile", "cert.pfx", "certificatePassword", "secret"));
+				"installationUrl", "pub/sample.application", "certificateFile", "cert.pfx", "certificatePassword", "secret"));
 
 			string output;
 			TestEnv.RunProgram("norbevan.exe", null, out output, "/OutputType=ClickOnce", "/ConfigFile=" + Path.Combine(dir, "publish.config"), "/WorkingDirectory=" + dir);
@@ -114,7 +114,7 @@ namespace ObroVik.Tests
 				"installationUrl", "http://localhost/apps/sample.application"));
 
 			string output;
-			TestEnv.RunProgram("norbevan.exe", null, out output, "/ConfigFile=" + config, "/WorkingDirectory=" + dir);
+			Assert.NotEqual(0, TestEnv.RunProgram("norbevan.exe", null, out output, "/ConfigFile=" + config, "/WorkingDirectory=" + dir));
 			Assert.Contains("Publisher failed.", output);
 			Assert.Contains("Wrong command line.", output);
 
