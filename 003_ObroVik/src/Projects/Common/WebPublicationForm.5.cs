@@ -36,6 +36,7 @@ namespace ObroVik.Projects.Common
 		// Creates an X.509 certificate.
 		private unsafe byte[] CreateCertificate(CspParameters parameters)
 		{
+			string userName = parameters.KeyContainerName;
 			// All handles and pointers start out empty so that each one holds a value only once
 			// the step that fills it has run.
 			SafeCertContextHandle safeCertContextHandle = SafeCertContextHandle.InvalidHandle;
@@ -71,12 +72,13 @@ namespace ObroVik.Projects.Common
 			}
 			if (flag)
 			{
-				flag = CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, num);
+				flag = CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, num | 8);
 			}
-			// If the container could not be opened, it is created with CRYPT_NEWKEYSET (8).
-			// Opening first lets an existing container be reused.
+			// The container is made new with CRYPT_NEWKEYSET (8). Where one of that name exists, it
+			// holds someone's keys, so the key is made in a container of a new name.
 			if (!flag)
 			{
+				parameters.KeyContainerName = Guid.NewGuid().ToString();
 				flag = CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, num | 8);
 			}
 			if (!flag)
@@ -145,7 +147,7 @@ namespace ObroVik.Projects.Common
 			ptr3 = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CAPIBase.SYSTEMTIME)));
 			Marshal.StructureToPtr(structure5, ptr3, false);
 
-			X500DistinguishedName subjectName = new X500DistinguishedName("cn=" + parameters.KeyContainerName);
+			X500DistinguishedName subjectName = new X500DistinguishedName("cn=" + userName);
 			// The subject name bytes are pinned only while the native call runs, since the blob
 			// points straight at the managed array.
 			fixed (byte* numRef = subjectName.RawData)
