@@ -600,7 +600,7 @@ internal class OBDELIXRegistry : IDisposable
                 {                                                                             
                     iDataType = WinAPI.REG_SZ;
                     ptrValue = Marshal.StringToHGlobalUni((string)value);
-                    iLength = ((string)value).Length * 2;
+                    iLength = (((string)value).Length + 1) * 2;
                 }                        
                 else if (value is byte[])
                 {                     
