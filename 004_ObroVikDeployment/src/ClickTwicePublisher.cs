@@ -116,7 +116,11 @@ namespace ObroVik.Deployment
                 if (PublishType == Utilities.PublishType.Ftp)
                 {
                     try { Utilities.FtpDownloadFile(PublishingVersionInfo, versionInfo, FtpAnonimous, FtpUserName, FtpPassword); }
-                    catch (Exception) { }
+                    catch (Exception)
+                    {
+                        if (Utilities.FtpFileExists(PublishingVersionInfo, FtpCredentials(), FtpPassiveMode))
+                            throw;
+                    }
                 }
                 else if (File.Exists(Path.Combine(Location(), "version_info.xml")))
                     File.Copy(Path.Combine(Location(), "version_info.xml"), versionInfo);
@@ -319,10 +323,15 @@ namespace ObroVik.Deployment
             return value.ToString();
         }
 
+        ICredentials FtpCredentials()
+        {
+            return (FtpAnonimous == 1) ? new NetworkCredential("anonymous", string.Empty) : new NetworkCredential(FtpUserName, FtpPassword);
+        }
+
         /// <summary>Uploads version_info.xml and the version folder through the shared FTP members, keeping the old list until the new one is up.</summary>
         void UploadToFtp(string root, string language, string version)
         {
-            ICredentials credentials = (FtpAnonimous == 1) ? new NetworkCredential("anonymous", string.Empty) : new NetworkCredential(FtpUserName, FtpPassword);
+            ICredentials credentials = FtpCredentials();
             string old = PathUtil.CombineUrl(PublishingLocation, "version_info_old.xml");
             Utilities.FtpCreateDirectory(PublishingLocation, credentials, FtpPassiveMode);
             if (Utilities.FtpFileExists(PublishingVersionInfo, credentials, FtpPassiveMode))
