@@ -80,11 +80,11 @@ namespace ObroVik.ToolbarControls
 			info.RedirectStandardError = true;
 			using (Process process = Process.Start(info))
 			{
-				string strError = process.StandardError.ReadToEndAsync().Result;
+				var strError = process.StandardError.ReadToEndAsync();
 				string strOutput = process.StandardOutput.ReadToEnd();
 				process.WaitForExit();
 				if (process.ExitCode != 0)
-					throw new ApplicationException("gacutil " + arguments + ": " + strOutput + strError);
+					throw new ApplicationException("gacutil " + arguments + ": " + strOutput + strError.Result);
 				return strOutput;
 			}
 		}
