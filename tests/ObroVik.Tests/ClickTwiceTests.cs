@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ObroVik.Tests
 {
-	/// <summary>J04: norbevan.exe publishes an MSI with ClickTwice from the settings of a config file.</summary>
+	/// <summary>The publisher, norbevan.exe, publishes an MSI with ClickTwice from the settings of a config file.</summary>
 	public class ClickTwiceTests
 	{
 		static string Publish(string dir, params string[] settings)

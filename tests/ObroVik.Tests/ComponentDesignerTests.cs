@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ObroVik.Tests
 {
-	/// <summary>J23: the component and item designers, found by the host through [Designer] on the ObroVik.IE components.</summary>
+	/// <summary>The component and item designers, found by the host through [Designer] on the ObroVik.IE components.</summary>
 	[Collection("Open forms")]
 	public class ComponentDesignerTests
 	{

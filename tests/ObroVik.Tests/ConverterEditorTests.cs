@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ObroVik.Tests
 {
-	/// <summary>J22: the converters and drop-down editors the property grid finds on the ObroVik.IE components.</summary>
+	/// <summary>The converters and drop-down editors the property grid finds on the ObroVik.IE components.</summary>
 	[Collection("Open forms")]
 	public class ConverterEditorTests
 	{

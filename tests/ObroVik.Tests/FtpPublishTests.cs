@@ -10,7 +10,7 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>
-	/// J17: the publish dialog, opened by the package's Publish command in the Visual Studio stand-in,
+	/// The publish dialog, opened by the package's Publish command in the Visual Studio stand-in,
 	/// publishes to an FTP server (Debian's pyftpdlib on 127.0.0.1), and its Install and Uninstall
 	/// buttons start the downloader and msiexec.
 	/// </summary>

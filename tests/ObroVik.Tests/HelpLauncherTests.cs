@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ObroVik.Tests
 {
-	/// <summary>J01: ralnotro.exe starts the help viewer that HKLM names.</summary>
+	/// <summary>The help launcher, ralnotro.exe, starts the help viewer that HKLM names.</summary>
 	public class HelpLauncherTests
 	{
 		const string Query = "ms-xhelp:///?method=toc&id=3ec460af-48a3-4b54-a993-73a6d3218830&product=vs&productversion=100&locale=en-us";

@@ -14,7 +14,7 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>
-	/// J05-J10: ObroVik.ToolbarControls.exe run the way the installer runs it, on a registry folder,
+	/// ObroVik.ToolbarControls.exe run the way the installer runs it, on a registry folder,
 	/// a GAC and files that each test makes. Runs of the exe get no display, so an operation that
 	/// fails ends without its dialog; the dialogs are driven in-process through Main.
 	/// </summary>

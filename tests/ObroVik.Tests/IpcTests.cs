@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ObroVik.Tests
 {
-	/// <summary>J26: IPC requests and responses carry a Hashtable or raw bytes as [type byte][data].</summary>
+	/// <summary>IPC requests and responses carry a Hashtable or raw bytes as [type byte][data].</summary>
 	public class IpcTests
 	{
 		static Hashtable Module()

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ObroVik.Tests
 {
-	/// <summary>J25: the engine calls a sink through its events interface and gets the handler's answer.</summary>
+	/// <summary>The engine calls a sink through its events interface and gets the handler's answer.</summary>
 	public class MshtmlSinkTests
 	{
 		[Fact]

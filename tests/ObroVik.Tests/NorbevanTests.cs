@@ -12,7 +12,7 @@ using Xunit;
 
 namespace ObroVik.Tests
 {
-	/// <summary>J02, J03: norbevan.exe shows its usage and publishes a project output folder with ClickOnce.</summary>
+	/// <summary>The publisher, norbevan.exe, shows its usage and publishes a project output folder with ClickOnce.</summary>
 	[Collection("Open forms")]
 	public class NorbevanTests
 	{

@@ -9,7 +9,7 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>
-	/// J11 and J12: the new-project and add-item wizards, started by the Visual Studio stand-in's
+	/// The new-project and add-item wizards, started by the Visual Studio stand-in's
 	/// new-project and add-item commands as the IDE starts them from a .vsz file, with their dialogs
 	/// answered the way a user clicks them.
 	/// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>
-	/// The publish dialog (J15) as the package's Publish command opens it in the Visual Studio
+	/// The publish dialog as the package's Publish command opens it in the Visual Studio
 	/// stand-in: an MSI made here with wixl, its data on screen, the options saved on close and
 	/// loaded on the next open, the Preferences dialog.
 	/// </summary>

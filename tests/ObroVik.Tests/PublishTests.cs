@@ -10,7 +10,7 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>
-	/// J16: the Publish button of the publish dialog, opened by the package's Publish command in
+	/// The Publish button of the publish dialog, opened by the package's Publish command in
 	/// the Visual Studio stand-in, publishes the MSI to a folder.
 	/// </summary>
 	public class PublishTests

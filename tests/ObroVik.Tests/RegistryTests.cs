@@ -7,7 +7,7 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>
-	/// J27: the registry wrapper creates, reads and deletes keys and values. Each test works under its
+	/// The registry wrapper creates, reads and deletes keys and values. Each test works under its
 	/// own key at the top of HKCU (Mono keeps it in files under the user's home) and deletes it.
 	/// </summary>
 	public class RegistryTests : IDisposable

@@ -11,7 +11,7 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>
-	/// J18, J19: the root designers, opened by the Visual Studio stand-in's design command on a
+	/// The root designers, opened by the Visual Studio stand-in's design command on a
 	/// DesignSurface, with their verbs run from the designer's menu as a user runs them.
 	/// (The ADXIEModule designer derives from ComponentDocumentDesigner, which Mono does not implement.)
 	/// </summary>
@@ -90,7 +90,7 @@ namespace ObroVik.Tests
 		}
 
 		/// <summary>
-		/// J20, J22: the design window holds the visual designer, whose pane lists an added main menu; the
+		/// The design window holds the visual designer, whose pane lists an added main menu; the
 		/// Properties window shows the component picked in the tree with the converter and editor its
 		/// attributes name.
 		/// </summary>
@@ -135,7 +135,7 @@ namespace ObroVik.Tests
 			Assert.IsType<ADXIEMainMenuCollectionEditor>(items.PropertyDescriptor.GetEditor(typeof(System.Drawing.Design.UITypeEditor)));
 		}
 
-		/// <summary>J20: the help panel starts as its button says, the first Help Panel verb toggles it, and the layout saved on close shows it again.</summary>
+		/// <summary>The help panel starts as its button says, the first Help Panel verb toggles it, and the layout saved on close shows it again.</summary>
 		[Fact]
 		public void HelpPanelStartsAsItsButtonSaysAndTheSavedLayoutBringsItBack()
 		{
@@ -170,7 +170,7 @@ namespace ObroVik.Tests
 		}
 
 		/// <summary>
-		/// J20: a double click on the module in the pane binds its default event through the IDE's event
+		/// A double click on the module in the pane binds its default event through the IDE's event
 		/// binding service, which shows the handler; the designer's transaction is closed, so the window
 		/// closes normally.
 		/// </summary>
@@ -208,7 +208,7 @@ namespace ObroVik.Tests
 			Assert.False(inTransaction);
 		}
 
-		/// <summary>J23: the Designer menu offers the selected component's verbs with the root's, as the IDE's menu command service does.</summary>
+		/// <summary>The Designer menu offers the selected component's verbs with the root's, as the IDE's menu command service does.</summary>
 		[Fact]
 		public void DesignerMenuOffersTheSelectedComponentsVerbsWithTheRoots()
 		{

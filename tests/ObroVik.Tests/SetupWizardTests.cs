@@ -11,7 +11,7 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>
-	/// J13: the package's Create Setup command calls SetupWizardForm.CreateSetupProject for an
+	/// The package's Create Setup command calls SetupWizardForm.CreateSetupProject for an
 	/// add-in project; the user goes through the wizard's pages and a setup project of the chosen
 	/// kind is written and added to the solution.
 	/// </summary>

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ObroVik.Tests
 {
-	/// <summary>J14: the package's Sign command opens the signing options on the selected project.</summary>
+	/// <summary>The package's Sign command opens the signing options on the selected project.</summary>
 	public class SignDialogTests
 	{
 		[Fact]

@@ -10,7 +10,7 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>
-	/// J14, J15: a certificate that Mono's certmgr put into the current user's store, chosen through
+	/// A certificate that Mono's certmgr put into the current user's store, chosen through
 	/// "Select from Store" in the signing options and in the publish dialog (the certificate dialogs'
 	/// stand-in, Stubs.CryptUI), shown by "More Details" and used.
 	/// </summary>

@@ -10,7 +10,7 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>
-	/// J24: the toolbox takes a component's bitmap from its OBDELIXToolBoxItem attribute, which picks
+	/// The toolbox takes a component's bitmap from its OBDELIXToolBoxItem attribute, which picks
 	/// the icon named for the running Visual Studio version ("X-11.bmp" for VS 11, 12 and 14,
 	/// else "X.bmp"; the placeholders tell them apart by their pixel format).
 	/// </summary>

@@ -14,7 +14,7 @@ using Xunit;
 namespace ObroVik.Tests
 {
 	/// <summary>
-	/// J21: the tree collection editors, opened as the designer host opens them (the property grid's
+	/// The tree collection editors, opened as the designer host opens them (the property grid's
 	/// "..." and the designers' Edit verbs) on components on a DesignSurface, and driven as a user
 	/// clicks: tree nodes selected, context menu entries, message box and dialog buttons clicked.
 	/// </summary>
