@@ -41,80 +41,80 @@ namespace ObroVik.Projects.Common
 			// the step that fills it has run.
 			SafeCertContextHandle safeCertContextHandle = SafeCertContextHandle.InvalidHandle;
 			SafeCryptProvHandle safeCryptProvHandle = SafeCryptProvHandle.InvalidHandle;
-			SafeLocalAllocHandle safeLocalAllocHandle = SafeLocalAllocHandle.InvalidHandle;
-			SafeLocalAllocHandle safeLocalAllocHandle2 = SafeLocalAllocHandle.InvalidHandle;
-			IntPtr ptr = IntPtr.Zero;
-			IntPtr ptr2 = IntPtr.Zero;
-			IntPtr ptr3 = IntPtr.Zero;
-			uint num = 0;
+			SafeLocalAllocHandle keyProvInfoHandle = SafeLocalAllocHandle.InvalidHandle;
+			SafeLocalAllocHandle signatureAlgorithmHandle = SafeLocalAllocHandle.InvalidHandle;
+			IntPtr extensionPtr = IntPtr.Zero;
+			IntPtr extensionsPtr = IntPtr.Zero;
+			IntPtr endTimePtr = IntPtr.Zero;
+			uint storeFlags = 0;
 
-			// 32 is CRYPT_MACHINE_KEYSET. It is carried in num so that every later
+			// 32 is CRYPT_MACHINE_KEYSET. It is carried in storeFlags so that every later
 			// CryptAcquireContext call, including the final delete, opens the same machine or user
 			// key store.
 			if ((parameters.Flags & CspProviderFlags.UseMachineKeyStore) != CspProviderFlags.NoFlags)
 			{
-				num |= 32;
+				storeFlags |= 32;
 			}
 
-			uint num2 = 0;
+			uint providerNameLength = 0;
 			// First call with a null buffer only asks for the length of the default PROV_RSA_FULL
 			// provider name. The second call fills a buffer sized from that length plus one for
 			// the terminator.
-			bool flag = CAPISafe.CryptGetDefaultProvider(1, IntPtr.Zero, 1, null, ref num2);
-			if (flag)
+			bool succeeded = CAPISafe.CryptGetDefaultProvider(1, IntPtr.Zero, 1, null, ref providerNameLength);
+			if (succeeded)
 			{
-				StringBuilder builder2 = new StringBuilder();
-				builder2.Capacity = (int)(num2 + 1);
-				flag = CAPISafe.CryptGetDefaultProvider(1, IntPtr.Zero, 1, builder2, ref num2);
+				StringBuilder providerName = new StringBuilder();
+				providerName.Capacity = (int)(providerNameLength + 1);
+				succeeded = CAPISafe.CryptGetDefaultProvider(1, IntPtr.Zero, 1, providerName, ref providerNameLength);
 				// The provider name is written back into parameters so that the key-provider info
 				// and the final delete call name the same provider.
-				parameters.ProviderName = builder2.ToString();
+				parameters.ProviderName = providerName.ToString();
 			}
-			if (flag)
+			if (succeeded)
 			{
-				flag = CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, num | 8);
+				succeeded = CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, storeFlags | 8);
 			}
 			// The container is made new with CRYPT_NEWKEYSET (8). Where one of that name exists, it
 			// holds someone's keys, so the key is made in a container of a new name.
-			if (!flag)
+			if (!succeeded)
 			{
 				parameters.KeyContainerName = Guid.NewGuid().ToString();
-				flag = CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, num | 8);
+				succeeded = CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, storeFlags | 8);
 			}
-			if (!flag)
+			if (!succeeded)
 			{
 				throw new CryptographicException(Marshal.GetLastWin32Error());
 			}
-			SafeCryptProvHandle hProv = SafeCryptProvHandle.InvalidHandle;
+			SafeCryptProvHandle hKey = SafeCryptProvHandle.InvalidHandle;
 			// Flag 1 (CRYPT_EXPORTABLE) is needed because the private key is exported into the PFX
 			// later.
-			if (!CAPISafe.CryptGenKey(safeCryptProvHandle, (uint)parameters.KeyNumber, 1, ref hProv))
+			if (!CAPISafe.CryptGenKey(safeCryptProvHandle, (uint)parameters.KeyNumber, 1, ref hKey))
 			{
 				throw new CryptographicException(Marshal.GetLastWin32Error());
 			}
 
 			// Only the key handle is released here. The key pair stays in the container, and
 			// CertCreateSelfSignCertificate finds it through the provider handle.
-			CAPISafe.CryptDestroyKey(hProv);
+			CAPISafe.CryptDestroyKey(hKey);
 
-			CAPIBase.CRYPT_KEY_PROV_INFO structure = new CAPIBase.CRYPT_KEY_PROV_INFO();
-			structure.pwszProvName = parameters.ProviderName;
-			structure.pwszContainerName = parameters.KeyContainerName;
-			structure.dwProvType = (uint)parameters.ProviderType;
-			structure.dwKeySpec = (uint)parameters.KeyNumber;
+			CAPIBase.CRYPT_KEY_PROV_INFO keyProvInfo = new CAPIBase.CRYPT_KEY_PROV_INFO();
+			keyProvInfo.pwszProvName = parameters.ProviderName;
+			keyProvInfo.pwszContainerName = parameters.KeyContainerName;
+			keyProvInfo.dwProvType = (uint)parameters.ProviderType;
+			keyProvInfo.dwKeySpec = (uint)parameters.KeyNumber;
 			// This must match the store flag used to acquire the context, or the certificate would
 			// point to a container in the wrong key store.
-			structure.dwFlags = (uint)(((parameters.Flags & CspProviderFlags.UseMachineKeyStore) == CspProviderFlags.UseMachineKeyStore) ? 0x20 : 0);;
+			keyProvInfo.dwFlags = (uint)(((parameters.Flags & CspProviderFlags.UseMachineKeyStore) == CspProviderFlags.UseMachineKeyStore) ? 0x20 : 0);;
 			// 0x40 is LMEM_ZEROINIT, so fields that are not set are passed as zero.
-			safeLocalAllocHandle = CAPI.LocalAlloc(0x40, (uint)Marshal.SizeOf(typeof(CAPIBase.CRYPT_KEY_PROV_INFO)));
-			Marshal.StructureToPtr(structure, safeLocalAllocHandle.DangerousGetHandle(), false);
+			keyProvInfoHandle = CAPI.LocalAlloc(0x40, (uint)Marshal.SizeOf(typeof(CAPIBase.CRYPT_KEY_PROV_INFO)));
+			Marshal.StructureToPtr(keyProvInfo, keyProvInfoHandle.DangerousGetHandle(), false);
 
-			CAPIBase.CRYPT_ALGORITHM_IDENTIFIER structure2 = new CAPIBase.CRYPT_ALGORITHM_IDENTIFIER();
+			CAPIBase.CRYPT_ALGORITHM_IDENTIFIER signatureAlgorithm = new CAPIBase.CRYPT_ALGORITHM_IDENTIFIER();
 			// This is the sha1RSA signature algorithm OID used to sign the self-signed
 			// certificate.
-			structure2.pszObjId = "1.3.14.3.2.29";
-			safeLocalAllocHandle2 = CAPI.LocalAlloc(0x40, (uint)Marshal.SizeOf(typeof(CAPIBase.CRYPT_ALGORITHM_IDENTIFIER)));
-			Marshal.StructureToPtr(structure2, safeLocalAllocHandle2.DangerousGetHandle(), false);
+			signatureAlgorithm.pszObjId = "1.3.14.3.2.29";
+			signatureAlgorithmHandle = CAPI.LocalAlloc(0x40, (uint)Marshal.SizeOf(typeof(CAPIBase.CRYPT_ALGORITHM_IDENTIFIER)));
+			Marshal.StructureToPtr(signatureAlgorithm, signatureAlgorithmHandle.DangerousGetHandle(), false);
 
 			// Add codesigning usage
 			Oid codeSigningOid = new Oid("1.3.6.1.5.5.7.3.3");
@@ -123,53 +123,53 @@ namespace ObroVik.Projects.Common
 
 			// create the certificate extension
 			X509EnhancedKeyUsageExtension eku = new X509EnhancedKeyUsageExtension(oidc, false);
-			CAPIBase.CERT_EXTENSION structure3 = new CAPIBase.CERT_EXTENSION();
-			structure3.fCritical = eku.Critical;
-			structure3.pszObjId = CAPIBase.szOID_ENHANCED_KEY_USAGE;
-			structure3.Value.cbData = (uint)eku.RawData.Length;
-			structure3.Value.pbData = Marshal.AllocHGlobal(eku.RawData.Length);
-			Marshal.Copy(eku.RawData, 0, structure3.Value.pbData, eku.RawData.Length);
+			CAPIBase.CERT_EXTENSION extension = new CAPIBase.CERT_EXTENSION();
+			extension.fCritical = eku.Critical;
+			extension.pszObjId = CAPIBase.szOID_ENHANCED_KEY_USAGE;
+			extension.Value.cbData = (uint)eku.RawData.Length;
+			extension.Value.pbData = Marshal.AllocHGlobal(eku.RawData.Length);
+			Marshal.Copy(eku.RawData, 0, extension.Value.pbData, eku.RawData.Length);
 
-			CAPIBase.CERT_EXTENSIONS structure4 = new CAPIBase.CERT_EXTENSIONS();
-			structure4.cExtensions = 1;
-			ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CAPIBase.CERT_EXTENSION)));
-			Marshal.StructureToPtr(structure3, ptr, false);
-			structure4.rgExtension = ptr;
-			ptr2 = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CAPIBase.CERT_EXTENSIONS)));
-			Marshal.StructureToPtr(structure4, ptr2, false);
+			CAPIBase.CERT_EXTENSIONS extensions = new CAPIBase.CERT_EXTENSIONS();
+			extensions.cExtensions = 1;
+			extensionPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CAPIBase.CERT_EXTENSION)));
+			Marshal.StructureToPtr(extension, extensionPtr, false);
+			extensions.rgExtension = extensionPtr;
+			extensionsPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CAPIBase.CERT_EXTENSIONS)));
+			Marshal.StructureToPtr(extensions, extensionsPtr, false);
 
-			CAPIBase.SYSTEMTIME structure5 = new CAPIBase.SYSTEMTIME();
+			CAPIBase.SYSTEMTIME endTime = new CAPIBase.SYSTEMTIME();
 			// This is the fixed expiry date of the certificate. The start date is left to the API
 			// default because null is passed.
-			structure5.wYear = 2039;
-			structure5.wMonth = 1;
-			structure5.wDay = 2;
-			ptr3 = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CAPIBase.SYSTEMTIME)));
-			Marshal.StructureToPtr(structure5, ptr3, false);
+			endTime.wYear = 2039;
+			endTime.wMonth = 1;
+			endTime.wDay = 2;
+			endTimePtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CAPIBase.SYSTEMTIME)));
+			Marshal.StructureToPtr(endTime, endTimePtr, false);
 
 			X500DistinguishedName subjectName = new X500DistinguishedName("cn=" + userName);
 			// The subject name bytes are pinned only while the native call runs, since the blob
 			// points straight at the managed array.
-			fixed (byte* numRef = subjectName.RawData)
+			fixed (byte* subjectNamePtr = subjectName.RawData)
 			{
-				CAPIBase.CRYPTOAPI_BLOB cryptoapi_blob = new CAPIBase.CRYPTOAPI_BLOB();
-				cryptoapi_blob.cbData = (uint)subjectName.RawData.Length;
-				cryptoapi_blob.pbData = new IntPtr((void*)numRef);
-				safeCertContextHandle = CAPIUnsafe.CertCreateSelfSignCertificate(safeCryptProvHandle, new IntPtr((void*)&cryptoapi_blob), 0, safeLocalAllocHandle.DangerousGetHandle(), safeLocalAllocHandle2.DangerousGetHandle(), IntPtr.Zero, ptr3, ptr2);
+				CAPIBase.CRYPTOAPI_BLOB subjectBlob = new CAPIBase.CRYPTOAPI_BLOB();
+				subjectBlob.cbData = (uint)subjectName.RawData.Length;
+				subjectBlob.pbData = new IntPtr((void*)subjectNamePtr);
+				safeCertContextHandle = CAPIUnsafe.CertCreateSelfSignCertificate(safeCryptProvHandle, new IntPtr((void*)&subjectBlob), 0, keyProvInfoHandle.DangerousGetHandle(), signatureAlgorithmHandle.DangerousGetHandle(), IntPtr.Zero, endTimePtr, extensionsPtr);
 			}
 
 			// Clean up the Mashalled pointers
-			Marshal.FreeHGlobal(ptr3);
-			Marshal.FreeHGlobal(ptr2);
-			Marshal.FreeHGlobal(ptr);
-			Marshal.FreeHGlobal(structure3.Value.pbData);
+			Marshal.FreeHGlobal(endTimePtr);
+			Marshal.FreeHGlobal(extensionsPtr);
+			Marshal.FreeHGlobal(extensionPtr);
+			Marshal.FreeHGlobal(extension.Value.pbData);
 
 			// Clean up the pointers, and structures that were passed in to CertCreateSelfSignCertificate
-			Marshal.DestroyStructure(safeLocalAllocHandle.DangerousGetHandle(), typeof(CAPIBase.CRYPT_KEY_PROV_INFO));
-			safeLocalAllocHandle.Dispose();
+			Marshal.DestroyStructure(keyProvInfoHandle.DangerousGetHandle(), typeof(CAPIBase.CRYPT_KEY_PROV_INFO));
+			keyProvInfoHandle.Dispose();
 
-			Marshal.DestroyStructure(safeLocalAllocHandle2.DangerousGetHandle(), typeof(CAPIBase.CRYPT_ALGORITHM_IDENTIFIER));
-			safeLocalAllocHandle2.Dispose();
+			Marshal.DestroyStructure(signatureAlgorithmHandle.DangerousGetHandle(), typeof(CAPIBase.CRYPT_ALGORITHM_IDENTIFIER));
+			signatureAlgorithmHandle.Dispose();
 
 			// The check comes after cleanup, so a failed create does not leak the buffers.
 			// GetLastWin32Error may reflect later calls, though.
@@ -186,7 +186,7 @@ namespace ObroVik.Projects.Common
 			safeCertContextHandle.Dispose();
 
 			// Delete the temporary key container
-			if (!CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, num | 0x10))
+			if (!CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, storeFlags | 0x10))
 			{
 				throw new CryptographicException(Marshal.GetLastWin32Error());
 			}
