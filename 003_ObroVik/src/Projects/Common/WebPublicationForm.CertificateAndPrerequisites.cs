@@ -48,47 +48,47 @@ namespace ObroVik.Projects.Common
 			IntPtr endTimePtr = IntPtr.Zero;
 			uint storeFlags = 0;
 
-			// 32 is CRYPT_MACHINE_KEYSET. It is carried in storeFlags so that every later
+			// CRYPT_MACHINE_KEYSET is carried in storeFlags so that every later
 			// CryptAcquireContext call, including the final delete, opens the same machine or user
 			// key store.
 			if ((parameters.Flags & CspProviderFlags.UseMachineKeyStore) != CspProviderFlags.NoFlags)
 			{
-				storeFlags |= 32;
+				storeFlags |= CAPIBase.CRYPT_MACHINE_KEYSET;
 			}
 
 			uint providerNameLength = 0;
 			// First call with a null buffer only asks for the length of the default PROV_RSA_FULL
 			// provider name. The second call fills a buffer sized from that length plus one for
 			// the terminator.
-			bool succeeded = CAPISafe.CryptGetDefaultProvider(1, IntPtr.Zero, 1, null, ref providerNameLength);
+			bool succeeded = CAPISafe.CryptGetDefaultProvider(CAPIBase.PROV_RSA_FULL, IntPtr.Zero, CAPIBase.CRYPT_MACHINE_DEFAULT, null, ref providerNameLength);
 			if (succeeded)
 			{
 				StringBuilder providerName = new StringBuilder();
 				providerName.Capacity = (int)(providerNameLength + 1);
-				succeeded = CAPISafe.CryptGetDefaultProvider(1, IntPtr.Zero, 1, providerName, ref providerNameLength);
+				succeeded = CAPISafe.CryptGetDefaultProvider(CAPIBase.PROV_RSA_FULL, IntPtr.Zero, CAPIBase.CRYPT_MACHINE_DEFAULT, providerName, ref providerNameLength);
 				// The provider name is written back into parameters so that the key-provider info
 				// and the final delete call name the same provider.
 				parameters.ProviderName = providerName.ToString();
 			}
 			if (succeeded)
 			{
-				succeeded = CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, storeFlags | 8);
+				succeeded = CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, storeFlags | CAPIBase.CRYPT_NEWKEYSET);
 			}
-			// The container is made new with CRYPT_NEWKEYSET (8). Where one of that name exists, it
+			// The container is made new with CRYPT_NEWKEYSET. Where one of that name exists, it
 			// holds someone's keys, so the key is made in a container of a new name.
 			if (!succeeded)
 			{
 				parameters.KeyContainerName = Guid.NewGuid().ToString();
-				succeeded = CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, storeFlags | 8);
+				succeeded = CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, storeFlags | CAPIBase.CRYPT_NEWKEYSET);
 			}
 			if (!succeeded)
 			{
 				throw new CryptographicException(Marshal.GetLastWin32Error());
 			}
 			SafeCryptProvHandle hKey = SafeCryptProvHandle.InvalidHandle;
-			// Flag 1 (CRYPT_EXPORTABLE) is needed because the private key is exported into the PFX
+			// CRYPT_EXPORTABLE is needed because the private key is exported into the PFX
 			// later.
-			if (!CAPISafe.CryptGenKey(safeCryptProvHandle, (uint)parameters.KeyNumber, 1, ref hKey))
+			if (!CAPISafe.CryptGenKey(safeCryptProvHandle, (uint)parameters.KeyNumber, CAPIBase.CRYPT_EXPORTABLE, ref hKey))
 			{
 				throw new CryptographicException(Marshal.GetLastWin32Error());
 			}
@@ -104,16 +104,16 @@ namespace ObroVik.Projects.Common
 			keyProvInfo.dwKeySpec = (uint)parameters.KeyNumber;
 			// This must match the store flag used to acquire the context, or the certificate would
 			// point to a container in the wrong key store.
-			keyProvInfo.dwFlags = (uint)(((parameters.Flags & CspProviderFlags.UseMachineKeyStore) == CspProviderFlags.UseMachineKeyStore) ? 0x20 : 0);;
-			// 0x40 is LMEM_ZEROINIT, so fields that are not set are passed as zero.
-			keyProvInfoHandle = CAPI.LocalAlloc(0x40, (uint)Marshal.SizeOf(typeof(CAPIBase.CRYPT_KEY_PROV_INFO)));
+			keyProvInfo.dwFlags = ((parameters.Flags & CspProviderFlags.UseMachineKeyStore) == CspProviderFlags.UseMachineKeyStore) ? CAPIBase.CRYPT_MACHINE_KEYSET : 0;
+			// LPTR includes LMEM_ZEROINIT, so fields that are not set are passed as zero.
+			keyProvInfoHandle = CAPI.LocalAlloc(CAPIBase.LPTR, (uint)Marshal.SizeOf(typeof(CAPIBase.CRYPT_KEY_PROV_INFO)));
 			Marshal.StructureToPtr(keyProvInfo, keyProvInfoHandle.DangerousGetHandle(), false);
 
 			CAPIBase.CRYPT_ALGORITHM_IDENTIFIER signatureAlgorithm = new CAPIBase.CRYPT_ALGORITHM_IDENTIFIER();
 			// This is the sha1RSA signature algorithm OID used to sign the self-signed
 			// certificate.
 			signatureAlgorithm.pszObjId = "1.3.14.3.2.29";
-			signatureAlgorithmHandle = CAPI.LocalAlloc(0x40, (uint)Marshal.SizeOf(typeof(CAPIBase.CRYPT_ALGORITHM_IDENTIFIER)));
+			signatureAlgorithmHandle = CAPI.LocalAlloc(CAPIBase.LPTR, (uint)Marshal.SizeOf(typeof(CAPIBase.CRYPT_ALGORITHM_IDENTIFIER)));
 			Marshal.StructureToPtr(signatureAlgorithm, signatureAlgorithmHandle.DangerousGetHandle(), false);
 
 			// Add codesigning usage
@@ -154,8 +154,8 @@ namespace ObroVik.Projects.Common
 			{
 				CAPIBase.CRYPTOAPI_BLOB subjectBlob = new CAPIBase.CRYPTOAPI_BLOB();
 				subjectBlob.cbData = (uint)subjectName.RawData.Length;
-				subjectBlob.pbData = new IntPtr((void*)subjectNamePtr);
-				safeCertContextHandle = CAPIUnsafe.CertCreateSelfSignCertificate(safeCryptProvHandle, new IntPtr((void*)&subjectBlob), 0, keyProvInfoHandle.DangerousGetHandle(), signatureAlgorithmHandle.DangerousGetHandle(), IntPtr.Zero, endTimePtr, extensionsPtr);
+				subjectBlob.pbData = new IntPtr(subjectNamePtr);
+				safeCertContextHandle = CAPIUnsafe.CertCreateSelfSignCertificate(safeCryptProvHandle, new IntPtr(&subjectBlob), 0, keyProvInfoHandle.DangerousGetHandle(), signatureAlgorithmHandle.DangerousGetHandle(), IntPtr.Zero, endTimePtr, extensionsPtr);
 			}
 
 			// Clean up the Mashalled pointers
@@ -186,7 +186,7 @@ namespace ObroVik.Projects.Common
 			safeCertContextHandle.Dispose();
 
 			// Delete the temporary key container
-			if (!CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, storeFlags | 0x10))
+			if (!CAPI.CryptAcquireContext(ref safeCryptProvHandle, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, storeFlags | CAPIBase.CRYPT_DELETEKEYSET))
 			{
 				throw new CryptographicException(Marshal.GetLastWin32Error());
 			}
