@@ -817,7 +817,7 @@ namespace ObroVik.Projects.Common {
                         // The key container is named after the current Windows identity, so the
                         // same account reuses the same container.
                         cspParam.KeyContainerName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
-                        cspParam.ProviderType = 1;
+                        cspParam.ProviderType = (int)CAPIBase.PROV_RSA_FULL;
                         byte[] pfx = CreateCertificate(cspParam);
                         // FileMode.Create truncates any existing file at the chosen path. The
                         // stream is closed in finally, even when the write throws.
