@@ -292,9 +292,8 @@ namespace ObroVik.Projects.Common
 					if (generateMultiLangPrerequisites)
 					{
 						string[] cultures = languages.Split(new char[] { ',' });
-						foreach (string strCulture in cultures)
+						foreach (string culture in cultures)
 						{
-							string culture = strCulture;
 							if (!string.IsNullOrEmpty(culture.Trim()))
 							{
 								// Entries that are not numeric LCIDs are skipped silently.
@@ -387,15 +386,15 @@ namespace ObroVik.Projects.Common
 						string chain = string.Empty;
 						for (int i = 0; i < this.msiPrerequisitesList.Count; i++)
 						{
-							string key2 = (string)this.msiPrerequisitesList.GetKey(i);
+							string productCode = (string)this.msiPrerequisitesList.GetKey(i);
 
-							string format = "        <BootstrapperFile Include=\"";
-							string str3 = "\" >\r\n            <ProductName>";
-							string str4 = "</ProductName>\r\n        </BootstrapperFile>\r\n";
+							string itemStart = "        <BootstrapperFile Include=\"";
+							string productNameStart = "\" >\r\n            <ProductName>";
+							string itemEnd = "</ProductName>\r\n        </BootstrapperFile>\r\n";
 
 							// Each prerequisite key becomes one BootstrapperFile item, and its
 							// list value becomes the item's ProductName.
-							chain += (format + key2 + str3 + ((string)this.msiPrerequisitesList[key2]) + str4);
+							chain += (itemStart + productCode + productNameStart + ((string)this.msiPrerequisitesList[productCode]) + itemEnd);
 						}
 						projectContent = projectContent.Replace("$Items$", chain);
 						
