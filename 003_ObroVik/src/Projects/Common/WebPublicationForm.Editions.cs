@@ -32,8 +32,7 @@ namespace ObroVik.Projects.Common {
                             break;
                         case "<Edit...>":
                             using (EditEditionsForm editForm = new EditEditionsForm()) {
-                                foreach (object editionItem in this.msiEditionCmb.Items) {
-                                    string edition = (string)editionItem;
+                                foreach (string edition in this.msiEditionCmb.Items) {
                                     if (!edition.StartsWith("<")) editForm.View.Items.Add(edition);
                                 }
                                 string oldEditionName = this.msiEditionCmb.Text;
@@ -87,9 +86,8 @@ namespace ObroVik.Projects.Common {
                                             if (isEditionChanged) {
                                                 this.msiPreferences.supportedEditions = String.Empty;
                                                 foreach (string edition in pEditionList) {
-                                                    string editionText = edition;
                                                     if (!String.IsNullOrEmpty(this.msiPreferences.supportedEditions)) this.msiPreferences.supportedEditions += ",";
-                                                    this.msiPreferences.supportedEditions += editionText;
+                                                    this.msiPreferences.supportedEditions += edition;
                                                 }
                                             }
                                         }
@@ -131,9 +129,8 @@ namespace ObroVik.Projects.Common {
                         if (isEditionChanged) {
                             this.msiPreferences.supportedEditions = String.Empty;
                             foreach (string edition in pEditionList) {
-                                string item = edition;
                                 if (!String.IsNullOrEmpty(this.msiPreferences.supportedEditions)) this.msiPreferences.supportedEditions += ",";
-                                this.msiPreferences.supportedEditions += item;
+                                this.msiPreferences.supportedEditions += edition;
                             }
                         }
                     }
