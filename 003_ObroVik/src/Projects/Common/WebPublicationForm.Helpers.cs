@@ -29,10 +29,10 @@ namespace ObroVik.Projects.Common {
     /// </summary>
     private string ReadVersionInfo(string versionInfoPath)
     {
-      int ix;
+      int productLanguage;
       XmlReader prefReader = null;
       XmlTextReader versionInfoReader = null;
-      string sUrl;
+      string attributeValue;
       string result = string.Empty;
 
       try
@@ -45,26 +45,26 @@ namespace ObroVik.Projects.Common {
         versionInfoReader.ReadStartElement("application");
         while (versionInfoReader.ReadToFollowing("product"))
         {
-          ix = -1;
-          sUrl = versionInfoReader.GetAttribute("language");
-          if (!string.IsNullOrEmpty(sUrl))
+          productLanguage = -1;
+          attributeValue = versionInfoReader.GetAttribute("language");
+          if (!string.IsNullOrEmpty(attributeValue))
           {
             // Convert.ToInt32 throws on a non-numeric language attribute. A missing attribute
             // leaves -1, which is taken never to equal a real language id.
-            ix = Convert.ToInt32(sUrl);
+            productLanguage = Convert.ToInt32(attributeValue);
           }
-          if (ix == msiLanguage)
+          if (productLanguage == msiLanguage)
           {
             if (versionInfoReader.ReadToDescendant("version"))
             {
               do
               {
-                sUrl = versionInfoReader.GetAttribute("name");
-                if (Utilities.CompareOBDELIXStrings(sUrl, msiVersion))
+                attributeValue = versionInfoReader.GetAttribute("name");
+                if (Utilities.CompareOBDELIXStrings(attributeValue, msiVersion))
                 {
-                  sUrl = versionInfoReader.GetAttribute("installationUrl");
-                  if (!string.IsNullOrEmpty(sUrl))
-                    result = sUrl;
+                  attributeValue = versionInfoReader.GetAttribute("installationUrl");
+                  if (!string.IsNullOrEmpty(attributeValue))
+                    result = attributeValue;
                   // Preferences are read only when the matching version has a preferences element.
                   // Settings missing from it keep their current values in msiPreferences.
                   if (versionInfoReader.ReadToDescendant("preferences"))
