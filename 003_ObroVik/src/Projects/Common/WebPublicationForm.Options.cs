@@ -418,24 +418,24 @@ namespace ObroVik.Projects.Common {
                 product.Attributes.Append(displayName);
             }
             using (Crypto crypto = new Crypto(SymmProvEnum.Rijndael)) {
-                XmlElement fptOptions = doc.CreateElement("ftp");
-                parent.AppendChild(fptOptions);
+                XmlElement ftpOptions = doc.CreateElement("ftp");
+                parent.AppendChild(ftpOptions);
                 XmlAttribute userName = doc.CreateAttribute("userName");
                 userName.Value = ftpUserName.Trim();
-                fptOptions.Attributes.Append(userName);
+                ftpOptions.Attributes.Append(userName);
                 // A null or empty password leaves the attribute out. On load, a missing attribute
                 // keeps whatever password is already in memory.
                 if (!string.IsNullOrEmpty(ftpPassword)) {
                     XmlAttribute password = doc.CreateAttribute("password");
                     password.Value = crypto.Encrypting(ftpPassword, resources.GetString("HashedKey"));
-                    fptOptions.Attributes.Append(password);
+                    ftpOptions.Attributes.Append(password);
                 }
                 XmlAttribute passive = doc.CreateAttribute("passive");
                 passive.Value = ftpPassiveMode.ToString();
-                fptOptions.Attributes.Append(passive);
+                ftpOptions.Attributes.Append(passive);
                 XmlAttribute anonimous = doc.CreateAttribute("anonimous");
                 anonimous.Value = ftpAnonimous.ToString();
-                fptOptions.Attributes.Append(anonimous);
+                ftpOptions.Attributes.Append(anonimous);
             }
         }
         /// <summary>
@@ -561,16 +561,16 @@ namespace ObroVik.Projects.Common {
                             XmlAttribute customActionClassName = hit.Attributes["customActionClassName"];
                             if (customActionClassName != null)
                                 msiCAClassNameDropDownText = customActionClassName.Value.Trim();
-                            XmlElement signingOptions = hit["signingOptions"];
-                            if (signingOptions != null) {
-                                if (signingOptions.HasAttributes) {
-                                    XmlAttribute signXml = signingOptions.Attributes["signXml"];
+                            XmlElement optionsElement = hit["signingOptions"];
+                            if (optionsElement != null) {
+                                if (optionsElement.HasAttributes) {
+                                    XmlAttribute signXml = optionsElement.Attributes["signXml"];
                                     if (signXml != null) {
                                         msiPreferences.sign = Utilities.CompareOBDELIXStrings(signXml.Value, "true");
                                     }
                                 }
-                                if (signingOptions.HasChildNodes) {
-                                    nds = signingOptions.ChildNodes;
+                                if (optionsElement.HasChildNodes) {
+                                    nds = optionsElement.ChildNodes;
                                     for (int i = 0; i < nds.Count; i++) {
                                         nd = nds[i];
                                         // Elements without text content are skipped, so FirstChild
@@ -598,40 +598,40 @@ namespace ObroVik.Projects.Common {
                                     }
                                 }
                             }
-                            signingOptions = hit["iconPath"];
-                            if (signingOptions != null) {
+                            optionsElement = hit["iconPath"];
+                            if (optionsElement != null) {
                                 // FirstChild is assumed present here. An empty iconPath element
                                 // would throw.
-                                msiIconFileText.Text = signingOptions.FirstChild.Value.Trim();
+                                msiIconFileText.Text = optionsElement.FirstChild.Value.Trim();
                             }
-                            signingOptions = hit["preferences"];
-                            if (signingOptions != null) {
-                                if (signingOptions.HasAttributes) {
-                                    XmlAttribute showInstallUI = signingOptions.Attributes["showInstallUI"];
+                            optionsElement = hit["preferences"];
+                            if (optionsElement != null) {
+                                if (optionsElement.HasAttributes) {
+                                    XmlAttribute showInstallUI = optionsElement.Attributes["showInstallUI"];
                                     if (showInstallUI != null) {
                                         msiPreferences.showInstallUI = Utilities.CompareOBDELIXStrings(showInstallUI.Value, "true");
                                     }
-                                    XmlAttribute showUninstallUI = signingOptions.Attributes["showUninstallUI"];
+                                    XmlAttribute showUninstallUI = optionsElement.Attributes["showUninstallUI"];
                                     if (showUninstallUI != null) {
                                         msiPreferences.showUninstallUI = Utilities.CompareOBDELIXStrings(showUninstallUI.Value, "true");
                                     }
-                                    XmlAttribute webPage = signingOptions.Attributes["webPage"];
+                                    XmlAttribute webPage = optionsElement.Attributes["webPage"];
                                     if (webPage != null) {
                                         msiPreferences.webPage = string.IsNullOrEmpty(webPage.Value) ? string.Empty : webPage.Value.Trim();
                                     }
-                                    XmlAttribute showDownloaderWindow = signingOptions.Attributes["showDownloaderWindow"];
+                                    XmlAttribute showDownloaderWindow = optionsElement.Attributes["showDownloaderWindow"];
                                     if (showDownloaderWindow != null) {
                                         msiPreferences.showDownloaderWindow = Utilities.CompareOBDELIXStrings(showDownloaderWindow.Value, "true");
                                     }
-                                    XmlAttribute showRunningApplicationsWarning = signingOptions.Attributes["showRunningApplicationsWarning"];
+                                    XmlAttribute showRunningApplicationsWarning = optionsElement.Attributes["showRunningApplicationsWarning"];
                                     if (showRunningApplicationsWarning != null) {
                                         msiPreferences.showRunningApplicationsWarning = Utilities.CompareOBDELIXStrings(showRunningApplicationsWarning.Value, "true");
                                     }
-                                    XmlAttribute multiLangSetup = signingOptions.Attributes["multiLangSetup"];
+                                    XmlAttribute multiLangSetup = optionsElement.Attributes["multiLangSetup"];
                                     if (multiLangSetup != null) {
                                         msiPreferences.multiLangSetup = Utilities.CompareOBDELIXStrings(multiLangSetup.Value, "true");
                                     }
-                                    XmlAttribute supportedEditions = signingOptions.Attributes["supportedEditions"];
+                                    XmlAttribute supportedEditions = optionsElement.Attributes["supportedEditions"];
                                     if (supportedEditions != null) {
                                         // An empty stored value falls back to the selected
                                         // edition, or to an empty string. A missing attribute
@@ -645,26 +645,26 @@ namespace ObroVik.Projects.Common {
                                     }
                                 }
                             }
-                            signingOptions = hit["prerequisites"];
-                            if (signingOptions != null) {
-                                if (signingOptions.HasAttributes) {
-                                    XmlAttribute createSetupProgram = signingOptions.Attributes["createSetupProgram"];
+                            optionsElement = hit["prerequisites"];
+                            if (optionsElement != null) {
+                                if (optionsElement.HasAttributes) {
+                                    XmlAttribute createSetupProgram = optionsElement.Attributes["createSetupProgram"];
                                     if (createSetupProgram != null) {
                                         msiCreatePrerequisites = Utilities.CompareOBDELIXStrings(createSetupProgram.Value, "true");
                                     }
-                                    XmlAttribute installFromVendor = signingOptions.Attributes["installFromVendor"];
+                                    XmlAttribute installFromVendor = optionsElement.Attributes["installFromVendor"];
                                     if (installFromVendor != null) {
                                         msiInstallFromVendor = Utilities.CompareOBDELIXStrings(installFromVendor.Value, "true");
                                     }
-                                    XmlAttribute installFromUrl = signingOptions.Attributes["installFromUrl"];
+                                    XmlAttribute installFromUrl = optionsElement.Attributes["installFromUrl"];
                                     if (installFromUrl != null) {
                                         msiInstallFromCustomLocation = Utilities.CompareOBDELIXStrings(installFromUrl.Value, "true");
                                     }
-                                    XmlAttribute installUrl = signingOptions.Attributes["installUrl"];
+                                    XmlAttribute installUrl = optionsElement.Attributes["installUrl"];
                                     if (installUrl != null) {
                                         msiPrerequisitesCustomLocation = installUrl.Value;
                                     }
-                                    XmlAttribute bootstrapperPath = signingOptions.Attributes["bootstrapperPath"];
+                                    XmlAttribute bootstrapperPath = optionsElement.Attributes["bootstrapperPath"];
                                     if (bootstrapperPath != null) {
                                         msiBootstrapperPath = bootstrapperPath.Value;
                                     }
@@ -672,8 +672,8 @@ namespace ObroVik.Projects.Common {
                                 // Products are merged into the existing list without clearing it
                                 // first. A repeated code overwrites the earlier display name, and
                                 // entries with an empty code or name are ignored.
-                                if (signingOptions.HasChildNodes) {
-                                    nds = signingOptions.ChildNodes;
+                                if (optionsElement.HasChildNodes) {
+                                    nds = optionsElement.ChildNodes;
                                     for (int i = 0; i < nds.Count; i++) {
                                         nd = nds[i];
                                         if (Utilities.CompareOBDELIXStrings(nd.Name, "product")) {
@@ -693,13 +693,13 @@ namespace ObroVik.Projects.Common {
                                     }
                                 }
                             }
-                            signingOptions = hit["ftp"];
-                            if (signingOptions != null) {
-                                if (signingOptions.HasAttributes) {
-                                    XmlAttribute userName = signingOptions.Attributes["userName"];
+                            optionsElement = hit["ftp"];
+                            if (optionsElement != null) {
+                                if (optionsElement.HasAttributes) {
+                                    XmlAttribute userName = optionsElement.Attributes["userName"];
                                     if (userName != null)
                                         ftpUserName = userName.Value;
-                                    XmlAttribute password = signingOptions.Attributes["password"];
+                                    XmlAttribute password = optionsElement.Attributes["password"];
                                     if (password != null) {
                                         if (!string.IsNullOrEmpty(password.Value)) {
                                             // If decryption fails, for example because the key
@@ -714,7 +714,7 @@ namespace ObroVik.Projects.Common {
                                             }
                                         }
                                     }
-                                    XmlAttribute passive = signingOptions.Attributes["passive"];
+                                    XmlAttribute passive = optionsElement.Attributes["passive"];
                                     if (passive != null) {
                                         // An empty value means 0. Any non-numeric text throws
                                         // FormatException out of the load.
@@ -723,7 +723,7 @@ namespace ObroVik.Projects.Common {
                                         else
                                             ftpPassiveMode = Convert.ToInt32(passive.Value);
                                     }
-                                    XmlAttribute anonimous = signingOptions.Attributes["anonimous"];
+                                    XmlAttribute anonimous = optionsElement.Attributes["anonimous"];
                                     if (anonimous != null) {
                                         if (string.IsNullOrEmpty(anonimous.Value))
                                             ftpAnonimous = 0;
