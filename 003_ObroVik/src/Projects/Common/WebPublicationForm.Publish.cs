@@ -255,7 +255,7 @@ namespace ObroVik.Projects.Common
 						Directory.CreateDirectory(prerequisitesContainingFolder);
 						GeneratePrerequisites(prerequisitesContainingFolder, targetUrlWithVersion,
 									prerequisitesBaseUrl, 
-									(msiLanguage == 0) || (msiLanguage == 3072) ? "en" : CultureInfo.GetCultureInfo((int)msiLanguage).Name,
+									(msiLanguage == 0) || (msiLanguage == 3072) ? "en" : CultureInfo.GetCultureInfo(msiLanguage).Name,
 									msiMultiLangSetup ? msiLanguagesText : String.Empty,
 									msiMultiLangSetup && msiPreferences.multiLangSetup);
 
@@ -435,8 +435,8 @@ namespace ObroVik.Projects.Common
 						}
 						else
 						{
-							string V4_downloadFolder = String.Empty;
-							string V4_copyfusionFolder = String.Empty;
+							string frameworkIlasmPath = String.Empty;
+							string frameworkFusionPath = String.Empty;
 							downloaderTempFolderPath = Path.Combine(tempDir, "ilasm.exe");
 
 							string netFrameworkPath = Utilities.GetRootFrameworkFolder();
@@ -451,19 +451,19 @@ namespace ObroVik.Projects.Common
 								{
 									string netIlasmFramework = Path.Combine(netFrameworkPath, "ilasm.exe");
 									if (File.Exists(netIlasmFramework))
-										V4_downloadFolder = netIlasmFramework;
+										frameworkIlasmPath = netIlasmFramework;
 
 									string netFusionFramework = Path.Combine(netFrameworkPath, "fusion.dll");
 									if (File.Exists(netFusionFramework))
-										V4_copyfusionFolder = netFusionFramework;
+										frameworkFusionPath = netFusionFramework;
 								}
 							}
 
-							if (String.IsNullOrEmpty(V4_downloadFolder))
+							if (String.IsNullOrEmpty(frameworkIlasmPath))
 								ExtractResource(msiBaseResourceName + ".Publish.ilasmV4exe",
 										"ilasmV4exe", downloaderTempFolderPath);
 							else
-								File.Copy(V4_downloadFolder, downloaderTempFolderPath, true);
+								File.Copy(frameworkIlasmPath, downloaderTempFolderPath, true);
 
 							downloaderTempFolderPath = Path.Combine(tempDir, "ilasm.exe.config");
 							ExtractResource(msiBaseResourceName + ".Publish.ilasmV4execonfig",
@@ -471,11 +471,11 @@ namespace ObroVik.Projects.Common
 							ProcessConfig(downloaderTempFolderPath, false);
 
 							downloaderTempFolderPath = Path.Combine(tempDir, "fusion.dll");
-							if (String.IsNullOrEmpty(V4_copyfusionFolder))
+							if (String.IsNullOrEmpty(frameworkFusionPath))
 								ExtractResource(msiBaseResourceName + ".Publish.fusionV4dll",
 									"fusionV4dll", downloaderTempFolderPath);
 							else
-								File.Copy(V4_copyfusionFolder, downloaderTempFolderPath, true);
+								File.Copy(frameworkFusionPath, downloaderTempFolderPath, true);
 
 							downloaderTempFolderPath = Path.Combine(tempDir, "ildasm.exe");
                             ExtractResource(msiBaseResourceName + ".Publish.ildasmV4exe", "ildasmV4exe", downloaderTempFolderPath);
