@@ -319,9 +319,9 @@ namespace ObroVik.Projects.Common
 							// The template value has the form "platform;languages", so everything
 							// up to and including the first ';' is dropped. For example,
 							// "Intel;1033,1031,0" becomes "1033,1031,0".
-							int findretval = templateLanguages.IndexOf(";");
-							if (findretval >= 0)
-								templateLanguages = templateLanguages.Substring(findretval + 1);
+							int separatorIndex = templateLanguages.IndexOf(";");
+							if (separatorIndex >= 0)
+								templateLanguages = templateLanguages.Substring(separatorIndex + 1);
 
 							string[] languages = templateLanguages.Split(',');
 
