@@ -339,7 +339,7 @@ namespace ObroVik.Projects.Common {
 						object objFtpConnectionInfo = null;
 
 						String url = String.Empty;
-						wspsvc.WebConnectionDlg(8, out url, out fChangedPath, out objFtpConnectionInfo, out fCancel);
+						wspsvc.WebConnectionDlg((uint)BrowseFlags.NoFtp, out url, out fChangedPath, out objFtpConnectionInfo, out fCancel);
 						if (fCancel == 0) {
 							int indx = Utilities.IndexOfOBDELIXString(url, "//localhost");
 							if (indx >= 0) {
