@@ -65,7 +65,7 @@ namespace ObroVik.Projects.Common
 			{
 				if(recurcive)
 				{
-					string filesAndDirArray;
+					string subDirectoryUri;
 					string fileUri;
 					string currentUri = string.Empty;
 					ArrayList filesAndDirList = new ArrayList();
@@ -105,9 +105,9 @@ namespace ObroVik.Projects.Common
 									// directory.
 									if(!Utilities.FtpDeleteFile(fileUri, FtpGetCredentials(), ftpPassiveMode))
 									{
-										filesAndDirArray = PathUtil.CombineUrl(currentUri, filesOrSubDir);
-										if(!filesAndDirList.Contains(filesAndDirArray))
-											filesAndDirList.Add(filesAndDirArray);
+										subDirectoryUri = PathUtil.CombineUrl(currentUri, filesOrSubDir);
+										if(!filesAndDirList.Contains(subDirectoryUri))
+											filesAndDirList.Add(subDirectoryUri);
 									}
 								}
 								if(IsCancelled(e))
@@ -134,7 +134,7 @@ namespace ObroVik.Projects.Common
 					request.Method = WebRequestMethods.Ftp.RemoveDirectory;
 					try
 					{
-						string response = Utilities.FtpGetStringResponse(request);
+						Utilities.FtpGetStringResponse(request);
 					}
 					catch(Exception)
 					{
