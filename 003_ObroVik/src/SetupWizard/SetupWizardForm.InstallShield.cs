@@ -21,21 +21,21 @@ namespace ObroVik.SetupWizard
             // String.Replace swaps every occurrence, so a placeholder used many times in the
             // template gets the same value everywhere.
             setupText = setupText.Replace("$ProductVersion$", this.assemblyVersion);
-            string projectGuid2 = this.GetProjectGuid();
-            string str = this.tbCompany.Text.Trim();
-            if (string.IsNullOrEmpty(str))
+            string outputProjectGuid = this.GetProjectGuid();
+            string company = this.tbCompany.Text.Trim();
+            if (string.IsNullOrEmpty(company))
             {
                 // The same fallback fills both the author and the publisher fields.
-                str = "Default Company";
+                company = "Default Company";
             }
-            setupText = setupText.Replace("$Author$", str);
-            setupText = setupText.Replace("$Publisher$", str);
+            setupText = setupText.Replace("$Author$", company);
+            setupText = setupText.Replace("$Publisher$", company);
             setupText = setupText.Replace("$Title$", this.tbTitle.Text);
             setupText = setupText.Replace("$Description$", this.tbDescription.Text);
             setupText = setupText.Replace("$ProductName$", this.tbProductName.Text);
             setupText = setupText.Replace("$ProductCode$", projectGuid);
             setupText = setupText.Replace("$UpgradeCode$", upgradeGuid);
-            setupText = setupText.Replace("$PackageCode$", projectGuid2);
+            setupText = setupText.Replace("$PackageCode$", outputProjectGuid);
             // Each NewGuid call gives a new value. "B" format with upper case looks like
             // "{0F8A...-....-....-....-............}", in braces.
             setupText = setupText.Replace("$ISUSLock$", Guid.NewGuid().ToString("B").ToUpperInvariant());
@@ -50,23 +50,23 @@ namespace ObroVik.SetupWizard
             setupText = setupText.Replace("$PrimaryOutputNameUpper$", this.project.Name.ToUpperInvariant());
             if (!string.IsNullOrEmpty(brokerProjectName))
             {
-                string str3 = Guid.NewGuid().ToString("B").ToUpperInvariant();
-                string str4 = "_" + Guid.NewGuid().ToString("D").ToUpperInvariant().Replace('-', '_') + "_FILTER";
-                string str5 = brokerProjectName.ToLowerInvariant();
+                string brokerComponentGuid = Guid.NewGuid().ToString("B").ToUpperInvariant();
+                string brokerFilter = "_" + Guid.NewGuid().ToString("D").ToUpperInvariant().Replace('-', '_') + "_FILTER";
+                string brokerNameLower = brokerProjectName.ToLowerInvariant();
                 // Each helper table row is built with the same helper name, so the component, file
                 // and feature rows refer to one another by "<name>.Primary_output" and "<lowercase
                 // name>.primary_outp". The component GUID and filter are made once here and shared
                 // by those rows.
-                string str6 = "<row><td>" + brokerProjectName + ".Primary_output</td><td>" + str3 + "</td><td>INSTALLDIR</td><td>8</td><td/><td>" + str5 + ".primary_outp</td><td>17</td><td/><td/><td/><td>/LogFile=</td><td>/LogFile=</td><td>/LogFile=</td><td>/LogFile=</td></row>";
-                setupText = setupText.Replace("$BrokerAppComponentTable$", str6);
-                str6 = "<row><td>OBDELIXFeature</td><td>" + brokerProjectName + ".Primary_output</td></row>";
-                setupText = setupText.Replace("$BrokerAppFeatureComponentsTable$", str6);
-                str6 = "<row><td>" + str5 + ".primary_outp</td><td>" + brokerProjectName + ".Primary_output</td><td>" + brokerProjectName + ".Primary output</td><td>0</td><td/><td/><td/><td>1</td><td>&lt;" + brokerProjectName + "&gt;|Built</td><td>3</td><td/></row>";
-                setupText = setupText.Replace("$BrokerAppFileTable$", str6);
-                str6 = "<row><td>" + brokerProjectName + ".Primary_output</td><td/><td/><td>" + str4 + "</td><td/><td/><td/><td/></row>";
-                setupText = setupText.Replace("$BrokerAppISComponentExtendedTable$", str6);
-                str6 = "<row><td>" + brokerProjectName + "</td><td>" + brokerProjectUniqueName + "</td><td/><td>2</td></row>";
-                setupText = setupText.Replace("$BrokerAppISPathVariableTable$", str6);
+                string tableRow = "<row><td>" + brokerProjectName + ".Primary_output</td><td>" + brokerComponentGuid + "</td><td>INSTALLDIR</td><td>8</td><td/><td>" + brokerNameLower + ".primary_outp</td><td>17</td><td/><td/><td/><td>/LogFile=</td><td>/LogFile=</td><td>/LogFile=</td><td>/LogFile=</td></row>";
+                setupText = setupText.Replace("$BrokerAppComponentTable$", tableRow);
+                tableRow = "<row><td>OBDELIXFeature</td><td>" + brokerProjectName + ".Primary_output</td></row>";
+                setupText = setupText.Replace("$BrokerAppFeatureComponentsTable$", tableRow);
+                tableRow = "<row><td>" + brokerNameLower + ".primary_outp</td><td>" + brokerProjectName + ".Primary_output</td><td>" + brokerProjectName + ".Primary output</td><td>0</td><td/><td/><td/><td>1</td><td>&lt;" + brokerProjectName + "&gt;|Built</td><td>3</td><td/></row>";
+                setupText = setupText.Replace("$BrokerAppFileTable$", tableRow);
+                tableRow = "<row><td>" + brokerProjectName + ".Primary_output</td><td/><td/><td>" + brokerFilter + "</td><td/><td/><td/><td/></row>";
+                setupText = setupText.Replace("$BrokerAppISComponentExtendedTable$", tableRow);
+                tableRow = "<row><td>" + brokerProjectName + "</td><td>" + brokerProjectUniqueName + "</td><td/><td>2</td></row>";
+                setupText = setupText.Replace("$BrokerAppISPathVariableTable$", tableRow);
             }
             else
             {
@@ -111,20 +111,20 @@ namespace ObroVik.SetupWizard
             string[] files = System.IO.Directory.GetFiles(loaderFiles);
             for (int j = 0; j < files.Length; j++)
             {
-                string str7 = System.IO.Path.GetFileName(files[j]);
+                string loaderFileName = System.IO.Path.GetFileName(files[j]);
                 // Skip the manifest first, so it never sets a loader name. Test "adxloader64"
                 // before "adxloader": a 64-bit loader file name also starts with "adxloader" and
                 // would otherwise fill $OBDELIXLoaderName$.
-                if (ObroVik.Projects.Common.Utilities.CompareOBDELIXStrings(str7, "adxloader.dll.manifest"))
+                if (ObroVik.Projects.Common.Utilities.CompareOBDELIXStrings(loaderFileName, "adxloader.dll.manifest"))
                 {
                 }
-                else if (ObroVik.Projects.Common.Utilities.IndexOfOBDELIXString(str7, "adxloader64") == 0)
+                else if (ObroVik.Projects.Common.Utilities.IndexOfOBDELIXString(loaderFileName, "adxloader64") == 0)
                 {
-                    setupText = setupText.Replace("$OBDELIXLoaderName64$", System.IO.Path.GetFileNameWithoutExtension(str7));
+                    setupText = setupText.Replace("$OBDELIXLoaderName64$", System.IO.Path.GetFileNameWithoutExtension(loaderFileName));
                 }
-                else if (ObroVik.Projects.Common.Utilities.IndexOfOBDELIXString(str7, "adxloader") == 0)
+                else if (ObroVik.Projects.Common.Utilities.IndexOfOBDELIXString(loaderFileName, "adxloader") == 0)
                 {
-                    setupText = setupText.Replace("$OBDELIXLoaderName$", System.IO.Path.GetFileNameWithoutExtension(str7));
+                    setupText = setupText.Replace("$OBDELIXLoaderName$", System.IO.Path.GetFileNameWithoutExtension(loaderFileName));
                 }
             }
             setupText = setupText.Replace("$OBDELIXLoaderID$", Guid.NewGuid().ToString("B").ToUpperInvariant());
@@ -156,37 +156,37 @@ namespace ObroVik.SetupWizard
             {
                 relDirTo = relDirTo + @"\";
             }
-            string[] strArray = absDirPath.Split(new char[] { '\\', '/' });
-            string[] strArray2 = relDirTo.Split(new char[] { '\\', '/' });
-            int num = (strArray.Length < strArray2.Length) ? strArray.Length : strArray2.Length;
-            int num2 = -1;
-            for (int i = 0; i < num; i++)
+            string[] fromParts = absDirPath.Split(new char[] { '\\', '/' });
+            string[] toParts = relDirTo.Split(new char[] { '\\', '/' });
+            int shorterLength = (fromParts.Length < toParts.Length) ? fromParts.Length : toParts.Length;
+            int lastCommonIndex = -1;
+            for (int i = 0; i < shorterLength; i++)
             {
-                if (!strArray[i].Equals(strArray2[i], StringComparison.OrdinalIgnoreCase))
+                if (!fromParts[i].Equals(toParts[i], StringComparison.OrdinalIgnoreCase))
                 {
                     break;
                 }
-                num2 = i;
+                lastCommonIndex = i;
             }
-            if (num2 == -1)
+            if (lastCommonIndex == -1)
             {
                 return null;
             }
             StringBuilder builder = new StringBuilder();
-            for (int j = num2 + 1; j < strArray.Length; j++)
+            for (int j = lastCommonIndex + 1; j < fromParts.Length; j++)
             {
                 // The empty element after the final separator is skipped, so it adds no extra
                 // "..\".
-                if (strArray[j].Length > 0)
+                if (fromParts[j].Length > 0)
                 {
                     builder.Append(@"..\");
                 }
             }
-            for (int k = num2 + 1; k < (strArray2.Length - 1); k++)
+            for (int k = lastCommonIndex + 1; k < (toParts.Length - 1); k++)
             {
-                builder.Append(strArray2[k] + @"\");
+                builder.Append(toParts[k] + @"\");
             }
-            builder.Append(strArray2[strArray2.Length - 1]);
+            builder.Append(toParts[toParts.Length - 1]);
             return builder.ToString();
         }
 
@@ -227,8 +227,7 @@ namespace ObroVik.SetupWizard
                 list.Add("1055");
                 list.Add("2052");
                 list.Add("3082");
-                System.Collections.Generic.List<string> list2 = list;
-                if (list2.Contains(info.LCID.ToString()))
+                if (list.Contains(info.LCID.ToString()))
                 {
                     return info.LCID.ToString();
                 }
@@ -259,8 +258,7 @@ namespace ObroVik.SetupWizard
                 list.Add("1055");
                 list.Add("2052");
                 list.Add("3082");
-                System.Collections.Generic.List<string> list2 = list;
-                if (list2.Contains(info.LCID.ToString()))
+                if (list.Contains(info.LCID.ToString()))
                 {
                     return info.TextInfo.ANSICodePage.ToString();
                 }
