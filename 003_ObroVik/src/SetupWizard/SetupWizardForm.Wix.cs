@@ -53,8 +53,7 @@ namespace ObroVik.SetupWizard
 			string lngID;
 			if (this.cmbCultures.SelectedIndex != 0)
 			{
-				int lcid = GetLCIDByEnglishName((string)this.cmbCultures.SelectedItem);
-				lngID = lcid.ToString();
+				lngID = GetLCIDByEnglishName((string)this.cmbCultures.SelectedItem).ToString();
 			}
 			else
 				lngID = GetDefaultLCID(CultureInfo.CurrentUICulture);
@@ -454,11 +453,9 @@ namespace ObroVik.SetupWizard
 			// changes $LanguageId$.
 			if (multiLanguage && supportProjectGroups)
 			{
-				string langID1 = string.Empty;
-
-				string multiLangSupport1 = string.Empty;
-				string multiLangFiles1 = "<ItemGroup>\r\n    <EmbeddedResource Include=\"StandardUI_neutral.wxl\" />";
-				string multiLangSupport2 = "  <PropertyGroup Label=\"WiXDesignerProperties\" >\r\n    <MakeProjectLocalizable>True</MakeProjectLocalizable>\r\n    <CurrentUILanguage>{0}</CurrentUILanguage>\r\n    <SupportedUILanguages>{1}</SupportedUILanguages>";
+				string multiLangSupport = string.Empty;
+				string multiLangFiles = "<ItemGroup>\r\n    <EmbeddedResource Include=\"StandardUI_neutral.wxl\" />";
+				string multiLangSupportFormat = "  <PropertyGroup Label=\"WiXDesignerProperties\" >\r\n    <MakeProjectLocalizable>True</MakeProjectLocalizable>\r\n    <CurrentUILanguage>{0}</CurrentUILanguage>\r\n    <SupportedUILanguages>{1}</SupportedUILanguages>";
 				string multiLangTransforms = "<RemoveDir Directories=\"$(IntermediateOutputPath)Harvested MST\" Condition=\"'$(OutputType)'=='Package' OR '$(OutputType)'=='Module'\" />\r\n    <MakeDir Directories=\"$(IntermediateOutputPath)Harvested MST\" Condition=\"'$(OutputType)'=='Package' OR '$(OutputType)'=='Module'\" />";
 
 				string[] langs = GetSelectedCultures();
@@ -476,7 +473,7 @@ namespace ObroVik.SetupWizard
 							supportedLangs += lcid;
 
 							string fn = "StandardUI_" + lngShortID + ".wxl";
-							multiLangFiles1 += "\r\n    <EmbeddedResource Include=\"" + fn + "\" />";
+							multiLangFiles += "\r\n    <EmbeddedResource Include=\"" + fn + "\" />";
 							// For each language, torch diffs the neutral MSI against the
 							// per-language MSI to produce an .mst. The tool then applies that .mst
 							// to the neutral MSI. Both steps run only when their input files
@@ -486,13 +483,13 @@ namespace ObroVik.SetupWizard
 						}
 					}
 				}
-				multiLangFiles1 += "\r\n  </ItemGroup>";
+				multiLangFiles += "\r\n  </ItemGroup>";
 				// "0" denotes the default culture selection, matching index 0 of the combo box.
 				string lngCaption = this.cmbCultures.SelectedIndex == 0 ? "0" : lngID;
-				multiLangSupport1 = string.Format(multiLangSupport2, lngCaption, supportedLangs);
-				multiLangSupport1 += "\r\n  </PropertyGroup>";
-				setupText = setupText.Replace("$MultiLangFiles$", multiLangFiles1);
-				setupText = setupText.Replace("$MultiLangSupport$", multiLangSupport1);
+				multiLangSupport = string.Format(multiLangSupportFormat, lngCaption, supportedLangs);
+				multiLangSupport += "\r\n  </PropertyGroup>";
+				setupText = setupText.Replace("$MultiLangFiles$", multiLangFiles);
+				setupText = setupText.Replace("$MultiLangSupport$", multiLangSupport);
 				setupText = setupText.Replace("$MultiLangUI$", "<Compile Include=\"StandardUI.wxs\" />");
 				setupText = setupText.Replace("$MultiLangTool$", "<Content Include=\"Resources\\vdwtool.exe\" />");
 				setupText = setupText.Replace("$MultiLangTransforms$", multiLangTransforms);
@@ -504,8 +501,7 @@ namespace ObroVik.SetupWizard
 				// moved.
 				if (supportedLangs.Contains("1033") && !supportedLangs.StartsWith("1033"))
 				{
-					string tmp = supportedLangs.Substring(0, supportedLangs.IndexOf("1033"));
-					supportedLangs = tmp + supportedLangs.Substring(supportedLangs.IndexOf("1033") + 4);
+					supportedLangs = supportedLangs.Substring(0, supportedLangs.IndexOf("1033")) + supportedLangs.Substring(supportedLangs.IndexOf("1033") + 4);
 					supportedLangs = "1033," + supportedLangs;
 				}
 				// Appends 3072 and 0 after the selected languages. When supportedLangs was empty
