@@ -480,9 +480,9 @@ namespace ObroVik.SetupWizard
                 // marker. This is a plain text search, so it relies on that marker appearing
                 // before any other "{" that should not receive the entry.
                 sb.Insert(start + 1, addContent.ToString());
-                string vd3 = sb.ToString();
+                string vdprojText = sb.ToString();
                 // just simple save as UTF8
-                int vdNumBytes = Encoding.UTF8.GetByteCount(vd3);
+                int vdNumBytes = Encoding.UTF8.GetByteCount(vdprojText);
                 // The buffer is three bytes longer than the encoded text so it can hold the UTF-8
                 // byte order mark (EF BB BF) ahead of the content. The file was read with
                 // Encoding.Default but is always written back as UTF-8 with this mark.
@@ -490,7 +490,7 @@ namespace ObroVik.SetupWizard
                 byts[0] = 0xEF;
                 byts[1] = 0xBB;
                 byts[2] = 0xBF;
-                Array.Copy(Encoding.UTF8.GetBytes(vd3), 0, byts, 3, vdNumBytes);
+                Array.Copy(Encoding.UTF8.GetBytes(vdprojText), 0, byts, 3, vdNumBytes);
 
                 Utilities.SaveDataItem(deplPath, byts);
             }
@@ -577,14 +577,14 @@ namespace ObroVik.SetupWizard
                 pos = Utilities.IndexOfOBDELIXString(fileContent, "\"File\"");
                 start = Utilities.IndexOfOBDELIXString(fileContent, pos, "{");
                 sb.Insert(start + 1, addContent.ToString());
-                string vd3 = sb.ToString();
+                string vdprojText = sb.ToString();
                 // just simple save as UTF8
-                int vdNumBytes = Encoding.UTF8.GetByteCount(vd3);
+                int vdNumBytes = Encoding.UTF8.GetByteCount(vdprojText);
                 byte[] byts = new byte[vdNumBytes + 3];
                 byts[0] = 0xEF;
                 byts[1] = 0xBB;
                 byts[2] = 0xBF;
-                Array.Copy(Encoding.UTF8.GetBytes(vd3), 0, byts, 3, vdNumBytes);
+                Array.Copy(Encoding.UTF8.GetBytes(vdprojText), 0, byts, 3, vdNumBytes);
 
                 Utilities.SaveDataItem(deplPath, byts);
             }
@@ -679,14 +679,14 @@ namespace ObroVik.SetupWizard
                 pos = Utilities.IndexOfOBDELIXString(fileContent, "\"ProjectOutput\"");
                 start = Utilities.IndexOfOBDELIXString(fileContent, pos, "{");
                 sb.Insert(start + 1, addContent.ToString());
-                string vd3 = sb.ToString();
+                string vdprojText = sb.ToString();
                 // just simple save as UTF8
-                int vdNumBytes = Encoding.UTF8.GetByteCount(vd3);
+                int vdNumBytes = Encoding.UTF8.GetByteCount(vdprojText);
                 byte[] byts = new byte[vdNumBytes + 3];
                 byts[0] = 0xEF;
                 byts[1] = 0xBB;
                 byts[2] = 0xBF;
-                Array.Copy(Encoding.UTF8.GetBytes(vd3), 0, byts, 3, vdNumBytes);
+                Array.Copy(Encoding.UTF8.GetBytes(vdprojText), 0, byts, 3, vdNumBytes);
 
                 Utilities.SaveDataItem(deplPath, byts);
             }
