@@ -258,7 +258,7 @@ namespace ObroVik.SetupWizard {
                         }
                     }
                 } else if(this.setupType == OBDELIXSetupType.WiX) {
-                    int exampleMethods = 0;
+                    int loopController = 0;
                     // vdwMode is always true here, so the Setup_wix and Product_wix branches never
                     // run.
                     bool vdwMode = true;
@@ -338,24 +338,24 @@ namespace ObroVik.SetupWizard {
                         fileContent = ObroVik.IE.SetupWizard.SetupProject.Product_wix;
                     }
 
-                    string inpProductVersion = string.Empty;
-                    string ProductFileDescription = string.Empty;
-                    string productManufacturer = string.Empty;
-                    string assemblyCultures = string.Empty;
-                    string inpProductGuid = string.Empty;
-                    string suggestOutputDirectoryRandomness = string.Empty;
-                    string productName = string.Empty;
-                    string prebuildConfigurations = string.Empty;
+                    string asm = string.Empty;
+                    string asmCore = string.Empty;
+                    string assemblyReferencesFolder = string.Empty;
+                    string dependencyLocations = string.Empty;
+                    string bindingRedirects = string.Empty;
+                    string exceptions = string.Empty;
+                    string externalFileLinks = string.Empty;
+                    string outputErrors = string.Empty;
                     string culturesInfo = string.Empty;
 
-                    // Reads the product version, name, manufacturer and other details from the
-                    // built primary output. These fill the WiX templates.
-                    ObroVik.Projects.Common.Utilities.ExamineAssembly(true, primaryOutputPath, this.project.DTE.MainWindow.HWnd, ref inpProductVersion, ref ProductFileDescription, ref inpProductGuid, ref suggestOutputDirectoryRandomness, ref productName, ref productManufacturer, ref prebuildConfigurations, ref exampleMethods, ref assemblyCultures);
+                    // Examines the built primary output and the assemblies it references. Of what it
+                    // finds, only the referenced files beside it fill the WiX templates, as dependencies.
+                    ObroVik.Projects.Common.Utilities.ExamineAssembly(true, primaryOutputPath, this.project.DTE.MainWindow.HWnd, ref asm, ref asmCore, ref bindingRedirects, ref exceptions, ref externalFileLinks, ref assemblyReferencesFolder, ref outputErrors, ref loopController, ref dependencyLocations);
 
                     // Both the project template and Product.wxs are filled in here. For
                     // multi-language setups, culturesInfo comes back as a comma-separated list of
                     // LCIDs.
-                    this.ProcessWiXSetupTemplate(vdwMode, this.GetTargetFramework(), obdelixPatchDir, primaryOutputPath, obdelixPatchPath, ProjectGuid, GuidInternal_1, Path_local, productName, schemaDeclaration, brokerAppName, brokerAppConfig, IsMultiLang, this.chkDualSetup.Checked, ref targetProjectEmplate, ref fileContent, ref culturesInfo);
+                    this.ProcessWiXSetupTemplate(vdwMode, this.GetTargetFramework(), obdelixPatchDir, primaryOutputPath, obdelixPatchPath, ProjectGuid, GuidInternal_1, Path_local, externalFileLinks, schemaDeclaration, brokerAppName, brokerAppConfig, IsMultiLang, this.chkDualSetup.Checked, ref targetProjectEmplate, ref fileContent, ref culturesInfo);
 
                     SaveAsUTF8(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path_local), "Product.wxs"), fileContent);
 
