@@ -13,59 +13,58 @@ namespace ObroVik.SetupWizard {
         /// point, with no rollback.
         /// </summary>
         private void CreateSetupProject(string primaryOutputPath) {
-            string OutputPath = this.tbOutputDir.Text.Trim();
-            bool IsMultiLang = this.IsMultiLanguage;
-            if (!string.IsNullOrEmpty(OutputPath)) {
-                if (!System.IO.Directory.Exists(OutputPath)) {
-                    System.IO.Directory.CreateDirectory(OutputPath);
+            string outputDir = this.tbOutputDir.Text.Trim();
+            bool multiLanguage = this.IsMultiLanguage;
+            if (!string.IsNullOrEmpty(outputDir)) {
+                if (!System.IO.Directory.Exists(outputDir)) {
+                    System.IO.Directory.CreateDirectory(outputDir);
                 }
 
-                string ProjectPath = OutputPath;
-                string FileName = this.tbFileName.Text.Trim();
+                string fileName = this.tbFileName.Text.Trim();
                 // The postfix is empty when the first culture entry (index 0) or nothing is
                 // selected. Otherwise it is the LCID in parentheses, for example "(1031)" for a
                 // culture whose LCID is 1031.
-                string LanguagePostfix = (this.cmbCultures.SelectedIndex <= 0) ? string.Empty : string.Concat("(", this.GetLCIDByEnglishName((string)this.cmbCultures.SelectedItem).ToString(), ")");
+                string languagePostfix = (this.cmbCultures.SelectedIndex <= 0) ? string.Empty : string.Concat("(", this.GetLCIDByEnglishName((string)this.cmbCultures.SelectedItem).ToString(), ")");
                 if (this.setupType == OBDELIXSetupType.MSI) {
-                    if (!FileName.ToLowerInvariant().EndsWith(".vdproj")) {
-                        FileName += ".vdproj";
+                    if (!fileName.ToLowerInvariant().EndsWith(".vdproj")) {
+                        fileName += ".vdproj";
                     }
                 } else if (this.setupType == OBDELIXSetupType.InstallShield) {
                     // InstallShield versions below 16 use a single .ism project file. Version 16
                     // and later use an .isproj wrapper that points at a separate .ism file, which
                     // is written further down.
                     if (this.installShieldVersion < 16) {
-                        if (!FileName.ToLowerInvariant().EndsWith(".ism")) {
-                            FileName += ".ism";
+                        if (!fileName.ToLowerInvariant().EndsWith(".ism")) {
+                            fileName += ".ism";
                         }
                     } else {
-                        if (!FileName.ToLowerInvariant().EndsWith(".isproj")) {
-                            FileName += ".isproj";
+                        if (!fileName.ToLowerInvariant().EndsWith(".isproj")) {
+                            fileName += ".isproj";
                         }
                     }
                 } else if (this.setupType == OBDELIXSetupType.InstallShieldLE) {
-                    if (!FileName.ToLowerInvariant().EndsWith(".isproj")) {
-                        FileName += ".isproj";
+                    if (!fileName.ToLowerInvariant().EndsWith(".isproj")) {
+                        fileName += ".isproj";
                     }
                 } else if (this.setupType == OBDELIXSetupType.WiX) {
-                    if (!FileName.ToLowerInvariant().EndsWith(".wixproj")) {
-                        FileName += ".wixproj";
+                    if (!fileName.ToLowerInvariant().EndsWith(".wixproj")) {
+                        fileName += ".wixproj";
                     }
                     // A multi-language WiX project must not carry the culture postfix in its name.
                     // For example, "Setup(1031).wixproj" becomes "Setup.wixproj". Replace removes
                     // every occurrence of the postfix, not only a trailing one.
-                    if (IsMultiLang) {
-                        if (!string.IsNullOrEmpty(LanguagePostfix) && FileName.Contains(LanguagePostfix)) {
-                            FileName =  FileName.Replace(LanguagePostfix, string.Empty);
+                    if (multiLanguage) {
+                        if (!string.IsNullOrEmpty(languagePostfix) && fileName.Contains(languagePostfix)) {
+                            fileName =  fileName.Replace(languagePostfix, string.Empty);
                         }
                     }
                 }
 
-                string Path_local = System.IO.Path.Combine(ProjectPath, FileName);
+                string setupFilePath = System.IO.Path.Combine(outputDir, fileName);
                 // Declining here returns before anything is removed or deleted. Agreeing only
                 // allows the steps below to go on; the file itself is removed together with the
                 // directory later.
-                if (System.IO.File.Exists(Path_local)) {
+                if (System.IO.File.Exists(setupFilePath)) {
                     if (System.Windows.Forms.MessageBox.Show(this, "There is already a setup file with the same name in this location.\r\nDo you want to replace it?", "ObroVik for Internet Explorer and .NET", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No) {
                         return;
                     }
@@ -108,8 +107,8 @@ namespace ObroVik.SetupWizard {
                         // The second test covers a UniqueName that is relative to the solution. In
                         // that case only the tail of the target path can be compared, ignoring
                         // case.
-                        if (ObroVik.Projects.Common.Utilities.CompareOBDELIXStrings(System.IO.Path.GetDirectoryName(oldLocation).ToLowerInvariant(), ProjectPath.ToLowerInvariant()) 
-                                 || (!System.IO.Path.IsPathRooted(oldLocation) && ProjectPath.EndsWith(System.IO.Path.GetDirectoryName(oldLocation), StringComparison.OrdinalIgnoreCase))) {
+                        if (ObroVik.Projects.Common.Utilities.CompareOBDELIXStrings(System.IO.Path.GetDirectoryName(oldLocation).ToLowerInvariant(), outputDir.ToLowerInvariant()) 
+                                 || (!System.IO.Path.IsPathRooted(oldLocation) && outputDir.EndsWith(System.IO.Path.GetDirectoryName(oldLocation), StringComparison.OrdinalIgnoreCase))) {
                             try {
                                 // When prj is null, because only a unique name was found, Remove
                                 // is still called. If it throws, the warning is shown and the
@@ -121,19 +120,19 @@ namespace ObroVik.SetupWizard {
                                 return;
                             }
                             break;
-                        } else if (ObroVik.Projects.Common.Utilities.CompareOBDELIXStrings(System.IO.Path.GetFileNameWithoutExtension(prj != null ? prj.UniqueName : oldLocation).ToLowerInvariant(), System.IO.Path.GetFileNameWithoutExtension(FileName.ToLowerInvariant()))) {
+                        } else if (ObroVik.Projects.Common.Utilities.CompareOBDELIXStrings(System.IO.Path.GetFileNameWithoutExtension(prj != null ? prj.UniqueName : oldLocation).ToLowerInvariant(), System.IO.Path.GetFileNameWithoutExtension(fileName.ToLowerInvariant()))) {
                             System.Windows.Forms.MessageBox.Show(this, "Cannot create the setup project because a project with the same name already exists in this solution.", "ObroVik for Internet Explorer and .NET", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             return;
                         }
                     }
                 }
 
-                if (System.IO.Directory.Exists(ProjectPath)) {
+                if (System.IO.Directory.Exists(outputDir)) {
                     try {
                         // The whole tree, including subdirectories, is scanned before anything is
                         // deleted. A single solution, project or source file anywhere inside
                         // blocks the wipe and ends the wizard.
-                        string[] paths = System.IO.Directory.GetFiles(ProjectPath, "*.*", System.IO.SearchOption.AllDirectories);
+                        string[] paths = System.IO.Directory.GetFiles(outputDir, "*.*", System.IO.SearchOption.AllDirectories);
                         foreach (string path in paths) {
                             string ext = System.IO.Path.GetExtension(path).ToLowerInvariant();
                             if (ext == ".sln" || ext == ".csproj" || ext == ".vbproj" || ext == ".vjsproj" || ext == ".vcproj" || ext == ".vcxproj" 
@@ -146,24 +145,24 @@ namespace ObroVik.SetupWizard {
                         // This deletes the entire output directory, not just the previous setup
                         // files. Errors from the scan or the delete are swallowed, and creation
                         // below still proceeds.
-                        ObroVik.Projects.Common.Utilities.SafelyDeleteDirectory(ProjectPath, true);
+                        ObroVik.Projects.Common.Utilities.SafelyDeleteDirectory(outputDir, true);
                     } catch { }
                 }
 
-                System.IO.Directory.CreateDirectory(ProjectPath);
+                System.IO.Directory.CreateDirectory(outputDir);
 
-                // obdelixPatchDir is the parent of the product's bin directory. adxpatch.exe and
+                // obdelixInstallDir is the parent of the product's bin directory. adxpatch.exe and
                 // Redistributables are resolved relative to it.
-                string obdelixPatchDir = System.IO.Path.GetFullPath(System.IO.Path.Combine(ObroVik.Projects.Common.Utilities.GetOBDELIXProductBinDirectory(), "..\\"));
-                string obdelixPatchPath = System.IO.Path.Combine(obdelixPatchDir, "Bin\\adxpatch.exe");
+                string obdelixInstallDir = System.IO.Path.GetFullPath(System.IO.Path.Combine(ObroVik.Projects.Common.Utilities.GetOBDELIXProductBinDirectory(), "..\\"));
+                string obdelixPatchPath = System.IO.Path.Combine(obdelixInstallDir, "Bin\\adxpatch.exe");
                 
-                string GuidInternal_1;
-                string ProjectGuid = this.GetProjectGuid();
+                string upgradeGuid;
+                string projectGuid = this.GetProjectGuid();
                 
                 // Generating a new GUID
-                GuidInternal_1 = ProjectGuid.Replace("{", string.Empty);
-                GuidInternal_1 = GuidInternal_1.Replace("}", string.Empty);
-                char lastSymbol = GuidInternal_1[GuidInternal_1.Length - 1];
+                upgradeGuid = projectGuid.Replace("{", string.Empty);
+                upgradeGuid = upgradeGuid.Replace("}", string.Empty);
+                char lastSymbol = upgradeGuid[upgradeGuid.Length - 1];
                 for (int i = 0; i < this.hexSymbols.Length; i++) {
                     if (this.hexSymbols[i].Equals(lastSymbol)) {
                         if (i == this.hexSymbols.Length - 1) lastSymbol = this.hexSymbols[0]; else lastSymbol = this.hexSymbols[i + 1];
@@ -171,19 +170,19 @@ namespace ObroVik.SetupWizard {
                     }
                 }
 
-                GuidInternal_1 = GuidInternal_1.Substring(0, GuidInternal_1.Length - 1);
-                GuidInternal_1 = string.Concat("{", GuidInternal_1, lastSymbol, "}");
+                upgradeGuid = upgradeGuid.Substring(0, upgradeGuid.Length - 1);
+                upgradeGuid = string.Concat("{", upgradeGuid, lastSymbol, "}");
 
-                string targetProjectEmplate = string.Empty;
+                string setupText = string.Empty;
                 if (this.setupType == OBDELIXSetupType.MSI) {
                     if (this.projLang == OBDELIXProjectLang.Oxygene) {
-                        targetProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.Setup_PO_free;
+                        setupText = ObroVik.IE.SetupWizard.SetupProject.Setup_PO_free;
                     } else {
-                        targetProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.Setup;
+                        setupText = ObroVik.IE.SetupWizard.SetupProject.Setup;
                     }
                     // The template is passed by ref and comes back with its placeholders filled
-                    // in. It is written to Path_local only at the end.
-                    this.ProcessMSISetupTemplate(this.GetTargetFramework(), obdelixPatchDir, primaryOutputPath, obdelixPatchPath, ProjectGuid, GuidInternal_1, ref targetProjectEmplate);
+                    // in. It is written to setupFilePath only at the end.
+                    this.ProcessMSISetupTemplate(this.GetTargetFramework(), obdelixInstallDir, primaryOutputPath, obdelixPatchPath, projectGuid, upgradeGuid, ref setupText);
                 } else if(this.setupType == OBDELIXSetupType.InstallShield) {
                     // Both broker values stay empty when no broker app config item is found, and
                     // the template processor receives the empty strings.
@@ -197,64 +196,64 @@ namespace ObroVik.SetupWizard {
 
                     if (this.installShieldVersion < 16) {
                         if (this.projLang == OBDELIXProjectLang.Oxygene) {
-                            targetProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.SetupIs10_PO_free;
+                            setupText = ObroVik.IE.SetupWizard.SetupProject.SetupIs10_PO_free;
                         } else {
-                            targetProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.SetupIs10;
+                            setupText = ObroVik.IE.SetupWizard.SetupProject.SetupIs10;
                         }
-                        this.ProcessISSetupTemplate(this.GetTargetFramework(), obdelixPatchDir, primaryOutputPath, obdelixPatchPath, ProjectGuid, GuidInternal_1, brokerAppName, brokerAppPath, ref targetProjectEmplate);
+                        this.ProcessISSetupTemplate(this.GetTargetFramework(), obdelixInstallDir, primaryOutputPath, obdelixPatchPath, projectGuid, upgradeGuid, brokerAppName, brokerAppPath, ref setupText);
                     } else {
-                        string additionalProjectEmplate = string.Empty;
+                        string ismText = string.Empty;
                         // Version 20 and later, 18–19, 17, and 16 each map to their own .ism
                         // template. Anything not matched above 16 falls through to the 2010
                         // template.
                         if (this.installShieldVersion >= 20) {
                             if (this.projLang == OBDELIXProjectLang.Oxygene) {
-                                additionalProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.SetupIs2013_PO_free;
+                                ismText = ObroVik.IE.SetupWizard.SetupProject.SetupIs2013_PO_free;
                             } else {
-                                additionalProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.SetupIs2013;
+                                ismText = ObroVik.IE.SetupWizard.SetupProject.SetupIs2013;
                             }
                         } else if (this.installShieldVersion == 18 || this.installShieldVersion == 19) {
                             if (this.projLang == OBDELIXProjectLang.Oxygene) {
-                                additionalProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.SetupIs2012_PO_free;
+                                ismText = ObroVik.IE.SetupWizard.SetupProject.SetupIs2012_PO_free;
                             } else {
-                                additionalProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.SetupIs2012;
+                                ismText = ObroVik.IE.SetupWizard.SetupProject.SetupIs2012;
                             }
                         } else if (this.installShieldVersion == 17) {
                             if (this.projLang == OBDELIXProjectLang.Oxygene) {
-                                additionalProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.SetupIs2011_PO_free;
+                                ismText = ObroVik.IE.SetupWizard.SetupProject.SetupIs2011_PO_free;
                             } else {
-                                additionalProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.SetupIs2011;
+                                ismText = ObroVik.IE.SetupWizard.SetupProject.SetupIs2011;
                             }
                         } else {
                             if (this.projLang == OBDELIXProjectLang.Oxygene) {
-                                additionalProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.SetupIs2010_PO_free;
+                                ismText = ObroVik.IE.SetupWizard.SetupProject.SetupIs2010_PO_free;
                             } else {
-                                additionalProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.SetupIs2010;
+                                ismText = ObroVik.IE.SetupWizard.SetupProject.SetupIs2010;
                             }
                         }
 
-                        this.ProcessISSetupTemplate(this.GetTargetFramework(), obdelixPatchDir, primaryOutputPath, obdelixPatchPath, ProjectGuid, GuidInternal_1, brokerAppName, brokerAppPath, ref additionalProjectEmplate);
+                        this.ProcessISSetupTemplate(this.GetTargetFramework(), obdelixInstallDir, primaryOutputPath, obdelixPatchPath, projectGuid, upgradeGuid, brokerAppName, brokerAppPath, ref ismText);
                         // The .ism file is written as UTF-8 with a leading byte order mark (EF BB
                         // BF). It has the base name of the .isproj, so "Setup.isproj" gets
                         // "Setup.ism" beside it.
-                        int CharCount = System.Text.Encoding.UTF8.GetByteCount(additionalProjectEmplate);
-                        byte[] utf_buffer = new byte[CharCount + 3];
-                        utf_buffer[0] = 0xEF;
-                        utf_buffer[1] = 0xBB;
-                        utf_buffer[2] = 0xBF;
-                        Array.Copy(System.Text.Encoding.UTF8.GetBytes(additionalProjectEmplate), 0, utf_buffer, 3, CharCount);
-                        ObroVik.Projects.Common.Utilities.SaveDataItem(System.IO.Path.Combine(ProjectPath, string.Concat(System.IO.Path.GetFileNameWithoutExtension(FileName), ".ism")), utf_buffer);
+                        int byteCount = System.Text.Encoding.UTF8.GetByteCount(ismText);
+                        byte[] utf8Bytes = new byte[byteCount + 3];
+                        utf8Bytes[0] = 0xEF;
+                        utf8Bytes[1] = 0xBB;
+                        utf8Bytes[2] = 0xBF;
+                        Array.Copy(System.Text.Encoding.UTF8.GetBytes(ismText), 0, utf8Bytes, 3, byteCount);
+                        ObroVik.Projects.Common.Utilities.SaveDataItem(System.IO.Path.Combine(outputDir, string.Concat(System.IO.Path.GetFileNameWithoutExtension(fileName), ".ism")), utf8Bytes);
 
                         // The .isproj itself is a small wrapper template. Only version 20 and
                         // later get an explicit ToolsVersion="3.5" attribute; older versions get
                         // no attribute.
-                        targetProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.SetupIs2010_prj;
-                        targetProjectEmplate = targetProjectEmplate.Replace("$ProjectName$", this.project.Name);
-                        targetProjectEmplate = targetProjectEmplate.Replace("$ProjectUniqueName$", this.project.UniqueName);
+                        setupText = ObroVik.IE.SetupWizard.SetupProject.SetupIs2010_prj;
+                        setupText = setupText.Replace("$ProjectName$", this.project.Name);
+                        setupText = setupText.Replace("$ProjectUniqueName$", this.project.UniqueName);
                         if (this.installShieldVersion >= 20) {
-                            targetProjectEmplate = targetProjectEmplate.Replace("$ToolsVersion$", "ToolsVersion=\"3.5\"");
+                            setupText = setupText.Replace("$ToolsVersion$", "ToolsVersion=\"3.5\"");
                         } else {
-                            targetProjectEmplate = targetProjectEmplate.Replace("$ToolsVersion$", string.Empty);
+                            setupText = setupText.Replace("$ToolsVersion$", string.Empty);
                         }
                     }
                 } else if(this.setupType == OBDELIXSetupType.WiX) {
@@ -269,17 +268,17 @@ namespace ObroVik.SetupWizard {
                     // .wxl file below. WiX 3 and later versions need different ones.
                     if (ObroVik.Projects.Common.WixSettings.Instance.IsUsingWix3()) {
                         if (vdwMode) {
-                            targetProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.Setup_vdw;
+                            setupText = ObroVik.IE.SetupWizard.SetupProject.Setup_vdw;
                         } else {
-                            targetProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.Setup_wix;
+                            setupText = ObroVik.IE.SetupWizard.SetupProject.Setup_wix;
                         }
                         schemaDeclaration = "http://schemas.microsoft.com/wix/2006/wi";
                         schemaLocalizationDeclaration = "http://schemas.microsoft.com/wix/2006/localization";
                     } else {
                         if (vdwMode) {
-                            targetProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.Setup_vdw_v4;
+                            setupText = ObroVik.IE.SetupWizard.SetupProject.Setup_vdw_v4;
                         } else {
-                            targetProjectEmplate = ObroVik.IE.SetupWizard.SetupProject.Setup_wix_v4;
+                            setupText = ObroVik.IE.SetupWizard.SetupProject.Setup_wix_v4;
                         }
                         schemaDeclaration = "http://wixtoolset.org/schemas/v4/wxs";
                         schemaLocalizationDeclaration = "http://wixtoolset.org/schemas/v4/wxl";
@@ -291,51 +290,51 @@ namespace ObroVik.SetupWizard {
                     EnvDTE.ProjectItem brokerAppConfigItem = GetBrokerAppConfigItem();
                     
                     if (brokerAppConfigItem != null) {
-                        string BrokerAppRef = string.Empty;
+                        string brokerAppRef = string.Empty;
                         
                         // Spaces are stripped so the name matches the "_<name>.xml" XSLT file
                         // written later for the broker project.
                         brokerAppName = brokerAppConfigItem.ContainingProject.Name.Replace(" ", string.Empty);
                         // The reference path is made relative to the setup project's directory so
                         // the generated project can be moved together with the solution.
-                        string projectReference = System.IO.Path.Combine(GetRelativeDirectory(System.IO.Path.GetDirectoryName(Path_local), System.IO.Path.GetDirectoryName(brokerAppConfigItem.ContainingProject.FullName)), System.IO.Path.GetFileName(brokerAppConfigItem.ContainingProject.FullName));
+                        string projectReference = System.IO.Path.Combine(GetRelativeDirectory(System.IO.Path.GetDirectoryName(setupFilePath), System.IO.Path.GetDirectoryName(brokerAppConfigItem.ContainingProject.FullName)), System.IO.Path.GetFileName(brokerAppConfigItem.ContainingProject.FullName));
                         
-                        BrokerAppRef += "<ProjectReference Include=\"" + projectReference + "\">\r\n";
-                        BrokerAppRef += "      <Name>" + brokerAppName + "</Name>\r\n";
-                        BrokerAppRef += "      <Project>" + GetProjectGuid(brokerAppConfigItem.ContainingProject) + "</Project>\r\n";
-                        BrokerAppRef += "      <Private>True</Private>\r\n";
+                        brokerAppRef += "<ProjectReference Include=\"" + projectReference + "\">\r\n";
+                        brokerAppRef += "      <Name>" + brokerAppName + "</Name>\r\n";
+                        brokerAppRef += "      <Project>" + GetProjectGuid(brokerAppConfigItem.ContainingProject) + "</Project>\r\n";
+                        brokerAppRef += "      <Private>True</Private>\r\n";
                         if (vdwMode) {
-                            BrokerAppRef += "      <DoNotHarvest />\r\n";
+                            brokerAppRef += "      <DoNotHarvest />\r\n";
                         } else {
-                            BrokerAppRef += "      <DoNotHarvest>True</DoNotHarvest>\r\n";
+                            brokerAppRef += "      <DoNotHarvest>True</DoNotHarvest>\r\n";
                         }
-                        BrokerAppRef += "      <RefProjectOutputGroups>Binaries;Satellites</RefProjectOutputGroups>\r\n";
-                        BrokerAppRef += "      <RefTargetDir>INSTALLFOLDER</RefTargetDir>\r\n";
-                        BrokerAppRef += "    </ProjectReference>\r\n";
-                        targetProjectEmplate = targetProjectEmplate.Replace("$BrokerAppRef$", BrokerAppRef);
+                        brokerAppRef += "      <RefProjectOutputGroups>Binaries;Satellites</RefProjectOutputGroups>\r\n";
+                        brokerAppRef += "      <RefTargetDir>INSTALLFOLDER</RefTargetDir>\r\n";
+                        brokerAppRef += "    </ProjectReference>\r\n";
+                        setupText = setupText.Replace("$BrokerAppRef$", brokerAppRef);
 
                         // The broker's config file name is its primary output file name plus
                         // ".config". For example, "Broker.exe" gives "Broker.exe.config".
                         brokerAppConfig = System.IO.Path.GetFileName(GetPrimaryOutput(brokerAppConfigItem.ContainingProject)) + ".config";
 
-                        targetProjectEmplate = targetProjectEmplate.Replace("$BrokerAppRefXML$", "<Content Include=\"XSLT\\_" + brokerAppName + ".xml\" />");
+                        setupText = setupText.Replace("$BrokerAppRefXML$", "<Content Include=\"XSLT\\_" + brokerAppName + ".xml\" />");
 
                     } else {
                         // Both placeholders must always be replaced, otherwise the literal tokens
                         // stay in the written project file.
-                        targetProjectEmplate = targetProjectEmplate.Replace("$BrokerAppRef$", string.Empty);
-                        targetProjectEmplate = targetProjectEmplate.Replace("$BrokerAppRefXML$", string.Empty);
+                        setupText = setupText.Replace("$BrokerAppRef$", string.Empty);
+                        setupText = setupText.Replace("$BrokerAppRefXML$", string.Empty);
                     }
 
-                    string fileContent;
+                    string productText;
                     if (vdwMode) {
-                        if (IsMultiLang) {
-                            fileContent = ObroVik.IE.SetupWizard.SetupProject.Product_vdw_multilang;
+                        if (multiLanguage) {
+                            productText = ObroVik.IE.SetupWizard.SetupProject.Product_vdw_multilang;
                         } else {
-                            fileContent = ObroVik.IE.SetupWizard.SetupProject.Product_vdw;
+                            productText = ObroVik.IE.SetupWizard.SetupProject.Product_vdw;
                         }
                     } else {
-                        fileContent = ObroVik.IE.SetupWizard.SetupProject.Product_wix;
+                        productText = ObroVik.IE.SetupWizard.SetupProject.Product_wix;
                     }
 
                     string asm = string.Empty;
@@ -355,17 +354,17 @@ namespace ObroVik.SetupWizard {
                     // Both the project template and Product.wxs are filled in here. For
                     // multi-language setups, culturesInfo comes back as a comma-separated list of
                     // LCIDs.
-                    this.ProcessWiXSetupTemplate(vdwMode, this.GetTargetFramework(), obdelixPatchDir, primaryOutputPath, obdelixPatchPath, ProjectGuid, GuidInternal_1, Path_local, externalFileLinks, schemaDeclaration, brokerAppName, brokerAppConfig, IsMultiLang, this.chkDualSetup.Checked, ref targetProjectEmplate, ref fileContent, ref culturesInfo);
+                    this.ProcessWiXSetupTemplate(vdwMode, this.GetTargetFramework(), obdelixInstallDir, primaryOutputPath, obdelixPatchPath, projectGuid, upgradeGuid, setupFilePath, externalFileLinks, schemaDeclaration, brokerAppName, brokerAppConfig, multiLanguage, this.chkDualSetup.Checked, ref setupText, ref productText, ref culturesInfo);
 
-                    SaveAsUTF8(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path_local), "Product.wxs"), fileContent);
+                    SaveAsUTF8(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(setupFilePath), "Product.wxs"), productText);
 
                     if (vdwMode) {
-                        string outputResDir = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path_local), "Resources");
+                        string outputResDir = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(setupFilePath), "Resources");
                         if (!System.IO.Directory.Exists(outputResDir)) {
                             System.IO.Directory.CreateDirectory(outputResDir);
                         }
 
-                        string outputXsltDir = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path_local), "XSLT");
+                        string outputXsltDir = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(setupFilePath), "XSLT");
                         if (!System.IO.Directory.Exists(outputXsltDir)) {
                             System.IO.Directory.CreateDirectory(outputXsltDir);
                         }
@@ -376,9 +375,9 @@ namespace ObroVik.SetupWizard {
                         
                         // Spaces are stripped so the file name matches the reference name written
                         // inside the XSLT file.
-                        string ProjectName = this.project.Name.Replace(" ", string.Empty);
+                        string projectName = this.project.Name.Replace(" ", string.Empty);
                         
-                        ObroVik.Projects.Common.Utilities.SaveItem(System.IO.Path.Combine(outputXsltDir, string.Concat("_", ProjectName, ".xml")), ObroVik.IE.SetupWizard.SetupProject.XSLTRef_vdw.Replace("$RefName$", ProjectName));
+                        ObroVik.Projects.Common.Utilities.SaveItem(System.IO.Path.Combine(outputXsltDir, string.Concat("_", projectName, ".xml")), ObroVik.IE.SetupWizard.SetupProject.XSLTRef_vdw.Replace("$RefName$", projectName));
                         ObroVik.Projects.Common.Utilities.SaveItem(System.IO.Path.Combine(outputXsltDir, "readme.txt"), ObroVik.IE.SetupWizard.SetupProject.readme_vdw);
                         ObroVik.Projects.Common.Utilities.SaveItem(System.IO.Path.Combine(outputXsltDir, "RegisterForCOM.xml"), ObroVik.IE.SetupWizard.SetupProject.RegisterForCOM);
                         ObroVik.Projects.Common.Utilities.SaveItem(System.IO.Path.Combine(outputXsltDir, "XslFile.xslt"), ObroVik.IE.SetupWizard.SetupProject.XslFile);
@@ -386,8 +385,8 @@ namespace ObroVik.SetupWizard {
                         ObroVik.Projects.Common.Utilities.SaveItem(System.IO.Path.Combine(outputXsltDir, "XslRegisterForCOM.xslt"), ObroVik.IE.SetupWizard.SetupProject.XslRegisterForCOM);
 
                         if (brokerAppConfigItem != null) {
-                            string BrokerProjectName = brokerAppConfigItem.ContainingProject.Name.Replace(" ", string.Empty);
-                            ObroVik.Projects.Common.Utilities.SaveItem(System.IO.Path.Combine(outputXsltDir, string.Concat("_",BrokerProjectName, ".xml")), ObroVik.IE.SetupWizard.SetupProject.XSLTRef_vdw.Replace("$RefName$", BrokerProjectName));
+                            string brokerProjectName = brokerAppConfigItem.ContainingProject.Name.Replace(" ", string.Empty);
+                            ObroVik.Projects.Common.Utilities.SaveItem(System.IO.Path.Combine(outputXsltDir, string.Concat("_",brokerProjectName, ".xml")), ObroVik.IE.SetupWizard.SetupProject.XSLTRef_vdw.Replace("$RefName$", brokerProjectName));
                         }
                         
                         if (this.chkDualSetup.Checked) {
@@ -398,7 +397,7 @@ namespace ObroVik.SetupWizard {
                             ObroVik.Projects.Common.Utilities.SaveDataItem(dpcaPath, dpcaImage);
                         }
 
-                        if (IsMultiLang) {
+                        if (multiLanguage) {
                             // 3072 selects the neutral string table and is always added to the
                             // list. The Contains check is a substring match, so any LCID string
                             // that contains "3072" also counts as present.
@@ -408,7 +407,7 @@ namespace ObroVik.SetupWizard {
 
                             string[] cultures = culturesInfo.Split(',');
                             
-                            string outputSourceDir = System.IO.Path.GetDirectoryName(Path_local);
+                            string outputSourceDir = System.IO.Path.GetDirectoryName(setupFilePath);
 
                             // Each known LCID writes one StandardUI_<culture>.wxl file. An unknown
                             // LCID, or an empty entry from a leading comma, is skipped without
@@ -493,19 +492,19 @@ namespace ObroVik.SetupWizard {
                             
                             // The multi-language dialogs go into a single StandardUI.wxs, in
                             // either the dual or the plain variant.
-                            string outputStandardUIPath1;
-                            string fileContentStandardUI1;
+                            string standardUIPath;
+                            string standardUIText;
                             if (this.chkDualSetup.Checked) {
-                                fileContentStandardUI1 = ObroVik.IE.Wizard.UIMultiLangResources.StandardUI_multilang_dual;
+                                standardUIText = ObroVik.IE.Wizard.UIMultiLangResources.StandardUI_multilang_dual;
                             } else {
-                                fileContentStandardUI1 = ObroVik.IE.Wizard.UIMultiLangResources.StandardUI_multilang;
+                                standardUIText = ObroVik.IE.Wizard.UIMultiLangResources.StandardUI_multilang;
                             }
 
-                            fileContentStandardUI1 = fileContentStandardUI1.Replace("$WiXNamespace$", schemaDeclaration);
-                            outputStandardUIPath1 = System.IO.Path.Combine(outputSourceDir, "StandardUI.wxs");
-                            SaveAsUTF8(outputStandardUIPath1, fileContentStandardUI1);
+                            standardUIText = standardUIText.Replace("$WiXNamespace$", schemaDeclaration);
+                            standardUIPath = System.IO.Path.Combine(outputSourceDir, "StandardUI.wxs");
+                            SaveAsUTF8(standardUIPath, standardUIText);
                             
-                            string vdwToolPath = System.IO.Path.Combine(obdelixPatchDir, "Redistributables\\vdwtool.exe");
+                            string vdwToolPath = System.IO.Path.Combine(obdelixInstallDir, "Redistributables\\vdwtool.exe");
                             // File.Copy without overwrite throws if vdwtool.exe already exists in
                             // Resources. The directory is freshly recreated above, so it does not
                             // exist there beforehand.
@@ -579,7 +578,7 @@ namespace ObroVik.SetupWizard {
                                 if (!string.IsNullOrEmpty(fileContentStandardUI)) {
                                     fileContentStandardUI = fileContentStandardUI.Replace("$WiXNamespace$", schemaDeclaration);
                                     
-                                    string outputSourceDir = System.IO.Path.GetDirectoryName(Path_local);
+                                    string outputSourceDir = System.IO.Path.GetDirectoryName(setupFilePath);
                                     string outputStandardUIPath = System.IO.Path.Combine(outputSourceDir, "StandardUI.wxs");
                                     SaveAsUTF8(outputStandardUIPath, fileContentStandardUI);
                                 }
@@ -592,13 +591,13 @@ namespace ObroVik.SetupWizard {
 
                 // The project file is written last, after every file it may reference has been
                 // written.
-                SaveAsUTF8(Path_local, targetProjectEmplate);
+                SaveAsUTF8(setupFilePath, setupText);
 
                 if (this.setupType == OBDELIXSetupType.MSI) {
                     if (this.projLang == OBDELIXProjectLang.Oxygene) {
                         // Oxygene MSI projects get the primary output added as a plain dependency
                         // file rather than as a project output.
-                        this.AddDependencyFile(System.IO.Path.GetFileName(primaryOutputPath), System.IO.Path.GetDirectoryName(primaryOutputPath), Path_local);
+                        this.AddDependencyFile(System.IO.Path.GetFileName(primaryOutputPath), System.IO.Path.GetDirectoryName(primaryOutputPath), setupFilePath);
                     }
                 }
 
@@ -609,18 +608,18 @@ namespace ObroVik.SetupWizard {
                         if (brokerAppConfigItem != null) {
                             string brokerPath = GetPrimaryOutput(brokerAppConfigItem.ContainingProject);
                             if (!string.IsNullOrEmpty(brokerPath)) {
-                                string ProjectGuid1 = GetProjectGuid(brokerAppConfigItem.ContainingProject);
-                                string projectOutputPath = System.IO.Path.Combine(GetRelativeDirectory(System.IO.Path.GetDirectoryName(Path_local), System.IO.Path.GetDirectoryName(brokerPath)), System.IO.Path.GetFileName(brokerPath));
+                                string brokerProjectGuid = GetProjectGuid(brokerAppConfigItem.ContainingProject);
+                                string projectOutputPath = System.IO.Path.Combine(GetRelativeDirectory(System.IO.Path.GetDirectoryName(setupFilePath), System.IO.Path.GetDirectoryName(brokerPath)), System.IO.Path.GetFileName(brokerPath));
                                 // The broker's binaries and its satellite resource DLLs are added
                                 // as two separate project output groups.
-                                this.AddProjectOutput(ProjectGuid1, "Built", projectOutputPath, Path_local);
-                                this.AddProjectOutput(ProjectGuid1, "LocalizedResourceDlls", projectOutputPath, Path_local);
+                                this.AddProjectOutput(brokerProjectGuid, "Built", projectOutputPath, setupFilePath);
+                                this.AddProjectOutput(brokerProjectGuid, "LocalizedResourceDlls", projectOutputPath, setupFilePath);
                                 
                                 // This Kind GUID picks which broker projects also get their config
                                 // file added as a plain file in the .vdproj.
                                 if (brokerAppConfigItem.ContainingProject.Kind.Equals("{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}", StringComparison.InvariantCultureIgnoreCase)) {
-                                    string subPath = GetRelativeDirectory(System.IO.Path.GetDirectoryName(Path_local), System.IO.Path.GetDirectoryName(brokerAppConfigItem.get_FileNames((short)0)));
-                                    this.AddFileToVDPROJ(brokerAppConfigItem.Name, System.IO.Path.GetFileName(brokerPath) + ".config", subPath, Path_local);
+                                    string subPath = GetRelativeDirectory(System.IO.Path.GetDirectoryName(setupFilePath), System.IO.Path.GetDirectoryName(brokerAppConfigItem.get_FileNames(0)));
+                                    this.AddFileToVDPROJ(brokerAppConfigItem.Name, System.IO.Path.GetFileName(brokerPath) + ".config", subPath, setupFilePath);
                                 }
                             }
                         }
@@ -629,7 +628,7 @@ namespace ObroVik.SetupWizard {
 
                 // Adding to the solution happens only after all files are on disk, because
                 // AddFromFile loads the project immediately.
-                EnvDTE.Project setupProject = this.project.DTE.Solution.AddFromFile(Path_local, false);
+                EnvDTE.Project setupProject = this.project.DTE.Solution.AddFromFile(setupFilePath, false);
 
                 if (this.setupType == OBDELIXSetupType.MSI) {
 
@@ -647,7 +646,7 @@ namespace ObroVik.SetupWizard {
 
                             skipRefresh = false;
 
-                            fixWorker = SetupWizardForm.PostponeSetupRefresh.Run(this, setupProject, Path_local);
+                            fixWorker = SetupWizardForm.PostponeSetupRefresh.Run(this, setupProject, setupFilePath);
 
                             setupProject.DTE.Solution.SolutionBuild.BuildProject(setupProject.ConfigurationManager.ActiveConfiguration.ConfigurationName, setupProject.UniqueName, false);
                         } catch (Exception) {
@@ -662,7 +661,7 @@ namespace ObroVik.SetupWizard {
                     }
 
                     if (skipRefresh) {
-                        RefreshDependencies(setupProject, Path_local);
+                        RefreshDependencies(setupProject, setupFilePath);
                     }
                 }
             }
@@ -673,13 +672,13 @@ namespace ObroVik.SetupWizard {
         /// becomes 5 bytes: EF BB BF 61 62.
         /// </summary>
         private void SaveAsUTF8(string filePath, string text) {
-            int CharCount = System.Text.Encoding.UTF8.GetByteCount(text);
-            byte[] utf_buffer = new byte[CharCount + 3];
-            utf_buffer[0] = 0xEF;
-            utf_buffer[1] = 0xBB;
-            utf_buffer[2] = 0xBF;
-            Array.Copy(System.Text.Encoding.UTF8.GetBytes(text), 0, utf_buffer, 3, CharCount);
-            ObroVik.Projects.Common.Utilities.SaveDataItem(filePath, utf_buffer);
+            int byteCount = System.Text.Encoding.UTF8.GetByteCount(text);
+            byte[] utf8Bytes = new byte[byteCount + 3];
+            utf8Bytes[0] = 0xEF;
+            utf8Bytes[1] = 0xBB;
+            utf8Bytes[2] = 0xBF;
+            Array.Copy(System.Text.Encoding.UTF8.GetBytes(text), 0, utf8Bytes, 3, byteCount);
+            ObroVik.Projects.Common.Utilities.SaveDataItem(filePath, utf8Bytes);
         }
     }
 }
