@@ -325,13 +325,13 @@ namespace ObroVik.SetupWizard
         /// </summary>
         private void cmbCultures_SelectedIndexChanged(object sender, EventArgs e)
         {
-            bool flag = IsMultiLanguage;
+            bool multiLanguage = IsMultiLanguage;
             // In WiX single-language mode, choosing a culture clears every checked language and
             // checks only the chosen one. In multi-language mode the chosen culture is added to
             // the languages already checked.
             if (cmbCultures.SelectedIndex > 0 && WiX.Checked)
             {
-                if (!flag)
+                if (!multiLanguage)
                 {
                     foreach (int index in chkLangList.CheckedIndices)
                         chkLangList.SetItemChecked(index, false);
@@ -341,11 +341,11 @@ namespace ObroVik.SetupWizard
 
             string previousFilePostfix = filePostfix;
             string previousPathPostfix = pathPostfix;
-            string s = string.Empty;
-            string t = string.Empty;
-            if (flag)
+            string filePostfixValue = string.Empty;
+            string pathPostfixValue = string.Empty;
+            if (multiLanguage)
             {
-                s = "(" + assemblyVersion + ")";
+                filePostfixValue = "(" + assemblyVersion + ")";
             }
             else
             {
@@ -353,18 +353,18 @@ namespace ObroVik.SetupWizard
                 // first. Multi-language builds, and the "Default" culture, get only the version.
                 // For example, LCID 1033 with version 1.0 gives "(1033)(1.0)". The matching folder
                 // postfix is "1033\1.0".
-                s = "(" + ((cmbCultures.SelectedIndex != 0) ? GetLCIDByEnglishName((string)cmbCultures.SelectedItem).ToString() + ")(" : null) + assemblyVersion + ")";
+                filePostfixValue = "(" + ((cmbCultures.SelectedIndex != 0) ? GetLCIDByEnglishName((string)cmbCultures.SelectedItem).ToString() + ")(" : null) + assemblyVersion + ")";
             }
-            if (flag)
+            if (multiLanguage)
             {
-                t = assemblyVersion;
+                pathPostfixValue = assemblyVersion;
             }
             else
             {
-                t = (cmbCultures.SelectedIndex == 0 ? assemblyVersion : GetLCIDByEnglishName((string)cmbCultures.SelectedItem).ToString() + @"\" + assemblyVersion);
+                pathPostfixValue = (cmbCultures.SelectedIndex == 0 ? assemblyVersion : GetLCIDByEnglishName((string)cmbCultures.SelectedItem).ToString() + @"\" + assemblyVersion);
             }
-            filePostfix = s;
-            pathPostfix = t;
+            filePostfix = filePostfixValue;
+            pathPostfix = pathPostfixValue;
             UpdateOutputs(previousFilePostfix, previousPathPostfix);
         }
 
@@ -933,10 +933,10 @@ namespace ObroVik.SetupWizard
 
 		private void chkLangList_ItemCheck(object sender, ItemCheckEventArgs e)
 		{
-			string s = (string)chkLangList.Items[e.Index];
+			string languageName = (string)chkLangList.Items[e.Index];
 			if (cmbCultures.SelectedIndex > 0)
 			{
-				if (s == (string)cmbCultures.SelectedItem)
+				if (languageName == (string)cmbCultures.SelectedItem)
 				{
 					// The language picked in the culture combo always stays checked and cannot be
 					// unchecked.
