@@ -120,20 +120,20 @@ namespace ObroVik.SetupWizard
 			{
 				for (int i = 0; i < manifestList.Count; i++)
 				{
-					bool flag = false;
-					string s = Path.GetFileName((string)manifestList[i]);
+					bool referenced = false;
+					string dllName = Path.GetFileName((string)manifestList[i]);
 					// A DLL in the interop folder is a dependency only if the project actually
 					// references a file with the same name.
 					for (int j = 0; j < obdelix_refs.Count; j++)
 					{
-						if (Utilities.CompareOBDELIXStrings(s, (string)obdelix_refs[j]))
+						if (Utilities.CompareOBDELIXStrings(dllName, (string)obdelix_refs[j]))
 						{
-							flag = true;
+							referenced = true;
 							break;
 						}
 					}
-					if (flag)
-						actual_vsta_deps.Add(s);
+					if (referenced)
+						actual_vsta_deps.Add(dllName);
 				}
 			}
 
@@ -535,7 +535,7 @@ namespace ObroVik.SetupWizard
                     XmlElement appSettingsElem = cfgElem["appSettings"];
                     if (appSettingsElem != null)
                     {
-                        string s;
+                        string brokerGuid;
                         Guid g;
                         // "appSettings/add"
                         foreach (XmlNode cfgNode in appSettingsElem.ChildNodes)
@@ -553,10 +553,10 @@ namespace ObroVik.SetupWizard
                                     // "add[@value]"
                                     if (attr != null && !String.IsNullOrEmpty(attr.Value))
                                     {
-                                        s = attr.Value.Trim();
-                                        if (!string.IsNullOrEmpty(s))
+                                        brokerGuid = attr.Value.Trim();
+                                        if (!string.IsNullOrEmpty(brokerGuid))
                                         {
-                                            if (Utilities.TryParseGuid(s, out g)) return s;
+                                            if (Utilities.TryParseGuid(brokerGuid, out g)) return brokerGuid;
                                         }
                                     }
                                 }
@@ -585,10 +585,10 @@ namespace ObroVik.SetupWizard
                 // is it app.config file
                 if (item.Name.Equals("app.config", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    string s = GetBrokerGUID(item.get_FileNames(0));
-                    if (!String.IsNullOrEmpty(s))
+                    string brokerGuid = GetBrokerGUID(item.get_FileNames(0));
+                    if (!String.IsNullOrEmpty(brokerGuid))
                     {
-                        guid = s;
+                        guid = brokerGuid;
                         return item;
                     }
                 }
@@ -633,9 +633,9 @@ namespace ObroVik.SetupWizard
                         // are handled by one check below.
                         if (project.Kind.Equals("{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            object configurations1 = project.Object.GetType().InvokeMember("Configurations", BindingFlags.GetProperty, null, project.Object, null);
-                            object configuration = configurations1.GetType().InvokeMember("Item", BindingFlags.InvokeMethod,
-                                null, configurations1, new object[] { GetProjectConfigurationName(project) });
+                            object configurations = project.Object.GetType().InvokeMember("Configurations", BindingFlags.GetProperty, null, project.Object, null);
+                            object configuration = configurations.GetType().InvokeMember("Item", BindingFlags.InvokeMethod,
+                                null, configurations, new object[] { GetProjectConfigurationName(project) });
                             if ((int)configuration.GetType().InvokeMember("ConfigurationType", BindingFlags.GetProperty, null, configuration, null) == 1)
                                 outputType = 0;
                         }
@@ -703,10 +703,10 @@ namespace ObroVik.SetupWizard
 
 		private string GetProjectGuid(Project project)
 		{
-			XmlDocument doc1 = new XmlDocument();
-			doc1.XmlResolver = null;
-			doc1.Load(project.FileName);
-			XmlNodeList list = doc1.GetElementsByTagName("ProjectGuid");
+			XmlDocument doc = new XmlDocument();
+			doc.XmlResolver = null;
+			doc.Load(project.FileName);
+			XmlNodeList list = doc.GetElementsByTagName("ProjectGuid");
 			if ((list != null) && (list.Count > 0))
 			{
 				XmlNode node = list[0];
@@ -714,7 +714,7 @@ namespace ObroVik.SetupWizard
 				// VisualStudioProject files keep it in an attribute.
 				return node.FirstChild.Value;
 			}
-			list = doc1.GetElementsByTagName("VisualStudioProject");
+			list = doc.GetElementsByTagName("VisualStudioProject");
 			if ((list != null) && (list.Count > 0))
 			{
 				XmlNode node = list[0];
@@ -758,17 +758,17 @@ namespace ObroVik.SetupWizard
 
 					// A relative OutputPath is resolved against the project folder. An empty
 					// OutputPath puts the output directly in that folder.
-					string OutputPath = Convert.ToString(c.Properties.Item("OutputPath").Value);
+					string outputPath = Convert.ToString(c.Properties.Item("OutputPath").Value);
 
-					if (OutputPath != string.Empty)
+					if (outputPath != string.Empty)
 					{
-						if (Path.IsPathRooted(OutputPath))
+						if (Path.IsPathRooted(outputPath))
 						{
-							primary = Path.Combine(OutputPath, filename);
+							primary = Path.Combine(outputPath, filename);
 						}
 						else
 						{
-							primary = Path.GetFullPath(Path.Combine(path, OutputPath));
+							primary = Path.GetFullPath(Path.Combine(path, outputPath));
 							primary = Path.Combine(primary, filename);
 						}
 					}
@@ -782,26 +782,26 @@ namespace ObroVik.SetupWizard
 				// C++ project
 				case @"{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}":
 				{
-					object obj2 = project.Object;
-					object configurations = obj2.GetType().InvokeMember("Configurations",
-						BindingFlags.GetProperty, null, obj2, null);
+					object projectObject = project.Object;
+					object configurations = projectObject.GetType().InvokeMember("Configurations",
+						BindingFlags.GetProperty, null, projectObject, null);
 
 					int configCount = System.Convert.ToInt32(configurations.GetType().InvokeMember("Count",
 						 BindingFlags.GetProperty, null, configurations, null));
 
 					object configuration;
-					string s;
+					string configurationName;
 					for (int i = 1; i <= configCount; i++)
 					{
 						configuration = configurations.GetType().InvokeMember("Item",
 						BindingFlags.InvokeMethod,
 						null, configurations, new object[] { i });
 
-						s = System.Convert.ToString(configuration.GetType().InvokeMember("Name",
+						configurationName = System.Convert.ToString(configuration.GetType().InvokeMember("Name",
 							BindingFlags.GetProperty, null, configuration, null));
 						// This is a substring match, so the first configuration whose name
 						// contains the active "Config|Platform" wins.
-						if (s.IndexOf(GetProjectConfigurationName(project), StringComparison.InvariantCultureIgnoreCase) >= 0)
+						if (configurationName.IndexOf(GetProjectConfigurationName(project), StringComparison.InvariantCultureIgnoreCase) >= 0)
 						{
 							primary = System.Convert.ToString(configuration.GetType().InvokeMember("PrimaryOutput",
 								BindingFlags.GetProperty, null, configuration, null));
@@ -841,21 +841,21 @@ namespace ObroVik.SetupWizard
 						c = project.ConfigurationManager.ActiveConfiguration;
 					}
 					catch { }
-					string s = string.Empty;
-					if (c == null) s = GetChromeOutputPath(project.FullName, project.DTE.Solution.SolutionBuild.ActiveConfiguration.Name);
-					else s = GetChromeOutputPath(project.FullName, c.ConfigurationName);
-					if (s != string.Empty)
+					string outputPath = string.Empty;
+					if (c == null) outputPath = GetChromeOutputPath(project.FullName, project.DTE.Solution.SolutionBuild.ActiveConfiguration.Name);
+					else outputPath = GetChromeOutputPath(project.FullName, c.ConfigurationName);
+					if (outputPath != string.Empty)
 					{
-						if (Path.IsPathRooted(s))
+						if (Path.IsPathRooted(outputPath))
 						{
 							// The output name is always built as AssemblyName plus ".dll". When no
 							// OutputPath is found, the bare AssemblyName is used under the project
 							// folder.
-							primary = Path.Combine(s, Path.GetFileNameWithoutExtension(filename) + ".dll");
+							primary = Path.Combine(outputPath, Path.GetFileNameWithoutExtension(filename) + ".dll");
 						}
 						else
 						{
-							primary = Path.GetFullPath(Path.Combine(path, s));
+							primary = Path.GetFullPath(Path.Combine(path, outputPath));
 							primary = Path.Combine(primary, Path.GetFileNameWithoutExtension(filename) + ".dll");
 						}
 					}
