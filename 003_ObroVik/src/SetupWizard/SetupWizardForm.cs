@@ -154,16 +154,15 @@ namespace ObroVik.SetupWizard
 				// The instance is created from this assembly's own file and unwrapped across the
 				// domain boundary; LoadAssemblyInfo then runs inside the child domain, so only the
 				// strings it returns cross back.
-				Object obj = domain.CreateInstanceFromAndUnwrap(Assembly.GetAssembly(typeof(SetupWizardForm)).Location, typeof(SetupWizardForm).FullName);
-				SetupWizardForm testHelper = obj as SetupWizardForm;
+				SetupWizardForm proxy = domain.CreateInstanceFromAndUnwrap(Assembly.GetAssembly(typeof(SetupWizardForm)).Location, typeof(SetupWizardForm).FullName) as SetupWizardForm;
 
-				if (testHelper != null)
+				if (proxy != null)
 				{
 					Exception ex;
 					string title, description;
 					string company, productName;
 
-					ex = testHelper.LoadAssemblyInfo(assemblyPath, out assemblyVersion, out imageRuntimeVersion, out title, out description, out company, out productName);
+					ex = proxy.LoadAssemblyInfo(assemblyPath, out assemblyVersion, out imageRuntimeVersion, out title, out description, out company, out productName);
 
 					// LoadAssemblyInfo reports failure by returning an exception rather than
 					// throwing it across the domain boundary; it is rethrown here so the catch
@@ -735,12 +734,12 @@ namespace ObroVik.SetupWizard
 				setupText = setupText.Replace("$ProjectName$", tbFileName.Text);
 			setupText = setupText.Replace("$ProductVersion$", this.assemblyVersion);
 			setupText = setupText.Replace("$VSVersion$", "800");
-			string lan = (cmbCultures.SelectedIndex == 0) ? "0" :
+			string languageId = (cmbCultures.SelectedIndex == 0) ? "0" :
 				(GetLCIDByEnglishName((string)cmbCultures.SelectedItem)).ToString();
-			setupText = setupText.Replace("$LanguageId$", lan);
+			setupText = setupText.Replace("$LanguageId$", languageId);
 			setupText = setupText.Replace("$CodePage$", supportedVSCodePages[cmbCultures.SelectedIndex].ToString());
-			string projectGuidWindows = GetProjectGuid();
-			setupText = setupText.Replace("$OutputProjectGuid$", projectGuidWindows);
+			string outputProjectGuid = GetProjectGuid();
+			setupText = setupText.Replace("$OutputProjectGuid$", outputProjectGuid);
 			setupText = setupText.Replace("$privileges$", admin ? "admin" : "user");
 			// The .vdproj format escapes backslashes, so every path inserted into it is doubled,
 			// e.g. C:\\a becomes C:\\\\a.
@@ -829,7 +828,7 @@ namespace ObroVik.SetupWizard
 			setupText = setupText.Replace("$RemovePreviousVersions$", "TRUE");
 			setupText = setupText.Replace("$ProductCode$", projectGuid);
 			setupText = setupText.Replace("$UpgradeCode$", upgradeGuid);
-			setupText = setupText.Replace("$PackageCode$", projectGuidWindows);
+			setupText = setupText.Replace("$PackageCode$", outputProjectGuid);
 		}
 	}
 }
