@@ -814,8 +814,8 @@ namespace ObroVik.Projects.Common {
                     if (error) {
                         CspParameters cspParam = new CspParameters();
                         cspParam.KeyNumber = (int)KeyNumber.Signature;
-                        // The key container is named after the current Windows identity, so the
-                        // same account reuses the same container.
+                        // The certificate is made out to the current Windows identity, the name
+                        // of its new key container unless one of that name exists.
                         cspParam.KeyContainerName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
                         cspParam.ProviderType = (int)CAPIBase.PROV_RSA_FULL;
                         byte[] pfx = CreateCertificate(cspParam);
