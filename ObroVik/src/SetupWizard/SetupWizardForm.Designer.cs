@@ -82,15 +82,15 @@ namespace ObroVik.SetupWizard {
         }
 
         /// <summary>The projects loaded in the solution, one hierarchy each.</summary>
-        private sealed class j : IEnumerable<IVsHierarchy> {
-            public SetupWizardForm ax;
+        private sealed class LoadedProjectList : IEnumerable<IVsHierarchy> {
+            public SetupWizardForm owner;
 
             // The enumerator state the caller starts it in; enumeration always begins at the first project.
-            public j(int state) {
+            public LoadedProjectList(int state) {
             }
 
             public IEnumerator<IVsHierarchy> GetEnumerator() {
-                IVsSolution solution = (IVsSolution)ax.serviceProvider.GetService(typeof(SVsSolution));
+                IVsSolution solution = (IVsSolution)owner.serviceProvider.GetService(typeof(SVsSolution));
                 IEnumHierarchies hierarchies;
                 Guid any = Guid.Empty;
                 ErrorHandler.ThrowOnFailure(solution.GetProjectEnum((uint)__VSENUMPROJFLAGS.EPF_LOADEDINSOLUTION, ref any, out hierarchies));

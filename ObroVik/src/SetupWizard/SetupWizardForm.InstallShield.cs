@@ -270,7 +270,7 @@ namespace ObroVik.SetupWizard
         {
             get
             {
-                return new j(-2) { ax = this };
+                return new LoadedProjectList(-2) { owner = this };
             }
         }
 
