@@ -752,7 +752,7 @@ namespace ObroVik.Projects.Common
       }
       if (!retval)
       {
-        // A container of that name holds someone's keys already; the key is made in a new one.
+        // Where a container of that name exists, it holds someone's keys: the key is made in a new one.
         parameters.KeyContainerName = Guid.NewGuid().ToString();
         retval = CAPI.CryptAcquireContext(ref hProv, parameters.KeyContainerName, parameters.ProviderName, (uint)parameters.ProviderType, flags | CAPIBase.CRYPT_NEWKEYSET);
       }
