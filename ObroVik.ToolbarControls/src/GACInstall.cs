@@ -80,11 +80,11 @@ namespace ObroVik.ToolbarControls
 			info.RedirectStandardError = true;
 			using (Process process = Process.Start(info))
 			{
-				var strError = process.StandardError.ReadToEndAsync();
+				var errorRead = process.StandardError.ReadToEndAsync();
 				string strOutput = process.StandardOutput.ReadToEnd();
 				process.WaitForExit();
 				if (process.ExitCode != 0)
-					throw new ApplicationException("gacutil " + arguments + ": " + strOutput + strError.Result);
+					throw new ApplicationException("gacutil " + arguments + ": " + strOutput + errorRead.Result);
 				return strOutput;
 			}
 		}
