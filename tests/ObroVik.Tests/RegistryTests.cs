@@ -54,6 +54,11 @@ namespace ObroVik.Tests
 				Assert.True(OBDELIXRegistry.GetValue64(root, path, "Value" + i, ref read));
 				Assert.Equal(expected[i], read);
 			}
+			object list = null;
+			using (RegistryKey sub = Registry.CurrentUser.OpenSubKey(path, true))
+				sub.SetValue("List", new[] { "first", "second" });
+			Assert.True(OBDELIXRegistry.GetValue64(root, path, "List", ref list));
+			Assert.Equal(new[] { "first", "second" }, list);
 
 			object missing = "unchanged";
 			Assert.False(OBDELIXRegistry.GetValue64(root, path, "None", ref missing));
@@ -79,6 +84,10 @@ namespace ObroVik.Tests
 				Assert.True(child.GetValue("Name", ref read));
 				Assert.Equal("value", read);
 				Assert.Equal(new[] { "Name" }, child.GetValueNames());
+				using (RegistryKey written = Registry.CurrentUser.OpenSubKey(child.Name, true))
+					written.SetValue("List", new[] { "first", "second" });
+				Assert.True(child.GetValue("List", ref read));
+				Assert.Equal(new[] { "first", "second" }, read);
 			}
 
 			using (OBDELIXRegistryKey user = OBDELIXRegistry.CurrentUser64)

@@ -677,7 +677,8 @@ internal class OBDELIXRegistry : IDisposable
                     {                   
                         if ((type == WinAPI.REG_SZ) || (type == WinAPI.REG_EXPAND_SZ) || (type == REG_MULTI_SZ))
                         {
-                            value = Marshal.PtrToStringUni(ptrValue);
+                            string text = Marshal.PtrToStringUni(ptrValue, count / 2);
+                            value = type == REG_MULTI_SZ ? (object)text.Split(new char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries) : text.Split('\0')[0];
                         }
                         else if (type == WinAPI.REG_BINARY)
                         {

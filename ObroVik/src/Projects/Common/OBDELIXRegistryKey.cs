@@ -222,12 +222,13 @@ namespace ObroVik.Projects.Common
 					{
 						if(WinAPI.RegQueryValueEx(this.hkey, ref strValue, 0, ref valueType, lpData, ref valueSize) == WinAPI.ERROR_SUCCESS)
 						{
-							// The string is read up to its first null character. A multi-string
-							// yields its first entry, and an expandable string comes back
-							// unexpanded.
+							// The string is read within the data up to its first null character. A
+							// multi-string yields all its entries as a string array, and an expandable
+							// string comes back unexpanded.
 							if(valueType == WinAPI.REG_SZ || valueType == WinAPI.REG_EXPAND_SZ || valueType == WinAPI.REG_MULTI_SZ) //string
 							{
-								value = Marshal.PtrToStringUni(lpData);
+								string text = Marshal.PtrToStringUni(lpData, valueSize / 2);
+								value = valueType == WinAPI.REG_MULTI_SZ ? (object)text.Split(new char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries) : text.Split('\0')[0];
 							}
 							else if(valueType == WinAPI.REG_BINARY)
 							{
